@@ -1,0 +1,17 @@
+using Synotec.Common;
+using Synotec.Common.ServiceModel.Screens;
+using Synotec.Common.Utils;
+using NRosa.Core.Model;
+
+namespace Synotec.Common.ServiceModel.Screens
+{
+    /// <summary>
+    /// The control kinds on a listing screen design.
+    /// </summary>
+    public enum ListingDesignControlType
+    {
+        titleBar,
+        filterBar,
+        rowLine
+    };
+}

@@ -1,0 +1,11 @@
+namespace Synotec.Common.Utils
+{
+    /// <summary>
+    /// The unit system used to display measurements.
+    /// </summary>
+    public enum MeasurementType
+    {
+        Metric,
+        Imperial
+    }
+}

@@ -1,0 +1,12 @@
+namespace Synotec.Mobile.UI
+{
+    /// <summary>
+    /// Horizontal alignment.
+    /// </summary>
+    public enum Align
+    {
+        Left,
+        Middle,
+        Right
+    }
+}

@@ -1,0 +1,10 @@
+namespace Synotec.Mobile.UI
+{
+    /// <summary>
+    /// Special keys a text box reports.
+    /// </summary>
+    public enum KeyType
+    {
+        Enter
+    }
+}

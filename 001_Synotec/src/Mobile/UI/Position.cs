@@ -1,0 +1,13 @@
+namespace Synotec.Mobile.UI
+{
+    /// <summary>
+    /// Which side an element sits on.
+    /// </summary>
+    public enum Position
+    {
+        Left,
+        Top,
+        Right,
+        Bottom
+    }
+}
