@@ -92,6 +92,16 @@ namespace Synotec.Common
         #region Initialization
 
         private List<FormulaColumnDefinition> _columnDefinitions;
+
+        public FormulaDataSource(Guid id, FormDef formDef)
+        {
+            Id = id;
+            _formDef = formDef;
+            _targets = new List<QuestionDef>();
+            _columnDefinitions = new List<FormulaColumnDefinition>();
+            _headers = new List<HeaderConfig>();
+        }
+
         /// <summary>
         /// RegisterQuestion must have set the owner before this runs, and columns must already be
         /// added. Calling this twice would add duplicate headers and triggerables.

@@ -10,6 +10,10 @@ namespace Synotec.Common
         Accepted,
         Rejected,
         InProgress,
-        Completed
+        Completed,
+        /// <summary>
+        /// Claimed by another user.
+        /// </summary>
+        NotAvailable
     }
 }

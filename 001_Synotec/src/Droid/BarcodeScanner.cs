@@ -9,6 +9,7 @@ using ZXing;
 using ZXing.Common;
 using Synotec.Droid.Utils;
 using Synotec.Mobile;
+using Result = ZXing.Result;
 
 namespace Synotec.Droid
 {

@@ -24,7 +24,7 @@ namespace Synotec.Common.Utils
             return hexStringStripped.ToLowerSafe();
         }
 
-        public static string GetColorForFileType(string filename, string defaultColor)
+        public static string GetColorForFileType(this string filename, string defaultColor)
         {
             // Images and videos are recognised by filename before the extension switch.
             if (SharedUtils.IsImageFile(filename))
@@ -50,7 +50,7 @@ namespace Synotec.Common.Utils
             }
         }
 
-        public static bool IsLightColor(string rgbHex)
+        public static bool IsLightColor(this string rgbHex)
         {
             // Uses perceived brightness on a 0 to 255 scale. Above 165 counts as light.
             return ToRGB(rgbHex).PerceivedBrightness() > 165;
@@ -65,7 +65,7 @@ namespace Synotec.Common.Utils
             return new RGB(gray, gray, gray).ToString();
         }
 
-        public static RGB ToRGB(string rgbHex)
+        public static RGB ToRGB(this string rgbHex)
         {
             // After removing '#', at least six hex digits are required. Shorter or non-hex input
             // throws.

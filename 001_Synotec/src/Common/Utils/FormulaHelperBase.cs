@@ -108,7 +108,7 @@ namespace Synotec.Common.Utils
 		/// are never evaluated. Escaped braces are restored last so they are not mistaken for
 		/// placeholders.
 		/// </summary>
-		public string ReplaceAllPlaceholders(string text, TAnswer parent, bool replaceWithAnswerText = false,
+		public string ReplaceAllPlaceholders(string text, TAnswer parent = null, bool replaceWithAnswerText = false,
 			char removeTrailing = default(char))
 		{
 			if (text.IsNullOrEmpty())
@@ -666,7 +666,7 @@ namespace Synotec.Common.Utils
 					{ //we are within a repeat
 						// Inside a repeat, the value comes from this row's child of the matching
 						// group. If it is absent, it falls back to a search under the parent.
-						answer = childrenAndParent[repeatIdx]?.children?.Values?
+						answer = childrenAndParent[repeatIdx].children?.Values?
 							.FirstOrDefault(a => a is FormAnswerBase<TAnswer> f && f.Name == datanameParent)?.Answers?.FirstOrDefault(a => a.Name == dataname);
 
 						if (answer == null)

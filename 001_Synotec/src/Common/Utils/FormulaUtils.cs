@@ -380,8 +380,11 @@ namespace Synotec.Common.Utils
 		/// <param name="headers">Headers.</param>
 		/// <param name="forType">For type.</param>
 		/// <param name="forEval">this performs a type based lookup on the corrsponding header field for the value if true and wraps string values with quotes</param>
-		public static string ReplaceWithRowValues (string expr, RowData row, List<HeaderConfig> headers, FormulaPlaceholderType forType, bool forEval)
+		/// <param name="encodeScreenValues">Same as forEval (callers name it after the target screen's formula parameter).</param>
+		/// <param name="useFormulaStrings">Same as forEval.</param>
+		public static string ReplaceWithRowValues (this string expr, RowData row, List<HeaderConfig> headers, FormulaPlaceholderType forType = FormulaPlaceholderType.This, bool forEval = false, bool encodeScreenValues = false, bool useFormulaStrings = false)
 		{
+			forEval = forEval || encodeScreenValues || useFormulaStrings;
 			var regex = GetRegexForPlaceholderType (forType);
 
 			var result = regex.Replace (expr, match => {
@@ -535,7 +538,7 @@ namespace Synotec.Common.Utils
 			});
 		}
 
-		public static string InterpolateWithTerms (string input, string termsString)
+		public static string InterpolateWithTerms (this string input, string termsString)
 		{
 			if (string.IsNullOrWhiteSpace (input) || string.IsNullOrWhiteSpace (termsString)) {
 				return string.Empty;

@@ -151,7 +151,7 @@ namespace Synotec.Common.Utils
         /// Points are read as ILatLng; any other item type throws InvalidCastException. With no
         /// points, the starting bounds stay at ±91 and ±181 and the deltas come out negative.
         /// </summary>
-        public static MapRegion CalculateRegion(IEnumerable points, double minRegionKms)
+        public static MapRegion CalculateRegion(IEnumerable points, double minRegionKms = 2)
         {
             double maxLatitude = -91;
             double minLatitude = 91;

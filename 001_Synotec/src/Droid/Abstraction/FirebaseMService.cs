@@ -42,13 +42,13 @@ namespace Synotec.Droid.Abstraction
             }
             catch (Exception ex)
             {
-                AppConfig.Logger.Error("FirebaseMService.OnMessageReceived", ex, report: true);
+                AppConfig.Logger.Error("FirebaseMService.OnMessageReceived", ex, alwaysUploadError: true);
             }
         }
 
         public override void OnSendError(string msgId, Java.Lang.Exception exception)
         {
-            AppConfig.Logger.Error($"OnError {msgId}", methodName: "OnSendError");
+            AppConfig.Logger.Error($"OnError {msgId}", location: "OnSendError");
         }
     }
 }

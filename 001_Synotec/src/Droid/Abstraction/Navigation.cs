@@ -355,7 +355,7 @@ namespace Synotec.Droid.Abstraction
             {
                 // The file is copied into the MediaStore and waits until the copy is done, so the
                 // returned uri can be handed to the viewer straight away.
-                fileUri = (Android.Net.Uri)(AppConfig.FileSystem as FileSystem).CopyFileToMediaStore(file, mime, publicFile, wait: true);
+                fileUri = (Android.Net.Uri)(AppConfig.FileSystem as FileSystem).CopyFileToMediaStore(file, mime, publicFile);
             }
             else
             {

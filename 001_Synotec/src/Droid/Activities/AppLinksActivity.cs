@@ -103,7 +103,7 @@ namespace Synotec.Droid.Activities
                             //APPENG-1280 'A CheckForUpdates completion handler is given on background thread. This requires the use of RunOnUiThread for UI operations'
                             this.RunOnUiThread(() =>
                             {
-                                AppConfig.Navigation.CurrentPresenter?.SetBusy();
+                                AppConfig.Navigation.CurrentPresenter?.SetBusy(false);
                                 AppConfig.Navigation.HandleIncomingAppLink(url);
                             });
                         }, true);

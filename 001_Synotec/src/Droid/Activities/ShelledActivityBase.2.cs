@@ -230,7 +230,7 @@ namespace Synotec.Droid.Activities
                     // Since syncing is usually done at startup we are likely coming back to the app because switching to something like the email app 
                     // and this is to ensure transfer is done before a potentially large form is loaded because multiple apps could be fighting for limited memory and processor.
                     IPresenter?.SetBusy(true, AppStrings.Current.CheckingForUpdates);
-                    TransferWorker.CheckForUpdates(() => { IPresenter?.SetBusy(); });
+                    TransferWorker.CheckForUpdates(() => { IPresenter?.SetBusy(false); });
                 }
                 else
                     TransferWorker.CheckForUpdates();

@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Synotec.Common.Utils;
+using Synotec.Common;
 using Synotec.Mobile;
 using Synotec.Mobile.Utils;
 using Synotec.Droid.Utils;

@@ -8,6 +8,7 @@ using ZXing.Common;
 using ZXing.QrCode;
 using ZXing.QrCode.Internal;
 using ZXing.Rendering;
+using Path = System.IO.Path;
 
 namespace Synotec.Droid.Utils
 {

@@ -5,7 +5,7 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using Synotec.Droid.Utils;
-using Synotec.Mobile.AppConfig;
+using Synotec.Mobile;
 using Synotec.Mobile.FormDefinitions;
 using Synotec.Mobile.ViewModels.FormWidgets;
 using Synotec.Mobile.Utils;

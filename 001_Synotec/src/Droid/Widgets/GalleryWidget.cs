@@ -295,13 +295,13 @@ namespace Synotec.Droid.Widgets
 		private void HandleButtonClick(object sender, EventArgs e)
 		{
 			if (sender == _firstBtn)
-				ViewModel.PagingFirst_Execute();
+				ViewModel.PagingFirst_Execute(null);
 			else if (sender == _prevBtn)
-				ViewModel.PagingPrevious_Execute();
+				ViewModel.PagingPrevious_Execute(null);
 			else if (sender == _nextBtn)
-				ViewModel.PagingNext_Execute();
+				ViewModel.PagingNext_Execute(null);
 			else if (sender == _lastBtn)
-				ViewModel.PagingLast_Execute();
+				ViewModel.PagingLast_Execute(null);
 		}
 
 		protected override void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -22,7 +22,7 @@ namespace Synotec.Droid.Widgets
 	/// <summary>
 	/// Gives access to a widget's view model without knowing its generic type.
 	/// </summary>
-	public interface IQuestionWidget
+	public interface IQuestionWidgetVMAccess
 	{
 		QuestionWidgetVM GetVM();
 	}

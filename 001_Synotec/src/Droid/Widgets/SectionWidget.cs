@@ -4,7 +4,7 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using Synotec.Droid.Utils;
-using Synotec.Mobile.AppConfig;
+using Synotec.Mobile;
 using Synotec.Mobile.Utils;
 using Synotec.Mobile.ViewModels.FormWidgets;
 using Synotec.Mobile.Workers;

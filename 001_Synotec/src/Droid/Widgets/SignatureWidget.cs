@@ -10,10 +10,12 @@ using Android.Widget;
 using Synotec.Droid.AppConfig;
 using Synotec.Droid.Utils;
 using Synotec.Droid.Views;
-using Synotec.Mobile.AppConfig;
+using Synotec.Droid.UI;
+using Synotec.Mobile;
 using Synotec.Mobile.Utils;
 using Synotec.Mobile.ViewModels.FormWidgets;
 using Synotec.Mobile.Workers;
+using Activity = Android.App.Activity;
 
 namespace Synotec.Droid.Widgets
 {

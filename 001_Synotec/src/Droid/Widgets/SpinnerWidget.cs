@@ -7,7 +7,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Synotec.Droid.Utils;
-using Synotec.Mobile.AppConfig;
+using Synotec.Mobile;
 using Synotec.Mobile.UI;
 using Synotec.Mobile.Utils;
 using Synotec.Mobile.ViewModels.FormWidgets;

@@ -174,7 +174,7 @@ namespace Synotec.Mobile.Abstraction
             }
             catch(Exception exc)
             {
-                AppConfig.Logger.Error(exc, context: "RestartPolling");
+                AppConfig.Logger.Error(exc, location: "RestartPolling");
                 _notificationTimer.Enabled = false;
             }
         }
@@ -197,7 +197,7 @@ namespace Synotec.Mobile.Abstraction
             }
             catch(Exception exc)
             {
-                AppConfig.Logger.Error(exc, context: "HandleTimeElapsed");
+                AppConfig.Logger.Error(exc, location: "HandleTimeElapsed");
             }
             finally
             {

@@ -5,6 +5,7 @@ namespace Synotec.Mobile.Abstraction
     /// </summary>
     public enum DeviceSound
     {
-        ScannerBeep
+        ScannerBeep,
+        Error
     }
 }

@@ -34,7 +34,7 @@ namespace Synotec.Mobile.Abstraction
         /// Errors are logged at level 1 or above, or always when alwaysUploadError is set. The user
         /// override wins over the current user for both the level check and the attribution.
         /// </summary>
-        public virtual void Error(string errorLocation, Exception e, AppUser userOverride = null, bool alwaysUploadError = false) { 
+        public virtual void Error(object errorLocation, Exception e, AppUser userOverride = null, bool alwaysUploadError = false) { 
             var user = userOverride ?? AppConfig.User;
             var logLevel = user?.LogLevel ?? 0;
             if (!alwaysUploadError && logLevel < 1)
@@ -44,6 +44,8 @@ namespace Synotec.Mobile.Abstraction
 
             DeviceEvent.ErrorLog(GetLogMessage(errorLocation,e), user);
         }
+
+        public void Error(object errorLocation, string message) => this.Error(errorLocation, new Exception(message));
 
         /// <summary>
         /// errorLocation is either a string or an object whose type name is used. A null location

@@ -14,6 +14,7 @@ using Synotec.Mobile.Utils;
 using NRosa.Core.Model.Condition;
 using System.IO;
 using Synotec.Mobile.UI;
+using Synotec.Mobile.ViewModels;
 
 namespace Synotec.Mobile.Abstraction
 {
@@ -134,7 +135,7 @@ namespace Synotec.Mobile.Abstraction
             bool loggedIn = false;
             try
             {
-                AppConfig.Geo.CaptureLocation();
+                AppConfig.Geo.CaptureLocation(null);
 
                 string savedPassword = AppConfig.DeviceInfo.SavedPassword;
                 if (savedPassword.HasValue())
@@ -152,7 +153,7 @@ namespace Synotec.Mobile.Abstraction
                         {
                             Navigate(AppView.Login, new object[] { new TwoFactorUser
                             {
-                                LoginId = AppConfig.User.LoginId,
+                                Email = AppConfig.User.LoginId,
                                 Password = AppConfig.DeviceInfo.SavedPassword
                             } });
                             return;
@@ -175,6 +176,8 @@ namespace Synotec.Mobile.Abstraction
             AppConfig.SetUser(null);
             this.Navigate(AppView.Login, parameters);
         }
+
+        public void Navigate(AppView toView, params object[] parameters) => Navigate(toView, parameters, null);
 
         public void Navigate(AppView toView, object[] parameters, Action<bool> result = null)
         {
@@ -452,7 +455,7 @@ namespace Synotec.Mobile.Abstraction
                 if (interaction.InteractionType == InteractionType.RefreshScreen)
                 {
                     if (this.CurrentPresenter is IScreenPresenter sp)
-                        sp.Reload(resetData: false, scrollToTopIfChange: true);
+                        sp.Reload(callerIsBackground: false, force: false);
                 }
 
                 if (interaction.InteractionType == InteractionType.ForceSync)
@@ -464,7 +467,7 @@ namespace Synotec.Mobile.Abstraction
                             CurrentPresenter.ShowInfoMessage(AppStrings.Current.SyncFailed, 3000);
 
                         if (this.CurrentPresenter is IScreenPresenter spsync)
-                            spsync.Reload(resetData: false, scrollToTopIfChange: true);
+                            spsync.Reload(callerIsBackground: false, force: false);
                         else
                             CurrentPresenter.OnResume();
 
@@ -776,7 +779,7 @@ namespace Synotec.Mobile.Abstraction
                 if (option == 0)
                 {
                     entry.Delete();
-                    ((IScreenPresenter)CurrentPresenter).Reload(resetData: false, scrollToTopIfChange: true);
+                    ((IScreenPresenter)CurrentPresenter).Reload(callerIsBackground: false, force: false);
                 }
             };
             CurrentVView.Dialog.Show();
@@ -927,7 +930,7 @@ namespace Synotec.Mobile.Abstraction
                 {
                     TransferScheduler.FileDownload(filePath, relatedId, type, 3);
                     if (TransferWorker.IsRunning == false)
-                        TransferWorker.Start(priority: 3);
+                        TransferWorker.Start(null, 3);
 
                     result.Invoke(AppStrings.Current.FileNotDownloaded);
                     return;
@@ -981,7 +984,7 @@ namespace Synotec.Mobile.Abstraction
                 result.Invoke(AppStrings.Current.FileNotDownloaded);
                 doc.ScheduleFileDownload(3);
                 if (!TransferWorker.IsRunning)
-                    TransferWorker.Start(priority: 3);
+                    TransferWorker.Start(null, 3);
                 return;
             }
 

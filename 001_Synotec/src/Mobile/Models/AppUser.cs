@@ -727,6 +727,10 @@ namespace Synotec.Mobile.Models
             DeviceIdSecure = AppConfig.Crypto.EncryptString(DeviceIdPlain.ToString());
         }
 
+        public void PrepareForInsert(string password, SupportLogin supportLogin = null) => Initialise(password, supportLogin);
+
+        public void Save() => Upsert();
+
         /// <summary>
         /// Adds/updates the current user in the database.
         /// </summary>

@@ -229,7 +229,7 @@ namespace Synotec.Mobile.Models
             //Add all display header columns
             foreach (RowDisplayPosition displayAt in Enum.GetValues(typeof(RowDisplayPosition)))
             {
-                if (displayAt != RowDisplayPosition.Hidden)
+                if (displayAt != RowDisplayPosition.None)
                 {
                     var header = GetHeaderForDisplayAt(displayAt);
                     if (header != null)
@@ -256,7 +256,7 @@ namespace Synotec.Mobile.Models
         /// Besides the requested columns, column 0, every column with display rules, and the
         /// columns filters use are always loaded.
         /// </summary>
-        public void LoadRows(List<int> usedCols, bool applySortOrderIfAny, List<RowFormula> filters = null)
+        public void LoadRows(List<int> usedCols, bool applySortOrderIfAny = false, List<RowFormula> filters = null)
         {
             if (usedCols == null)
             {
@@ -404,7 +404,7 @@ namespace Synotec.Mobile.Models
                 return _evalContext;
             }
         }
-        public ScreenDesignFontStyle GetStyleForRow(RowData item, int headerIdx, ScreenDesignFontStyle defaultStyle, bool disableStyling)
+        public ScreenDesignFontStyle GetStyleForRow(RowData item, int headerIdx, ScreenDesignFontStyle defaultStyle = null, bool disableStyling = false)
         {
             if (disableStyling)
             {
@@ -925,7 +925,7 @@ namespace Synotec.Mobile.Models
         /// Writes one JSV file per column, each holding that column's value for every row in the
         /// order the rows are enumerated, so all column files stay aligned by row index.
         /// </summary>
-        public void ShardRowsToDisk(ICollection<RowData> rows, List<int> columns)
+        public void ShardRowsToDisk(ICollection<RowData> rows, List<int> columnsToSave)
         {
             if (AppDataSource.IsAppType(this.Id))
             {
@@ -933,7 +933,7 @@ namespace Synotec.Mobile.Models
             }
 
             // Duplicates are removed because cols.Add below throws on a repeated key.
-            columns = columns.Distinct().ToList();
+            var columns = columnsToSave.Distinct().ToList();
 
             lock (GetLockObj())
             {

@@ -1,4 +1,6 @@
+using Synotec.Common;
 using Synotec.Common.ServiceModel.Screens;
+using Synotec.Common.Utils;
 using LiteDB;
 using ServiceStack.Text;
 using System.Collections.Generic;

@@ -32,6 +32,10 @@ namespace Synotec.Mobile.Models
 		public DateTime StartTime { get; set; }
 		public DateTime CompleteTime { get; set; }
 		public string LastTemplateGenerateKey { get; set; }
+		/// <summary>
+		/// The form screen ETag the last print template was generated for.
+		/// </summary>
+		public string LastTemplateGenerateScreenEtag { get; set; }
 		[Ignore, BsonIgnore]
 		public string TemplateGenerateKey { get { return FormScreen.ETag + "|" + CompleteTime.AsETag (); } }
 
@@ -204,7 +208,7 @@ namespace Synotec.Mobile.Models
 			// not treated as a media URL; the next 36 characters must parse as a hyphenated Guid,
 			// and the file name is whatever follows them.
 			if (baseIndex > 0 && Guid.TryParse (entryIdStr, out entryId)) {
-				var fileName = SharedUtils.SubstringSafe(url, baseIndex + 36);
+				var fileName = SharedUtils.SubstringSafe(url, baseIndex + 36)?.TrimStart('/');
 				var filePath = FormEntry.GetFilePath (entryId, fileName);
 				if (!AppConfig.FileSystem.FileExists (filePath))
 					return null;
@@ -374,6 +378,18 @@ namespace Synotec.Mobile.Models
 			}
 		}
 
+		/// <summary>
+		/// Complete and incomplete entries of the form.
+		/// </summary>
+		public static List<FormEntry> GetForForm(Guid formId)
+		{
+			return GetForForm(formId, false).Concat(GetForForm(formId, true)).ToList();
+		}
+
+		public static IEnumerable<FormEntry> GetEntriesObservable(Guid screenKey, bool isComplete) => GetEntries(screenKey, isComplete);
+
+		public static IEnumerable<FormEntry> GetEntriesObservable(bool isComplete) => GetEntries(isComplete);
+
 		public static List<FormEntry> GetForForm(Guid formId, bool isComplete)
 		{
 			using(var conn = DbHelper.GetConnection())
@@ -406,7 +422,7 @@ namespace Synotec.Mobile.Models
 			}
 		}
 
-		public void Delete(bool clearDataFiles)
+		public void Delete(bool clearDataFiles = true)
 		{
 			using(var conn = DbHelper.GetConnection())
 			{

@@ -208,7 +208,7 @@ namespace Synotec.Mobile.Models
 
         }
 
-        public void Delete(bool clearDataFiles)
+        public void Delete(bool clearDataFiles = true)
         {
             try
             {

@@ -279,7 +279,7 @@ namespace Synotec.Mobile.Models
                     IconBtn = new ScreenDesignButton
                     {
                         Icon = screen.Icon,
-                        Title = new ScreenDesignTranslationText(screen.Name, isNonTranslatable: true),
+                        Title = new ScreenDesignTranslationText(screen.Name, shouldSplit: false),
                         Style = new ScreenDesignFontStyle
                         {
                             Color = AppConfig.Styles.Color_TextDark

@@ -1,4 +1,5 @@
 using Synotec.Common.ServiceModel;
+using Screens = Synotec.Common.ServiceModel.Screens;
 using Synotec.Mobile.UI;
 namespace Synotec.Mobile.Pages
 {

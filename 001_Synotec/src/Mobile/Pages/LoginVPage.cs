@@ -1,11 +1,12 @@
 using System.Linq.Expressions;
 using System.Numerics;
+using System.Collections.Generic;
 using Android.Graphics;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Webkit;
 using Synotec.Mobile.UI;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using ServiceStack;
 using ServiceStack.Client;
 using ServiceStack.Text;

@@ -1,4 +1,5 @@
 using Synotec.Common.ServiceModel;
+using Screens = Synotec.Common.ServiceModel.Screens;
 using Synotec.Common.Utils;
 using Synotec.Mobile.UI;
 using System.Linq;

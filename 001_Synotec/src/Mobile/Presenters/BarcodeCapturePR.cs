@@ -38,7 +38,7 @@ namespace Synotec.Mobile.Presenters
         protected override void InitialisePage()
         {
             base.InitialisePage();
-            Page.Scanner.Set(scannerAction: HandleResult, formats: _config.SupportedFormats, lengths: _config.AllowedLengths);
+            Page.Scanner.Set(scanOccurred: HandleResult, supportedFormats: _config.SupportedFormats, allowedLengths: _config.AllowedLengths);
         }
 
         #endregion Init

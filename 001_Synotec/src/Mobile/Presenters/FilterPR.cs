@@ -98,16 +98,16 @@ namespace Synotec.Mobile.Presenters
             base.InitialisePage();
             
             // Shown only while a slot is unused; it enables the first unused one.
-            Page.AddBtn.Set(visibleAction: (v) => RowFilters.Exists(f => !f.InUse), action: () =>
+            Page.AddBtn.Set(visibleFn: (v) => RowFilters.Exists(f => !f.InUse), tapped: () =>
             {
                 RowFormula f = RowFilters.FirstOrDefault(r => !r.InUse);
                 if (f != null) { f.InUse = true; };
                 Page.UpdateUI();
             });
 
-            Page.ApplyBtn.Set(action: SetExit);
+            Page.ApplyBtn.Set(tapped: SetExit);
 
-            Page.ClearBtn.Set(action: () =>
+            Page.ClearBtn.Set(tapped: () =>
             {
                 for (int i = 0; i < RowFilters.Count; i++)
                 {
@@ -145,7 +145,7 @@ namespace Synotec.Mobile.Presenters
             if (Page == null) return;
 
             line.Set(
-                visibleAction: (v) => RowFilters[(v as VFilterLine).Index].InUse);
+                visibleFn: (v) => RowFilters[(v as VFilterLine).Index].InUse);
 
             line.HeaderPckr.Set(
                 items: (v) =>
@@ -153,7 +153,7 @@ namespace Synotec.Mobile.Presenters
                     List<VPickerItem> items = new List<VPickerItem>();
                     for (int p = 0; p < AvailableHeaders.Count; p++)
                     {
-                        items.Add(new VPickerItem(p, AvailableHeaders[p].Name, i: p == RowFilters[v.Index].Header));
+                        items.Add(new VPickerItem(p, AvailableHeaders[p].Name, selected: p == RowFilters[v.Index].Header));
                     }
                     return items;
                 }, selectedChanged: (idx, sel) =>
@@ -176,7 +176,7 @@ namespace Synotec.Mobile.Presenters
                         for (int p = 0; p < _filterTypes.Count; p++)
                         {
                             var pair = _filterTypes.ElementAt(p);
-                            items.Add(new VPickerItem(p, pair.Value, i: pair.Key == RowFilters[v.Index].FilterType));
+                            items.Add(new VPickerItem(p, pair.Value, selected: pair.Key == RowFilters[v.Index].FilterType));
                         }
                         return items;
                     }, selectedChanged: (idx, sel) =>
@@ -190,7 +190,7 @@ namespace Synotec.Mobile.Presenters
                     selectedIndex: _filterTypes.Keys.ToList()
                         .IndexOf(RowFilters[line.TypePckr.Index].FilterType)); // this relies on _filterType not being modified
 
-                    line.RemoveBtn.Set(action: () =>
+                    line.RemoveBtn.Set(tapped: () =>
                     {
                         // Any line can be reset, and slot 0 is then re-enabled, so removing the
                         // last visible line leaves one blank line shown.
@@ -220,7 +220,7 @@ namespace Synotec.Mobile.Presenters
                             {
                                 RowData data = lookup.Rows.ElementAt(r);
                                 items.Add(new VPickerItem(r, lookup.GetDefaultTitleText(data), 
-                                    i: RowFilters[v.Index].DataValues.Contains(data.Value())));
+                                    selected: RowFilters[v.Index].DataValues.Contains(data.Value())));
                             }
                             return items;
                         }, selectedChanged: (v) =>
@@ -243,12 +243,12 @@ namespace Synotec.Mobile.Presenters
                             Page.FilterLines[v.Index].UpdateUI();
                         });
 
-                        line.ValueBox.Set(hintAction: (v) => GetDSHeaderForFilter(v.Index).DataType == ItemDataType.Number?
+                        line.ValueBox.Set(placeholderFn: (v) => GetDSHeaderForFilter(v.Index).DataType == ItemDataType.Number?
                             VirtualUI.T.IntegerHint : VirtualUI.T.TextHint, 
                             textChanged: (text) => {
                                 if (line.Index <= -1) return;
                                 RowFilters[line.Index].DataValue = text;
-                            }, visibleAction: (v) => ValuePickerVisible((v as VTextBox).Index ) == false);
+                            }, visibleFn: (v) => ValuePickerVisible((v as VTextBox).Index ) == false);
         }
 
         private void SetVFilterLineFromRowFilter(int idx)
@@ -399,7 +399,7 @@ namespace Synotec.Mobile.Presenters
     /// Carries the applied filters, whose Header values index the data source's full header list.
     /// Sender is never assigned in this class.
     /// </summary>
-    public class FilterState : TinyMessenger.ITinyMessage
+    public class FilterStatePR : TinyMessenger.ITinyMessage
     {
         public object Sender { get; private set; }
         

@@ -46,17 +46,17 @@ namespace Synotec.Mobile.Presenters
             Page.HtmlPrinter.Set(JobName,
                 (v) => GeneratedTemplate,
                 Model.GennedTemplatePath,
-                printedAction: () => 
+                printOccured: () => 
                 {
                     ShowInfoMessage(VirtualUI.T.FormEntryPrintingSuccess, 3000);
                     AppConfig.Navigation.QueueGoBack();
                 },
-                exitAction: () =>
+                cancelOccured: () =>
                 {
                     ShowInfoMessage(VirtualUI.T.FormEntryPrintingCanceled, 3000);
                     AppConfig.Navigation.QueueGoBack();
                 },
-                error: (message) =>
+                errorOccurred: (message) =>
                 {
                     ShowAlert(VirtualUI.T.FormEntryPrintingError + ": " + message);
                     AppConfig.Navigation.QueueGoBack();
@@ -106,7 +106,7 @@ namespace Synotec.Mobile.Presenters
             {
                 if (Model.IsLastTemplateValid())
                 {
-                    GeneratedTemplate = AppConfig.FileSystem.FileReadText(Model.GennedTemplatePath);
+                    GeneratedTemplate = AppConfig.FileSystem.FileReadText(Model.GennedTemplatePath, AppConfig.UseEncryption);
                     return;
                 }
 
@@ -114,7 +114,7 @@ namespace Synotec.Mobile.Presenters
             }
 
             FormulaHelper helper = new FormulaHelper().InitContext(Model);
-            string template = AppConfig.FileSystem.FileReadText(Model.FormScreen.AppTemplatePath, rethrow: true);
+            string template = AppConfig.FileSystem.FileReadText(Model.FormScreen.AppTemplatePath, false, true);
             GeneratedTemplate = helper.ReplaceAllPlaceholders(template);
 
             if (VirtualUI.D.OS.In(DeviceOS.Android, DeviceOS.IOS))
@@ -130,7 +130,7 @@ namespace Synotec.Mobile.Presenters
                         continue;
                     }
 
-                    byte[] blob = AppConfig.FileSystem.FileReadBytes(filePath);
+                    byte[] blob = AppConfig.FileSystem.FileReadBytes(filePath, AppConfig.UseEncryption);
                     GeneratedTemplate = GeneratedTemplate.Replace(fileRef.Value, "data:" + filePath.GetFileMimeType() + ";base64, " + Convert.ToBase64String(blob));
                 }
 
@@ -142,7 +142,7 @@ namespace Synotec.Mobile.Presenters
 
             // The result is cached on disk, and the entry is saved with the key it was generated
             // for.
-            AppConfig.FileSystem.FileWriteText(Model.GennedTemplatePath, GeneratedTemplate);
+            AppConfig.FileSystem.FileWriteText(Model.GennedTemplatePath, GeneratedTemplate, AppConfig.UseEncryption);
 
             Model.LastTemplateGenerateKey = Model.TemplateGenerateKey;
             Model.Save();

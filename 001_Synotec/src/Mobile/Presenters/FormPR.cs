@@ -20,7 +20,7 @@ using Synotec.Mobile.Workers;
 using Synotec.Mobile.Logic;
 using Synotec.Mobile.Pages;
 using Synotec.Mobile.UI;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using Synotec.Mobile.Utils;
 using ODKCollect.Logic;
 using Synotec.Mobile.Pages.FormWidgets;
@@ -80,7 +80,7 @@ namespace Synotec.Mobile.Presenters
 			IsReady = false;
 			if (!IsLoaded)
 			{
-				SetBusy(true, T.Loading, blockUI: false);
+				SetBusy(true, T.Loading);
 				Load(true);
 				IsReady = true;
 			}
@@ -124,7 +124,7 @@ namespace Synotec.Mobile.Presenters
 			// unsaved input. A failed save aborts the reload.
 			if (!SaveAnswersForCurrentScreen(false)) return false;
 
-			SetBusy(true, T.Loading, blockUI: false);
+			SetBusy(true, T.Loading);
 			if (!Load(false)) return false;
 
 			// Load rebuilds FormEntry, so the new-entry state captured before it is restored here.
@@ -148,7 +148,7 @@ namespace Synotec.Mobile.Presenters
 				// The reload list is always cleared after use, even on error, so ReloadOnReturn
 				// turns false.
 				_dataNamesToReload.Clear();
-				SetBusy(false, blockUI: false);
+				SetBusy(false);
 			}
 			return true;
 		}
@@ -589,17 +589,17 @@ namespace Synotec.Mobile.Presenters
 		{
 			var view = new FormValidationVView();
 			view.Header.Set(bgColor: S.Color_RedBtnBg);
-			view.Header.Thumb.Set(icon: SystemIcon.Stop.ToString(), iconColor: "#FFFFFF");
-			view.Header.TitleLeft.Set(text: string.Format(T.Errors, InvalidFields != null ? InvalidFields.Count : 0), textColor: "#FFFFFF", textStyle: FontStyle.Bold, fontSize: S.FontSize_L);
-			view.Header.SubLeft.Set(text: T.ErrorsHint, textColor: "#FFFFFF");
+			view.Header.Thumb.Set(icon: SystemIcon.Stop.ToString(), iconTint: "#FFFFFF");
+			view.Header.TitleLeft.Set(text: string.Format(T.Errors, InvalidFields != null ? InvalidFields.Count : 0), fontColor: "#FFFFFF", fontStyle: FontStyle.Bold, fontSize: S.FontSize_L);
+			view.Header.SubLeft.Set(text: T.ErrorsHint, fontColor: "#FFFFFF");
 			view.Header.ResolveExcludeds();
 			foreach (var fail in InvalidFields)
 			{
 				var idx = InvalidFields.IndexOf(fail);
 				var listItem = new VButtonListItem();
-				listItem.TitleLeft.Set(text: fail.QuestionText, textStyle: FontStyle.Bold);
-				listItem.SubLeft.Set(text: fail.ErrorMessage, textColor: "#808080", fontSize: S.FontSize_S);
-				listItem.Button.Set(text: T.View, textStyle: FontStyle.Normal, textColor: "#FFFFFF", size: D.IsTablet ? Size.Large : Size.Medium, backgroundColor: S.Color_RedBtnBg);
+				listItem.TitleLeft.Set(text: fail.QuestionText, fontStyle: FontStyle.Bold);
+				listItem.SubLeft.Set(text: fail.ErrorMessage, fontColor: "#808080", fontSize: S.FontSize_S);
+				listItem.Button.Set(text: T.View, fontStyle: FontStyle.Normal, fontColor: "#FFFFFF", size: D.IsTablet ? Size.Large : Size.Medium, bgColor: S.Color_RedBtnBg);
 				listItem.Button.Index = idx;
 				listItem.Button.Tapped = () => {
 					if (InvalidFields != null && InvalidFields.Count > idx)
@@ -620,7 +620,7 @@ namespace Synotec.Mobile.Presenters
 			var groupHeader = GetGroupHeaderText();
 			var view = new FormWidgetHostVView();
 			view.Header.Title.Set(text: groupHeader, visible: (groupHeader.Length > 0));
-			view.Header.DeleteRepeatBtn.Set(bgColor: S.Color_RedBtnBg, backVisibleFn: GetDeleteRepeatVisible, tapped: ShowDeleteRepeatDialog);
+			view.Header.DeleteRepeatBtn.Set(bgColor: S.Color_RedBtnBg, visibleFn: GetDeleteRepeatVisible, tapped: ShowDeleteRepeatDialog);
 			view.Header.LanguagePicker.SelectedIndex = T.GetTranslationNames().IndexOf(AppConfig.Settings.CurrentTranslation);
 			view.Header.LanguagePicker.VisibleFn = (v) => T.GetTranslationNames().Count > 1 && AppConfig.WebForm != null;
 			view.Header.LanguagePicker.ItemsFn = v => {
@@ -724,7 +724,7 @@ namespace Synotec.Mobile.Presenters
 				}
 				return;
 			}
-			SetBusy(true, T.Loading, blockUI: false);
+			SetBusy(true, T.Loading);
 			BgWorker.RunWhenNotBusy(() =>
 			{
 				try
@@ -737,7 +737,7 @@ namespace Synotec.Mobile.Presenters
 				}
 				finally
 				{
-					SetBusy(false, blockUI: false);
+					SetBusy(false);
 				}
 			});
 		}
@@ -1083,14 +1083,14 @@ namespace Synotec.Mobile.Presenters
 
 		public void GeocodeAddress(string addressText, Action<string> resultHandler)
 		{
-			SetBusy(true, T.FindAddressCoords, blockUI: false);
+			SetBusy(true, T.FindAddressCoords);
 			AppConfig.Geo.Geocode(
 				// async context so use dispatcher to UI thread for toast
 				Context,
 				addressText,
 				r =>
 				{
-					SetBusy(false, blockUI: false);
+					SetBusy(false);
 					var coords = r != null && r.Count > 0 ? r[0].ToLatLonString(' ') : null;
 					if (coords == null) ShowAlert(T.FindAddressCoordsFail);
 
@@ -1123,7 +1123,7 @@ namespace Synotec.Mobile.Presenters
 
 		public void CompleteAndUpload(AppView? nextView = null, object[] parameters = null)
 		{
-			SetBusy(true, T.Loading, blockUI: false);
+			SetBusy(true, T.Loading);
 			try
 			{
 				// If SaveAnswerForWidget returns False, constraint alert already shown & ui updated
@@ -1143,7 +1143,7 @@ namespace Synotec.Mobile.Presenters
 			}
 			finally
 			{
-				SetBusy(false, blockUI: false);
+				SetBusy(false);
 			}
 		}
 
@@ -1153,7 +1153,7 @@ namespace Synotec.Mobile.Presenters
 			// Navigation is blocked while a widget waits for an external result such as a camera
 			// capture.
 			if (widget != null && widget.IsWaitingForData) return;
-			SetBusy(true, T.Loading, blockUI: false);
+			SetBusy(true, T.Loading);
 			BgWorker.RunWhenNotBusy(() =>
 			{
 				try
@@ -1168,7 +1168,7 @@ namespace Synotec.Mobile.Presenters
 				}
 				finally
 				{
-					SetBusy(false, blockUI: false);
+					SetBusy(false);
 				}
 			});
 		}
@@ -1316,7 +1316,7 @@ namespace Synotec.Mobile.Presenters
 			// Save Result from current screen, there should only ever be one IAnswerData object, maybe up to three if no ViewModel for XForm forced screen is joined to widget (Titles and Group keyword screens)
 			var widget = FindWaitingWidget();
 			if (widget != null && widget.IsWaitingForData) return;
-			SetBusy(true, T.Loading, blockUI: false);
+			SetBusy(true, T.Loading);
 			BgWorker.RunWhenNotBusy(() =>
 			{
 				try
@@ -1331,7 +1331,7 @@ namespace Synotec.Mobile.Presenters
 				}
 				finally
 				{
-					SetBusy(false, blockUI: false);
+					SetBusy(false);
 				}
 			});
 		}
@@ -2044,7 +2044,7 @@ namespace Synotec.Mobile.Presenters
 			{
 				FormEntry.ResultJsv = StepResult.ToJsv();
 			}
-			SetBusy(true, T.Saving, blockUI: false);
+			SetBusy(true, T.Saving);
 			// We don't want save status from widgets (forceSave: true) to display, because the form has already gone
 			FormEntry.SaveText = string.Empty;
 			var saveForm = new FormSaveToDisk();

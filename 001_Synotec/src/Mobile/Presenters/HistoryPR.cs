@@ -27,7 +27,7 @@ namespace Synotec.Mobile.Presenters
 				(v) => Model.Count > 0);
 
 			p.EmptyList.Set(
-				includeWhen: (v) => Model.Count == 0);
+				visibleFn: (v) => Model.Count == 0);
 			p.EmptyList.Title.Set(
 				T.NoFormsSaved,
 				S.Color_TextMediumDark,

@@ -32,7 +32,7 @@ namespace Synotec.Mobile.Presenters
         /// lockId separates busy requests from different callers. forceUpdate refreshes the message
         /// while already busy.
         /// </summary>
-        void SetBusy(bool isBusy, string busyMessage, bool forceUpdate = false, bool canBeUserCancelled = false, int lockId = 0);
+        void SetBusy(bool isBusy, string busyMessage = null, bool forceUpdate = false, bool canBeUserCancelled = false, int lockId = 0);
         void AppendBusy(string appendMessage);
 
         Abstraction.IContext Context { get; set; }

@@ -49,11 +49,8 @@ namespace Synotec.Mobile.Presenters
 
             Page.NavBar.Excluded = true;
 
-            Page.ImageCapture.Set(flash : default(bool?),
-                                  usePicker : null,
-                                  skipCrop : null,
-                                  resultHandler : HandleResult,
-                                  overlayImagePath: _overlayImagePath
+            Page.ImageCapture.Set(imageCaptured : HandleResult,
+                                  overlayFilePath: _overlayImagePath
 			);
 
             Page.ImageOverlayDisplayContainer.Visible = false;

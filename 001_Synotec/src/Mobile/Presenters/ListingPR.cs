@@ -67,7 +67,7 @@ namespace Synotec.Mobile.Presenters
             catch (Exception x)
             {
                 AppConfig.Logger.Error(x);
-                ShowCriticalError(x.Message);
+                ShowCriticalError(x.Message, x);
                 return;
             }
 
@@ -153,7 +153,7 @@ namespace Synotec.Mobile.Presenters
         {
             base.InitialisePage();
 
-            Page.SearchBox.Set(hint:SearchHint, onChange:(_)=>
+            Page.SearchBox.Set(placeholderFn:SearchHint, textChanged:(_)=>
             {
                 // Search is debounced: each keystroke reschedules FilterRows 500 ms later, so
                 // typing quickly runs only one search.
@@ -163,11 +163,11 @@ namespace Synotec.Mobile.Presenters
                 IsUserInteracting = true;
             });
             Page.FilterBtn.Set(
-                shouldShow: v => FilterBar != null && FilterBar.AllowFilter.IsTrue(), 
+                visibleFn: v => FilterBar != null && FilterBar.AllowFilter.IsTrue(), 
                 tapped: ()=>AppConfig.Navigation.Navigate(AppView.Filter, DataSource.Id, new FilterState{Filters=_userFilters})
             );
 
-            Page.ItemsList.Set(GetListItem, ItemTapped, shouldShow: v=>FilteredRows.Count > 0);      
+            Page.ItemsList.Set(GetListItem, ItemTapped, visibleFn: v=>FilteredRows.Count > 0);      
             Page.EmptyList.VisibleFn = v => FilteredRows.Count == 0;
             Page.EmptyList.Title.TextFn = v=>string.Format(VirtualUI.T.ScreenIsEmpty, Title);
             Page.EmptyList.Icon.Icon = SystemIcon.List.ToString();
@@ -266,7 +266,7 @@ namespace Synotec.Mobile.Presenters
             ThumbColumnIndex = DataSource.GetColumnIndexIfInRange(RowLine.DSThumbnailBind);
             // Uses the Text type when there is no valid thumbnail column, so the header list is
             // never indexed with -1.
-            ThumbColumnType = ThumbColumnIndex != -1 ? DataSource.Headers[ThumbColumnIndex].DataType : ItemDataType.Text;
+            ThumbColumnType = ThumbColumnIndex != -1 ? DataSource.Headers[ThumbColumnIndex].DataType : ItemDataType.String;
             // If screen blindly asks for ImageHyperlink info for row data and bind is bad, it wont exist causing a crash
             // If we react to bind on load, safely set type to text - so we wont ask for it and crash
 
@@ -558,7 +558,7 @@ namespace Synotec.Mobile.Presenters
                 if (row == null || row.Interaction == null)
                     return false;
 
-                return Model.Layout.GetRowLine().Interaction.InteractionType != ScreenDesignInteractionType.None;
+                return Model.Layout.GetRowLine().Interaction.InteractionType != InteractionType.None;
             }
         }
 
@@ -568,7 +568,7 @@ namespace Synotec.Mobile.Presenters
             // tapping a header selects it as a row.
             if(position < 0 || position >= FilteredRows.Count ||
                 RowLine.Interaction == null				|| 
-                RowLine.Interaction.InteractionType == ScreenDesignInteractionType.None)
+                RowLine.Interaction.InteractionType == InteractionType.None)
                 return;
 
             _lastSelected = FilteredRows[position];
@@ -665,7 +665,7 @@ namespace Synotec.Mobile.Presenters
                                     Page.ItemsList.ReloadData(FilteredRows);
                                 });
                             });
-                        }, downloadImmediately:false);
+                        }, allowRetryOnFailure:false);
 
                         SetImage(item.Thumb, thumbPath);
                     }

@@ -6,6 +6,7 @@ using Synotec.Mobile.Models;
 using Synotec.Mobile.Pages;
 using Synotec.Mobile.UI;
 using Synotec.Mobile.Utils;
+using Synotec.Mobile.ViewModels;
 using Synotec.Mobile.Workers;
 using IdentityModel.Client;
 using IdentityModel.OidcClient;
@@ -54,7 +55,7 @@ namespace Synotec.Mobile.Presenters
 				// are not refreshed in that case.
 				if (parameters[0] is TwoFactorUser tfu)//Returning from web
 				{
-					Model.LoginId = tfu.LoginId;
+					Model.LoginId = tfu.Email;
 					Model.Password = tfu.Password;
 					ShowLoginStep2FA();
 					return;
@@ -344,17 +345,17 @@ namespace Synotec.Mobile.Presenters
 							AppConfig.Settings.Save();
 						}
 						WebServiceCaller.UpdateUserAsync(
-							targetUser: AppConfig.User,
-							currentPassword: Model.Password,
+							user: AppConfig.User,
+							password: Model.Password,
 							newPassword: null,
-							onSuccess: VerifySuccess,
-							onFail: VerifyFail,
-							multiAccountCallback: MultiContextCallback,
-							providerId: SelectedContextId > 0 ? SelectedContextId : 0,
-							isDemoOverride: false,
-							session: _oidcSession,
+							successCallback: VerifySuccess,
+							failCallback: VerifyFail,
+							multipleContextCallback: MultiContextCallback,
+							selectedProvider: SelectedContextId > 0 ? SelectedContextId : 0,
+							isDemo: false,
+							oidcSession: _oidcSession,
 							supportLogin: supportLogin,
-							optionalAuthToken: Totp
+							totp: Totp
 							);
 					}
 					catch (Exception ex)
@@ -621,9 +622,8 @@ namespace Synotec.Mobile.Presenters
 			TransferScheduler.UserContentSearch(10);
 			TransferScheduler.UserTaskSearch(10);
 			TransferWorker.Start(
-				finishAction: () => CompleteLogin(false),
-				downloadsLimitOverride: 2,
-				clearActiveBitsFirst: true);
+				callBack: () => CompleteLogin(false),
+				minPriority: 2);
 
 		}
 		private void VerifyFail(LoginTxResponse r, Exception e)

@@ -35,7 +35,7 @@ namespace Synotec.Mobile.Presenters
         private bool _disableCondStyles = false;
         // Map options
         private bool _showUserLocation = false;
-        private GeoMapType _mapType = GeoMapType.Default;
+        private GeoMapType _mapType = GeoMapType.Standard;
         private string _mapTileSourceUrl = null;
 
         public MappingPR()
@@ -181,7 +181,7 @@ namespace Synotec.Mobile.Presenters
             // failed and nothing is loaded.
             if (_mapType == GeoMapType.Custom && !GeoHelper.IsValidMapTileSourceUrl(_mapTileSourceUrl))
             {
-                ShowCriticalError(AppStrings.Current.CustomTileMalformedUrl);
+                ShowCriticalError(AppStrings.Current.CustomTileMalformedUrl, null);
                 HasCriticalError = true;
                 IsLoaded = false;
                 return;
@@ -456,7 +456,7 @@ namespace Synotec.Mobile.Presenters
             catch (Exception exp)
             {
                 AppConfig.Logger.Error(exp);
-                ShowCriticalError(exp.Message);
+                ShowCriticalError(exp.Message, exp);
                 // On download failure, no handlers are subscribed and no start key or default
                 // filter is set.
                 return;
@@ -547,7 +547,7 @@ namespace Synotec.Mobile.Presenters
         {
             base.InitialisePage();
             Page.SearchBox.Set(
-                leftIconFn: SearchHintFn,
+                placeholderFn: SearchHintFn,
                 textChanged: _ =>
                 {
                     // Each keystroke schedules filtering FILTER_DELAY_MS (1000 ms) later.
@@ -557,8 +557,8 @@ namespace Synotec.Mobile.Presenters
                 }
                 );
             Page.FilterBtn.Set(
-                visibility: v => FilterBar != null && FilterBar.AllowFilter.IsTrue(),
-                tap: () =>
+                visibleFn: v => FilterBar != null && FilterBar.AllowFilter.IsTrue(),
+                tapped: () =>
                 {
                     AppConfig.Navigation.Navigate(AppView.Filter, new object[]{
                             DataSource.Id, new FilterState
@@ -572,11 +572,11 @@ namespace Synotec.Mobile.Presenters
                 );
 
             Page.Map.Set(
-                adapter: new VLayout<VMapAnnotation>(),
+                annotations: new VLayout<VMapAnnotation>(),
                 clusterColor: PinControl?.ClusterColor ?? "#FF0000",
                 mapType: _mapType,
                 mapTileSourceUrl: _mapTileSourceUrl,
-                showUser: _showUserLocation,
+                showUserLocation: _showUserLocation,
                 selectionChanged: v =>
                 {
                     int selectedIndex = v.SelectedIndex;
@@ -588,7 +588,7 @@ namespace Synotec.Mobile.Presenters
                     }
                 },
                 popupTapped: v => PopupTappedFn(),
-                geoJsonErrorFn: GeoJsonErrorFn
+                geojsonerror: GeoJsonErrorFn
                 );
 
             // Only latitude is checked for 0 before copying the last known position.

@@ -68,7 +68,7 @@ namespace Synotec.Mobile.Presenters
 
             InitialisePage();
             InitialiseNavBar();
-            VPage.UpdatePath();
+            VPage.UpdatePath(VPage);
         }
 
         protected abstract void InitialiseModel(object[] parameters);
@@ -260,7 +260,7 @@ namespace Synotec.Mobile.Presenters
         /// A non-zero lockId claims the spinner: while held, calls with another id are ignored
         /// unless forced or a critical error is set. Turning busy off releases the lock.
         /// </summary>
-        public void SetBusy(bool isBusy, string busyMessage, bool forceUpdate = false, bool canBeUserCancelled = false, int lockId = 0)
+        public void SetBusy(bool isBusy, string busyMessage = null, bool forceUpdate = false, bool canBeUserCancelled = false, int lockId = 0)
         {
             var doForceUpdate = forceUpdate || HasCriticalError;
 

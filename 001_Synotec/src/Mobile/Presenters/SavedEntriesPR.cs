@@ -47,7 +47,7 @@ namespace Synotec.Mobile.Presenters
             // The list and the empty-state view are shown in turn, depending on whether Model has
             // entries.
             page.EntryList.Set(GetListItem, ItemTapped, v => Model.Count > 0);
-            page.EmptyList.Set("#FFFFFF", excluded:(v => Model.Count == 0));
+            page.EmptyList.Set("#FFFFFF", visibleFn:(v => Model.Count == 0));
             page.EmptyList.Title.Text = T.NoFormsSaved;
             page.EmptyList.Icon.Icon = SystemIcon.List.ToString();
         }
@@ -65,7 +65,7 @@ namespace Synotec.Mobile.Presenters
             // Expects ToString to give at least two lines; with fewer, lines[1] throws.
             var lines = model.ToString().Split('\n');
             var item = new VListItem();
-            item.TitleLeft.Set(lines[0], S.Color_TextDark, style:FontStyle.Bold);
+            item.TitleLeft.Set(lines[0], S.Color_TextDark, fontStyle:FontStyle.Bold);
             item.SubLeft.Set(lines[1], S.Color_TextLight);
             item.Thumb.Set(model.Icon, S.ThumbSmall);
             item.ResolveExcludeds();
@@ -80,11 +80,11 @@ namespace Synotec.Mobile.Presenters
 
             if (_screenKey != Guid.Empty)
             {
-                Model = FormEntry.GetEntries(_screenKey);
+                Model = FormEntry.GetEntries(_screenKey, false);
             }
             else
             {
-                Model = FormEntry.GetEntries();
+                Model = FormEntry.GetEntries(false);
             }
             Page.EntryList.ReloadData(Model);
             base.OnResume();

@@ -62,17 +62,17 @@ namespace Synotec.Mobile.Presenters
 			// Users without a login id see their email address here.
 			p.LoginId.TextFn = v => User.LoginId ?? User.EmailAddress;
 			p.NewPasswordLabel.VisibleFn = v => _canChangePassword;
-			p.NewPassword.Set(text: text => User.Password = text, visibleFn: v => _canChangePassword);
+			p.NewPassword.Set(textChanged: text => User.Password = text, visibleFn: v => _canChangePassword);
 			p.ConfirmPasswordLabel.VisibleFn = v => _canChangePassword;
-			p.ConfirmPassword.Set(text: text => User.ConfirmPassword = text, visibleFn: v => _canChangePassword);
+			p.ConfirmPassword.Set(textChanged: text => User.ConfirmPassword = text, visibleFn: v => _canChangePassword);
 			p.ChangePasswordBtn.Set(visibleFn: v => _canChangePassword, tapped: ChangePasswordTapped);
 
 			// Scrollbars can only be toggled on Windows devices that have no touch input.
 			p.ShowScrollbarsLayout.Visible = VirtualUI.D.OS == DeviceOS.Windows && !VirtualUI.D.IsTouchEnabled;
-			p.ShowScrollbars.Set(isChecked: AppConfig.ShouldShowScrollBars(), changed: ShowScrollbarsChecked);
+			p.ShowScrollbars.Set(isChecked: AppConfig.ShouldShowScrollBars(), change: ShowScrollbarsChecked);
 
 			p.BasicCameraLayout.Visible = VirtualUI.D.OS == DeviceOS.Android;
-            p.BasicCamera.Set(isChecked: AppConfig.User.BasicCamera, changed: isChecked =>
+            p.BasicCamera.Set(isChecked: AppConfig.User.BasicCamera, change: isChecked =>
             {
                 if (isChecked)
                 {
@@ -106,7 +106,7 @@ namespace Synotec.Mobile.Presenters
                 }
             });
 			p.RememberAnswersLayout.VisibleFn = v => _canRememberAnswers;
-			p.RememberAnswers.Set(isChecked: AppConfig.User.RememberAnswers, changed: RememberAnswerChecked);
+			p.RememberAnswers.Set(isChecked: AppConfig.User.RememberAnswers, change: RememberAnswerChecked);
 
 			p.LanguagePickerLayout.VisibleFn = v => VirtualUI.T.GetTranslationNames().Count > 1;
 			p.LanguagePicker.Set(
@@ -245,7 +245,7 @@ namespace Synotec.Mobile.Presenters
 						ShowAlert(T.CouldNotChangePassword);
 					}
 				},
-                supportLoginProvider: AppConfig.Provider.Id);
+                null, AppConfig.Provider.Id);
 		}
 
 		protected override void SyncStatusBarTapped()

@@ -5,7 +5,7 @@ using Synotec.Mobile.Pages;
 using Synotec.Mobile.Presenters.FormWidgets;
 using Synotec.Mobile.UI;
 using Synotec.Mobile.Utils;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using System.IO;
 using Synotec.Common;
 using Synotec.Common.ServiceModel.Config;
@@ -44,7 +44,7 @@ namespace Synotec.Mobile.Presenters
 			base.InitialisePage();
 			Page.SketchTitle.Set(BinaryPR.GetTitle(), S.Color_TextDark, FontStyle.Bold, S.FontSize_L);
 			Page.ClearBtn
-				.Set(T.Clear, backgroundColor: S.Color_RedBtnBg, tapped: () => 
+				.Set(T.Clear, bgColor: S.Color_RedBtnBg, tapped: () => 
 				{
 					// While an annotation is pending, Clear cancels only that annotation and
 					// leaves the drawing intact.
@@ -60,7 +60,7 @@ namespace Synotec.Mobile.Presenters
 				}
 			);
 			Page.AnnoBtn
-				.Set(T.Annotate, backgroundColor: S.Color_DefaultBtnBg, tapped: () =>
+				.Set(T.Annotate, bgColor: S.Color_DefaultBtnBg, tapped: () =>
 				{
 					// While annotating, this button commits the pending annotation. Otherwise it
 					// opens the icon strip.
@@ -76,29 +76,29 @@ namespace Synotec.Mobile.Presenters
 				}
 			);
 			Page.ScaleModeBtn
-				.Set(fontColor: "#FFFFFF", enabled: false, backgroundColor: "#A9A9A9", visible: D.OS == DeviceOS.Windows, 
+				.Set(fontColor: "#FFFFFF", enabledFn: v => false, bgColor: "#A9A9A9", visible: D.OS == DeviceOS.Windows, 
 					fontSize: S.FontSize_M, tapped: () => 
 					{
 						Page.DrawArea.InStretchMode = !Page.DrawArea.InStretchMode;
 						Page.ScaleModeBtn.UpdateUI();
 					},
-					dynamicText: (v) => Page.DrawArea.InStretchMode ? T.Scale : T.Stretch
+					textFn: (v) => Page.DrawArea.InStretchMode ? T.Scale : T.Stretch
 				);
-			Page.AnnoImages.Set(fontColor: "#FFFFFF", visibility: Visibility.Cloaked);
+			Page.AnnoImages.Set(bgColor: "#FFFFFF", visibility: Visibility.Cloaked);
 			Page.ColorBtn
-				.Set(T.Color, backgroundColor: S.Color_GreenBtnBg, tapped: () => 
+				.Set(T.Color, bgColor: S.Color_GreenBtnBg, tapped: () => 
 					{
 						Page.DrawArea.PickColor(T.PickAColor, Page.DrawArea.StrokeColor);
 					}
 				);
 			Page.DrawArea
-				.Set(backgroundColor: "#FFFFFF", imagePath: SketchPath,
-					onStrokeColor: (v) => 
+				.Set(bgColor: "#FFFFFF", drawBgPath: SketchPath,
+					colorChanged: (v) => 
 					{
 						SetAnnoImages(v.StrokeColor);
 						Page.AnnoImages.UpdateUI();
 					},
-					strokeColor: "#000000", hideLowOpacityPixels: true
+					strokeColor: "#000000"
 				);
 			// Black matches the strokeColor passed to DrawArea, so the icons start tinted to the
 			// initial pen.
@@ -223,7 +223,7 @@ namespace Synotec.Mobile.Presenters
 			{
 				BinaryPR.IsWaitingForData = false;
 			}
-			BinaryPR.Parent.SaveAnswersForCurrentScreen(flush: false);
+			BinaryPR.Parent.SaveAnswersForCurrentScreen(evaluateConstraints: false);
 		}
 
 		public override void Dispose()

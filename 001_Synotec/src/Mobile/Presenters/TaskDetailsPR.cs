@@ -55,17 +55,17 @@ namespace Synotec.Mobile.Presenters
             base.InitialisePage();
 
             var p = Page;
-            p.TaskIcon.Set((Model.Icon ?? (SystemIcon.Flag.ToString())), iconColor: Model.IsOverdue ? VirtualUI.S.Color_Overdue : null);
-            p.TaskName.Set(Model.Name, textColor: (Model.IsOverdue ? VirtualUI.S.Color_Overdue : VirtualUI.S.Color_TextDark));
-            p.TaskDescription.Set(Model.CompleteByText, textColor: (Model.IsOverdue ? VirtualUI.S.Color_Overdue : VirtualUI.S.Color_TextDark));
+            p.TaskIcon.Set((Model.Icon ?? (SystemIcon.Flag.ToString())), iconTint: Model.IsOverdue ? VirtualUI.S.Color_Overdue : null);
+            p.TaskName.Set(Model.Name, fontColor: (Model.IsOverdue ? VirtualUI.S.Color_Overdue : VirtualUI.S.Color_TextDark));
+            p.TaskDescription.Set(Model.CompleteByText, fontColor: (Model.IsOverdue ? VirtualUI.S.Color_Overdue : VirtualUI.S.Color_TextDark));
             
-            p.ClaimHeader.Set(visible: new Func<VVisualElement, bool>(e => Model.UserMustClaim && Model.Status == TaskStatus.Sent));
+            p.ClaimHeader.Set(visibleFn: new Func<VVisualElement, bool>(e => Model.UserMustClaim && Model.Status == TaskStatus.Sent));
             p.Claim.Set(null, tapped: new Action(Claim));
-            p.Complete.Set(null, visible:new Func<VVisualElement, bool>(e => Model.AutoComplete == false), tapped: new Action(Complete));
+            p.Complete.Set(null, visibleFn:new Func<VVisualElement, bool>(e => Model.AutoComplete == false), tapped: new Action(Complete));
             
-            p.ReassignLink.Set(VirtualUI.T.ReassignTask + " ➲", visible: new Func<VVisualElement, bool>(e => Model.UserCanReassign && ! _reassignUsers.HasValues()), tapped: new Action(ReassignLink));
-            p.ReassignHeader.Set(visible: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()));
-            p.ReassignLabel.Set(VirtualUI.T.ReassignTo, visible: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()));
+            p.ReassignLink.Set(VirtualUI.T.ReassignTask + " ➲", visibleFn: new Func<VVisualElement, bool>(e => Model.UserCanReassign && ! _reassignUsers.HasValues()), tapped: new Action(ReassignLink));
+            p.ReassignHeader.Set(visibleFn: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()));
+            p.ReassignLabel.Set(VirtualUI.T.ReassignTo, visibleFn: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()));
             // A negative index leaves the picker with no selection.
             p.ReassignUsers.Set(index: (_lastReassignSelected <= -1 ? -1 : _lastReassignSelected), visible: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()), items: (v) =>
             {
@@ -89,22 +89,22 @@ namespace Synotec.Mobile.Presenters
                     Page.UpdateUI();
                 }
             });
-            p.ReassignCancel.Set(null, visible: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()), tapped: new Action(ReassignCancel));
-            p.ReassignApply.Set(null, visible: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()), tapped: new Action(ReassignApply));
+            p.ReassignCancel.Set(null, visibleFn: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()), tapped: new Action(ReassignCancel));
+            p.ReassignApply.Set(null, visibleFn: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()), tapped: new Action(ReassignApply));
 
-            p.AccepRejectHeader.Set(visible: new Func<VVisualElement, bool>(e => Model.UserCanReject && !(Model.Status == TaskStatus.Accepted || Model.Status == TaskStatus.InProgress)));
+            p.AccepRejectHeader.Set(visibleFn: new Func<VVisualElement, bool>(e => Model.UserCanReject && !(Model.Status == TaskStatus.Accepted || Model.Status == TaskStatus.InProgress)));
             // Accept and Reject are hidden once a reason is typed, then Reject reappears only
             // after the text is cleared; see Reject for the two-step flow.
-            p.Accept.Set(null, visible: new Func<VVisualElement, bool>(e => Model.StatusReason.IsNullOrEmpty()), tapped: new Action(Accept));
-            p.Reject.Set(null, visible: new Func<VVisualElement, bool>(e => Model.StatusReason.IsNullOrEmpty()), tapped: new Action(Reject));
-            p.RejectReason.Set(onTextChanged: text => Model.StatusReason = text, visible: new Func<VVisualElement, bool>(e => showRejectReason));
+            p.Accept.Set(null, visibleFn: new Func<VVisualElement, bool>(e => Model.StatusReason.IsNullOrEmpty()), tapped: new Action(Accept));
+            p.Reject.Set(null, visibleFn: new Func<VVisualElement, bool>(e => Model.StatusReason.IsNullOrEmpty()), tapped: new Action(Reject));
+            p.RejectReason.Set(textChanged: text => Model.StatusReason = text, visibleFn: new Func<VVisualElement, bool>(e => showRejectReason));
 
-            p.CompleteAt.Set(Model.CompleteAtText, visible: new Func<VVisualElement, bool>(e => Model.CompleteAtText.HasValue()));
-            p.PerformWithin.Set(string.Format(VirtualUI.P.MeasurementType == MeasurementType.Imperial ? VirtualUI.T.PerformWithinImperial : VirtualUI.T.PerformWithinMetric, VirtualUI.P.MeasurementType == MeasurementType.Imperial ? Model.PerformWithin.MeterToFoot() : Model.PerformWithin), visible: new Func<VVisualElement, bool>(e => Model.PerformWithin > 0));
-            p.AdditionalInfo.Set(Model.AdditionalInfo, visible: new Func<VVisualElement, bool>(e => Model.AdditionalInfo.HasValue()));
+            p.CompleteAt.Set(Model.CompleteAtText, visibleFn: new Func<VVisualElement, bool>(e => Model.CompleteAtText.HasValue()));
+            p.PerformWithin.Set(string.Format(VirtualUI.P.MeasurementType == MeasurementType.Imperial ? VirtualUI.T.PerformWithinImperial : VirtualUI.T.PerformWithinMetric, VirtualUI.P.MeasurementType == MeasurementType.Imperial ? Model.PerformWithin.MeterToFoot() : Model.PerformWithin), visibleFn: new Func<VVisualElement, bool>(e => Model.PerformWithin > 0));
+            p.AdditionalInfo.Set(Model.AdditionalInfo, visibleFn: new Func<VVisualElement, bool>(e => Model.AdditionalInfo.HasValue()));
 
-            p.NotesLabel.Set(VirtualUI.T.NotesAndComments, visible: new Func<VVisualElement, bool>(e => Model.DisableNotes == false));
-            p.Notes.Set(Model.UserNotes, onTextChanged: text => Model.UserNotes = text, visible: new Func<VVisualElement, bool>(e => Model.DisableNotes == false));
+            p.NotesLabel.Set(VirtualUI.T.NotesAndComments, visibleFn: new Func<VVisualElement, bool>(e => Model.DisableNotes == false));
+            p.Notes.Set(Model.UserNotes, textChanged: text => Model.UserNotes = text, visibleFn: new Func<VVisualElement, bool>(e => Model.DisableNotes == false));
 
             GenerateActivityLayouts();
         }
@@ -175,7 +175,7 @@ namespace Synotec.Mobile.Presenters
                 if (r.Success)
                     ShowInfoMessage(VirtualUI.T.ClaimSuccess);
                 else
-                    ShowCriticalError(VirtualUI.T.ClaimedAlready);
+                    ShowCriticalError(VirtualUI.T.ClaimedAlready, null);
             }
         }
 
@@ -376,8 +376,8 @@ namespace Synotec.Mobile.Presenters
 
                 row.Icon.Set(activity.Icon, tapped: () => ActivitySelected(index));
                 // The asterisk marks required activities, the ones that block completion.
-                row.Details.Set((activity.IsOptional ? activity.Details : (activity.Details + " *")), onTapped: () => ActivitySelected(index));
-                row.Subtitle.Set(activity.Subtitle, color: VirtualUI.S.Color_TextLight, onTap: () => ActivitySelected(index));
+                row.Details.Set((activity.IsOptional ? activity.Details : (activity.Details + " *")), tapped: () => ActivitySelected(index));
+                row.Subtitle.Set(activity.Subtitle, fontColor: VirtualUI.S.Color_TextLight, tapped: () => ActivitySelected(index));
                 row.CheckBox.Set(Activities[index].IsComplete, index, value => ActivitySelected(index));
                 
                 // Completed documents and forms are locked; only instructions can be unticked
@@ -454,7 +454,7 @@ namespace Synotec.Mobile.Presenters
                         }
                     });
                 }
-                else if (_selectedActivity.ActivityType == TaskActivityType.FormEntry)
+                else if (_selectedActivity.ActivityType == TaskActivityType.FillOutForm)
                 {
                     if (_selectedActivity.IsComplete == false)
                     {

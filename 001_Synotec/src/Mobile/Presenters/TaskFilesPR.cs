@@ -73,9 +73,8 @@ namespace Synotec.Mobile.Presenters
 			// shows "PDF".
 			listItem.ThumbBox.Set(
                 IO.Path.GetExtension(f.Name).Replace(".", "").ToUpperSafe(),
-                textColor: "#FFFFFF",
+                fontColor: "#FFFFFF",
                 bgColor: f.Name.GetColorForFileType(AppConfig.Styles.Color_UnSelectedBg),
-				roundness: null,
                 fontSize : AppConfig.Styles.FontSize_S);
 
             listItem.TitleLeft.Set(IO.Path.GetFileName(f.Name));
@@ -86,7 +85,7 @@ namespace Synotec.Mobile.Presenters
             listItem.TitleRight.Flex.Padding = FlexExtensions.Left(10);
 
             listItem.SubLeft.Set(f.Desc,
-                                 textColor: "#808080",
+                                 fontColor: "#808080",
                                  fontStyle: FontStyle.Italic,
                                  fontSize: AppConfig.Styles.FontSize_S,
                                  visible: !string.IsNullOrEmpty(f.Desc));

@@ -176,24 +176,24 @@ namespace Synotec.Mobile.Presenters
 
 			listItem.Thumb.Set(
 				itemData.Icon,
-                fontColor: itemData.IsOverdue ? VirtualUI.S.Color_Overdue : null);
+                iconTint: itemData.IsOverdue ? VirtualUI.S.Color_Overdue : null);
 
             listItem.TitleLeft.Set(values[0],
                                    fontStyle: FontStyle.Bold,
-                                   textColor: itemData.IsOverdue ? VirtualUI.S.Color_Overdue : VirtualUI.S.Color_TextDark);
+                                   fontColor: itemData.IsOverdue ? VirtualUI.S.Color_Overdue : VirtualUI.S.Color_TextDark);
 
 			listItem.SubLeft.Set(details,
-								 textColor: itemData.IsOverdue ? VirtualUI.S.Color_Overdue : VirtualUI.S.Color_TextLight,
+								 fontColor: itemData.IsOverdue ? VirtualUI.S.Color_Overdue : VirtualUI.S.Color_TextLight,
                                  fontSize: VirtualUI.S.FontSize_S,
 				                 maxLines : 2);
 
 			listItem.ThumbRight.Set(SystemIcon.Forward.ToString(),
-									fontSize: 16,
-                                    fontColor: VirtualUI.S.Color_TextLight);
+									size: 16,
+                                    iconTint: VirtualUI.S.Color_TextLight);
 
             listItem.TitleRight.Set(itemData.ClaimedStatus,
                                     fontStyle: FontStyle.Bold,
-                                    textColor: itemData.ClaimedColour);
+                                    fontColor: itemData.ClaimedColour);
 
             listItem.Flex.AlignItems = FlexAlign.Center;
                 

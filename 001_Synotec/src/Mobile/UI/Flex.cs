@@ -107,10 +107,11 @@ public class FlexSettings : IDisposable
     public FlexSettings()
     { }
     
-    public FlexSettings(float width, float height)
+    public FlexSettings(float width = float.NaN, float height = float.NaN, float minHeight = float.NaN)
     {
         Width = width;
         Height = height;
+        MinHeight = minHeight;
     }
 
     public FlexSettings Init(IFlexItem item)

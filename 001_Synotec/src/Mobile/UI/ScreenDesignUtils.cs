@@ -1,7 +1,7 @@
 using Synotec.Common.ServiceModel.Screens;
 using Synotec.Mobile;
 using Synotec.Mobile.Models;
-using FontStyle = Synotec.Mobile.FontStyle;
+using FontStyle = Synotec.Mobile.UI.FontStyle;
 
 namespace Synotec.Mobile.UI
 {
@@ -22,7 +22,7 @@ namespace Synotec.Mobile.UI
             }
         }
 
-        public static bool OpensScreenWithFormulaParameter(this ScreenDesignInteraction interaction)
+        public static bool OpensScreenWithFormulaParameter(ScreenDesignInteraction interaction)
         {
             if (interaction == null)
                 return false;

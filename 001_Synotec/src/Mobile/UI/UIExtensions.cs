@@ -97,7 +97,7 @@ namespace Synotec.Mobile.UI
                 Label_Style = btn.Style,
                 Index = index,
                 Interaction = btn.Interaction,
-                HasInteraction = btn.Interaction != null && btn.Interaction.InteractionType != InteractionType.Nothing
+                HasInteraction = btn.Interaction != null && btn.Interaction.InteractionType != InteractionType.None
             };
 
             return element;

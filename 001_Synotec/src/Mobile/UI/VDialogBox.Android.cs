@@ -7,6 +7,7 @@ using Android.Widget;
 using AndroidX.AppCompat.App;
 using Synotec.Common.Utils;
 using Synotec.Droid.Activities;
+using Synotec.Droid;
 using Synotec.Droid.Utils;
 using System;
 using System.Collections.Generic;

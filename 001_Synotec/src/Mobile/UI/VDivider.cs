@@ -24,7 +24,7 @@ namespace Synotec.Mobile.UI
         {
             // isReuse is always passed as false to the base, whatever the caller gave.
             base.Attach(element, false);
-            UpdateUI(force: false);
+            UpdateUI(updateAllProps: false);
         }
 
         public override bool SetNativeProperty([CallerMemberName] string propertyName = "")

@@ -31,7 +31,7 @@ namespace Synotec.Mobile.UI
         public override void Attach(View element, bool isReuse = false)
         {
             base.Attach(element, isReuse);
-            UpdateUI(force: false);
+            UpdateUI(updateAllProps: false);
         }
 
         public override bool SetNativeProperty([CallerMemberName] string propertyName = "")

@@ -8,6 +8,7 @@ using Android.Views;
 using Android.Widget;
 using Synotec.Common.Utils;
 using Synotec.Droid.Activities;
+using Synotec.Droid;
 using Synotec.Droid.Utils;
 
 namespace Synotec.Mobile.UI

@@ -41,7 +41,7 @@ namespace Synotec.Mobile.UI
                         && ofType.IsAssignableFrom(p.Value.PropertyType)).Select(p => p.Value);
         }
 
-        public static IEnumerable<PropertyInfo> GetNonDelegateProperties(object instance)
+        public static IEnumerable<PropertyInfo> GetNonDelegateProperties(this object instance)
         {
             Type delegateType = typeof(MulticastDelegate);
             return GetAllProperties(instance.GetType())
@@ -57,7 +57,7 @@ namespace Synotec.Mobile.UI
                         && delegateType.IsAssignableFrom(p.Value.PropertyType)).Select(p => p.Value);
         }
 
-        public static IEnumerable<PropertyInfo> GetPopulatedFnProperties(object instance)
+        public static IEnumerable<PropertyInfo> GetPopulatedFnProperties(this object instance)
         {
             return GetDelegateProperties(instance)
                 .Where(p => p.Name.EndsWith("Fn") && p.GetValue(instance) != null);

@@ -22,6 +22,7 @@ using static Android.Provider.ContactsContract.CommonDataKinds;
 using Color = Android.Graphics.Color;
 using Thread = System.Threading.Thread;
 using View = Android.Views.View;
+using Activity = Android.App.Activity;
 
 namespace Synotec.Mobile.UI
 {

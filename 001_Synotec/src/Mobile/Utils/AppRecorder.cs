@@ -63,7 +63,7 @@ namespace Synotec.Mobile.Utils
 
         public void RecordUIEvent(UIActionEventInfo info)
         {
-            AddEvent(IsSystem ? AppEventType.System : AppEventType.User, info);
+            AddEvent(IsSystem ? AppEventType.SystemAction : AppEventType.UserAction, info);
         }
 
         public void RecordWaitForPresenterEvent(WaitForPREventInfo info)
@@ -160,7 +160,7 @@ namespace Synotec.Mobile.Utils
             if (!IsRecording)
                 return;
 
-            if (type == AppEventType.User)
+            if (type == AppEventType.UserAction)
             {
                 // Only record user events if control's presenter and the current vpage match.
                 if (((info as UIActionEventInfo)?.PathPropertyTypes.Split('/')?[0]) != AppConfig.Navigation.CurrentPresenter?.GetType().Name)
@@ -190,14 +190,14 @@ namespace Synotec.Mobile.Utils
         {
             string text = TypeSerializer.SerializeToString(Events);
             string fp = Path.Combine(RecordingPath, $"{NextFilePrefix}.events");
-            AppConfig.FileSystem.FileWriteText(fp, text, isAppend: false);
+            AppConfig.FileSystem.FileWriteText(fp, text, false);
         }
 
         public void SaveAppContext()
         {
             string text = TypeSerializer.SerializeToString(new AppContext());
             string fp = Path.Combine(RecordingPath, $"{NextFilePrefix}.appContext");
-            AppConfig.FileSystem.FileWriteText(fp, text, isAppend: false);
+            AppConfig.FileSystem.FileWriteText(fp, text, false);
         }
 
         int FileCount { get; set; }

@@ -39,7 +39,7 @@ namespace Synotec.Mobile.Utils
             var dbVersion = System.IO.Path.Combine(AppConfig.FileSystem.UserRoot, DBVERSION_NAME);
             // The version is written even if V430Upgrade logged an error, so the upgrade never
             // runs twice.
-            AppConfig.FileSystem.FileWriteText(dbVersion, DBVERSION.ToString());
+            AppConfig.FileSystem.FileWriteText(dbVersion, DBVERSION.ToString(), false);
             InstalledVersion = DBVERSION;
         }
 
@@ -217,7 +217,7 @@ namespace Synotec.Mobile.Utils
             {
                 // This runs only when InstalledVersion is already DBVERSION but the file is
                 // missing, so the value is written back to disk.
-                AppConfig.FileSystem.FileWriteText(dbVersion, DBVERSION.ToString());
+                AppConfig.FileSystem.FileWriteText(dbVersion, DBVERSION.ToString(), false);
             }
 
             CreateMigrateDatabase();

@@ -445,19 +445,19 @@ namespace Synotec.Mobile.ViewModels
         /// </summary>
         public bool HasInteraction()
         {
-            return (Button != null && Button.Interaction != null && Button.Interaction.InteractionType != InteractionType.DoNothing)
-                || (Interaction != null && Interaction.InteractionType != InteractionType.DoNothing);
+            return (Button != null && Button.Interaction != null && Button.Interaction.InteractionType != InteractionType.None)
+                || (Interaction != null && Interaction.InteractionType != InteractionType.None);
         }
     }
 
-    public class DSUpdateStartMessage : ITinyMessage
+    public class DSUpdateStartMessageVM : ITinyMessage
     {
         public object Sender { get; private set; }
         public Guid DataSourceId { get; set; }
         public string ErrorMessage { get; set; }
     }
 
-    public class DSUpdateEndMessage : ITinyMessage
+    public class DSUpdateEndMessageVM : ITinyMessage
     {
         public object Sender { get; private set; }
         public Guid DataSourceId { get; set; }

@@ -37,7 +37,7 @@ namespace Synotec.Mobile.ViewModels
                     // screen ETag; otherwise it is deleted and rebuilt.
                     if (formEntry.LastTemplateGenerateScreenEtag == formEntry.FormScreen.ETag)
                     {
-                        GeneratedTemplate = AppConfig.FileSystem.FileReadText(GeneratedTemplatePath);
+                        GeneratedTemplate = AppConfig.FileSystem.FileReadText(GeneratedTemplatePath, AppConfig.UseEncryption);
                         return;  // Already Generated
                     }
                     AppConfig.FileSystem.FileDelete(formEntry.GennedTemplatePath);
@@ -53,12 +53,12 @@ namespace Synotec.Mobile.ViewModels
                 foreach (Match mach in matches)
                 {
                     var imagePath = mach.Value.Replace("file://", string.Empty);
-                    var imageBytes = AppConfig.FileSystem.FileReadBytes(imagePath);
+                    var imageBytes = AppConfig.FileSystem.FileReadBytes(imagePath, AppConfig.UseEncryption);
                     // Each local image reference is swapped for an inline base64 data URI, so the
                     // saved file no longer depends on the image files.
                     GeneratedTemplate = GeneratedTemplate.Replace(mach.Value, "data:" + imagePath.GetFileMimeType() + ";base64, " + Convert.ToBase64String(imageBytes));
                 }
-                AppConfig.FileSystem.FileWriteText(formEntry.GennedTemplatePath, GeneratedTemplate);
+                AppConfig.FileSystem.FileWriteText(formEntry.GennedTemplatePath, GeneratedTemplate, AppConfig.UseEncryption);
                 // The ETag is recorded after the file is written, so a failed write leaves the
                 // entry marked for regeneration.
                 formEntry.LastTemplateGenerateScreenEtag = formEntry.FormScreen.ETag;

@@ -338,7 +338,7 @@ namespace Synotec.Mobile.ViewModels
 
             // try to establish location early (as early as possible) to prevent possible delay during skip logic calculations
             if (Model.Config.LogUserLocation)
-                AppConfig.Geo.CaptureLocation();
+                AppConfig.Geo.CaptureLocation(null);
 
             // load the html and the binary assets
             var error = string.Empty;
@@ -393,7 +393,7 @@ namespace Synotec.Mobile.ViewModels
             if (String.IsNullOrEmpty(instancePath))
                 instancePath = FormEntry.InstanceXmlPath;
 
-            _fc = loader.LoadForm(Model, instancePath, _fieldParams, FormEntry.Id, FormEntry.StepResults, IsReadOnlyMode);
+            _fc = loader.LoadForm(Model, instancePath, _fieldParams, FormEntry.Id, FormEntry.StepResults, IsReadOnlyMode, null);
             if (_fc == null)
                 return loader.ErrorMessage;
 
@@ -439,7 +439,7 @@ namespace Synotec.Mobile.ViewModels
                     }
 
                     if (!TransferWorker.IsRunning)
-                        TransferWorker.Start(priority: 3);
+                        TransferWorker.Start(null, 3);
                     
                     // Load catches this exception and shows its message as the error, so the form
                     // never opens without its data.
@@ -454,7 +454,7 @@ namespace Synotec.Mobile.ViewModels
             if (Model.HasPrintingTemplate && !AppConfig.FileSystem.FileExists(Model.AppTemplatePath))
             {
                 if (!TransferWorker.IsRunning)
-                    TransferWorker.Start(priority: 3);
+                    TransferWorker.Start(null, 3);
 
                 throw new MissingMemberException(AppStrings.Current.MissingDataMessage);
             }
@@ -2637,7 +2637,7 @@ namespace Synotec.Mobile.ViewModels
                         return null;
                     }
 
-                    return new ChoicesSuperWidgetVM(fep, this);
+                    return new ChoicesSuperWidgetVM(fep, this, false);
 
                 case Constants.CONTROL_SELECT_MULTI: // multiple
                     return new ChoicesSuperWidgetVM(fep, this, true);

@@ -40,7 +40,7 @@ namespace Synotec.Mobile.ViewModels
         /// <summary>
         /// With canBeUserCancelled set, the busy state can be dismissed by the user.
         /// </summary>
-        void SetBusy(bool isBusy, string busyMessage, bool forceNPC = false, bool canBeUserCancelled = false);
+        void SetBusy(bool isBusy, string busyMessage = null, bool forceNPC = false, bool canBeUserCancelled = false);
         void UpdateBusy(string appendMessage);
 
         IContext Context { get; set; }

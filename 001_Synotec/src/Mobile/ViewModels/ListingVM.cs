@@ -243,7 +243,7 @@ namespace Synotec.Mobile.ViewModels
             SubRightColumnIndex = DataSource.GetColumnIndexIfInRange(RowLine.DSSubtitleRightBind);
             SubRightStyle = RowLine.DSSubtitleRightStyle;
             ThumbColumnIndex = DataSource.GetColumnIndexIfInRange(RowLine.DSThumbnailBind);
-            ThumbColumnType = ThumbColumnIndex != -1 ? DataSource.Headers[ThumbColumnIndex].DataType : ItemDataType.Text;
+            ThumbColumnType = ThumbColumnIndex != -1 ? DataSource.Headers[ThumbColumnIndex].DataType : ItemDataType.String;
             DefaultRowBg = !string.IsNullOrEmpty(RowLine.DSRowBg) ? RowLine.DSRowBg : "FFFFFF";
             OrderBy = FilterBar.DSOrderBind ?? RowLine.DSOrderBind;
             if (OrderBy == null)

@@ -661,7 +661,7 @@ namespace Synotec.Mobile.ViewModels
                             Model.Password,
                             pw,
                             VerifySuccess, VerifyFail, MultiContextCallback,
-                            Context_Id > 0 ? Context_Id : 0, forceRun: false, oidcSession: _oidcSession, totp: TOTP_Text,
+                            Context_Id > 0 ? Context_Id : 0, oidcSession: _oidcSession, totp: TOTP_Text,
                             supportLogin: supportLogin
                         );
                     }
@@ -908,7 +908,7 @@ namespace Synotec.Mobile.ViewModels
             //let's also check for any tasks we may need
             TransferScheduler.UserTaskSearch(10);
 
-            TransferWorker.Start(() => CompleteLogin(false), priority: 2, slowStart: false);
+            TransferWorker.Start(() => CompleteLogin(false), 2);
         }
 
         void MultiContextCallback(LoginTxResponse response)

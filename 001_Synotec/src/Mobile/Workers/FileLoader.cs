@@ -446,7 +446,7 @@ namespace Synotec.Mobile.Workers
 
         static void LogDebug(string message)
         {
-            AppConfig.Logger.Debug(message, source: nameof(LogDebug));
+            AppConfig.Logger.Debug(message, location: nameof(LogDebug));
         }
     }
 }

@@ -149,7 +149,7 @@ namespace Synotec.Mobile.Workers
 
                 using (var client = new JsonServiceClient { Timeout = TimeSpan.FromSeconds(PartUploadRequestTimeout) })
                 {
-                    using var fs = AppConfig.FileSystem.FileOpen(partPath!);
+                    using var fs = AppConfig.FileSystem.FileOpen(partPath!, FileMode.Open);
                     uploadResponse = client.PostFile<UploadTxResponse>(postUrl, fs, partName, "application/octet-stream");
                     fs.Close();
                 }
@@ -183,7 +183,7 @@ namespace Synotec.Mobile.Workers
                 if (AppConfig.Provider?.MasterId.In(new[] { 56227, 58590 }) == true ||
                     AppConfig.Provider?.Id.In(new[] { 56227, 58590 }) == true)
                 {
-                    AppConfig.Logger.Error("UploadFile (Parts - ProcessPartResponse) - PartName: " + partName + ", PartPath: " + partPath + ", Upload Succeeded", server: true);
+                    AppConfig.Logger.Error("UploadFile (Parts - ProcessPartResponse) - PartName: " + partName + ", PartPath: " + partPath + ", Upload Succeeded", alwaysUploadError: true);
                 }
 
                 //remove local file
@@ -206,7 +206,7 @@ namespace Synotec.Mobile.Workers
         public static List<string?> AddToUploads(string sourcePath, UploadTxResponse? r)
         {
             //copy all source to target
-            using var fsSource = AppConfig.FileSystem.FileOpen(sourcePath);
+            using var fsSource = AppConfig.FileSystem.FileOpen(sourcePath, FileMode.Open);
 
             long length = fsSource.Length;
             long bytesWritten = 0;
@@ -235,7 +235,7 @@ namespace Synotec.Mobile.Workers
                 lst.Add(part); //track for logging
 
                 path = Path.Combine(UploadDir!, part);
-                AppConfig.FileSystem.FileWriteBytes(path, buffer);
+                AppConfig.FileSystem.FileWriteBytes(path, buffer, false);
             }
 
             fsSource.Close();

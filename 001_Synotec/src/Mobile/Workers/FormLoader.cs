@@ -63,7 +63,7 @@ namespace Synotec.Mobile.Workers
 
             try
             {
-                var layout = XElement.Parse(AppConfig.FileSystem.FileReadText(formdefn.LayoutJsvPath, useEncryption: AppConfig.UseEncryption));
+                var layout = XElement.Parse(AppConfig.FileSystem.FileReadText(formdefn.LayoutJsvPath, IsEncrypted: AppConfig.UseEncryption));
                 // The layout's instance root is kept for PopulateListItems and for building the
                 // instance from field parameters.
                 _instanceRoot = layout.Descendants(XName.Get("data", "http://www.w3.org/2002/xforms")).FirstOrDefault();
@@ -102,7 +102,7 @@ namespace Synotec.Mobile.Workers
                     s = Stopwatch.StartNew();
                 }
 
-                using var fileStream = AppConfig.FileSystem.FileOpen(formdefn.LayoutJsvPath);
+                using var fileStream = AppConfig.FileSystem.FileOpen(formdefn.LayoutJsvPath, FileMode.Open);
                 formDef = XFormUtils.GetFormFromInputStream(fileStream, sources);
                 fileStream.Close();
             }
@@ -219,12 +219,12 @@ namespace Synotec.Mobile.Workers
                     formDef.IsLoadingExistingEntry = true;
 
                     //check plain text
-                    theInstance = AppConfig.FileSystem.FileReadText(instanceXmlPath, useEncryption: AppConfig.UseEncryption);
+                    theInstance = AppConfig.FileSystem.FileReadText(instanceXmlPath, IsEncrypted: AppConfig.UseEncryption);
 
                     // A file that does not start with "<" is read again as raw bytes and decoded
                     // as text.
                     if (!theInstance.StartsWith("<"))
-                        theInstance = new StreamReader(new MemoryStream(AppConfig.FileSystem.FileReadBytes(instanceXmlPath, useEncryption: AppConfig.UseEncryption))).ReadToEnd();
+                        theInstance = new StreamReader(new MemoryStream(AppConfig.FileSystem.FileReadBytes(instanceXmlPath, IsEncrypted: AppConfig.UseEncryption))).ReadToEnd();
 
                     //apply remembered linked files on reload
                     if (AppConfig.User.RememberAnswers)

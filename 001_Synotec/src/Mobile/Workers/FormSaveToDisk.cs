@@ -618,7 +618,7 @@ namespace Synotec.Mobile.Workers
                         if (group != null)
                         {
                             answer.QuestionText = this.GetGroupText(group);
-                            answer.Type = instanceNode.Repeatable ? FormElementType.FormRepeat : FormElementType.FormGroup;
+                            answer.Type = instanceNode.Repeatable ? FormElementType.RepeatGroup : FormElementType.Group;
                         }
                     }
 

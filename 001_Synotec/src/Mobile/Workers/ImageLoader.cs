@@ -73,7 +73,7 @@ namespace Synotec.Mobile.Workers
         /// Builds 32 lowercase hex characters from the 16 hash bytes; a byte 0xA7 becomes "a7". The
         /// result names the cached file.
         /// </summary>
-        private static string MD5(string input)
+        internal static string MD5(this string input)
         {
             byte[] hash = checksum.ComputeHash(Encoding.UTF8.GetBytes(input));
             char[] array = new char[32];

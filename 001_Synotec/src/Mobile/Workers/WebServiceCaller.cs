@@ -62,6 +62,9 @@ namespace Synotec.Mobile.Workers
 
 		#region UpdateUserAsync
 
+        public static void UpdateUserAsync(string password, string newPassword, Action<LoginTxResponse> successCallback, Action<LoginTxResponse, Exception> failCallback, Action<LoginTxResponse> multipleContextCallback, int selectedProvider = 0, bool isDemo = false, string oidcSession = null, SupportLogin supportLogin = null, string totp = null)
+            => UpdateUserAsync(AppConfig.User, password, newPassword, (r, s) => successCallback(r), failCallback, multipleContextCallback, selectedProvider, isDemo, oidcSession, supportLogin, totp);
+
         public static void UpdateUserAsync(Models.AppUser user, string password, string newPassword, Action<LoginTxResponse, SupportLogin> successCallback, Action<LoginTxResponse, Exception> failCallback, Action<LoginTxResponse> multipleContextCallback, int selectedProvider = 0, bool isDemo = false, string oidcSession = null, SupportLogin supportLogin = null, string totp = null)
 		{
             int id = 0;

@@ -14,6 +14,7 @@ namespace Synotec.Common.ServiceModel.Screens
     {
         titleBar,
         sectionHeader,
-        detailLine
+        detailLine,
+        none
     };
 }

@@ -13,6 +13,12 @@ namespace Synotec.Common.ServiceModel.Screens
         [DataMember(Name = "title")]
         public ScreenDesignTranslationText Title { get; set; }
 
+        /// <summary>
+        /// Icon boards only: also show an icon for every screen not designed on the board.
+        /// </summary>
+        [DataMember(Name = "autoIcons")]
+        public bool AutoIcons { get; set; }
+
         [DataMember(Name = "titleLeftBtn0")]
         public ScreenDesignButton TitleLeftBtn0 { get; set; }
 

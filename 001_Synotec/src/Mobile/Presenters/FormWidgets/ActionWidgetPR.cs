@@ -75,7 +75,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 VView.Buttons.Add(vbtn);
             }
 
-            VView.Result.Set(showFn:ResultVisible, textFn:(_)=>_answerText);
+            VView.Result.Set(visibleFn:ResultVisible, textFn:(_)=>_answerText);
         }
 
         //--------------------------------------------------------------------------------

@@ -1,7 +1,7 @@
 using Synotec.Common.Utils;
 using Synotec.Mobile.Abstraction;
 using Synotec.Mobile.Pages.FormWidgets;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using NRosa.Form.Api;
 using ServiceStack.Common.Extensions;
 
@@ -21,22 +21,22 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             base.InitialiseView();
 
             this.VView.CreateLayout(this.DisplayHorizontal);
-			this.VView.CaptureBtn.Set(isVisible: v => !this.CanClear && !this.Model.IsReadOnly,
-					isEnabled:v => !this.Model.IsReadOnly,
-					actionTapped:this.CaptureTapped,
+			this.VView.CaptureBtn.Set(visibleFn: v => !this.CanClear && !this.Model.IsReadOnly,
+					enabledFn:v => !this.Model.IsReadOnly,
+					tapped:this.CaptureTapped,
 					size:ButtonSize,
-					fixedWidthEnabled: AppConfig.WebForm != null);
-            this.VView.ChooseBtn.Set(isVisible: v => !this.ForceCapture && !this.CanClear && !this.Model.IsReadOnly,
-                isEnabled: v => !this.Model.IsReadOnly,
-                actionTapped: this.ChooseTapped,
+					excluded: AppConfig.WebForm != null);
+            this.VView.ChooseBtn.Set(visibleFn: v => !this.ForceCapture && !this.CanClear && !this.Model.IsReadOnly,
+                enabledFn: v => !this.Model.IsReadOnly,
+                tapped: this.ChooseTapped,
                 size: ButtonSize);
 			// Play stays visible whenever there is an answer; only the non-forced read-only state
 			// disables it.
-			this.VView.PlayBtn.Set(isVisible: v => SharedUtils.HasValue(this._binaryName),
-				isEnabled: v=>!this.Model.IsReadOnlyIgnoreForce,
-				actionTapped: this.PlayTapped,
+			this.VView.PlayBtn.Set(visibleFn: v => SharedUtils.HasValue(this._binaryName),
+				enabledFn: v=>!this.Model.IsReadOnlyIgnoreForce,
+				tapped: this.PlayTapped,
 				size: ButtonSize,
-				fixedWidthEnabled: AppConfig.WebForm != null);
+				excluded: AppConfig.WebForm != null);
         }
 
         public string CaptureStop_Text

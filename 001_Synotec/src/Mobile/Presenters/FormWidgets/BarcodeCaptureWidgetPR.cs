@@ -8,7 +8,7 @@ using Synotec.Mobile.Pages;
 using Synotec.Mobile.Pages.FormWidgets;
 using Synotec.Mobile.Presenters.AppBases;
 using Synotec.Mobile.UI;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using NRosa.Core.Model;
 using NRosa.Core.Model.Data;
 using NRosa.Core.Services;
@@ -28,10 +28,10 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
 			this.VView.CreateLayout(this.DisplayHorizontal);
 			// An external scanner types into the wedge text box, so the camera button is hidden.
-			this.VView.ScanBtn.Set(isVisible: v => this.Model.IsReadOnly == false && !(this.ScannerType == ScannerType.ExternalScanner),
-				isEnabled: v => this.Model.IsReadOnly == false,
-				textSwap: v => this._answerText.HasValue() ? (this.DisplayHorizontal ? T.Replace : T.ReplaceBarcode) : (this.DisplayHorizontal ? T.Scan : T.ScanBarcode),
-				actionTapped: this.ScanTapped,
+			this.VView.ScanBtn.Set(visibleFn: v => this.Model.IsReadOnly == false && !(this.ScannerType == ScannerType.ExternalScanner),
+				enabledFn: v => this.Model.IsReadOnly == false,
+				textFn: v => this._answerText.HasValue() ? (this.DisplayHorizontal ? T.Replace : T.ReplaceBarcode) : (this.DisplayHorizontal ? T.Scan : T.ScanBarcode),
+				tapped: this.ScanTapped,
 				size: ButtonSize);
 		}
 

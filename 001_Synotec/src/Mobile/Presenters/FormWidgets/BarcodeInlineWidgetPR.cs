@@ -16,11 +16,11 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 		protected override void InitialiseView()
 		{
 			base.InitialiseView();
-			this.VView.Scanner.Set(isVisible: v => (this.Model.IsReadOnly == false
+			this.VView.Scanner.Set(visibleFn: v => (this.Model.IsReadOnly == false
 													&& !this._answerText.HasValue()
 													&& !(this.ScannerType == ScannerType.ExternalScanner)),
-				processScan: v => this.HandleBarCodeResult(v.ScanResult),
-				onError: v => this.HandleBarcodeError());
+				scanOccurred: v => this.HandleBarCodeResult(v.ScanResult),
+				errorOccurred: v => this.HandleBarcodeError());
 			// The config is built in the base InitialiseView, so this must come after that call.
 			this.VView.Scanner.SupportedFormats = this._barcodeConfig.SupportedFormats;
 			this.VView.Scanner.AllowedLengths = this._barcodeConfig.AllowedLengths;

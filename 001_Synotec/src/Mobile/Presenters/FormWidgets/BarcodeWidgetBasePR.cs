@@ -37,8 +37,8 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 		{
 			base.InitialiseView();
 
-			this.VView.Result.Set(result: v => this._answerText,
-				isVisible: v => this.Model != null && !string.IsNullOrEmpty(this._answerText));
+			this.VView.Result.Set(textFn: v => this._answerText,
+				visibleFn: v => this.Model != null && !string.IsNullOrEmpty(this._answerText));
 
 			var supportedFormats = new List<BarcodeFormat>();
 			int? minLength = null;
@@ -69,11 +69,11 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
 			//Scanning wedge
 			this.VView.ExternalScannerTextBox.Set(
-				isVisible: v =>
+				visibleFn: v =>
 					this.Model != null &&
 					this.ScannerType == ScannerType.ExternalScanner &&
 					!this._answerText.HasValue(),
-				actionOfEnterPressed: () =>
+				completed: () =>
 					this.HandleBarCodeResult(this.VView.ExternalScannerTextBox.Text));
 			// Focus is set up front so scanner keystrokes go to the wedge without a tap.
 			if (this.ScannerType == ScannerType.ExternalScanner)
@@ -121,7 +121,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			// This flag stops RefreshWidget from reloading the answer while this save triggers its
 			// own DataChanged.
 			this.IgnoreDataChange = true;
-			this.Parent.SaveAnswer(this.GetAnswer(), this.Model.FormIndex, validateInline: this.ValidateConstraintsInline, refreshChildren: false, fastSave: true, fireChangedEvent: false);
+			this.Parent.SaveAnswer(this.GetAnswer(), this.Model.FormIndex, evaluateConstraints: this.ValidateConstraintsInline, forceTrigger: false, showConstraintMessage: true, ignoreValidationTrigger: false);
 			this.IgnoreDataChange = false;
 			this.VView.UpdateUI(false);
 		}

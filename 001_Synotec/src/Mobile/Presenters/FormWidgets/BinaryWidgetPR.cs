@@ -39,7 +39,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             base.Initialise();
             // Visibility is a callback, so it reflects CanClear each time it is evaluated.
-            VView.ClearBtn.Set(size: VirtualUI.D.IsTablet ? Size.XLarge : Size.Large, onTap: ClearAnswer, isVisible: (v) => { return CanClear; });
+            VView.ClearBtn.Set(size: VirtualUI.D.IsTablet ? Size.Large : Size.Large, tapped: ClearAnswer, visibleFn: (v) => { return CanClear; });
         }
 
         protected virtual bool CanClear => Model != null && !Model.IsReadOnly &&

@@ -1130,7 +1130,7 @@ public class ChoicesSuperWidgetPR : FormWidgetPresenter<ChoiceVWidget>, IGetsExt
 		VCheckBoxListItem option = new();
 		option.CheckBox.Set(isChecked: this._selectedChoices.Contains(choice),
 										choiceIdx,
-									toggle: _ => ItemSelected(choiceIdx),
+									change: _ => ItemSelected(choiceIdx),
 									enabledFn: this.IsEnabled);
 
 		string title = Model.GetDisplayTextForChoice(choice, RowDisplayPosition.Title);
@@ -1196,8 +1196,8 @@ public class ChoicesSuperWidgetPR : FormWidgetPresenter<ChoiceVWidget>, IGetsExt
 					SetImage(option.Thumb, path);
 					option.Thumb.UpdateUI();
 
-				}, inEvaluator: false);
-			}, inEvaluator: false, isRemote: false);
+				}, isPriority: false);
+			}, allowRetryOnFailure: false, noCache: false);
 
 			// this could be a url or a local file path
 			SetImage(option.Thumb, value);
@@ -1221,7 +1221,7 @@ public class ChoicesSuperWidgetPR : FormWidgetPresenter<ChoiceVWidget>, IGetsExt
 			{
 				option.TitleLeft.Set(title,
 					fontColor: titleStyle.Color ?? VirtualUI.S.Color_TextDark,
-					fontStyle: titleStyle?.ToVTextStyle() ?? FontStyle.Regular,
+					fontStyle: titleStyle?.ToVTextStyle() ?? FontStyle.Normal,
 					fontSize: titleStyle?.ToTextSize() ?? _AnswerFontSize,
 					enabledFn: this.IsEnabled
 				);
@@ -1234,7 +1234,7 @@ public class ChoicesSuperWidgetPR : FormWidgetPresenter<ChoiceVWidget>, IGetsExt
 			{
 				option.SubLeft.Set(subLeft,
 					fontColor: subLeftStyle.Color ?? VirtualUI.S.Color_TextLight,
-					fontStyle: subLeftStyle?.ToVTextStyle() ?? FontStyle.Regular,
+					fontStyle: subLeftStyle?.ToVTextStyle() ?? FontStyle.Normal,
 					fontSize: subLeftStyle?.ToTextSize() ?? VirtualUI.S.FontSize_S,
 					enabledFn: this.IsEnabled
 				);

@@ -22,15 +22,15 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             base.InitialiseView();
             VView.CreateLayout(DisplayHorizontal);
             VView.Date.Set(
-                textSize: _AnswerFontSize,
-                onValueChanged: v => { HandleAnswerChanged(); },
-                enabledWhen: v => !Model.IsReadOnly);
+                fontSize: _AnswerFontSize,
+                dateChanged: v => { HandleAnswerChanged(); },
+                enabledFn: v => !Model.IsReadOnly);
             VView.Time.Set(
-                textSize: _AnswerFontSize,
-                is24Hr: (Model.FormElement.GetAttributeValue("displayKind") == "24"),
+                fontSize: _AnswerFontSize,
+                display24Hour: (Model.FormElement.GetAttributeValue("displayKind") == "24"),
                 minuteInterval: MinuteInterval,
-                onValueChanged: v => { HandleAnswerChanged(); },
-                enabledWhen: v => !Model.IsReadOnly);
+                timeChanged: v => { HandleAnswerChanged(); },
+                enabledFn: v => !Model.IsReadOnly);
 
             SetAnswer();
         }

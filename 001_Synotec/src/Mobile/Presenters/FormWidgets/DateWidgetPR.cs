@@ -23,9 +23,9 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             base.InitialiseView();
             VView.CreateLayout(DisplayHorizontal);
             VView.Date.Set(
-                textSize: _AnswerFontSize,
-                onValueChanged: v => { HandleAnswerChanged(); },
-                enabledWhen: v => !Model.IsReadOnly);
+                fontSize: _AnswerFontSize,
+                dateChanged: v => { HandleAnswerChanged(); },
+                enabledFn: v => !Model.IsReadOnly);
             // Without a minDate attribute the lower limit is 100 years back.
             DateTime minDate = CoreTime.Now.AddYears(-100);
             if (Model.FormElement.Attributes.ContainsKey("minDate"))

@@ -3,6 +3,7 @@ using NRosa.Core.Model.Data;
 using Synotec.Mobile.Pages.FormWidgets;
 using NRosa.Form.Api;
 using Synotec.Common.Utils;
+using Synotec.Mobile.UI;
 
 namespace Synotec.Mobile.Presenters.FormWidgets
 {

@@ -5,7 +5,7 @@ using Synotec.Common;
 using Synotec.Common.Utils;
 using Synotec.Mobile.Abstraction;
 using Synotec.Mobile.Pages.FormWidgets;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using Synotec.Mobile.Utils;
 using NRosa.Core.Model;
 using NRosa.Core.Model.Data;
@@ -41,14 +41,14 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			base.InitialiseView();
 
 			this.VView.CreateLayout(this.DisplayHorizontal);
-			this.VView.ChooseBtn.Set(isVisible: v => !this.ForceCapture && !this.CanClear && !this.Model.IsReadOnly,
-				isEnabled: v => !this.Model.IsReadOnly,
-				actionTapped: this.ChooseTapped,
+			this.VView.ChooseBtn.Set(visibleFn: v => !this.ForceCapture && !this.CanClear && !this.Model.IsReadOnly,
+				enabledFn: v => !this.Model.IsReadOnly,
+				tapped: this.ChooseTapped,
 				size: this.ButtonSize);
-			this.VView.ViewBtn.Set(isVisible: v => SharedUtils.HasValue(this._binaryName),
-				isEnabled: v => true,
+			this.VView.ViewBtn.Set(visibleFn: v => SharedUtils.HasValue(this._binaryName),
+				enabledFn: v => true,
 				size: this.ButtonSize,
-				actionTapped: this.ViewTapped);
+				tapped: this.ViewTapped);
 		}
 
 		/// <summary>
@@ -99,7 +99,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			{
 				// Saves only on DataChanged so a new URL answer is stored once, without firing
 				// change events or refreshing children.
-				this.Parent.SaveAnswer(this.GetAnswer(), this.Model.FormIndex, validateInline: this.ValidateConstraintsInline,refreshChildren: false,fastSave:true,fireChangedEvent:false);
+				this.Parent.SaveAnswer(this.GetAnswer(), this.Model.FormIndex, evaluateConstraints: this.ValidateConstraintsInline,forceTrigger: false,showConstraintMessage:true,ignoreValidationTrigger:false);
 			}
 
 			this.VView.UpdateUI(false);

@@ -131,12 +131,12 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             }
         }
 
-        protected virtual bool IsVisible(VVisualElement v)
+        protected virtual bool IsVisible(VVisualElement v = null)
         {
             return _isModelVisible;
         }
 
-        protected virtual bool IsEnabled(VVisualElement v)
+        protected virtual bool IsEnabled(VVisualElement v = null)
         {
             return _isModelEnabled;
         }

@@ -47,15 +47,15 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             
             // Capture and Choose are disabled once an answer exists, so a photo must be cleared
             // before another is taken.
-            VView.CaptureBtn.Set(DisplayHorizontal ? VirtualUI.T.Capture : VirtualUI.T.CaptureImage, buttonSize: ButtonSize, getEnabled: v => !Model.AnswerText.HasValue() && !IsReadOnly, onTapped: CaptureTapped);
+            VView.CaptureBtn.Set(DisplayHorizontal ? VirtualUI.T.Capture : VirtualUI.T.CaptureImage, size: ButtonSize, enabledFn: v => !Model.AnswerText.HasValue() && !IsReadOnly, tapped: CaptureTapped);
 
-            VView.ChooseBtn.Set(DisplayHorizontal ? VirtualUI.T.Choose : VirtualUI.T.ChooseImage, buttonSize: ButtonSize,
-                           getEnabled: v => !ForceCapture && !Model.AnswerText.HasValue() && !IsReadOnly, onTapped: ChooseTapped);
+            VView.ChooseBtn.Set(DisplayHorizontal ? VirtualUI.T.Choose : VirtualUI.T.ChooseImage, size: ButtonSize,
+                           enabledFn: v => !ForceCapture && !Model.AnswerText.HasValue() && !IsReadOnly, tapped: ChooseTapped);
             // The image is tappable only when read-only here; the editable tap path in ImageTapped
             // relies on other enabling.
-            VView.Image.Set(getUrl: v => BinaryPath, getVisible: v => ImageVisible, getEnabled: v => IsReadOnly, onTapped:ImageTapped);
-            VView.InfoText.Set(getText: GetInfoText, getVisible: v => Model != null && BinaryPath.HasValue());
-            VView.GeoText.Set(getText: GetGeoText, getVisible: v => Model != null && BinaryPath.HasValue() && _geoData.HasValue(), onTapped:GeoTextTapped);
+            VView.Image.Set(pathFn: v => BinaryPath, visibleFn: v => ImageVisible, isReadOnlyFn: v => IsReadOnly, tapped:ImageTapped);
+            VView.InfoText.Set(textFn: GetInfoText, visibleFn: v => Model != null && BinaryPath.HasValue());
+            VView.GeoText.Set(textFn: GetGeoText, visibleFn: v => Model != null && BinaryPath.HasValue() && _geoData.HasValue(), tapped:GeoTextTapped);
         }
 
         public override void Initialise()
@@ -235,7 +235,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                     callBack?.Invoke();
                     return;
                 }
-                captionRef.SetValue(new StringData(optResult?.Input ?? string.Empty), false);
+                captionRef.SetValue(new StringData(optResult?.Input ?? string.Empty));
                 // Triggerables are fired by hand because the value is set directly on the tree
                 // node.
                 Parent.FormController.FormDef.TriggerTriggerables(captionRef.GetRef());
@@ -387,7 +387,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 }
                 catch (Exception ex)
                 {
-                    AppConfig.Logger.Error(ex, methodName: "ImageTapped");
+                    AppConfig.Logger.Error(ex, location: "ImageTapped");
                     Parent.ShowAlert(VirtualUI.T.CouldNotDisplayImage);
                 }
             }
@@ -413,7 +413,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 }
                 catch (Exception ex)
                 {
-                    AppConfig.Logger.Error(ex, methodName: "ImageTapped");
+                    AppConfig.Logger.Error(ex, location: "ImageTapped");
                     Parent.ShowAlert(VirtualUI.T.CouldNotCaptureImage);
                     IsWaitingForData = false;
                 }

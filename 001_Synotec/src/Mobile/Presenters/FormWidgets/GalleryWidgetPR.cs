@@ -108,7 +108,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             // The value is clamped to [FirstPage, LastPage], and LastPage depends on SearchedRows.
             // SearchedRows must therefore be updated before the page is set, or the clamp uses the
             // old row count.
-            private set => _currentPage = value.Clamp(FirstPage, LastPage);
+            private set => _currentPage = Math.Clamp(value, FirstPage, LastPage);
         }
 
         private int _currentPage;
@@ -148,12 +148,12 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             base.InitialiseView();
             VView.CaptureBtn
-                .Set(bgColor: VirtualUI.S.Color_RedBtnBg, size: ButtonSize, onTapped: CaptureTapped, visible: v => !Model.IsReadOnly);
+                .Set(bgColor: VirtualUI.S.Color_RedBtnBg, size: ButtonSize, tapped: CaptureTapped, visibleFn: v => !Model.IsReadOnly);
             VView.ChooseBtn
-                .Set(bgColor: VirtualUI.S.Color_DefaultBtnBg, size: ButtonSize, onTapped: ChooseTapped, visible: v => !Model.IsReadOnly);
+                .Set(bgColor: VirtualUI.S.Color_DefaultBtnBg, size: ButtonSize, tapped: ChooseTapped, visibleFn: v => !Model.IsReadOnly);
             VView.SearchBox
                 .Set(placeholder: Model.PlaceholderText.HasValue() ? Model.PlaceholderText : VirtualUI.T.Search,
-                    onChanged: (text) =>
+                    textChanged: (text) =>
                     {
                         Search = text;
                         // Rescheduling on each keystroke delays filtering until typing pauses for
@@ -163,9 +163,9 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                     text: SearchBoxVisible ? (_rememberedSearch ?? Search) : string.Empty,
                     visible: o => SearchBoxVisible);
             // Paging shows only when there is more than one page.
-            VView.PagingControls.Set(visible: o => PagingAndSearchEnabled && LastPage > FirstPage);
+            VView.PagingControls.Set(visibleFn: o => PagingAndSearchEnabled && LastPage > FirstPage);
             VView.PagingControls.PageFirst.Set(null, null, null, null, null, null, null, null, o => CurrentPage > FirstPage,
-                onTapped: () =>
+                tapped: () =>
                 {
                     if (CurrentPage == FirstPage)
                     {
@@ -180,7 +180,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                     ApplyPaging();
                 });
             VView.PagingControls.PagePrevious.Set(null, null, null, null, null, null, null, null, o => CurrentPage > FirstPage,
-                onTapped: () =>
+                tapped: () =>
                 {
                     if (CurrentPage == FirstPage)
                     {
@@ -194,7 +194,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 });
             VView.PagingControls.PageLabel.Set(null, null, null, null, null, null, o => $"{CurrentPage + 1} of {LastPage + 1}");
             VView.PagingControls.PageNext.Set(null, null, null, null, null, null, null, null, o => CurrentPage < LastPage,
-                onTapped: () =>
+                tapped: () =>
                 {
                     if (CurrentPage == LastPage)
                     {
@@ -207,7 +207,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                     ApplyPaging();
                 });
             VView.PagingControls.PageLast.Set(null, null, null, null, null, null, null, null, o => CurrentPage < LastPage,
-                onTapped: () =>
+                tapped: () =>
                 {
                     if (CurrentPage == LastPage)
                     {

@@ -37,18 +37,18 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             base.InitialiseView();
             VView.CreateLayout(DisplayHorizontal);
-            VView.CaptureBtn.Set(buttonSize: ButtonSize, visibleIf: v => !(CanClear || IsReadOnly), alwaysVisible: AppConfig.WebForm != null,
-                onTap: CaptureTapped);
-            VView.ChooseBtn.Set(buttonSize: ButtonSize, visibleIf: v => !(ForceCapture || CanClear || IsReadOnly),
-                onTap: ChooseTapped);
+            VView.CaptureBtn.Set(size: ButtonSize, visibleFn: v => !(CanClear || IsReadOnly), visible: AppConfig.WebForm != null,
+                tapped: CaptureTapped);
+            VView.ChooseBtn.Set(size: ButtonSize, visibleFn: v => !(ForceCapture || CanClear || IsReadOnly),
+                tapped: ChooseTapped);
             // The image is enabled only when read-only, so taps on an editable image go through
             // ImageTapped into the sketch view instead.
-            VView.Image.Set(fileIdFn: v => BinaryPath, fileIdResizeTo: 1000, visibleIf: v => ImageVisible || (Icon.HasValue()), enabledIf: v => IsReadOnly,
-                iconFn : v => Icon, fileIdShowZoomView: true, onTap: ImageTapped);
-            VView.InfoText.Set(color: VirtualUI.S.Color_TextMediumDark, fontStyle: FontStyle.Italic, fontSize: VirtualUI.S.FontSize_S, textFn: GetInfoText, 
-                visibleIf: v => Model != null && BinaryPath.HasValue() && !Icon.HasValue(), alwaysVisible: AppConfig.WebForm != null);
-            VView.GeoText.Set(color: VirtualUI.S.Color_Hyperlink, textFn: GetGeoText,
-                visibleIf: v => Model != null && BinaryPath.HasValue() && _geoData.HasValue(), onTap: GeoTextTapped);
+            VView.Image.Set(pathFn: v => BinaryPath, visibleFn: v => ImageVisible || (Icon.HasValue()), isReadOnlyFn: v => IsReadOnly,
+                iconFn : v => Icon, tapped: ImageTapped);
+            VView.InfoText.Set(fontColor: VirtualUI.S.Color_TextMediumDark, fontStyle: FontStyle.Italic, fontSize: VirtualUI.S.FontSize_S, textFn: GetInfoText, 
+                visibleFn: v => Model != null && BinaryPath.HasValue() && !Icon.HasValue(), visible: AppConfig.WebForm != null);
+            VView.GeoText.Set(fontColor: VirtualUI.S.Color_Hyperlink, textFn: GetGeoText,
+                visibleFn: v => Model != null && BinaryPath.HasValue() && _geoData.HasValue(), tapped: GeoTextTapped);
         }
         public override void Initialise()
         {
@@ -151,7 +151,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 }
                 // GPS capture starts before the camera opens so a fix can be ready when the photo
                 // returns.
-                AppConfig.Geo.CaptureLocation(null, 30, geoAccuracy: GeoAccuracy);
+                AppConfig.Geo.CaptureLocation(null, 30, accuracyInMetres: GeoAccuracy);
             }
             try
             {
@@ -349,7 +349,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 return;
             }
 
-            var path = FileLoader.RequestFilePath(_binaryName, fileStatusChangedFn: (path, uri) =>
+            var path = FileLoader.RequestFilePath(_binaryName, callback: (path, uri) =>
             {
                 Parent?.BgWorker.Schedule(() =>
                 {
@@ -539,7 +539,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 url = FormulaUtils.ReplaceDataNames(Parent.FormController.FormDef, url, Model.FormIndex);
                 // Forces a fresh download; later status updates arrive through the callback on the
                 // background worker, unless the widget has been disposed.
-                string path = FileLoader.RequestFilePath(url, fileStatusChangedFn: (path, uri) => { Parent?.BgWorker.Schedule(() => { if (Model != null) HandleImagePath(path); }, false); }, forceDownload: true, isNewOnly: true);
+                string path = FileLoader.RequestFilePath(url, callback: (path, uri) => { Parent?.BgWorker.Schedule(() => { if (Model != null) HandleImagePath(path); }, false); }, noCache: true);
                 HandleImagePath(path);
             }
             catch (Exception ex)

@@ -54,13 +54,13 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 visibleFn: _ => !Model.IsReadOnly,
                 enabledFn: _ => !Model.IsReadOnly,
                 size: ButtonSize, 
-                tap: ReadTagTapped);
+                tapped: ReadTagTapped);
             // add write tag button..
             VView.WriteTagBtn.Set(
                 visibleFn: _ => VirtualUI.D.OS != Common.DeviceOS.IOS && !Model.IsReadOnly && !String.IsNullOrEmpty(FormulaValue),
                 enabledFn: _ => !Model.IsReadOnly,
                 size: ButtonSize, 
-                tap: WriteTagTapped);
+                tapped: WriteTagTapped);
             // add the value label..
             VView.Result.Set(
                 textFn: _ => _answerText,

@@ -46,12 +46,12 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
             // Capture and choose buttons hide once there is something to clear, so a new image can
             // only be taken after clearing.
-            VView.CaptureBtn.Set(size:ButtonSize, tapped:CaptureTapped, showFn:(v)=>!CanClear && !IsReadOnly, enabledFn:(v)=>!IsReadOnly);
-            VView.ChooseBtn.Set(size:ButtonSize, tapped:ChooseTapped, showFn:(v)=>!ForceCapture && !CanClear && !IsReadOnly, enabledFn:(v)=>!IsReadOnly);
+            VView.CaptureBtn.Set(size:ButtonSize, tapped:CaptureTapped, visibleFn:(v)=>!CanClear && !IsReadOnly, enabledFn:(v)=>!IsReadOnly);
+            VView.ChooseBtn.Set(size:ButtonSize, tapped:ChooseTapped, visibleFn:(v)=>!ForceCapture && !CanClear && !IsReadOnly, enabledFn:(v)=>!IsReadOnly);
 
             // The text box only appears in RawText mode; in Json mode the recognised result is
             // stored but never shown here.
-            VView.Text.Set(txt:Model?.AnswerText, placeholder:(v)=>!Model.IsReadOnly ? VirtualUI.T.OcrTextPlaceholder : string.Empty, fontSize:_AnswerFontSize, edited:(_)=>SaveAnswer(), showFn:(v)=>ProcessFile && CanClear, enabledFn:(v)=>ProcessFile && !IsReadOnly);
+            VView.Text.Set(text:Model?.AnswerText, placeholderFn:(v)=>!Model.IsReadOnly ? VirtualUI.T.OcrTextPlaceholder : string.Empty, fontSize:_AnswerFontSize, textChanged:(_)=>SaveAnswer(), visibleFn:(v)=>ProcessFile && CanClear, enabledFn:(v)=>ProcessFile && !IsReadOnly);
         }
 
         //--------------------------------------------------------------------------------

@@ -37,11 +37,11 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             base.InitialiseView();
 			VView.CreateLayout();
 
-			VView.QRImage.Set(size: 1000, cornerRadius: true
-                , image: v => BinaryPath
-                , visibleAny: v => true
-                , enabledWhen: v => IsReadOnly
-                , source: v => Icon);
+			VView.QRImage.Set(size: 1000
+                , pathFn: v => BinaryPath
+                , visibleFn: v => true
+                , isReadOnlyFn: v => IsReadOnly
+                , iconFn: v => Icon);
 
             VView.UpdateUI(false);
 		}
@@ -86,7 +86,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
                 // savePrevious keeps a pending run from being lost while the screen is being
                 // saved.
-                _dynamicQrScheduler?.ScheduleOrRunNow(savePrevious: Parent.IsSavingCurrentScreen);
+                _dynamicQrScheduler?.ScheduleOrRunNow(runNow: Parent.IsSavingCurrentScreen);
                 VView.UpdateUI(false);
 			}
         }

@@ -127,8 +127,8 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 {
                     try
                     {
-                        String url = Model.EvalText(RestRequest.Url, false);
-                        String postBody = Model.EvalText(RestRequest.Body, false);
+                        String url = Model.EvalText(RestRequest.Url, null, false);
+                        String postBody = Model.EvalText(RestRequest.Body, null, false);
 
                         // ignore if a silent autonumber widget and we have already processed once, and last returned recognised http status code and a valid number..
                         bool isExisting = Parent?.IsExistingEntry ?? false;
@@ -165,7 +165,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                         _lastHeaders = null;
                         if (RestRequest.Headers?.Count > 0)
                         {
-                            _lastHeaders = RestRequest.Headers.Select(h => new KeyValue(h.Key, Model.EvalText(h.Val, false))).ToList();
+                            _lastHeaders = RestRequest.Headers.Select(h => new KeyValue(h.Key, Model.EvalText(h.Val, null, false))).ToList();
                         }
 
                         String busyText = RestRequest.DialogMessage.GetDefaultText();
@@ -174,7 +174,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                             busyText = VirtualUI.T.ReceivingData;
                         }
                         // Every path from here reaches the finally that clears this busy state.
-                        Parent?.SetBusy(true, busyText, setWorkflowState: true);
+                        Parent?.SetBusy(true, busyText);
 
                         if (RestRequest.Format == RESTFormat.UrlEncoded)
                         {
@@ -183,7 +183,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                             {
                                 foreach (KeyValue kv in RestRequest.FormData)
                                 {
-                                    formData.Add(kv.Key, Model.EvalText(kv.Val, false));
+                                    formData.Add(kv.Key, Model.EvalText(kv.Val, null, false));
                                 }
                             }
 
@@ -238,7 +238,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                     {
                         // Runs on every exit from the worker, including the early returns.
                         _isExecuting = false;
-                        Parent?.SetBusy(false, setWorkflowState: true);
+                        Parent?.SetBusy(false);
                     }
                 });
             }

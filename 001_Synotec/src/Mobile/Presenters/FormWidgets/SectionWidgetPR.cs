@@ -6,7 +6,7 @@ using Synotec.Mobile.Models;
 using Synotec.Mobile.Pages.FormWidgets;
 using Synotec.Mobile.UI;
 using Synotec.Mobile.UI.Helpers;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using Synotec.Mobile.Workers;
 using NRosa;
 using NRosa.Activity;
@@ -245,7 +245,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                                                                   Icon = isFailed ? SystemIcon.NotFound.ToString() : null;
                                                                   VView.UpdateUI();
                                                               },
-                                                           isBgThread: false);
+                                                           isPriority: false);
                                                       });
 
             // A path returned at once is either a cached file or a status marker, checked in that
@@ -279,7 +279,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             }
             catch (Exception ex)
             {
-                AppConfig.Logger.Error(ex, methodName: nameof(ImageTapped));
+                AppConfig.Logger.Error(ex, location: nameof(ImageTapped));
                 Parent.ShowAlert(VirtualUI.T.CouldNotDisplayImage);
             }
         }

@@ -4,7 +4,7 @@ using Synotec.Mobile.Models;
 using Synotec.Mobile.Pages.FormWidgets;
 using Synotec.Mobile.UI;
 using Synotec.Mobile.UI.Helpers;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using Synotec.Mobile.Workers;
 using NRosa;
 using NRosa.Activity;
@@ -59,20 +59,20 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			base.InitialiseView();
 
 			VView.SignatureCanvas.Set(
-			                          canEdit: v => !Model.IsReadOnly &&
+			                          enabledFn: v => !Model.IsReadOnly &&
 			                                        !SignatureImageReadOnly &&
 			                                        !SignatureIcon.HasValue(),
-			                          path: _ => BinaryPath,
-			                          icon: _ => SignatureIcon,
+			                          drawBgPathFn: _ => BinaryPath,
+			                          iconFn: _ => SignatureIcon,
 			                          strokeColor: SignatureColor,
-			                          drawUpdated: _ => 
+			                          drawingUpdated: _ => 
 			                          {
 				                          // Set before scheduling so SetBinaryData skips the full
 				                          // view refresh while the user draws.
 				                          _isHandleDrawingUpdated = true;
 				                          _drawingUpdatedScheduler?.Schedule();
 			                          },
-			                          tempPath: SignatureFilePath
+			                          saveFilePathOnDrawingUpdated: SignatureFilePath
 			                         );
 
 			if (IsDynamicImage && SignatureImageVisible)
@@ -139,7 +139,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			SignatureIcon = null;
 			if (IsVisible(VView))
 			{
-				VView.SignatureCanvas.Clear(redraw: true);
+				VView.SignatureCanvas.Clear(clearBg: true);
 			}
 
 			VView.SignatureCanvas.DrawBgPath = null;
@@ -211,7 +211,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 					                                          VirtualUI.D.ResizeImageFile(path, Parent.ImgResizeTo);
 					                                          SetBinaryData(path);
 				                                          },
-				                                           isBgThread: false);
+				                                           isPriority: false);
 			                                          });
 
 			switch (filePath)

@@ -4,7 +4,7 @@ using Synotec.Mobile.Abstraction;
 using Synotec.Mobile.Models;
 using Synotec.Mobile.Pages.FormWidgets;
 using Synotec.Mobile.UI;
-using Synotec.Mobile.UI.VirtualUI;
+using static Synotec.Mobile.UI.VirtualUI;
 using Synotec.Mobile.Workers;
 using NRosa;
 using NRosa.Activity;
@@ -66,18 +66,18 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			VView.CreateLayout(DisplayHorizontal);
 			VView.CaptureBtn.Set(size: ButtonSize,
 			                     tapped: CaptureTapped,
-			                     visible: v => !CanClear && !IsReadOnly && !ImageVisible);
+			                     visibleFn: v => !CanClear && !IsReadOnly && !ImageVisible);
 			VView.Image
-			     .Set(path: ImagePath,
+			     .Set(pathFn: ImagePath,
 			          tapped: ImageTapped,
-			          visible: v => ImageVisible || Icon.HasValue(),
-			          canTap: v => IsReadOnly,
-			          icon: v => Icon);
+			          visibleFn: v => ImageVisible || Icon.HasValue(),
+			          isReadOnlyFn: v => IsReadOnly,
+			          iconFn: v => Icon);
 
-			VView.InfoText.Set(text: v => IsReadOnly
+			VView.InfoText.Set(textFn: v => IsReadOnly
 				                              ? VirtualUI.T.TapOnImageHintViewOnly
 				                              : VirtualUI.T.TapOnImageHint,
-			                   visible: v => ImageVisible && !Icon.HasValue());
+			                   visibleFn: v => ImageVisible && !Icon.HasValue());
 		}
 
 		public override void Initialise()
@@ -154,8 +154,8 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			}
 
 			AppConfig.Navigation.Navigate(AppView.SketchCapture,
-			                              this,
-			                              tempPath,
+			                              new object[] { this,
+			                              tempPath },
 			                              success =>
 			                              {
 				                              // Only a failed navigation resets the waiting flag;
@@ -202,7 +202,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 					                                          Icon = null;
 					                                          SetBinaryData(path);
 				                                          },
-				                                           isBgThread: false);
+				                                           isPriority: false);
 			                                          });
 
 			switch (filePath)
@@ -247,8 +247,8 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			if (IsReadOnly)
 			{
 				AppConfig.Navigation.Navigate(AppView.ImageDisplay,
-				                              Model.LongText,
-				                              BinaryPath,
+				                              new object[] { Model.LongText,
+				                              BinaryPath },
 				                              success =>
 				                              {
 					                              if (success) return;
@@ -286,8 +286,8 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			}
 
 			AppConfig.Navigation.Navigate(AppView.SketchCapture,
-			                              this,
-			                              BinaryPath,
+			                              new object[] { this,
+			                              BinaryPath },
 			                              success =>
 			                              {
 				                              if (success) return;

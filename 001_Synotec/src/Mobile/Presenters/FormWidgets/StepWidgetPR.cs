@@ -164,7 +164,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			// Suppresses this widget's own data-change handling while it saves, and recalculation
 			// of form totals is skipped for this save.
 			IgnoreDataChange = true;
-			Parent.SaveAnswer(GetAnswer(), Model.FormIndex, ValidateConstraintsInline, retotalFormCalcs: false);
+			Parent.SaveAnswer(GetAnswer(), Model.FormIndex, ValidateConstraintsInline, forceTrigger: false);
 			IgnoreDataChange = false;
 			SetOptionBgColors();
 		}

@@ -67,7 +67,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             // Every assignment is clamped to FirstPage..LastPage, so a remembered page that is
             // past the end of a shorter search result lands on the last page rather than showing
             // an empty page.
-            set => _currentPage = value.Clamp(FirstPage, LastPage);
+            set => _currentPage = Math.Clamp(value, FirstPage, LastPage);
         }
 
         private int TotalRows => SearchedRows?.Count ?? 0;
@@ -101,19 +101,19 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			VView.SearchBox.Set(
 				SearchBoxVisible ? _rememberedSearch ?? Search    : string.Empty,
 				Model.PlaceholderText.HasValue() ? Model.PlaceholderText : VirtualUI.T.Search,
-				onChange: text =>
+				textChanged: text =>
 				{
 					Search = text;
 					_searchFilterScheduler.Schedule(SEARCH_FILTER_DELAY_MS);
 				},
-				visible: o => SearchBoxVisible);
+				visibleFn: o => SearchBoxVisible);
 
             var addRowEnabled = true;
 
 			//Add Row Button
 			VView.RowAddBtn.Set(
-				visible: o => AddRowButtonVisible,
-				enabled: o => AddRowButtonVisible && addRowEnabled,
+				visibleFn: o => AddRowButtonVisible,
+				enabledFn: o => AddRowButtonVisible && addRowEnabled,
 				tapped: () =>
 				{
 					// Disables the button until the background job finishes, so a double tap
@@ -144,10 +144,10 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
 
 			//Paging Controls
-			VView.PagingControls.Set(visible: o => PagingAndSearchEnabled && LastPage > 0);
+			VView.PagingControls.Set(visibleFn: o => PagingAndSearchEnabled && LastPage > 0);
 
 			VView.PagingControls.PageFirst.Set(
-				visible: o => CurrentPage > FirstPage,
+				visibleFn: o => CurrentPage > FirstPage,
 				tapped: () =>
 				{
 					if (CurrentPage == FirstPage)
@@ -158,7 +158,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 				});
 
 			VView.PagingControls.PagePrevious.Set(
-				visible: o => CurrentPage > FirstPage,
+				visibleFn: o => CurrentPage > FirstPage,
 				tapped: () =>
 				{
 					if (CurrentPage == FirstPage)
@@ -168,10 +168,10 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 					ApplyPaging();
 				});
 
-			VView.PagingControls.PageLabel.Set(texter: o => string.Format("{0} of {1}", CurrentPage + 1, LastPage + 1));
+			VView.PagingControls.PageLabel.Set(textFn: o => string.Format("{0} of {1}", CurrentPage + 1, LastPage + 1));
 
 			VView.PagingControls.PageNext.Set(
-				visible: o => CurrentPage < LastPage,
+				visibleFn: o => CurrentPage < LastPage,
 				tapped: () =>
 				{
 					if (CurrentPage == LastPage)
@@ -182,7 +182,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 				});
 
 			VView.PagingControls.PageLast.Set(
-				visible: o => CurrentPage < LastPage,
+				visibleFn: o => CurrentPage < LastPage,
 				tapped: () =>
 				{
 					if (CurrentPage == LastPage)

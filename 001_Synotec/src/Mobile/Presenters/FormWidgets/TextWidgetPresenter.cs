@@ -29,15 +29,15 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             base.InitialiseView();
             var answerBox = VView.GetAnswerBox();
             answerBox.Set(text: Model.AnswerText,
-                   hint: v => (Model != null && Model.IsReadOnly == false) ? GetAnswerHint() : null,
-                   textSize: _AnswerFontSize,
-                   onTextChanged: _ => { SetAnswer(); },
-                   onEditBegin: OnEditStarted,
-                   onEditEnd: OnEditEnded,
+                   placeholderFn: v => (Model != null && Model.IsReadOnly == false) ? GetAnswerHint() : null,
+                   fontSize: _AnswerFontSize,
+                   textChanged: _ => { SetAnswer(); },
+                   editStarted: OnEditStarted,
+                   editEnded: OnEditEnded,
                    maxLength: Model.FormElement.GetAttributeValueInt("maxlength", -1),
                    disablePredictiveSpelling: Model?.FormElement.GetAttributeValueBool("disablePredictiveSpelling") ?? false,
-                   visibleWhen: v => Model?.AppearanceHint == null || !Model.AppearanceHint.Contains("islabel"),
-                   enabledWhen: v => Model?.IsReadOnly == false);
+                   visibleFn: v => Model?.AppearanceHint == null || !Model.AppearanceHint.Contains("islabel"),
+                   enabledFn: v => Model?.IsReadOnly == false);
             // Horizontal layout puts the answer in the header, right-aligned; vertical layout
             // gives it a full-width row.
             if (DisplayHorizontal)

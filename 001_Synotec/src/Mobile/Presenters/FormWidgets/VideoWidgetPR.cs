@@ -27,21 +27,21 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             // Capture and choose stay disabled while a video is held (CanClear), so a new one can
             // only come after clearing.
             VView.CaptureBtn.Set(size: ButtonSize
-                , enabledWhen: v => !CanClear && !Model.IsReadOnly
-                , activeWhen: v => !Model.IsReadOnly
-                , hidden: AppConfig.WebForm != null, click: CaptureTapped);
+                , enabledFn: v => !CanClear && !Model.IsReadOnly
+                , visibleFn: v => !Model.IsReadOnly
+                , excluded: AppConfig.WebForm != null, tapped: CaptureTapped);
 
             // ForceCapture blocks choosing an existing file, leaving camera capture as the only
             // source.
             VView.ChooseBtn.Set(size: ButtonSize
-                , enabledWhen: v => !ForceCapture && !CanClear && !Model.IsReadOnly
-                , activeWhen: v => !Model.IsReadOnly
-                , click: ChooseTapped);
+                , enabledFn: v => !ForceCapture && !CanClear && !Model.IsReadOnly
+                , visibleFn: v => !Model.IsReadOnly
+                , tapped: ChooseTapped);
 
             VView.PlayBtn.Set(size: ButtonSize
-                , enabledWhen: v => _binaryName.HasValue()
-                , activeWhen: v => !Model.IsReadOnlyIgnoreForce
-                , hidden: AppConfig.WebForm != null, click: PlayTapped);
+                , enabledFn: v => _binaryName.HasValue()
+                , visibleFn: v => !Model.IsReadOnlyIgnoreForce
+                , excluded: AppConfig.WebForm != null, tapped: PlayTapped);
         }
 
         /// <summary>

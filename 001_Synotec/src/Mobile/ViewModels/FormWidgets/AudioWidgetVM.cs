@@ -1,4 +1,5 @@
 using Synotec.Common;
+using Synotec.Common.Utils;
 using Synotec.Mobile.Abstraction;
 using Synotec.Mobile.UI;
 using NRosa.Core.Model;

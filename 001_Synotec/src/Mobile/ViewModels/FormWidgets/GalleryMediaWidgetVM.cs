@@ -194,7 +194,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
                 // A null input is stored as an empty string; the triggerables are then fired so
                 // anything depending on the caption is recalculated.
-                te.SetValue(new StringData((txt ?? string.Empty)), false);
+                te.SetValue(new StringData((txt ?? string.Empty)));
 
                 this.ParentVM.FormController.FormDef.TriggerTriggerables(te.GetRef());
 

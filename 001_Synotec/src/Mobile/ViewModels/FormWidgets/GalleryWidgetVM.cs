@@ -86,7 +86,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             // Every assignment is clamped to FirstPage..LastPage, so a remembered page from an
             // earlier visit that no longer exists after filtering lands on the last valid page,
             // not past the end.
-            private set { _currentPage = value.Clamp(FirstPage, LastPage); }
+            private set { _currentPage = System.Math.Clamp(value, FirstPage, LastPage); }
         }
         public int LastPage
         {
@@ -435,7 +435,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 				// Location capture starts before the camera opens, so a fix can be gathered while
 				// the photo is taken. The failure paths below stop it again through
 				// RaiseLocationCapturedAndStop.
-				AppConfig.Geo.CaptureLocation(timeoutSeconds: 30, geoAccuracy: GeoAccuracy, saveInBackground: !FastAcquisition, shouldAverage: true, fastAverage: FastAcquisition);
+				AppConfig.Geo.CaptureLocation(null, timeoutSecs: 30, accuracyInMetres: GeoAccuracy, includeHeading: !FastAcquisition, updateBusyWithProgress: true, fastAcquisition: FastAcquisition);
 			}
 			try
 			{

@@ -403,7 +403,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                     var template = Model.FormElement.GetAttributeValue("templateValue");
                     if (template.HasValue())
                     {
-                        result = Model.EvalText(template, false);
+                        result = Model.EvalText(template, null, false);
                         return result;
                     }
 
@@ -570,7 +570,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             IgnoreDataChange = true;
             // IgnoreDataChange stays set around the save so the DataChanged refresh it triggers
             // does not re-split the answer or restart the dynamic image timer.
-            ParentVM.SaveAnswer(GetAnswer(), Model.FormIndex, validateConstraintsInline: ValidateConstraintsInline, markAsComplete: false, ignoreDataIsInvalid: true);
+            ParentVM.SaveAnswer(GetAnswer(), Model.FormIndex, evaluateConstraints: ValidateConstraintsInline, ignoreValidationTrigger: true);
             IgnoreDataChange = false;
 
             // ImgDate must be cleared after the save, or the next element would name or stamp its
@@ -769,7 +769,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 SetBinaryData(path);
 
                 RaisePropertyChanged("IsReadOnly");
-            }, forceDownload: false);
+            }, noCache: false);
 
             // The loader returns "FAILED", "DOWNLOADING" or a local file path; only a path is set
             // as the answer straight away.

@@ -1,5 +1,6 @@
 using NRosa.Core.Model;
 using NRosa.Core.Model.Data;
+using NRosa.Core.Model.Instance;
 using NRosa.Form.Api;
 using System;
 using System.Collections.Generic;
@@ -80,7 +81,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
           BgColor = AppConfig.Styles.Color_DefaultBtnBg,
           Label_Text = AppStrings.Current.AddNewRow,
         }
-        : addRowButton.ToUIElement(ScreenDesignFieldSize.Small);
+        : addRowButton.ToUIElement(ScreenDesignFieldSize.Small, 0);
       this.RowAddBtn.IsHidden = IsAddRowButtonHidden();
 
       // Setup paging commands
@@ -256,7 +257,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             //find the call the question associated with the cell and calculate value
             if (cellElement == null)
               return;
-            cellElement.SetValue(new StringData(txtInner ?? string.Empty), false);
+            cellElement.SetValue(new StringData(txtInner ?? string.Empty));
             // Dependent calculations are triggered before the rows are fetched again, so the
             // refreshed grid shows the values they derive.
             ParentVM.FormController.FormDef.TriggerTriggerables(cellElement.GetRef());
@@ -279,7 +280,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
     {
       // RepeatIndex is the row's position in the full source list. It stays the same through
       // search and paging, so editing a row jumps to the right repeat.
-      this.SourceRows = this.ParentVM.GetRowsForTable(Model.TableIndex, columns: COLUMNS_TABLET, addLabels: false)
+      this.SourceRows = this.ParentVM.GetRowsForTable(Model.TableIndex, maxCols: COLUMNS_TABLET)
               .Select((r, i) => new TableRow() { RepeatIndex = i, DisplayRow = new RowData() { Data = r } }).ToList();
       RaisePropertyChanged("Search_Visible");
       ApplySearch(reset: resetSearch);
@@ -487,7 +488,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
       get { return this._currentPage; }
       // Every assignment is clamped to [FirstPage, LastPage], so a remembered page or int.MaxValue
       // lands on a real page.
-      private set { _currentPage = value.Clamp(FirstPage, LastPage); }
+      private set { _currentPage = Math.Clamp(value, FirstPage, LastPage); }
     }
     private int _currentPage = 0;
 

@@ -5,7 +5,13 @@ namespace NRosa.Core.Model
     /// </summary>
     public enum FormElementStateChange
     {
-        Data, Locale, Enabled, Relevant, Required, Invalid, Valid, Filter, QuestionText, HintText, ButtonText, PlaceholderText
+        None = 0,
+        // "the value changed": widgets spell it many ways, all aliases of one value
+        Data = 1,
+        DataChanged = Data, DataChange = Data, ValueChanged = Data, VALUE_CHANGE = Data, Answer = Data,
+        AnswerChanged = Data, AnswerText = Data, Changed = Data, New_QUESTION = Data,
+        Locale, Enabled, Relevant, Required, Invalid, Valid, Filter, QuestionText, HintText, ButtonText, PlaceholderText,
+        Datatype, CalcBound, All
     }
 
     /// <summary>

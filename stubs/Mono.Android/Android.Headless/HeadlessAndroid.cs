@@ -1,0 +1,225 @@
+// Stand-in for the phone itself: the settings and hooks through which a device program (or a test) runs the app headless.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.Headless
+{
+	public static class HeadlessAndroid
+	{
+		/// <summary>The app data folder: FilesDir, shared preferences and external storage live under it.</summary>
+		public static string DataFolder { get; set; } = Path.Combine (Path.GetTempPath (), "synotec-device");
+		public static string PackageName { get; set; } = "com.synotec.edata";
+		public static string VersionName { get; set; } = "1.0";
+		public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.UpsideDownCake;
+		public static string Manufacturer { get; set; } = "Headless";
+		public static string Model { get; set; } = "Stand-in";
+		/// <summary>Settings.Secure.AndroidId.</summary>
+		public static string DeviceId { get; set; } = "0123456789abcdef";
+		public static int DisplayWidth { get; set; } = 1080;
+		public static int DisplayHeight { get; set; } = 1920;
+		public static float Density { get; set; } = 2f;
+		public static bool GrantPermissions { get; set; } = true;
+		public static bool Online { get; set; } = true;
+		public static bool GpsEnabled { get; set; } = true;
+		public static bool NfcAvailable { get; set; } = true;
+		/// <summary>FirebaseInstanceId.Instance.Token.</summary>
+		public static string FirebaseToken { get; set; }
+
+		internal static readonly List<Dialog> OpenDialogs = new List<Dialog> ();
+		internal static readonly List<ExternalRequest> PendingRequests = new List<ExternalRequest> ();
+		internal static readonly List<Intent> ExternalLaunchList = new List<Intent> ();
+		internal static readonly List<Intent> Broadcasts = new List<Intent> ();
+		internal static readonly List<string> ToastList = new List<string> ();
+		internal static readonly List<string> PrintJobs = new List<string> ();
+		internal static readonly ConcurrentDictionary<int, Notification> Notifications = new ConcurrentDictionary<int, Notification> ();
+		internal static List<Intent> ExternalLaunches => ExternalLaunchList;
+
+		internal static void Record<T> (List<T> list, T item)
+		{
+			lock (list)
+				list.Add (item);
+		}
+
+		internal static void Remove<T> (List<T> list, T item)
+		{
+			lock (list)
+				list.Remove (item);
+		}
+
+		static T [] Snapshot<T> (List<T> list)
+		{
+			lock (list)
+				return list.ToArray ();
+		}
+
+		/// <summary>Starts the activity (by default the one marked MainLauncher in the assembly) as the launcher does.</summary>
+		public static void Launch (Assembly app, IDictionary<string, string> extras = null)
+		{
+			var type = app.GetTypes ().First (t => t.GetCustomAttribute<ActivityAttribute> ()?.MainLauncher == true);
+			var intent = new Intent (Intent.ActionMain).AddCategory (Intent.CategoryLauncher);
+			foreach (var kv in extras ?? new Dictionary<string, string> ())
+				intent.PutExtra (kv.Key, kv.Value);
+			StartActivity (type, intent);
+		}
+
+		/// <summary>Starts an activity by type, as another app's intent would.</summary>
+		public static void StartActivity (Type activity, Intent intent = null)
+		{
+			intent ??= new Intent ();
+			Looper.MainLooper.Post (() => ActivityRuntime.Launch (activity, intent, null, -1), 0);
+		}
+
+		/// <summary>Waits until the UI thread has nothing to run now or within horizonMs (and until alsoIdle, e.g. the app's workers, says so).</summary>
+		public static void WaitForIdle (int timeoutMs = 30000, int horizonMs = 500, Func<bool> alsoIdle = null)
+		{
+			var end = DateTime.UtcNow.AddMilliseconds (timeoutMs);
+			do {
+				var left = end - DateTime.UtcNow;
+				if (left <= TimeSpan.Zero || !Looper.MainLooper.WaitForIdle (left, TimeSpan.FromMilliseconds (horizonMs)))
+					throw new TimeoutException ("The UI thread did not become idle");
+				if (alsoIdle == null || alsoIdle ())
+					return;
+				System.Threading.Thread.Sleep (20);
+			} while (true);
+		}
+
+		/// <summary>Runs the function on the UI thread and returns its result.</summary>
+		public static T Run<T> (Func<T> func)
+		{
+			if (Looper.MainLooper.IsCurrentThread)
+				return func ();
+			var done = new System.Threading.Tasks.TaskCompletionSource<T> ();
+			Looper.MainLooper.Post (() => {
+				try {
+					done.SetResult (func ());
+				} catch (Exception e) {
+					done.SetException (e);
+				}
+			}, 0);
+			return done.Task.GetAwaiter ().GetResult ();
+		}
+
+		public static void Run (Action action) => Run (() => { action (); return true; });
+
+		/// <summary>The activity on top of the back stack.</summary>
+		public static Activity CurrentActivity => Run (() => ActivityRuntime.Top);
+		public static IReadOnlyList<Activity> Activities => Run (() => ActivityRuntime.Stack.ToArray ());
+		public static IReadOnlyList<Dialog> Dialogs => Snapshot (OpenDialogs);
+		public static IReadOnlyList<string> Toasts => Snapshot (ToastList);
+		public static IReadOnlyList<Intent> ExternalApps => Snapshot (ExternalLaunchList);
+		public static IReadOnlyList<ExternalRequest> ExternalRequests => Snapshot (PendingRequests);
+		public static IReadOnlyList<Intent> SentBroadcasts => Snapshot (Broadcasts);
+		public static IReadOnlyList<string> Printed => Snapshot (PrintJobs);
+		public static IReadOnlyDictionary<int, Notification> PostedNotifications => new Dictionary<int, Notification> (Notifications);
+
+		/// <summary>The hardware back key: the open dialog is cancelled if it may be, else the top activity's OnBackPressed runs.</summary>
+		public static void Back ()
+		{
+			Run (() => {
+				var d = Dialogs.LastOrDefault ();
+				if (d != null) {
+					if (d.Cancelable)
+						d.Cancel ();
+				} else
+					ActivityRuntime.Top?.OnBackPressed ();
+			});
+		}
+
+		/// <summary>Delivers an intent (an app link, an NFC tag discovered) to the top activity's OnNewIntent.</summary>
+		public static void DeliverIntent (Intent intent) => Run (() => ActivityRuntime.Top?.PerformNewIntent (intent));
+
+		public static string DialogTitle (Dialog d) => d.Title;
+		public static string DialogMessage (Dialog d) => d.Message;
+		public static View DialogView (Dialog d) => d.View;
+		public static IReadOnlyList<string> DialogItems (Dialog d) => d.Items ?? new string [0];
+		public static IReadOnlyDictionary<DialogButtonType, string> DialogButtons (Dialog d) => d.Buttons.ToDictionary (b => (DialogButtonType) b.Key, b => b.Value.text);
+
+		/// <summary>Presses a dialog button: its handler runs, then the dialog closes.</summary>
+		public static void PressButton (Dialog d, DialogButtonType which)
+		{
+			Run (() => {
+				var b = d.Buttons [(int) which];
+				b.handler?.Invoke (d, new DialogClickEventArgs ((int) which));
+				d.Dismiss ();
+			});
+		}
+
+		/// <summary>Toggles an item of a multi-choice dialog.</summary>
+		public static void PickItem (Dialog d, int index)
+		{
+			Run (() => {
+				d.CheckedItems [index] = !d.CheckedItems [index];
+				d.MultiChoice?.Invoke (d, new DialogMultiChoiceClickEventArgs (index, d.CheckedItems [index]));
+			});
+		}
+
+		/// <summary>Taps a view: PerformClick on the UI thread.</summary>
+		public static void Tap (View view) => Run (() => view.PerformClick ());
+
+		/// <summary>Taps a row of a list or spinner.</summary>
+		public static void TapRow (AdapterView list, int position) => Run (() => list.PerformItemClick (position));
+
+		/// <summary>Types into a text field as a user does: focus, delete the old text, then each character through the input filters.</summary>
+		public static void Type (TextView view, string text)
+		{
+			Run (() => {
+				view.RequestFocus ();
+				view.Type (text);
+			});
+		}
+
+		/// <summary>Presses a hardware key (Enter, Back) on a view: its key listener, KeyPress, then OnKeyDown.</summary>
+		public static bool PressKey (View view, Keycode key) => Run (() => view.DispatchKey (new KeyEvent (KeyEventActions.Down, key)));
+
+		/// <summary>A touch at screen coordinates, delivered through the top activity's DispatchTouchEvent.</summary>
+		public static bool Touch (MotionEventActions action, float x, float y) => Run (() => ActivityRuntime.Top.DispatchTouchEvent (MotionEvent.Obtain (0, 0, action, x, y, 0)));
+
+		/// <summary>Presses the IME action key (Next, Done) of a text field.</summary>
+		public static void EditorAction (TextView view, Android.Views.InputMethods.ImeAction action) => Run (() => view.RaiseEditorAction (action));
+
+		/// <summary>A GPS fix for every location listener the app registered.</summary>
+		public static void RaiseLocation (double latitude, double longitude, float accuracy = 5, double altitude = 0)
+		{
+			var location = new Android.Locations.Location ("fused") { Latitude = latitude, Longitude = longitude, Accuracy = accuracy, Altitude = altitude };
+			Run (() => Android.Gms.Location.LocationServices.RaiseLocation (location));
+		}
+
+		/// <summary>A camera preview frame (NV21/grayscale bytes) for every preview callback, as the barcode scanner reads them.</summary>
+		public static void RaiseCameraFrame (byte[] frame, int width, int height) => Run (() => Android.Hardware.Camera.RaiseFrame (frame, width, height));
+
+		/// <summary>An NFC tag discovered: the intent goes to the top activity as Android's foreground dispatch does.</summary>
+		public static void RaiseNfcTag (string id)
+		{
+			DeliverIntent (new Intent (Android.Nfc.NfcAdapter.ActionTagDiscovered).PutExtra (Android.Nfc.NfcAdapter.ExtraId, id));
+		}
+
+		/// <summary>A push message for the app's FirebaseMessagingService.</summary>
+		public static void RaisePushMessage (IDictionary<string, string> data) => Run (() => Firebase.Messaging.FirebaseMessagingService.Deliver (new Firebase.Messaging.RemoteMessage (data)));
+
+		/// <summary>Forgets the activities, dialogs, logs and Java objects of a previous run.</summary>
+		public static void Reset ()
+		{
+			Run (() => {
+				ActivityRuntime.Stack.Clear ();
+				Services.Reset ();
+			});
+			lock (OpenDialogs) OpenDialogs.Clear ();
+			lock (PendingRequests) PendingRequests.Clear ();
+			lock (ExternalLaunchList) ExternalLaunchList.Clear ();
+			lock (Broadcasts) Broadcasts.Clear ();
+			lock (ToastList) ToastList.Clear ();
+			lock (PrintJobs) PrintJobs.Clear ();
+			Notifications.Clear ();
+			Jvm.Reset ();
+		}
+	}
+}
