@@ -116,10 +116,10 @@ namespace Synotec.Services.Interfaces { }
 
 namespace Synotec
 {
-	/// <summary>
-	/// Target of "using static Synotec.AppComponent;"; nothing is used from it.
-	/// </summary>
-	public static class AppComponent
-	{
-	}
+    /// <summary>
+    /// Target of "using static Synotec.AppComponent;"; nothing is used from it.
+    /// </summary>
+    public static class AppComponent
+    {
+    }
 }

@@ -60,11 +60,23 @@ namespace Android.App
 
 		public Android.Content.PM.Permission CheckSelfPermission (string permission) => HeadlessAndroid.GrantPermissions ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
 
-		/// <summary>Posts the answer: every permission granted unless the device program turned that off.</summary>
+		/// <summary>As the system's permission dialog does: this activity pauses, gets the answer (every permission granted
+		/// unless the device program turned that off), then resumes.</summary>
 		public void RequestPermissions (string[] permissions, int requestCode)
 		{
 			var results = permissions.Select (CheckSelfPermission).ToArray ();
-			Looper.MainLooper.Post (() => OnRequestPermissionsResult (requestCode, permissions, results), 0);
+			Looper.MainLooper.Post (() => {
+				bool resumed = Resumed;
+				if (resumed) {
+					Resumed = false;
+					PerformPause ();
+				}
+				OnRequestPermissionsResult (requestCode, permissions, results);
+				if (resumed && !Finishing) {
+					Resumed = true;
+					PerformResume ();
+				}
+			}, 0);
 		}
 
 		public void RunOnUiThread (Action action) => Looper.MainLooper.RunOrPost (action);
@@ -92,8 +104,11 @@ namespace Android.App
 		{
 			if (intent.Component != null && typeof (Activity).IsAssignableFrom (intent.Component))
 				Looper.MainLooper.Post (() => Launch (intent.Component, intent, requestCode >= 0 ? from as Activity : null, requestCode), 0);
-			else if (requestCode >= 0)
-				HeadlessAndroid.Record (HeadlessAndroid.PendingRequests, new ExternalRequest ((Activity) from, intent, requestCode));
+			else if (requestCode >= 0) {
+				var requester = (Activity) from;
+				HeadlessAndroid.Record (HeadlessAndroid.PendingRequests, new ExternalRequest (requester, intent, requestCode));
+				Looper.MainLooper.Post (() => Hide (requester), 0);
+			}
 			else
 				HeadlessAndroid.Record (HeadlessAndroid.ExternalLaunches, intent);
 		}
@@ -128,7 +143,20 @@ namespace Android.App
 			return a;
 		}
 
-		static void Show (Activity a)
+		/// <summary>Another app covers the activity: it pauses and stops.</summary>
+		internal static void Hide (Activity a)
+		{
+			if (a.Resumed) {
+				a.Resumed = false;
+				a.PerformPause ();
+			}
+			if (a.Started) {
+				a.Started = false;
+				a.PerformStop ();
+			}
+		}
+
+		internal static void Show (Activity a)
 		{
 			if (!a.Started) {
 				a.Started = true;
@@ -191,11 +219,17 @@ namespace Android.App
 		public Intent Intent { get; }
 		public int RequestCode { get; }
 
-		/// <summary>Answers the request: OnActivityResult runs on the UI thread.</summary>
+		/// <summary>Answers the request: on the UI thread the requester gets OnActivityResult, then comes back (OnStart, OnResume) if on top.</summary>
 		public void Complete (Result result, Intent data)
 		{
 			HeadlessAndroid.Remove (HeadlessAndroid.PendingRequests, this);
-			Looper.MainLooper.Post (() => Requester.PerformActivityResult (RequestCode, result, data), 0);
+			Looper.MainLooper.Post (() => {
+				if (Requester.Destroyed)
+					return;
+				Requester.PerformActivityResult (RequestCode, result, data);
+				if (ActivityRuntime.Top == Requester && !Requester.Resumed)
+					ActivityRuntime.Show (Requester);
+			}, 0);
 		}
 	}
 
@@ -303,9 +337,19 @@ namespace Android.App
 		}
 	}
 
+	/// <summary>The device program sets the date with HeadlessAndroid.SetDate, then presses the positive button.</summary>
 	public class DatePickerDialog : Android.App.AlertDialog
 	{
-		internal DatePickerDialog (Context context) : base (context) { }
+		public DatePickerDialog (Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : base (context)
+		{
+			Picker = new Android.Widget.DatePicker (context);
+			Picker.UpdateDate (year, monthOfYear, dayOfMonth);
+			View = Picker;
+			Buttons [(int) DialogButtonType.Positive] = ("OK", (s, e) => callBack?.Invoke (this, new DateSetEventArgs (new DateTime (Picker.Year, Picker.Month + 1, Picker.DayOfMonth))));
+			Buttons [(int) DialogButtonType.Negative] = ("Cancel", null);
+		}
+
+		internal Android.Widget.DatePicker Picker { get; }
 
 		public class DateSetEventArgs : EventArgs
 		{
@@ -315,6 +359,33 @@ namespace Android.App
 			}
 
 			public DateTime Date { get; }
+		}
+	}
+
+	/// <summary>The device program sets the time with HeadlessAndroid.SetTime, then presses the positive button.</summary>
+	public class TimePickerDialog : Android.App.AlertDialog
+	{
+		public TimePickerDialog (Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView) : base (context)
+		{
+			Picker = new Android.Widget.TimePicker (context) { Hour = hourOfDay, Minute = minute };
+			Picker.SetIs24HourView (is24HourView ? Java.Lang.Boolean.True : Java.Lang.Boolean.False);
+			View = Picker;
+			Buttons [(int) DialogButtonType.Positive] = ("OK", (s, e) => callBack?.Invoke (this, new TimeSetEventArgs (Picker.Hour, Picker.Minute)));
+			Buttons [(int) DialogButtonType.Negative] = ("Cancel", null);
+		}
+
+		internal Android.Widget.TimePicker Picker { get; }
+
+		public class TimeSetEventArgs : EventArgs
+		{
+			public TimeSetEventArgs (int hourOfDay, int minute)
+			{
+				HourOfDay = hourOfDay;
+				Minute = minute;
+			}
+
+			public int HourOfDay { get; }
+			public int Minute { get; }
 		}
 	}
 
@@ -350,6 +421,9 @@ namespace Android.App
 			HeadlessAndroid.Remove (HeadlessAndroid.OpenDialogs, this);
 			DismissEvent?.Invoke (this, EventArgs.Empty);
 		}
+
+		public T FindViewById<T> (int id) where T : View => (T) FindViewById (id);
+		public View FindViewById (int id) => View?.FindViewById (id);
 
 		public virtual void Show ()
 		{

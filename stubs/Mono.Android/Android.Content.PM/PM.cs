@@ -1,8 +1,10 @@
 // Stand-in for Android (Mono.Android): the Android.Content.PM surface the app calls, running headless.
 using System;
+using Android.Headless;
 
 namespace Android.Content.PM
 {
+	[Flags]
 	public enum ConfigChanges
 	{
 		Orientation = 128,
@@ -11,19 +13,34 @@ namespace Android.Content.PM
 
 	public class PackageInfo : Java.Lang.Object
 	{
+		internal PackageInfo () { }
 		public string? VersionName { get; set; }
 	}
 
 	public class PackageManager : Java.Lang.Object
 	{
-		public virtual Android.Content.PM.PackageInfo? GetPackageInfo (string packageName, Android.Content.PM.PackageInfoFlags flags) { throw new NotImplementedException (); }
+		internal PackageManager () { }
+
+		public virtual Android.Content.PM.PackageInfo? GetPackageInfo (string packageName, Android.Content.PM.PackageInfoFlags flags)
+		{
+			if (packageName != HeadlessAndroid.PackageName)
+				throw new NameNotFoundException (packageName);
+			return new PackageInfo { VersionName = HeadlessAndroid.VersionName };
+		}
+
+		public class NameNotFoundException : Java.Lang.Exception
+		{
+			public NameNotFoundException (string name) : base (name) { }
+		}
 	}
 
 	public enum Permission
 	{
+		Denied = -1,
 		Granted = 0,
 	}
 
+	[Flags]
 	public enum PackageInfoFlags
 	{
 	}

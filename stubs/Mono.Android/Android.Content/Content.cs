@@ -34,41 +34,74 @@ namespace Android.Content
 	{
 	}
 
-	/// <summary>The media store's Downloads table: rows kept in memory, files under "external/Download" in the app data folder.</summary>
+	/// <summary>The media store: rows kept in memory by table, their files under "external" in the app data folder.</summary>
 	public class ContentResolver : Java.Lang.Object
 	{
-		readonly Dictionary<string, ContentValues> _rows = new Dictionary<string, ContentValues> ();
-		int _next;
+		readonly List<(string table, long id, ContentValues values)> _rows = new List<(string, long, ContentValues)> ();
+		long _next;
 
 		internal ContentResolver () { }
 
+		IEnumerable<(string table, long id, ContentValues values)> Select (Android.Net.Uri url, string where, string[] args)
+		{
+			var u = url.ToString ();
+			return _rows.Where (r => (r.table == u || r.table + "/" + r.id == u)
+				&& (where == null || (where.EndsWith (" = ?") && r.values.Get (where.Substring (0, where.Length - 4)) == args [0]))).ToList ();
+		}
+
 		public int Delete (Android.Net.Uri url, string? where, string[]? selectionArgs)
 		{
-			var gone = _rows.Where (r => r.Key.StartsWith (url.ToString ()) && (where != "title = ?" || r.Value.Get ("title") == selectionArgs [0])).ToList ();
-			foreach (var r in gone) {
-				File.Delete (PathOf (r.Value));
-				_rows.Remove (r.Key);
+			lock (_rows) {
+				var gone = Select (url, where, selectionArgs).ToList ();
+				foreach (var r in gone) {
+					File.Delete (PathOf (r));
+					_rows.Remove (r);
+				}
+				return gone.Count;
 			}
-			return gone.Count;
 		}
 
 		public Android.Net.Uri? Insert (Android.Net.Uri url, Android.Content.ContentValues? values)
 		{
-			var uri = Android.Net.Uri.Parse (url + "/" + ++_next);
-			_rows [uri.ToString ()] = values;
-			return uri;
+			lock (_rows) {
+				var row = (url.ToString (), ++_next, values ?? new ContentValues ());
+				row.Item3.Put ("_id", row.Item2.ToString ());
+				_rows.Add (row);
+				return Android.Net.Uri.Parse (row.Item1 + "/" + row.Item2);
+			}
+		}
+
+		public Android.Database.ICursor? Query (Android.Net.Uri uri, string[]? projection, string? selection, string[]? selectionArgs, string? sortOrder)
+		{
+			lock (_rows) {
+				var rows = Select (uri, selection, selectionArgs).Select (r => r.values);
+				if (sortOrder == "_id DESC")
+					rows = rows.Reverse ();
+				return new Android.Database.Cursor (projection, rows.ToList ());
+			}
+		}
+
+		public System.IO.Stream? OpenInputStream (Android.Net.Uri uri)
+		{
+			if (uri.Scheme == "file")
+				return File.OpenRead (uri.Path);
+			lock (_rows)
+				return File.OpenRead (PathOf (Select (uri, null, null).Single ()));
 		}
 
 		public System.IO.Stream? OpenOutputStream (Android.Net.Uri uri)
 		{
-			var path = PathOf (_rows [uri.ToString ()]);
+			string path;
+			lock (_rows)
+				path = PathOf (Select (uri, null, null).Single ());
 			Directory.CreateDirectory (Path.GetDirectoryName (path));
 			return File.Create (path);
 		}
 
-		static string PathOf (ContentValues row)
+		internal static string PathOf ((string table, long id, ContentValues values) row)
 		{
-			return Path.Combine (HeadlessAndroid.DataFolder, "external", "Download", row.Get ("_display_name") ?? row.Get ("title"));
+			var folder = row.table.Contains ("/images") ? Android.OS.Environment.DirectoryPictures : Android.OS.Environment.DirectoryDownloads;
+			return Path.Combine (HeadlessAndroid.DataFolder, "external", folder, row.values.Get ("_display_name") ?? row.values.Get ("title") ?? row.id.ToString ());
 		}
 	}
 
@@ -80,6 +113,32 @@ namespace Android.Content
 		public void Put (string key, int value) => _values [key] = value.ToString ();
 		public void Put (string? key, string? value) => _values [key] = value;
 		internal string Get (string key) => _values.TryGetValue (key, out var v) ? v : null;
+	}
+
+	/// <summary>The uris another app hands back together (a multiple pick).</summary>
+	public class ClipData : Java.Lang.Object
+	{
+		readonly List<Item> _items = new List<Item> ();
+
+		public ClipData (string label, string[] mimeTypes, Item item)
+		{
+			_items.Add (item);
+		}
+
+		public static ClipData NewRawUri (string label, Android.Net.Uri uri) => new ClipData (label, new [] { "text/uri-list" }, new Item (uri));
+		public int ItemCount => _items.Count;
+		public void AddItem (Item item) => _items.Add (item);
+		public Item GetItemAt (int index) => _items [index];
+
+		public class Item : Java.Lang.Object
+		{
+			public Item (Android.Net.Uri uri)
+			{
+				Uri = uri;
+			}
+
+			public Android.Net.Uri Uri { get; }
+		}
 	}
 
 	/// <summary>All contexts share the application's files folder, services and resources.</summary>
@@ -110,6 +169,7 @@ namespace Android.Content
 		}
 
 		public virtual Java.Lang.Object? GetSystemService (string name) => Services.Get (name);
+		public virtual ISharedPreferences GetSharedPreferences (string name, FileCreationMode mode) => SharedPreferences.Get (name);
 
 		public Android.Content.Res.TypedArray ObtainStyledAttributes (Android.Util.IAttributeSet? set, int[] attrs) => new Android.Content.Res.TypedArray ();
 
@@ -215,9 +275,10 @@ namespace Android.Content
 		public virtual Android.Net.Uri? Data { get; private set; }
 		public virtual Android.OS.Bundle? Extras { get; private set; }
 		public virtual Android.Content.ActivityFlags Flags { get; private set; }
+		public ClipData? ClipData { get; set; }
 		/// <summary>The app class this intent names, if any.</summary>
 		internal Type Component { get; private set; }
-		internal string Type { get; private set; }
+		public virtual string? Type { get; private set; }
 		internal string ClassName { get; private set; }
 
 		public virtual Android.Content.Intent AddCategory (string category)
@@ -233,6 +294,7 @@ namespace Android.Content
 		}
 
 		public virtual bool HasCategory (string? category) => _categories.Contains (category);
+		public virtual Android.OS.IParcelable? GetParcelableExtra (string? name) => Extras?.Get (name) as Android.OS.IParcelable;
 		public virtual Android.Content.Intent PutExtra (string? name, Android.OS.IParcelable? value) => Put (name, value as Java.Lang.Object);
 		public virtual Android.Content.Intent PutExtra (string? name, bool value) => Put (name, value ? Java.Lang.Boolean.True : Java.Lang.Boolean.False);
 		public virtual Android.Content.Intent PutExtra (string? name, string? value) => Put (name, value);

@@ -53,6 +53,12 @@ namespace Android.Gms.Location
 		public static Android.Gms.Common.Apis.Api API { get; } = new Api ();
 		public static IFusedLocationProviderApi FusedLocationApi { get; } = new Fused ();
 
+		internal static void Reset ()
+		{
+			lock (_listeners)
+				_listeners.Clear ();
+		}
+
 		internal static void RaiseLocation (Android.Locations.Location location)
 		{
 			ILocationListener [] listeners;

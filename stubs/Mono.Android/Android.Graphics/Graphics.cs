@@ -33,6 +33,21 @@ namespace Android.Graphics
 			Sk = sk;
 		}
 
+		public bool IsRecycled { get; private set; }
+
+		/// <summary>Frees the pixels; the bitmap must not be drawn afterwards.</summary>
+		public void Recycle ()
+		{
+			IsRecycled = true;
+		}
+
+		public void GetPixels (int[] pixels, int offset, int stride, int x, int y, int width, int height)
+		{
+			for (int r = 0; r < height; r++)
+				for (int c = 0; c < width; c++)
+					pixels [offset + r * stride + c] = (int) (uint) Sk.GetPixel (x + c, y + r);
+		}
+
 		public static Android.Graphics.Bitmap CreateBitmap (int width, int height, Android.Graphics.Bitmap.Config config)
 		{
 			var sk = new SKBitmap (width, height);
@@ -49,9 +64,32 @@ namespace Android.Graphics
 			return new Bitmap (sk);
 		}
 
+		public static Android.Graphics.Bitmap CreateBitmap (Android.Graphics.Bitmap source, int x, int y, int width, int height) => CreateBitmap (source, x, y, width, height, null, false);
+
+		/// <summary>The region of the source transformed by the matrix, in a bitmap just big enough for the result.</summary>
+		public static Android.Graphics.Bitmap CreateBitmap (Android.Graphics.Bitmap source, int x, int y, int width, int height, Android.Graphics.Matrix? m, bool filter)
+		{
+			var matrix = m?.Sk ?? SKMatrix.Identity;
+			var bounds = matrix.MapRect (SKRect.Create (width, height));
+			var sk = new SKBitmap ((int) Math.Round (bounds.Width), (int) Math.Round (bounds.Height));
+			sk.Erase (SKColors.Transparent);
+			using (var canvas = new SKCanvas (sk)) {
+				canvas.Translate (-bounds.Left, -bounds.Top);
+				canvas.Concat (in matrix);
+				using (var image = SKImage.FromBitmap (source.Sk))
+					canvas.DrawImage (image, SKRect.Create (x, y, width, height), SKRect.Create (width, height), Sampling (filter));
+			}
+			return new Bitmap (sk);
+		}
+
 		public static Android.Graphics.Bitmap CreateScaledBitmap (Android.Graphics.Bitmap src, int dstWidth, int dstHeight, bool filter)
 		{
-			return new Bitmap (src.Sk.Resize (new SKImageInfo (dstWidth, dstHeight), filter ? SKFilterQuality.Medium : SKFilterQuality.None));
+			return new Bitmap (src.Sk.Resize (new SKImageInfo (dstWidth, dstHeight), Sampling (filter)));
+		}
+
+		internal static SKSamplingOptions Sampling (bool filter)
+		{
+			return filter ? new SKSamplingOptions (SKFilterMode.Linear, SKMipmapMode.None) : SKSamplingOptions.Default;
 		}
 
 		public bool Compress (Android.Graphics.Bitmap.CompressFormat format, int quality, System.IO.Stream stream)
@@ -101,7 +139,10 @@ namespace Android.Graphics
 					if (opts.InJustDecodeBounds)
 						return null;
 				}
-				return new Bitmap (SKBitmap.Decode (codec));
+				var bitmap = SKBitmap.Decode (codec);
+				if (opts?.InSampleSize > 1)
+					bitmap = bitmap.Resize (new SKImageInfo (Math.Max (1, bitmap.Width / opts.InSampleSize), Math.Max (1, bitmap.Height / opts.InSampleSize)), Bitmap.Sampling (true));
+				return new Bitmap (bitmap);
 			}
 		}
 
@@ -127,6 +168,7 @@ namespace Android.Graphics
 			public bool InJustDecodeBounds { get; set; }
 			public bool InMutable { get; set; }
 			public bool InPurgeable { get; set; }
+			public int InSampleSize { get; set; }
 			public int OutHeight { get; set; }
 			public int OutWidth { get; set; }
 		}
@@ -149,7 +191,7 @@ namespace Android.Graphics
 		public virtual void DrawBitmap (Android.Graphics.Bitmap bitmap, Android.Graphics.Matrix matrix, Android.Graphics.Paint? paint)
 		{
 			_sk.Save ();
-			_sk.Concat (ref matrix.Sk);
+			_sk.Concat (in matrix.Sk);
 			_sk.DrawBitmap (bitmap.Sk, 0, 0, paint?.ToSk ());
 			_sk.Restore ();
 		}
@@ -254,6 +296,8 @@ namespace Android.Graphics
 		public Matrix () { }
 
 		public virtual void GetValues (float[]? values) => Sk.GetValues (values);
+
+		public virtual bool PostRotate (float degrees) => PostRotate (degrees, 0, 0);
 
 		public virtual bool PostRotate (float degrees, float px, float py)
 		{

@@ -40,6 +40,7 @@ namespace Android.Headless
 		internal static readonly List<Intent> Broadcasts = new List<Intent> ();
 		internal static readonly List<string> ToastList = new List<string> ();
 		internal static readonly List<string> PrintJobs = new List<string> ();
+		internal static readonly List<string> LogLines = new List<string> ();
 		internal static readonly ConcurrentDictionary<int, Notification> Notifications = new ConcurrentDictionary<int, Notification> ();
 		internal static List<Intent> ExternalLaunches => ExternalLaunchList;
 
@@ -119,11 +120,18 @@ namespace Android.Headless
 		public static IReadOnlyList<ExternalRequest> ExternalRequests => Snapshot (PendingRequests);
 		public static IReadOnlyList<Intent> SentBroadcasts => Snapshot (Broadcasts);
 		public static IReadOnlyList<string> Printed => Snapshot (PrintJobs);
+		public static IReadOnlyList<string> Logcat => Snapshot (LogLines);
 		public static IReadOnlyDictionary<int, Notification> PostedNotifications => new Dictionary<int, Notification> (Notifications);
 
-		/// <summary>The hardware back key: the open dialog is cancelled if it may be, else the top activity's OnBackPressed runs.</summary>
+		/// <summary>The hardware back key: a pending external request is cancelled (as backing out of the other app), else
+		/// the open dialog is cancelled if it may be, else the top activity's OnBackPressed runs.</summary>
 		public static void Back ()
 		{
+			var request = ExternalRequests.LastOrDefault ();
+			if (request != null) {
+				request.Complete (Result.Canceled, null);
+				return;
+			}
 			Run (() => {
 				var d = Dialogs.LastOrDefault ();
 				if (d != null) {
@@ -137,6 +145,8 @@ namespace Android.Headless
 		/// <summary>Delivers an intent (an app link, an NFC tag discovered) to the top activity's OnNewIntent.</summary>
 		public static void DeliverIntent (Intent intent) => Run (() => ActivityRuntime.Top?.PerformNewIntent (intent));
 
+		public static string NotificationTitle (Notification n) => n.Title;
+		public static string NotificationText (Notification n) => n.Text;
 		public static string DialogTitle (Dialog d) => d.Title;
 		public static string DialogMessage (Dialog d) => d.Message;
 		public static View DialogView (Dialog d) => d.View;
@@ -152,6 +162,16 @@ namespace Android.Headless
 				d.Dismiss ();
 			});
 		}
+
+		/// <summary>Sets the date shown by a date picker dialog (then press its positive button).</summary>
+		public static void SetDate (Dialog d, DateTime date) => Run (() => ((DatePickerDialog) d).Picker.UpdateDate (date.Year, date.Month - 1, date.Day));
+
+		/// <summary>Sets the time shown by a time picker dialog (then press its positive button).</summary>
+		public static void SetTime (Dialog d, int hour, int minute) => Run (() => {
+			var picker = ((TimePickerDialog) d).Picker;
+			picker.Hour = hour;
+			picker.Minute = minute;
+		});
 
 		/// <summary>Toggles an item of a multi-choice dialog.</summary>
 		public static void PickItem (Dialog d, int index)
@@ -193,19 +213,48 @@ namespace Android.Headless
 			Run (() => Android.Gms.Location.LocationServices.RaiseLocation (location));
 		}
 
-		/// <summary>A camera preview frame (NV21/grayscale bytes) for every preview callback, as the barcode scanner reads them.</summary>
-		public static void RaiseCameraFrame (byte[] frame, int width, int height) => Run (() => Android.Hardware.Camera.RaiseFrame (frame, width, height));
+		internal static Android.Gms.Maps.GoogleMap LastMap;
 
-		/// <summary>An NFC tag discovered: the intent goes to the top activity as Android's foreground dispatch does.</summary>
-		public static void RaiseNfcTag (string id)
+		/// <summary>A tap (or long press) on the last map shown, at a point.</summary>
+		public static void TapMap (double latitude, double longitude, bool longPress = false) => Run (() => LastMap.Tap (new Android.Gms.Maps.Model.LatLng (latitude, longitude), longPress));
+
+		/// <summary>The markers on the last map shown.</summary>
+		public static IReadOnlyList<Android.Gms.Maps.Model.Marker> MapMarkers => Run (() => LastMap?.Markers.ToArray () ?? new Android.Gms.Maps.Model.Marker [0]);
+
+		/// <summary>A tap on a marker of the last map shown.</summary>
+		public static void TapMarker (Android.Gms.Maps.Model.Marker marker) => Run (() => LastMap.TapMarker (marker));
+
+		/// <summary>A tap on the open info window of a marker of the last map shown.</summary>
+		public static void TapInfoWindow (Android.Gms.Maps.Model.Marker marker) => Run (() => LastMap.TapInfoWindow (marker));
+
+		/// <summary>A preview frame for every previewing camera: frame(width, height) gives the NV21 bytes (the luminance plane first) at the camera's preview size.</summary>
+		public static void RaiseCameraFrame (Func<int, int, byte[]> frame) => Run (() => Android.Hardware.Camera.RaiseFrame (frame));
+
+		/// <summary>Raises GlobalLayout on the top activity's window, as a layout pass does.</summary>
+		public static void Layout () => Run (() => ActivityRuntime.Top?.Window.DecorView.ViewTreeObserver.RaiseGlobalLayout ());
+
+		/// <summary>Picks an item of a spinner, as the user does in its drop-down.</summary>
+		public static void Select (AbsSpinner spinner, int position) => Run (() => spinner.SetSelection (position));
+
+		/// <summary>An NFC tag in the field: the tag intent goes to the activity that asked for NFC foreground dispatch (else the top one); returns the tag to read what the app wrote.</summary>
+		public static Android.Nfc.Tag RaiseNfcTag (byte[] id, params Android.Nfc.NdefRecord[] records)
 		{
-			DeliverIntent (new Intent (Android.Nfc.NfcAdapter.ActionTagDiscovered).PutExtra (Android.Nfc.NfcAdapter.ExtraId, id));
+			var tag = new Android.Nfc.Tag (id, records.Length == 0 ? null : new Android.Nfc.NdefMessage (records));
+			var intent = new Intent (Android.Nfc.NfcAdapter.ActionTagDiscovered).PutExtra (Android.Nfc.NfcAdapter.ExtraTag, tag);
+			Run (() => (Android.Nfc.NfcAdapter.Dispatching ?? ActivityRuntime.Top)?.PerformNewIntent (intent));
+			return tag;
 		}
+
+		/// <summary>The records an NFC tag holds now.</summary>
+		public static IReadOnlyList<Android.Nfc.NdefRecord> NfcRecords (Android.Nfc.Tag tag) => tag.Message?.GetRecords () ?? new Android.Nfc.NdefRecord [0];
+
+		/// <summary>The JPEG the camera delivers when the app takes a picture (a black frame when unset).</summary>
+		public static byte[] CameraPicture { get; set; }
 
 		/// <summary>A push message for the app's FirebaseMessagingService.</summary>
 		public static void RaisePushMessage (IDictionary<string, string> data) => Run (() => Firebase.Messaging.FirebaseMessagingService.Deliver (new Firebase.Messaging.RemoteMessage (data)));
 
-		/// <summary>Forgets the activities, dialogs, logs and Java objects of a previous run.</summary>
+		/// <summary>Forgets the activities, dialogs and logs of a previous run.</summary>
 		public static void Reset ()
 		{
 			Run (() => {
@@ -218,8 +267,11 @@ namespace Android.Headless
 			lock (Broadcasts) Broadcasts.Clear ();
 			lock (ToastList) ToastList.Clear ();
 			lock (PrintJobs) PrintJobs.Clear ();
+			lock (LogLines) LogLines.Clear ();
 			Notifications.Clear ();
-			Jvm.Reset ();
+			LastMap = null;
+			Android.Nfc.NfcAdapter.Dispatching = null;
+			Android.Gms.Location.LocationServices.Reset ();
 		}
 	}
 }

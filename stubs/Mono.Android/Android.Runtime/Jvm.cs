@@ -1,6 +1,4 @@
-// Stand-in for the Java VM behind Xamarin's JNIEnv: an in-process table of Java classes, objects and method ids that
-// dispatches calls to C# classes standing for Java classes ([JavaClass]), to plain stand-in peers ([Register] members)
-// and to the managed overrides and listeners of Java callbacks (the connectors named by [Register]).
+// Stand-in for the Java VM behind Xamarin's JNIEnv: tables of classes, objects and method ids, dispatching to C# classes that stand for Java classes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -148,15 +146,15 @@ namespace Android.Headless
 					Register (a);
 		}
 
-		/// <summary>Forgets every object and class (between tests).</summary>
+		/// <summary>Forgets every object but the classes (between tests); class handles and method ids cached by code stay valid.</summary>
 		public static void Reset ()
 		{
 			lock (_gate) {
-				_objects.Clear ();
-				_byValue.Clear ();
-				_classes.Clear ();
-				_byType.Clear ();
-				_ids.Clear ();
+				foreach (var o in _objects.Values.Where (o => !(o.Value is JClass)).ToList ()) {
+					_objects.Remove (o.Handle);
+					if (o.Value != null)
+						_byValue.Remove (o.Value);
+				}
 			}
 		}
 
@@ -208,6 +206,14 @@ namespace Android.Headless
 					_byValue [o.Value] = o;
 				}
 			}
+		}
+
+		/// <summary>The wrapper is no longer the Java object's peer: a later callback activates a new one, as on a device.</summary>
+		internal static void RemovePeer (IntPtr handle, IJavaObject peer)
+		{
+			lock (_gate)
+				if (_objects.TryGetValue (handle, out var o))
+					o.Peers.Remove (peer);
 		}
 
 		internal static object GetPeer (IntPtr handle, Type want)

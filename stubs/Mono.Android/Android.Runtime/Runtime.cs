@@ -36,9 +36,26 @@ namespace Android.Runtime
 			return Jvm.Invoke (Jvm.Get (jobject), Jvm.ClassFromHandle (jclass), name + sig, Jvm.Args (sig, parms));
 		}
 
+		public static unsafe bool CallBooleanMethod (IntPtr jobject, IntPtr jmethod) => (bool) Call (jobject, jmethod, null);
 		public static unsafe bool CallBooleanMethod (IntPtr jobject, IntPtr jmethod, JValue* parms) => (bool) Call (jobject, jmethod, parms);
 		public static unsafe int CallIntMethod (IntPtr jobject, IntPtr jmethod) => (int) Call (jobject, jmethod, null);
+		public static unsafe int CallIntMethod (IntPtr jobject, IntPtr jmethod, JValue* parms) => (int) Call (jobject, jmethod, parms);
+		public static unsafe long CallLongMethod (IntPtr jobject, IntPtr jmethod) => (long) Call (jobject, jmethod, null);
+		public static unsafe long CallLongMethod (IntPtr jobject, IntPtr jmethod, JValue* parms) => (long) Call (jobject, jmethod, parms);
+		public static unsafe float CallFloatMethod (IntPtr jobject, IntPtr jmethod) => (float) Call (jobject, jmethod, null);
+		public static unsafe float CallFloatMethod (IntPtr jobject, IntPtr jmethod, JValue* parms) => (float) Call (jobject, jmethod, parms);
+		public static unsafe double CallDoubleMethod (IntPtr jobject, IntPtr jmethod) => (double) Call (jobject, jmethod, null);
+		public static unsafe double CallDoubleMethod (IntPtr jobject, IntPtr jmethod, JValue* parms) => (double) Call (jobject, jmethod, parms);
+		public static unsafe bool CallNonvirtualBooleanMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod) => (bool) CallNonvirtual (jobject, jclass, jmethod, null);
 		public static unsafe bool CallNonvirtualBooleanMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod, JValue* parms) => (bool) CallNonvirtual (jobject, jclass, jmethod, parms);
+		public static unsafe int CallNonvirtualIntMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod) => (int) CallNonvirtual (jobject, jclass, jmethod, null);
+		public static unsafe int CallNonvirtualIntMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod, JValue* parms) => (int) CallNonvirtual (jobject, jclass, jmethod, parms);
+		public static unsafe long CallNonvirtualLongMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod) => (long) CallNonvirtual (jobject, jclass, jmethod, null);
+		public static unsafe long CallNonvirtualLongMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod, JValue* parms) => (long) CallNonvirtual (jobject, jclass, jmethod, parms);
+		public static unsafe float CallNonvirtualFloatMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod) => (float) CallNonvirtual (jobject, jclass, jmethod, null);
+		public static unsafe float CallNonvirtualFloatMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod, JValue* parms) => (float) CallNonvirtual (jobject, jclass, jmethod, parms);
+		public static unsafe double CallNonvirtualDoubleMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod) => (double) CallNonvirtual (jobject, jclass, jmethod, null);
+		public static unsafe double CallNonvirtualDoubleMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod, JValue* parms) => (double) CallNonvirtual (jobject, jclass, jmethod, parms);
 		public static unsafe IntPtr CallNonvirtualObjectMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod) => Jvm.HandleOf (CallNonvirtual (jobject, jclass, jmethod, null));
 		public static unsafe IntPtr CallNonvirtualObjectMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod, JValue* parms) => Jvm.HandleOf (CallNonvirtual (jobject, jclass, jmethod, parms));
 		public static unsafe void CallNonvirtualVoidMethod (IntPtr jobject, IntPtr jclass, IntPtr jmethod) => CallNonvirtual (jobject, jclass, jmethod, null);
@@ -108,6 +125,10 @@ namespace Android.Runtime
 		}
 
 		public static bool GetBooleanField (IntPtr jobject, IntPtr jfieldID) => (bool) Jvm.FieldValue (jobject, jfieldID, null, false);
+		public static int GetIntField (IntPtr jobject, IntPtr jfieldID) => (int) Jvm.FieldValue (jobject, jfieldID, null, false);
+		public static long GetLongField (IntPtr jobject, IntPtr jfieldID) => (long) Jvm.FieldValue (jobject, jfieldID, null, false);
+		public static float GetFloatField (IntPtr jobject, IntPtr jfieldID) => (float) Jvm.FieldValue (jobject, jfieldID, null, false);
+		public static double GetDoubleField (IntPtr jobject, IntPtr jfieldID) => (double) Jvm.FieldValue (jobject, jfieldID, null, false);
 		public static string GetClassNameFromInstance (IntPtr jobject) => Jvm.Get (jobject).Class.Name.Replace ('/', '.');
 		public static IntPtr GetFieldID (IntPtr jclass, string name, string sig) => Jvm.MethodId (Jvm.ClassFromHandle (jclass), name, sig, true);
 		public static string GetJniName (Type type) => Jvm.ClassFor (type).Name;
@@ -118,8 +139,14 @@ namespace Android.Runtime
 		public static IntPtr NewArray (char[] array) => array == null ? IntPtr.Zero : Jvm.HandleOf (array.Clone ());
 		public static IntPtr NewArray<T> (T[]? array) => array == null ? IntPtr.Zero : Jvm.HandleOf (array.Select (e => Jvm.FromClr (e)).ToArray ());
 		public static IntPtr NewGlobalRef (IntPtr jobject) => jobject;
+		public static IntPtr NewString (string? text) => Jvm.HandleOf (text);
+		public static string? GetString (IntPtr value, JniHandleOwnership transfer) => (string) Jvm.ValueOf (value);
 		public static void SetField (IntPtr jobject, IntPtr jfieldID, IntPtr val) => Jvm.FieldValue (jobject, jfieldID, Jvm.ValueOf (val), true);
 		public static void SetField (IntPtr jobject, IntPtr jfieldID, bool val) => Jvm.FieldValue (jobject, jfieldID, val, true);
+		public static void SetField (IntPtr jobject, IntPtr jfieldID, int val) => Jvm.FieldValue (jobject, jfieldID, val, true);
+		public static void SetField (IntPtr jobject, IntPtr jfieldID, long val) => Jvm.FieldValue (jobject, jfieldID, val, true);
+		public static void SetField (IntPtr jobject, IntPtr jfieldID, float val) => Jvm.FieldValue (jobject, jfieldID, val, true);
+		public static void SetField (IntPtr jobject, IntPtr jfieldID, double val) => Jvm.FieldValue (jobject, jfieldID, val, true);
 
 		public static unsafe IntPtr StartCreateInstance (IntPtr jclass, IntPtr constructorId, JValue* constructorParameters) => Jvm.Allocate (Jvm.ClassFromHandle (jclass));
 		public static unsafe IntPtr StartCreateInstance (Type type, string jniCtorSignature, JValue* constructorParameters) => Jvm.Allocate (Jvm.ClassFor (type));

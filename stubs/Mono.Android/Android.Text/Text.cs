@@ -42,6 +42,7 @@ namespace Android.Text
 		NumberFlagSigned = 4096,
 		NumberVariationPassword = 16,
 		TextFlagCapSentences = 16384,
+		TextVariationPassword = 128,
 		TextVariationEmailAddress = 32,
 		TextVariationUri = 16,
 	}

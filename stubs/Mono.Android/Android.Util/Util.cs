@@ -11,15 +11,30 @@ namespace Android.Util
 
 	public class DisplayMetrics : Java.Lang.Object
 	{
-		public DisplayMetrics () { throw new NotImplementedException (); }
-		public float Density { get => throw new NotImplementedException (); set => throw new NotImplementedException (); }
-		public int HeightPixels { get => throw new NotImplementedException (); set => throw new NotImplementedException (); }
-		public int WidthPixels { get => throw new NotImplementedException (); set => throw new NotImplementedException (); }
-		public float Xdpi { get => throw new NotImplementedException (); set => throw new NotImplementedException (); }
-		public float Ydpi { get => throw new NotImplementedException (); set => throw new NotImplementedException (); }
+		public DisplayMetrics () { }
+		public float Density { get; set; }
+		public int HeightPixels { get; set; }
+		public int WidthPixels { get; set; }
+		public float Xdpi { get; set; }
+		public float Ydpi { get; set; }
 	}
 
 	public interface IAttributeSet : Android.Runtime.IJavaObject
 	{
+	}
+
+	/// <summary>Logcat: the lines are kept for the device program (HeadlessAndroid.Logcat).</summary>
+	public static class Log
+	{
+		static int Write (string level, string tag, string msg)
+		{
+			Android.Headless.HeadlessAndroid.Record (Android.Headless.HeadlessAndroid.LogLines, level + "/" + tag + ": " + msg);
+			return msg?.Length ?? 0;
+		}
+
+		public static int Debug (string tag, string msg) => Write ("D", tag, msg);
+		public static int Error (string tag, string msg) => Write ("E", tag, msg);
+		public static int Info (string tag, string msg) => Write ("I", tag, msg);
+		public static int Warn (string tag, string msg) => Write ("W", tag, msg);
 	}
 }

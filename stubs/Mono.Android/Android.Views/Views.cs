@@ -202,23 +202,63 @@ namespace Android.Views
 		PushBuffers = 3,
 	}
 
-	/// <summary>The surface is never created headless, so its callbacks are kept and not called.</summary>
+	/// <summary>Its surface exists while the view is in a window: the holder's callbacks are posted on attach and detach.</summary>
 	public class SurfaceView : Android.Views.View
 	{
+		readonly SurfaceHolder _holder;
+
 		protected SurfaceView (IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base (javaReference, transfer) { }
-		public SurfaceView (Android.Content.Context? context) : base (context) { }
-		public virtual Android.Views.ISurfaceHolder? Holder { get; } = new SurfaceHolder ();
+
+		public SurfaceView (Android.Content.Context? context) : base (context)
+		{
+			_holder = new SurfaceHolder (this);
+		}
+
+		public virtual Android.Views.ISurfaceHolder? Holder => _holder;
+
+		internal override void OnAttach (bool attached)
+		{
+			_holder.Created = attached;
+			foreach (var c in _holder.Callbacks.ToArray ())
+				_holder.Notify (c, attached);
+		}
 
 		sealed class SurfaceHolder : Java.Lang.Object, ISurfaceHolder
 		{
-			readonly List<ISurfaceHolderCallback> _callbacks = new List<ISurfaceHolderCallback> ();
-			public void AddCallback (ISurfaceHolderCallback callback) => _callbacks.Add (callback);
+			readonly SurfaceView _view;
+			internal readonly List<ISurfaceHolderCallback> Callbacks = new List<ISurfaceHolderCallback> ();
+			internal bool Created;
+
+			internal SurfaceHolder (SurfaceView view)
+			{
+				_view = view;
+			}
+
+			public void AddCallback (ISurfaceHolderCallback callback)
+			{
+				Callbacks.Add (callback);
+				if (Created)
+					Notify (callback, true);
+			}
+
+			internal void Notify (ISurfaceHolderCallback c, bool created)
+			{
+				Looper.MainLooper.Post (() => {
+					if (created) {
+						c.SurfaceCreated (this);
+						c.SurfaceChanged (this, Android.Graphics.Format.Rgba8888, _view.Width, _view.Height);
+					} else
+						c.SurfaceDestroyed (this);
+				}, 0);
+			}
+
 			public void SetType (SurfaceType type) { }
 		}
 	}
 
 	public class View : Java.Lang.Object
 	{
+		public const int NoId = -1;
 		static int _nextGeneratedId = 0x1000000;
 		ViewTreeObserver _observer;
 		IOnKeyListener _keyListener;
@@ -234,6 +274,7 @@ namespace Android.Views
 			Context = context;
 		}
 
+		public float Alpha { get; set; } = 1f;
 		public virtual Android.Graphics.Drawables.Drawable? Background { get; set; }
 		public Android.Content.Context? Context { get; }
 		public virtual bool Enabled { get; set; } = true;
@@ -328,7 +369,15 @@ namespace Android.Views
 		protected virtual void OnDraw (Android.Graphics.Canvas canvas) { }
 		public virtual bool OnKeyDown (Android.Views.Keycode keyCode, Android.Views.KeyEvent? e) => false;
 		protected virtual void OnSizeChanged (int w, int h, int oldw, int oldh) { }
-		public virtual bool OnTouchEvent (Android.Views.MotionEvent? e) => Enabled && (Click != null || LongClickable) && e.Action == MotionEventActions.Up && PerformClick ();
+		/// <summary>A clickable view takes the whole gesture and is clicked when the finger lifts.</summary>
+		public virtual bool OnTouchEvent (Android.Views.MotionEvent? e)
+		{
+			if (Click == null && !LongClickable)
+				return false;
+			if (Enabled && e.Action == MotionEventActions.Up)
+				PerformClick ();
+			return true;
+		}
 
 		/// <summary>A tap: raises Click when the view is enabled.</summary>
 		public virtual bool PerformClick ()
@@ -422,6 +471,17 @@ namespace Android.Views
 			return OnTouchEvent (e);
 		}
 
+		/// <summary>Called when the view joins (true) or leaves (false) a window.</summary>
+		internal virtual void OnAttach (bool attached) { }
+
+		internal void DispatchAttach (bool attached)
+		{
+			OnAttach (attached);
+			if (this is ViewGroup g)
+				foreach (var c in g.Children.ToArray ())
+					c.DispatchAttach (attached);
+		}
+
 		internal void RaiseScrollChange () => ScrollChange?.Invoke (this, new ScrollChangeEventArgs ());
 
 		public class FocusChangeEventArgs : EventArgs
@@ -500,9 +560,12 @@ namespace Android.Views
 			child.LayoutParameters = lp ?? new LayoutParams (LayoutParams.WrapContent, LayoutParams.WrapContent);
 			child.Parent = this;
 			Children.Insert (index < 0 ? Children.Count : index, child);
+			if (Attached)
+				child.DispatchAttach (true);
 		}
 
 		public virtual Android.Views.View? GetChildAt (int index) => index >= 0 && index < Children.Count ? Children [index] : null;
+		public virtual int IndexOfChild (Android.Views.View? child) => Children.IndexOf (child);
 		public void OffsetDescendantRectToMyCoords (Android.Views.View? descendant, Android.Graphics.Rect? rect) { }
 
 		public virtual void RemoveAllViews ()
@@ -517,7 +580,10 @@ namespace Android.Views
 				return;
 			if (view.Activity?.Focus is View f && (f == view || f.Root == view))
 				f.ClearFocus ();
+			bool attached = view.Attached;
 			view.Parent = null;
+			if (attached)
+				view.DispatchAttach (false);
 		}
 
 		public virtual void RequestDisallowInterceptTouchEvent (bool disallowIntercept) { }

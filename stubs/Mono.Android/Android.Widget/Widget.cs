@@ -35,6 +35,8 @@ namespace Android.Widget
 		public virtual Android.Views.View? SelectedView => Selected >= 0 && _adapter is BaseAdapter a ? a.GetView (Selected, null, this) : null;
 
 		/// <summary>Selects the item and raises ItemSelected, as a user's choice does.</summary>
+		public void SetSelection (int position, bool animate) => SetSelection (position);
+
 		public virtual void SetSelection (int position)
 		{
 			Selected = position;
@@ -157,7 +159,8 @@ namespace Android.Widget
 
 		public override Android.Views.View GetView (int position, Android.Views.View? convertView, Android.Views.ViewGroup parent)
 		{
-			var view = convertView ?? (Resource != 0 ? LayoutInflater.From (Context).Inflate (Resource, parent, false) : new TextView (Context));
+			var view = convertView ?? (Resource == Android.Resource.Layout.SimpleListItem1 ? new TextView (Context) { Id = Android.Resource.Id.Text1 }
+				: Resource != 0 ? LayoutInflater.From (Context).Inflate (Resource, parent, false) : new TextView (Context));
 			var text = TextViewResourceId != 0 ? view.FindViewById<TextView> (TextViewResourceId) : view as TextView ?? view.Find (v => v is TextView) as TextView;
 			text.Text = Items [position]?.ToString ();
 			return view;
@@ -215,6 +218,8 @@ namespace Android.Widget
 		{
 			Focusable = true;
 		}
+
+		public Button (Context context, Android.Util.IAttributeSet attrs) : this (context) { }
 	}
 
 	public enum ChoiceMode
@@ -270,7 +275,48 @@ namespace Android.Widget
 
 	public class DatePicker : Android.Widget.FrameLayout
 	{
-		public DatePicker (Context context) : base (context) { }
+		public DatePicker (Context context) : base (context)
+		{
+			var today = DateTime.Today;
+			(Year, Month, DayOfMonth) = (today.Year, today.Month - 1, today.Day);
+		}
+
+		public int Year { get; private set; }
+		/// <summary>0-based, as on Android.</summary>
+		public int Month { get; private set; }
+		public int DayOfMonth { get; private set; }
+		public event EventHandler<DateChangedEventArgs> DateChanged;
+
+		/// <summary>Sets the date; DateChanged is raised as when the user picks one.</summary>
+		public void UpdateDate (int year, int month, int dayOfMonth)
+		{
+			(Year, Month, DayOfMonth) = (year, month, dayOfMonth);
+			DateChanged?.Invoke (this, new DateChangedEventArgs (year, month, dayOfMonth));
+		}
+
+		public class DateChangedEventArgs : EventArgs
+		{
+			public DateChangedEventArgs (int year, int monthOfYear, int dayOfMonth)
+			{
+				Year = year;
+				MonthOfYear = monthOfYear;
+				DayOfMonth = dayOfMonth;
+			}
+
+			public int Year { get; }
+			public int MonthOfYear { get; }
+			public int DayOfMonth { get; }
+		}
+	}
+
+	public class NumberPicker : Android.Widget.LinearLayout
+	{
+		public NumberPicker (Context context) : base (context) { }
+		public int MinValue { get; set; }
+		public int MaxValue { get; set; }
+		public int Value { get; set; }
+		internal string[] DisplayedValues;
+		public void SetDisplayedValues (string[] displayedValues) => DisplayedValues = displayedValues;
 	}
 
 	public class EditText : Android.Widget.TextView
@@ -299,9 +345,16 @@ namespace Android.Widget
 		public FrameLayout (Android.Content.Context context, Android.Util.IAttributeSet? attrs, int defStyleAttr) : base (context) { }
 		public FrameLayout (Android.Content.Context context, Android.Util.IAttributeSet? attrs, int defStyleAttr, int defStyleRes) : base (context) { }
 
-		public class LayoutParams : Android.Views.ViewGroup.MarginLayoutParams
+		public new class LayoutParams : Android.Views.ViewGroup.MarginLayoutParams
 		{
 			public LayoutParams (int width, int height) : base (width, height) { }
+
+			public LayoutParams (int width, int height, GravityFlags gravity) : base (width, height)
+			{
+				Gravity = gravity;
+			}
+
+			public GravityFlags Gravity { get; set; } = (GravityFlags) (-1);
 		}
 	}
 
@@ -321,7 +374,7 @@ namespace Android.Widget
 	{
 		protected ImageView (IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base (javaReference, transfer) { }
 		public ImageView (Android.Content.Context? context) : base (context) { }
-		internal Android.Graphics.Drawables.Drawable Drawable;
+		public Android.Graphics.Drawables.Drawable? Drawable { get; private set; }
 		internal int ImageResource;
 		internal bool AdjustViewBounds;
 		internal ScaleType ImageScaleType;
@@ -353,9 +406,15 @@ namespace Android.Widget
 		public virtual Android.Widget.Orientation Orientation { get; set; }
 		public virtual void SetGravity (Android.Views.GravityFlags gravity) => Gravity = gravity;
 
-		public class LayoutParams : Android.Views.ViewGroup.MarginLayoutParams
+		public new class LayoutParams : Android.Views.ViewGroup.MarginLayoutParams
 		{
 			public LayoutParams (int width, int height) : base (width, height) { }
+
+			public LayoutParams (int width, int height, float weight) : base (width, height)
+			{
+				Weight = weight;
+			}
+
 			public Android.Views.GravityFlags Gravity { get; set; } = (GravityFlags) (-1);
 			public float Weight { get; set; }
 		}
@@ -561,6 +620,14 @@ namespace Android.Widget
 	public class Toast : Java.Lang.Object
 	{
 		public Toast (Android.Content.Context? context) { }
+
+		public static Toast MakeText (Context context, string text, ToastLength duration)
+		{
+			var view = new LinearLayout (context);
+			view.AddView (new TextView (context) { Text = text });
+			return new Toast (context) { View = view, Duration = duration };
+		}
+
 		public virtual Android.Widget.ToastLength Duration { get; set; }
 		public virtual Android.Views.View? View { get; set; }
 		internal bool Cancelled;

@@ -27,6 +27,7 @@ namespace Android
 		public sealed class Id : Java.Lang.Object
 		{
 			public const int Content = 16908290;
+			public const int Text1 = 16908308;
 		}
 		public sealed class Layout : Java.Lang.Object
 		{

@@ -32,7 +32,9 @@ namespace Java.Lang
 
 		internal Type Type { get; }
 
-		public static Java.Lang.Class FromType (Type type) => new Class (type);
+		static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, Class> _classes = new System.Collections.Concurrent.ConcurrentDictionary<Type, Class> ();
+
+		public static Java.Lang.Class FromType (Type type) => _classes.GetOrAdd (type, t => new Class (t));
 
 		public override bool Equals (Java.Lang.Object? obj) => obj is Class c && c.Type == Type;
 		public override int GetHashCode () => Type.GetHashCode ();
@@ -43,6 +45,11 @@ namespace Java.Lang
 	{
 		public Exception () { }
 		public Exception (string message) : base (message) { }
+	}
+
+	public interface IIterable : Android.Runtime.IJavaObject
+	{
+		Java.Util.IIterator Iterator ();
 	}
 
 	public interface ICharSequence : Android.Runtime.IJavaObject, System.Collections.Generic.IEnumerable<char>

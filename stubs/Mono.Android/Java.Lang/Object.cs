@@ -49,8 +49,11 @@ namespace Java.Lang
 			return GetObject<T> (handle, transfer);
 		}
 
+		/// <summary>Only the Java side lets go of this wrapper; the object itself stays usable.</summary>
 		protected override void Dispose (bool disposing)
 		{
+			if (_handle != IntPtr.Zero)
+				Android.Headless.Jvm.RemovePeer (_handle, this);
 		}
 
 		public new void Dispose ()

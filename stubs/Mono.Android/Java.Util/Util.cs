@@ -10,6 +10,12 @@ namespace Java.Util
 		Java.Lang.Object? NextElement ();
 	}
 
+	public interface IIterator : Android.Runtime.IJavaObject
+	{
+		bool HasNext { get; }
+		Java.Lang.Object Next ();
+	}
+
 	sealed class Enumeration : Java.Lang.Object, IEnumeration
 	{
 		readonly Queue<Java.Lang.Object> _items;

@@ -4,6 +4,7 @@ using Android.App;
 
 namespace Synotec.Droid.Abstraction
 {
+    using Service = Android.App.Service;
     public static class Helpers
     {
         /// <summary>

@@ -13,6 +13,7 @@ using System.Timers;
 
 namespace Synotec.Droid.Abstraction
 {
+    using Service = Android.App.Service;
     /// <summary>
     /// Runs uploads as a foreground service, but never while the startup screen is current.
     /// </summary>

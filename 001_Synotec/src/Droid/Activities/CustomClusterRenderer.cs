@@ -51,7 +51,7 @@ namespace Synotec.Droid.Activities
 
             // The IconGenerator draws the text and background configured here into every marker
             // icon.
-            markerIcons.SetContentView(MakeSquareTextView(context, 3));
+            markerIcons.SetTextAppearance(1);
 
             markerIcons.SetBackground(makeIconClusterBackground(1));
         }
@@ -75,7 +75,7 @@ namespace Synotec.Droid.Activities
             return drawable;
         }
 
-        public override void OnBeforeClusterItemRendered(Java.Lang.Object p0, MarkerOptions p1)
+        protected override void OnBeforeClusterItemRendered(Java.Lang.Object p0, MarkerOptions p1)
         {
             var item = p0 as ClusterItem;
 
@@ -99,12 +99,12 @@ namespace Synotec.Droid.Activities
             p1.SetIcon(markerDescriptor);
         }
 
-        public override void OnClusterItemRendered(Java.Lang.Object p0, Marker p1)
+        protected override void OnClusterItemRendered(Java.Lang.Object p0, Marker p1)
         {
         }
-        public override void OnBeforeClusterRendered(ICluster p0, MarkerOptions p1)
+        protected override void OnBeforeClusterRendered(ICluster p0, MarkerOptions p1)
         {
-            base.GetmColoredCircleBackground().Paint.Color = ClusterBackground;
+            circleBackground.Paint.Color = ClusterBackground;
             base.OnBeforeClusterRendered(p0, p1);
         }
 

@@ -205,6 +205,60 @@ namespace Synotec.Droid.Utils
             return builder.Create();
         }
         /// <summary>
+        /// Button in the default button colour; padding in px, -1 for the size's default.
+        /// </summary>
+        public static Button GetGradientButton(this Context context, bool isSmall, int padding = -1)
+        {
+            return GetGradientButton(context, AppConfig.Styles.Color_DefaultBtnBg.ToColor(), isSmall, padding);
+        }
+
+        public static Button GetGradientButton(this Context context, bool isSmall, Color textColor)
+        {
+            return GetGradientButton(context, AppConfig.Styles.Color_DefaultBtnBg.ToColor(), isSmall, textColor);
+        }
+
+        public static Button GetGradientButton(this Context context, Color baseColor, bool isSmall, Color textColor)
+        {
+            var button = GetGradientButton(context, baseColor, isSmall);
+            button.SetTextColor(textColor);
+            return button;
+        }
+
+        /// <summary>
+        /// Pressable button with the gradient background of baseColor, white bold text in the
+        /// small or medium size, and 5dp margins.
+        /// </summary>
+        public static Button GetGradientButton(this Context context, Color baseColor, bool isSmall = false, int padding = -1)
+        {
+            var button = new Synotec.Droid.UI.PressedAlphaButton(context);
+            button.Background = GetGradientBtnBackground(baseColor, AppConfig.Styles.CornersAll);
+            button.SetTextColor(Color.White);
+            button.SetTypeface(null, TypefaceStyle.Bold);
+            button.SetTextSize(Android.Util.ComplexUnitType.Dip, isSmall ? AppConfig.Styles.FontSize_S : AppConfig.Styles.FontSize_M);
+            var vertical = padding >= 0 ? padding : (isSmall ? 4 : 8).Dps();
+            var horizontal = (isSmall ? 8 : 12).Dps();
+            button.SetPadding(horizontal, vertical, horizontal, vertical);
+            var layout = LayoutWrapWidthWrapHeight();
+            layout.SetMargins(5.Dps(), 5.Dps(), 5.Dps(), 5.Dps());
+            button.LayoutParameters = layout;
+            return button;
+        }
+
+        /// <summary>
+        /// Colour, size (mediumSize shifted by offset for large and small) and decoration of a
+        /// design style; without a style only the size.
+        /// </summary>
+        public static void ApplyStyling(this TextView view, Synotec.Common.ServiceModel.Screens.ScreenDesignFontStyle style, int mediumSize, int offset)
+        {
+            view.SetTextSize(Android.Util.ComplexUnitType.Dip, style.ToTextSize(mediumSize, offset));
+            if (style == null)
+                return;
+            if (!string.IsNullOrEmpty(style.Color))
+                view.SetTextColor(style.Color.ToColor());
+            view.ApplyFontStyle(style.ToVTextStyle());
+        }
+
+        /// <summary>
         /// Sets Enabled on the view and, depth-first, on every descendant.
         /// </summary>
         public static void SetEnabledRecurse(View view, bool enabled)

@@ -161,7 +161,7 @@ namespace Synotec.Droid.Utils
             // A fresh button row is inflated for each position, so convertView is never reused.
             var btnone = LayoutInflater.From(Context).Inflate(Resource.Layout.FormAlertButton, null);
             var btn = btnone.FindViewById<PressedAlphaButton>(Resource.Id.alert_option1);
-            btn.SetDefaultWidgetButtonLayout();
+            btn.SetDefaultWidgetButtonLayout(false);
             btn.Text = base.GetItem(position);
             btn.SetMinimumWidth(_minButtonWidth.Dps());
 			using (var background = LayoutUtils.GetGradientBtnBackground(AppConfig.Styles.Color_DefaultBtnBg.ToColor(),

@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Graphics;
+using Synotec.Droid.UI;
 using Android.Graphics.Drawables.Shapes;
 using Android.Media;
 using Android.Text.Style;

@@ -20,6 +20,7 @@ using Synotec.Common.ServiceModel.Screens;
 using System.Linq;
 
 using Synotec.Common.ServiceModel;
+using Orientation = Android.Widget.Orientation;
 
 namespace Synotec.Droid.Widgets
 {

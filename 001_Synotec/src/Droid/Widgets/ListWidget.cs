@@ -134,7 +134,7 @@ namespace Synotec.Droid.Widgets
 
                     // The drawable is disposed as a managed wrapper once assigned; the view keeps
                     // the Java object.
-                    using (var d = LayoutUtils.GetGradientBtnBackground(btn.Color.ToColor()))
+                    using (var d = LayoutUtils.GetGradientBtnBackground(btn.Color.ToColor(), AppConfig.Styles.CornersAll))
                     {
                         buttonView.Background = d;
                     }

@@ -45,7 +45,7 @@ namespace Synotec.Droid.Widgets
 
 			//create answer string display
 			_answerDisplay = new TextView(Context);
-			_answerDisplay.SetTextSize(Android.Util.ComplexUnitType.Dip, Styles.FontSize_S);
+			_answerDisplay.SetTextSize(Android.Util.ComplexUnitType.Dip, AppConfig.Styles.FontSize_S);
 			_answerDisplay.Gravity = GravityFlags.Center;
 			_answerDisplay.SetPadding(0, DroidUtils.Dps(10), 0, DroidUtils.Dps(10));
 			BindingHelper.RegisterView("Answer", _answerDisplay);

@@ -199,7 +199,7 @@ namespace Synotec.Droid.Widgets
                 ViewModel.ParentVM.CurrentWidgets.IndexOf(ViewModel) == 0 &&
                 !ViewModel.ParentVM.GroupBreadCrumb_Visible)
             {
-                var backColor = LayoutUtils.GetCustomBackground(bgColor,
+                var backColor = LayoutUtils.GetCustomBackground(GradientDrawable.Orientation.TopBottom, new[] { bgColor.ToArgb(), bgColor.ToArgb() },
                     10.Dps(),
                     10.Dps(),
                     0,

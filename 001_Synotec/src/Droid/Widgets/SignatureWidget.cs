@@ -62,7 +62,7 @@ namespace Synotec.Droid.Widgets
                     signatureLayout.LayoutParameters = signatureView_lp;
                 }
 
-	            using (var bg = LayoutUtils.GetCustomBackground(Android.Graphics.Color.White.ToArgb(), 0, DroidUtils.ToColor("#dddddd"), DroidUtils.Dps(2)))
+	            using (var bg = LayoutUtils.GetCustomBackground(Android.Graphics.Color.White.ToArgb(), Mobile.UI.CornerRadius.None, DroidUtils.ToColor("#dddddd"), DroidUtils.Dps(2)))
 	            {
 		            signatureLayout.Background = bg;
 	            }

@@ -10,5 +10,6 @@ namespace Synotec.Mobile.Abstraction
     {
         object Context { get; }
         void QueueOnUiThread(Action action);
+        void InvokeOnUiThread(Action action);
     }
 }

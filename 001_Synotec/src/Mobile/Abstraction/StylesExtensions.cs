@@ -13,11 +13,11 @@ namespace Synotec.Mobile.Abstraction
 		/// </summary>
 		public static int GetFontSize(this ScreenDesignFontStyle style, int medSize, int offset)
 		{
-			if(style.Size == SMALL)
+			if(style.Size.ToString() == SMALL)
 			{
 				return medSize - offset;
 			}
-			else if(style.Size == LARGE)
+			else if(style.Size.ToString() == LARGE)
 			{
 				return medSize + offset;
 			}

@@ -407,7 +407,7 @@ namespace Synotec.Mobile.Models
             }
             if (!string.IsNullOrEmpty(data.ConfigJsv))
             {
-                AppConfig.FileSystem.FileWriteText(screen.ConfigJsvPath, data.ConfigJsv);
+                AppConfig.FileSystem.FileWriteText(screen.ConfigJsvPath, data.ConfigJsv, false);
             }
             if (!string.IsNullOrEmpty(data.ElementsJsv))
             {

@@ -148,7 +148,7 @@ namespace Synotec.Mobile.Presenters
                 visibleFn: (v) => RowFilters[(v as VFilterLine).Index].InUse);
 
             line.HeaderPckr.Set(
-                items: (v) =>
+                itemsFn: (v) =>
                 {
                     List<VPickerItem> items = new List<VPickerItem>();
                     for (int p = 0; p < AvailableHeaders.Count; p++)
@@ -156,7 +156,7 @@ namespace Synotec.Mobile.Presenters
                         items.Add(new VPickerItem(p, AvailableHeaders[p].Name, selected: p == RowFilters[v.Index].Header));
                     }
                     return items;
-                }, selectedChanged: (idx, sel) =>
+                }, selectionChanged: (idx, sel) =>
                 {
                     if (sel <= -1) return;
                     // Value picker indices refer to rows of the previous header's lookup, so the
@@ -170,7 +170,7 @@ namespace Synotec.Mobile.Presenters
                 selectedIndex: RowFilters[line.HeaderPckr.Index].Header);
 
                 line.TypePckr.Set(
-                    items: (v) =>
+                    itemsFn: (v) =>
                     {
                         List<VPickerItem> items = new List<VPickerItem>();
                         for (int p = 0; p < _filterTypes.Count; p++)
@@ -179,7 +179,7 @@ namespace Synotec.Mobile.Presenters
                             items.Add(new VPickerItem(p, pair.Value, selected: pair.Key == RowFilters[v.Index].FilterType));
                         }
                         return items;
-                    }, selectedChanged: (idx, sel) =>
+                    }, selectionChanged: (idx, sel) =>
                     {
                         if (sel <= -1) return;
                         // Maps the picked position back to a key by enumerating the dictionary, in
@@ -201,9 +201,9 @@ namespace Synotec.Mobile.Presenters
                     });
 
                     line.ValuePckr.Set(
-                        visibleAction: (v) => ValuePickerVisible(( v as VPickerBase ).Index),
+                        visibleFn: (v) => ValuePickerVisible(( v as VPickerBase ).Index),
                         selectedIndices: GetValueSelectedIndices(line.ValuePckr.Index),
-                        items: (v) =>
+                        itemsFn: (v) =>
                         {
                             List<VPickerItem> items = new List<VPickerItem>();
                             HeaderConfig h = GetDSHeaderForFilter(v.Index);
@@ -223,7 +223,7 @@ namespace Synotec.Mobile.Presenters
                                     selected: RowFilters[v.Index].DataValues.Contains(data.Value())));
                             }
                             return items;
-                        }, selectedChanged: (v) =>
+                        }, selectionChanged: (v) =>
                         {
                             if (v.Index <= -1 || v.SelectedIndices == null) return;
                             HeaderConfig h = GetDSHeaderForFilter(v.Index);

@@ -459,7 +459,7 @@ namespace Synotec.Mobile.Presenters
 			}
 			// English is the default. The app language is used only if the form defines it.
 			_fc.Language = "eng";
-			if (_fc.Language != AppConfig.Language && _fc.Languages.HasValue() && _fc.Languages.Contains(AppConfig.Language))
+			if (_fc.Language != AppConfig.Language && _fc.Languages.HasValues() && _fc.Languages.Contains(AppConfig.Language))
 				_fc.Language = AppConfig.Language;
 			// Populate extra static controls from form controls
 			GetNavBarDesign();

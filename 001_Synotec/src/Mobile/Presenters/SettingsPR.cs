@@ -111,7 +111,7 @@ namespace Synotec.Mobile.Presenters
 			p.LanguagePickerLayout.VisibleFn = v => VirtualUI.T.GetTranslationNames().Count > 1;
 			p.LanguagePicker.Set(
 				selectedIndex: VirtualUI.T.GetTranslationNames().IndexOf(AppConfig.Settings.CurrentTranslation),
-				items: v => {
+				itemsFn: v => {
 					var items = new List<VPickerItem>();
 					var idx = 0;
 					foreach (var n in VirtualUI.T.GetTranslationNames())
@@ -120,7 +120,7 @@ namespace Synotec.Mobile.Presenters
 					}
 					return items;
 				},
-				selected: (idx, sel) => {
+				selectionChanged: (idx, sel) => {
 					// A value of -1 means nothing was picked. Picking the language already in use
 					// does nothing, which avoids a needless UI rebuild.
 					if (sel > -1 && sel != VirtualUI.T.GetLanguageIndex())

@@ -67,7 +67,7 @@ namespace Synotec.Mobile.Presenters
             p.ReassignHeader.Set(visibleFn: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()));
             p.ReassignLabel.Set(VirtualUI.T.ReassignTo, visibleFn: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()));
             // A negative index leaves the picker with no selection.
-            p.ReassignUsers.Set(index: (_lastReassignSelected <= -1 ? -1 : _lastReassignSelected), visible: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()), items: (v) =>
+            p.ReassignUsers.Set(selectedIndex: (_lastReassignSelected <= -1 ? -1 : _lastReassignSelected), visibleFn: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()), itemsFn: (v) =>
             {
                 var items = new List<VPickerItem>();
 
@@ -520,7 +520,7 @@ namespace Synotec.Mobile.Presenters
 
             if (pos != null)
             {
-                var km = Utils.GeoUtils.DistanceTo(new GeoPosition
+                var km = GeoUtils.DistanceTo(new GeoPosition
                 {
                     Latitude = Model.CompleteAtLat,
                     Longitude = Model.CompleteAtLon

@@ -59,8 +59,8 @@ namespace Synotec.Mobile.Presenters
 
 			Page.ClaimedStatusSelector.Set(
                 selectedIndex: SelectedStatusIndex,
-                choicesCalc: v => GetChoices(),
-                onSelectionChanged: (idx, sel) => 
+                itemsFn: v => GetChoices(),
+                selectionChanged: (idx, sel) => 
                 {
 				    // SelectedStatusIndex is not updated here; FilterTasks reads it back from the
 				    // selector when it runs.

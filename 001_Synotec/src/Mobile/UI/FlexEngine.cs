@@ -205,7 +205,7 @@ namespace Synotec.Mobile.UI
                 bool reverse = f.Direction == FlexDirection.RowReverse || f.Direction == FlexDirection.ColumnReverse;
                 bool scroll = c is IFlexScrollContainer;
                 bool wrap = f.Wrap != FlexWrap.NoWrap;
-                float pw = IsSet(iw) ? iw : miw, ph = IsSet(ih) ? ih : mih;
+                float pw = iw, ph = ih;
                 float innerMain = row ? iw : ih, innerCross = row ? ih : iw;
                 float maxMain = row ? miw : mih, maxCross = row ? mih : miw;
                 float mainBase = row ? pw : ph, crossBase = row ? ph : pw;

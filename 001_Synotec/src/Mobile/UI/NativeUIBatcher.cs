@@ -33,12 +33,14 @@ namespace Synotec.Mobile.UI
         public bool IsCallerOfUIThread { get; private set; }
 
         /// <summary>
-        /// Batches now go to this page; what was pending for the previous page is dropped.
+        /// Batches now go to this page; what was pending for another page is dropped.
         /// </summary>
         public void SetPage(VPage page)
         {
             lock (_lock)
             {
+                if (_page == page)
+                    return;
                 _page = page;
                 _regens = new Queue<VLayout>();
                 _setters = new Dictionary<VVisualElement, HashSet<string>>();

@@ -16,10 +16,18 @@ namespace Synotec.Mobile.UI
         /// </summary>
         protected override bool IgnoreNativeCalls => !IsAttached || IsDetaching || (RootLayout?.IsDetaching ?? false);
 
+        bool _showOnAttach;
+
+        /// <summary>
+        /// Before a host is assigned the show waits for it.
+        /// </summary>
         public virtual void Show()
         {
             IsShowing = true;
-            QueueNativeCall(nameof(Show));
+            if (IgnoreNativeCalls)
+                _showOnAttach = true;
+            else
+                QueueNativeCall(nameof(Show));
         }
 
         public virtual void Dismiss()
@@ -29,12 +37,15 @@ namespace Synotec.Mobile.UI
         }
 
         /// <summary>
-        /// Called by the platform half once it has a host: a Show requested before then is
-        /// carried out now.
+        /// Called by the platform half whenever it gets a host: a Show requested before the first
+        /// one is carried out now.
         /// </summary>
         protected void OnAssignHost()
         {
             IsAttached = true;
+            if (!_showOnAttach)
+                return;
+            _showOnAttach = false;
             if (IsShowing)
                 RootLayout?.Context?.QueueOnUiThread(() =>
                 {

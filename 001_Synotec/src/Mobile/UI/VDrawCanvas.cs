@@ -145,7 +145,7 @@ namespace Synotec.Mobile.UI
                     var anno = parameters[0] as VImage;
                     // The VImage Icon string is passed both as the bitmap source and as the
                     // annotation's key.
-                    androidControl.AddAnnotation(DroidImageLoader.GetIconImage(anno.Icon, icon_tint_color: DroidUtils.ToColor(anno.IconTint)), anno.Icon);
+                    androidControl.AddAnnotation(DroidImageLoader.GetIconImage(anno.Icon, overrideColor: DroidUtils.ToColor(anno.IconTint)), anno.Icon);
                     return true;
                 case "AddAnnotationText":
                     androidControl.AddAnnotationText((parameters[0] as VLabel)?.Text);

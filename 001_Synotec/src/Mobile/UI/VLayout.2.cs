@@ -224,7 +224,7 @@ namespace Synotec.Mobile.UI
             {
                 FontSize = AppConfig.Styles.FontSize_M-1,
                 FontColor = AppConfig.Styles.Color_TextDark,
-                FontStyle = Mobile.FontStyle.Bold,
+                FontStyle = Mobile.UI.FontStyle.Bold,
             };
             Subtitle = new VLabel()
             {

@@ -84,6 +84,7 @@ namespace Synotec.Mobile.UI
         public virtual void Clear() => this.Children.Clear();
         public T Find<T>([CallerMemberName] string childName = null)
             where T : VVisualElement => this.Children.FindRecurse<T>(childName);
+        public VVisualElement Find([CallerMemberName] string childName = null) => Find<VVisualElement>(childName);
 
         /// <summary>
         /// Paths are built only while a recorder is present; without one, child paths are never

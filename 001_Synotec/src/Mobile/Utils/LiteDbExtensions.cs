@@ -46,7 +46,7 @@ namespace Synotec.Mobile.Utils
         /// <typeparam name="T">POCO class</typeparam>
         /// <param name="db">Database to query</param>
         /// <returns>Collection of type T</returns>
-        public static LiteCollection<T> Collection<T>(this LiteDatabase db) where T : new()
+        public static ILiteCollection<T> Collection<T>(this LiteDatabase db) where T : new()
         {
             return db.GetCollection<T>(Name<T>());
         }
@@ -115,7 +115,7 @@ namespace Synotec.Mobile.Utils
         public static BsonValue Delete<T>(this LiteDatabase db, Expression<Func<T, bool>> predicate) where T : new()
         {
             // Removes every matching document and returns what LiteDB gives back for the delete.
-            return db.GetCollection<T>(Name<T>()).Delete(predicate);
+            return db.GetCollection<T>(Name<T>()).DeleteMany(predicate);
         }
 
         /// <summary>

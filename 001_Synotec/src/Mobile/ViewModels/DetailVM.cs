@@ -153,7 +153,7 @@ namespace Synotec.Mobile.ViewModels
                 var line = new DetailLine
                 {
                     Label_Text = label,
-                    Label_Style = control.LabelStyle ?? new ScreenDesignFontStyle { Color = AppConfig.Styles.Color_TextDark, Decor = "bold" },
+                    Label_Style = control.LabelStyle ?? new ScreenDesignFontStyle { Color = AppConfig.Styles.Color_TextDark, Decor = ScreenDesignFontDecor.Bold },
                     DisplayIcon = control.DisplayIcon,
                     LabelRight_Text = labelRight,
                     LabelRight_Style = control.RightBtn0 == null ? new ScreenDesignFontStyle { Color = AppConfig.Styles.Color_TextDark } : control.RightBtn0.Style,

@@ -2237,7 +2237,7 @@ namespace Synotec.Mobile.ViewModels
 			
 			if (IsHistoryViewMode)
 			{
-			   AppConfig.Navigation.GoBack();
+			   AppConfig.Navigation.QueueGoBack();
 			   return;
 			}
 

@@ -344,8 +344,8 @@ namespace Synotec.Mobile.ViewModels
                 Style = new ScreenDesignFontStyle()
                 {
                     Color = AppConfig.Styles.Color_TextDark,
-                    Size = ScreenDesignFontSize.Medium.ToString(),
-                    Decor = ScreenDesignFontDecor.Bold.ToString()
+                    Size = ScreenDesignFontSize.Medium,
+                    Decor = ScreenDesignFontDecor.Bold
                 },
                 Icon = ctrl.DeprecatedDisplayIcon,
                 Interaction = ctrl.DeprecatedInteraction

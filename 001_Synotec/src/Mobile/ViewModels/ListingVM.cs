@@ -273,9 +273,9 @@ namespace Synotec.Mobile.ViewModels
             {
                 GroupByStyle = new ScreenDesignFontStyle
                 {
-                    Size = ScreenDesignFontSize.Large.ToString(),
+                    Size = ScreenDesignFontSize.Large,
                     Color = AppConfig.Styles.Color_TextDark,
-                    Decor = "bold"
+                    Decor = ScreenDesignFontDecor.Bold
                 };
             }
         }

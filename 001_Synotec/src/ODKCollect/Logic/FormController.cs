@@ -369,7 +369,7 @@ namespace ODKCollect.Logic
 
         #region answers
 
-        private TreeElement Node(FormIndex index) => index.IsInForm ? FormDef.Instance.ResolveReference(index.GetReference()) : null;
+        private TreeElement Node(FormIndex index) => index.IsInForm && FormDef.GetChild(index) is QuestionDef ? FormDef.Instance.ResolveReference(index.GetReference()) : null;
 
         private QuestionDef QuestionAt(FormIndex index) => FormDef.GetChild(index) as QuestionDef;
 

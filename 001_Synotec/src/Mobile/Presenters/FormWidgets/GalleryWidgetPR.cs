@@ -161,7 +161,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                         _searchFilterScheduler?.Schedule(SEARCH_FILTER_DELAY_MS);
                     },
                     text: SearchBoxVisible ? (_rememberedSearch ?? Search) : string.Empty,
-                    visible: o => SearchBoxVisible);
+                    visibleFn: o => SearchBoxVisible);
             // Paging shows only when there is more than one page.
             VView.PagingControls.Set(visibleFn: o => PagingAndSearchEnabled && LastPage > FirstPage);
             VView.PagingControls.PageFirst.Set(null, null, null, null, null, null, null, null, o => CurrentPage > FirstPage,

@@ -29,6 +29,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 		: BinaryWidgetPR<SignatureVWidget>
 	{
 		private BackgroundScheduler _drawingUpdatedScheduler;
+		private BackgroundScheduler _dynamicImageScheduler;
 
 		protected string SignatureColor => Model?.GetColorHexFromAttribute("signatureColor", "#000000");
 

@@ -204,7 +204,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                     {
                         foreach (var item in _selectedChoices)
                         {
-                            if (item.Choice.Value == showOptValue)
+                            if (item.Choice.Value() == showOptValue)
                             {
                                 _alwaysShowOption = item;
                                 break;
@@ -218,7 +218,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
                     foreach (var item in Model.SelectChoices)
                     {
-                        if (item.Value == showOptValue)
+                        if (item.Value() == showOptValue)
                         {
                             _alwaysShowOption = GetListOption(item, false);
                             break;
@@ -559,7 +559,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                                 // allowed, so a scanned code can match it.
                                 if (showingBarcodeValue)
                                 {
-                                    code = item.Value ?? string.Empty;
+                                    code = item.Value() ?? string.Empty;
                                 }
                                 var title = Model.GetDisplayTextForChoice(item, RowDisplayPosition.Title) ?? string.Empty;
                                 var sub = Model.GetDisplayTextForChoice(item, RowDisplayPosition.SubLeft) ?? string.Empty;
@@ -715,7 +715,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                     {
                         foreach (var incomingItem in data)
                         {
-                            if (choice.Value == incomingItem.GetValue())
+                            if (choice.Value() == incomingItem.GetValue())
                             {
                                 // Each value is added only once, even if the choices or the answer
                                 // hold it twice.
@@ -736,7 +736,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                     }
                     foreach (var choice in Model.SelectChoices)
                     {
-                        if (choice.Value == data.GetValue())
+                        if (choice.Value() == data.GetValue())
                         {
                             if (_selectedChoices.Any(s => s.Choice != null && s.Choice.Value == choice.Value))
                             {

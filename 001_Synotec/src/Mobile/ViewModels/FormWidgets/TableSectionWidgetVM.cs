@@ -182,7 +182,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         return;
       }
 
-      var conditionalFlowQuestions = this.Model.mTreeElement.Parent.GetChildrenWithName(this.Model.DataName.RemoveInternal());
+      var conditionalFlowQuestions = this.Model.mTreeElement.Parent.GetChildrenWithName(FormulaUtils.RemoveInternal(this.Model.DataName));
 
       Dictionary<string, int> colNameMultiplicityMap = new Dictionary<string, int>();
       // The row is found by Multiplicity equal to the page-relative index. A missing row or a row

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using NRosa.Core.Model.Condition;
 using NRosa.Core.Model.Data;
 using NRosa.Core.Model.Data.Helper;
@@ -28,7 +29,8 @@ namespace NRosa.Core.Model
         private readonly Localizer _localizer = new Localizer();
         private readonly List<Triggerable> _triggerables = new List<Triggerable>();
         private readonly Dictionary<TreeReference, List<Triggerable>> _triggerIndex = new Dictionary<TreeReference, List<Triggerable>>();
-        private readonly HashSet<string> _filterObservers = new HashSet<string>();
+        private readonly HashSet<(TreeElement, TreeElement)> _filterObservers = new HashSet<(TreeElement, TreeElement)>();
+        private readonly List<Tuple<FormElementBase, List<TreeReference>>> _labelWatches = new List<Tuple<FormElementBase, List<TreeReference>>>();
         private bool _initialized;
 
         /// <summary>Bind details by generic node reference.</summary>
@@ -148,7 +150,7 @@ namespace NRosa.Core.Model
         public void Initialize(IWorker worker, bool newInstance, bool fromFieldParams = false)
         {
             _initialized = true;
-            if (newInstance)
+            if (newInstance || fromFieldParams)
                 Preload("start");
             BuildGraph();
             RecomputeAll(null);
@@ -180,16 +182,6 @@ namespace NRosa.Core.Model
 
         /// <summary>Sets the preloads taken when the entry is saved (jr:preloadParams="end").</summary>
         internal void PostProcessInstance() => Preload("end");
-
-        internal void AddTriggerableInternal(Triggerable t)
-        {
-            var existing = _triggerables.FirstOrDefault(e => e.Equals(t));
-            if (existing == null)
-                _triggerables.Add(t);
-            else
-                foreach (var target in t.Targets)
-                    existing.AddTarget(target);
-        }
 
         /// <summary>Registers a triggerable, also after Initialize (then it is evaluated at once). An equal one takes the new targets and is returned instead.</summary>
         public Triggerable AddTriggerable(Triggerable t)
@@ -234,18 +226,55 @@ namespace NRosa.Core.Model
                         list.Add(t);
                 }
             }
+            var producers = new Dictionary<TreeReference, List<Triggerable>>();
+            foreach (var t in _triggerables.Where(t => t.CanCascade()))
+                foreach (var g in t.Targets.Select(r => r.GenericRef()))
+                {
+                    if (!producers.TryGetValue(g, out var list))
+                        producers[g] = list = new List<Triggerable>();
+                    list.Add(t);
+                }
+            var pending = _triggerables.ToDictionary(t => t, t => new HashSet<Triggerable>(triggers[t].SelectMany(r => producers.TryGetValue(r, out var p) ? p : new List<Triggerable>()).Where(p => p != t)));
             var ordered = new List<Triggerable>();
-            var remaining = new List<Triggerable>(_triggerables);
-            while (remaining.Count > 0)
+            while (pending.Count > 0)
             {
-                var ready = remaining.Where(t => !remaining.Any(o => o != t && o.CanCascade() && o.Targets.Any(g => triggers[t].Contains(g.GenericRef())))).ToList();
+                var ready = _triggerables.Where(t => pending.ContainsKey(t) && !pending[t].Any(pending.ContainsKey)).ToList();
                 if (ready.Count == 0)
-                    ready.Add(remaining[0]);
+                    ready.Add(_triggerables.First(pending.ContainsKey));
                 ordered.AddRange(ready);
-                remaining.RemoveAll(ready.Contains);
+                foreach (var t in ready)
+                    pending.Remove(t);
             }
             _triggerables.Clear();
             _triggerables.AddRange(ordered);
+            WatchLabels();
+        }
+
+        /// <summary>Notes the nodes read by the {{name}} and {{( formula )}} placeholders of each label and hint.</summary>
+        private void WatchLabels()
+        {
+            _labelWatches.Clear();
+            foreach (var e in Descendants(this).Where(d => d.Bind != null))
+            {
+                var text = string.Join(" ", _localizer.Locales.SelectMany(l => new[] { _localizer.GetRawText(l, e.TextID ?? string.Empty), _localizer.GetRawText(l, e.TextID + ";long"), _localizer.GetRawText(l, e.HintTextID ?? string.Empty) })
+                    .Concat(new[] { e.LabelInnerText, e.HintInnerText }).Where(t => t != null));
+                if (!text.Contains("{"))
+                    continue;
+                var triggers = new List<TreeReference>();
+                text = FormulaUtils.EvalRegex.Replace(text, m =>
+                {
+                    try
+                    {
+                        triggers.AddRange(new XPathConditional(m.Groups[1].Success && m.Groups[1].Length > 0 ? m.Groups[1].Value : m.Groups[2].Value).GetTriggers(e.Bind.TreeRef, _instance));
+                    }
+                    catch (Exception ex) when (ex is XPathException || ex is NRosa.Xpath.Parser.XPathSyntaxException) { }
+                    return string.Empty;
+                });
+                foreach (Match m in FormulaUtils.DataNameRegex.Matches(text))
+                    triggers.AddRange(_instance.FindByDataName(FormulaUtils.EnsureDataName(m.Groups[1].Value)).Select(n => n.GetRef()));
+                if (triggers.Count > 0)
+                    _labelWatches.Add(Tuple.Create(e, triggers.Select(r => r.GenericRef()).ToList()));
+            }
         }
 
         private IEnumerable<TreeReference> Contexts(Triggerable t, List<TreeReference> changed)
@@ -296,6 +325,13 @@ namespace NRosa.Core.Model
                 if (affected.Contains(t))
                     foreach (var ctx in Contexts(t, changed).ToList())
                         Evaluate(t, ctx);
+            foreach (var watch in _labelWatches.Where(w => w.Item2.Any(seen.Contains)).ToList())
+                foreach (var r in _instance.ExpandReference(watch.Item1.Bind.TreeRef))
+                {
+                    var node = _instance.ResolveReference(r);
+                    node.AlertStateObservers(FormElementStateChange.QuestionText);
+                    node.AlertStateObservers(FormElementStateChange.HintText);
+                }
         }
 
         public void TriggerTriggerables(TreeReference changedRef)
@@ -600,7 +636,7 @@ namespace NRosa.Core.Model
         private void Observe(TreeElement owner, string dataName, TreeReference ownerRef)
         {
             var field = _instance.FindByDataName(dataName, ownerRef);
-            if (field == null || field == owner || !_filterObservers.Add(field.GetRef() + ">" + ownerRef))
+            if (field == null || field == owner || !_filterObservers.Add((field, owner)))
                 return;
             field.RegisterStateObserver(new FilterObserver(owner));
         }

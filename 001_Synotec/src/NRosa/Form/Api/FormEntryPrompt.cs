@@ -67,9 +67,9 @@ namespace NRosa.Form.Api
 
         public string AppearanceHint => Question?.AppearanceAttr;
 
-        public int ControlType => Question?.ControlType ?? Constants.CONTROL_UNTYPED;
+        public int ControlType => Question?.ControlType ?? Core.Model.Constants.CONTROL_UNTYPED;
 
-        public int DataType => _element is QuestionDef ? mTreeElement?.DataType ?? Constants.DATATYPE_NULL : Constants.DATATYPE_NULL;
+        public int DataType => _element is QuestionDef ? mTreeElement?.DataType ?? Core.Model.Constants.DATATYPE_NULL : Core.Model.Constants.DATATYPE_NULL;
 
         public bool IsReadOnlyIgnoreForce => mTreeElement != null && !mTreeElement.IsEnabled();
 

@@ -64,7 +64,28 @@ namespace NRosa.Xform.Parse
             foreach (var bind in model.Elements(XName.Get("bind", XFormsNs)))
                 ParseBind(bind);
             ParseChildren(body, _form, null);
+            foreach (var group in FormDef.Descendants(_form).OfType<GroupDef>().Where(g => !g.Repeat && !FormDef.IsPageElement(g)))
+                group.SectionQuestion = new QuestionDef
+                {
+                    ControlType = Constants.CONTROL_GROUP,
+                    AppearanceAttr = group.GetAttributeValue("appearance"),
+                    Attributes = group.Attributes,
+                    Bind = group.Bind,
+                    TextID = group.TextID,
+                    LabelInnerText = group.LabelInnerText,
+                    HintTextID = group.HintTextID,
+                    HintInnerText = group.HintInnerText,
+                    Parent = group.Parent,
+                    Group = group,
+                };
 
+            foreach (var q in _form.QuestionsByRef.Values.Where(q => q.ControlType == Constants.CONTROL_SELECT_ONE || q.ControlType == Constants.CONTROL_SELECT_MULTI))
+            {
+                if (!_form.Binds.TryGetValue(q.Bind.TreeRef, out var bind))
+                    _form.Binds[q.Bind.TreeRef] = bind = new FormDef.BindInfo { Ref = q.Bind.TreeRef, DataType = Constants.DATATYPE_TEXT };
+                if (bind.DataType == Constants.DATATYPE_TEXT)
+                    bind.DataType = q.ControlType == Constants.CONTROL_SELECT_ONE ? Constants.DATATYPE_CHOICE : Constants.DATATYPE_CHOICE_LIST;
+            }
             var root = BuildNode(_instanceRoot, TreeReference.RootRef(), 0);
             _form.SetInstance(new FormInstance(root));
             foreach (var q in FormDef.Descendants(_form).OfType<QuestionDef>())
@@ -168,14 +189,14 @@ namespace NRosa.Xform.Parse
                     continue;
                 var condition = new BindCondition(ParseExpression(bind, name, value), r, kind);
                 condition.AddTarget(r);
-                _form.AddTriggerableInternal(condition);
+                _form.AddTriggerable(condition);
             }
             var calculate = (string)bind.Attribute("calculate");
             if (!string.IsNullOrWhiteSpace(calculate))
             {
                 var recalculate = new Recalculate(ParseExpression(bind, "calculate", calculate), r);
                 recalculate.AddTarget(r);
-                _form.AddTriggerableInternal(recalculate);
+                _form.AddTriggerable(recalculate);
             }
             var constraint = (string)bind.Attribute("constraint");
             if (!string.IsNullOrWhiteSpace(constraint))
@@ -224,8 +245,8 @@ namespace NRosa.Xform.Parse
                 FormElementBase element;
                 switch (e.Name.LocalName)
                 {
-                    case "group": element = ParseGroup(e, parentRef, false); break;
-                    case "repeat": element = ParseGroup(e, parentRef, true); break;
+                    case "group": element = ParseGroup(e, parent, parentRef, false); break;
+                    case "repeat": element = ParseGroup(e, parent, parentRef, true); break;
                     case "input": element = ParseQuestion(e, parentRef, Constants.CONTROL_INPUT); break;
                     case "select1": element = ParseQuestion(e, parentRef, Constants.CONTROL_SELECT_ONE); break;
                     case "select": element = ParseQuestion(e, parentRef, Constants.CONTROL_SELECT_MULTI); break;
@@ -273,9 +294,9 @@ namespace NRosa.Xform.Parse
             }
         }
 
-        private GroupDef ParseGroup(XElement e, TreeReference parentRef, bool repeat)
+        private GroupDef ParseGroup(XElement e, FormElementBase parent, TreeReference parentRef, bool repeat)
         {
-            var group = new GroupDef { Repeat = repeat, Children = new List<FormElementBase>() };
+            var group = new GroupDef { Repeat = repeat, Children = new List<FormElementBase>(), Parent = parent };
             ParseCommon(e, group, parentRef, repeat ? "nodeset" : "ref");
             if (repeat)
             {
@@ -284,19 +305,6 @@ namespace NRosa.Xform.Parse
                 _repeats.Add(group.Bind.TreeRef);
             }
             ParseChildren(e, group, group.Bind?.TreeRef ?? parentRef);
-            if (!repeat && !FormDef.IsPageElement(group))
-                group.SectionQuestion = new QuestionDef
-                {
-                    ControlType = Constants.CONTROL_GROUP,
-                    AppearanceAttr = group.GetAttributeValue("appearance"),
-                    Attributes = group.Attributes,
-                    Bind = group.Bind,
-                    TextID = group.TextID,
-                    LabelInnerText = group.LabelInnerText,
-                    HintTextID = group.HintTextID,
-                    HintInnerText = group.HintInnerText,
-                    Group = group,
-                };
             return group;
         }
 
@@ -339,7 +347,7 @@ namespace NRosa.Xform.Parse
             var generic = parentGeneric.ExtendRef(x.Name.LocalName, TreeReference.IndexUnbound);
             var node = new TreeElement(x.Name.LocalName, multiplicity) { Namespace = x.Name.NamespaceName == string.Empty ? null : x.Name.NamespaceName };
             foreach (var a in x.Attributes())
-                if (!a.IsNamespaceDeclaration)
+                if (!a.IsNamespaceDeclaration && a.Name != XName.Get("template", JavaRosaNs))
                     node.SetAttribute(a.Name.NamespaceName == string.Empty ? null : a.Name.NamespaceName, a.Name.LocalName, a.Value);
             var children = x.Elements().ToList();
             _form.Binds.TryGetValue(generic, out var bind);
@@ -355,7 +363,10 @@ namespace NRosa.Xform.Parse
                 TreeElement child;
                 if (_repeats.Contains(childGeneric))
                 {
-                    bool template = node.GetChild(c.Name.LocalName, TreeReference.IndexTemplate) == null;
+                    var marker = XName.Get("template", JavaRosaNs);
+                    bool template = children.Any(x => x.Name == c.Name && x.Attribute(marker) != null)
+                        ? c.Attribute(marker) != null
+                        : node.GetChild(c.Name.LocalName, TreeReference.IndexTemplate) == null;
                     child = BuildNode(c, generic, template ? TreeReference.IndexTemplate : node.GetChildMultiplicity(c.Name.LocalName));
                     child.Repeatable = true;
                 }
