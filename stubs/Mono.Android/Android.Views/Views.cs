@@ -416,6 +416,8 @@ namespace Android.Views
 		public bool RequestFocusFromTouch () => RequestFocus ();
 		public virtual void RequestLayout () { }
 		public virtual void ScrollTo (int x, int y) { }
+		public virtual void ScrollBy (int x, int y) { }
+		public int Top => 0; // headless views have no on-screen position
 
 		public virtual void SetBackgroundColor (Android.Graphics.Color color)
 		{

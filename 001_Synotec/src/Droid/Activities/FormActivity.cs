@@ -31,6 +31,16 @@ namespace Synotec.Droid.Activities
 		#region Constants and Fields
 
 		public bool IgnoreTouches { get; set; }
+		/// <summary>The page view that holds the questions.</summary>
+		public View CurrentView => RootView;
+
+		/// <summary>Scrolls the nearest scroll view around the widget so the widget is at its top.</summary>
+		public void ScrollTo(View view)
+		{
+			for (var p = view.Parent as View; p != null; p = p.Parent as View)
+				if (p is ScrollView sv) { sv.ScrollTo(0, view.Top); return; }
+		}
+
 		/// <summary>
 		/// Minimum horizontal fling speed in pixels per second; slower flings are ignored.
 		/// </summary>

@@ -63,6 +63,7 @@ namespace Synotec.Droid.Activities
         public abstract FrameLayout RootView { get; }
         protected bool NoCardBackground { get; set; }
         public IPagePresenter IPresenter { get; protected set; }
+        public Synotec.Mobile.ViewModels.IViewModel IViewModel { get; protected set; }
         public FrameLayout WindowRoot => FindViewById<FrameLayout>(Resource.Id.root);
         public LinearLayout FocusableDummyView { get; set; } //ScorllView blockes ability to hide keyboard when tapping outside EditText, so we use this to force loose focus from keyboard. 
         public NfcAdapter NfcAdapter { get; set; }

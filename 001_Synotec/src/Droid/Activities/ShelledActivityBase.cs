@@ -15,9 +15,10 @@ namespace Synotec.Droid.Activities
 	/// <summary>
 	/// Hosts the view of a page presenter and resizes the page to the visible display frame
 	/// </summary>
-	public abstract class ShelledActivityBase<T> : ShelledActivityBase where T : class, IPagePresenter
+	public abstract class ShelledActivityBase<T> : ShelledActivityBase where T : class
 	{
 		public T Presenter => IPresenter as T;
+		public T ViewModel => IViewModel as T;
 
 		// GetChildAt() is problematic as the root may not be same as ParentView
 		public override FrameLayout RootView => WindowRoot.FindViewWithTag<FrameLayout>("ROOT");
@@ -29,7 +30,7 @@ namespace Synotec.Droid.Activities
 		protected override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
-			var viewNative = Presenter.VPage.ToNative();
+			var viewNative = IPresenter.VPage.ToNative();
 			viewNative.Tag = "ROOT"; // important to use ParentView.FindViewWithTag<FrameLayout>() instead of GetChildAt(0) 
 			// AdjustResize shrinks the window for the keyboard, and the global layout handler then
 			// resizes the page.
@@ -48,7 +49,7 @@ namespace Synotec.Droid.Activities
 		{
 			base.OnAttachedToWindow();
 			((Abstraction.Device) AppConfig.DeviceInfo).SetDisplayInfo(this);
-			Presenter?.SetPageDimensions();
+			IPresenter?.SetPageDimensions();
 		}
 
 		/// <summary>
@@ -62,9 +63,9 @@ namespace Synotec.Droid.Activities
 				var rect = new Android.Graphics.Rect();
 				WindowRoot.GetWindowVisibleDisplayFrame(rect);
 				var height = DroidUtils.ToDps(rect.Height());
-				if (Math.Abs(Presenter.VPage.Flex.Height - height) < 5f)
+				if (Math.Abs(IPresenter.VPage.Flex.Height - height) < 5f)
 					return;
-				Presenter.VPage.Flex.SetBounds(DroidUtils.ToDps(WindowRoot.Width), height, null);
+				IPresenter.VPage.Flex.SetBounds(DroidUtils.ToDps(WindowRoot.Width), height, null);
 			}
 			catch
 			{
@@ -75,7 +76,7 @@ namespace Synotec.Droid.Activities
 		protected override void OnResumeInternal()
 		{
 			if (!_ignoreResume)
-				Presenter.VPage.AssignHost(this);
+				IPresenter.VPage.AssignHost(this);
 			base.OnResumeInternal();
 		}
 

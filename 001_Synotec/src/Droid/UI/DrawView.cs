@@ -54,6 +54,10 @@ namespace Synotec.Droid.UI
         public event EventHandler<ColorChangedEventArgs> StrokeColorChanged;
 
         public bool DrawOccurred { get; set; }
+        public bool ClearOccurred { get; set; }
+        public bool IsReadOnly { get { return !Enabled; } set { Enabled = !value; } }
+        public Action<MotionEventActions> TouchAction { set { _touchAction = value; } }
+        public Bitmap CaptureBitmap => _captureBitmap;
 
         /// <summary>
         /// When true, two-finger gestures stretch along one axis and rotation is ignored.
@@ -199,6 +203,7 @@ namespace Synotec.Droid.UI
             _currentPath.Reset();
 
             DrawOccurred = true;
+            ClearOccurred = false;
         }
 
         /// <summary>
@@ -236,6 +241,7 @@ namespace Synotec.Droid.UI
             Invalidate();
 
             DrawOccurred = false;
+            ClearOccurred = true;
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using Android.Views;
 using Android.Widget;
 using Synotec.Droid.Utils;
 using Synotec.Mobile;
-using Synotec.Mobile.Constants;
 using Synotec.Mobile.ViewModels.FormWidgets;
 using Synotec.Mobile.Services.ExtensionMethods;
 using System.ComponentModel;

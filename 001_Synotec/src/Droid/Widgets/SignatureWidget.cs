@@ -7,7 +7,6 @@ using Android.App;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using Synotec.Droid.AppConfig;
 using Synotec.Droid.Utils;
 using Synotec.Droid.Views;
 using Synotec.Droid.UI;

@@ -5,6 +5,7 @@ using Synotec.Droid.Utils;
 using Synotec.Droid.Views;
 using Synotec.Mobile;
 using Synotec.Mobile.ViewModels.FormWidgets;
+using Synotec.Mobile.Utils;
 using AView = Android.Views.View;
 
 namespace Synotec.Droid.Widgets

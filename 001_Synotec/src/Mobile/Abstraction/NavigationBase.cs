@@ -2,7 +2,6 @@ using Synotec.Common;
 using Synotec.Common.Utils;
 using Synotec.Common.ServiceModel.Mobile;
 using Synotec.Common.ServiceModel.Screens;
-using Synotec.Mobile.Common;
 using NRosa.Core.Model;
 using System;
 using System.Collections.Generic;

@@ -332,7 +332,7 @@ namespace Synotec.Mobile.Models
                 var ids = events.Select(e => e.Id).ToList();
                 using (var db = DbHelper.GetUsersConnection())
                 {
-                    db.Collection<DeviceEvent>().Delete(e => ids.Contains(e.Id));
+                    db.Collection<DeviceEvent>().DeleteMany(e => ids.Contains(e.Id));
                 }
             } catch(Exception ex)
             {
@@ -351,7 +351,7 @@ namespace Synotec.Mobile.Models
                 using (var db = DbHelper.GetUsersConnection())
                 {
                     var oldest = CoreTime.UtcNow.AddDays(-days);
-                    db.Collection<DeviceEvent>().Delete(e => e.EventDate < oldest);
+                    db.Collection<DeviceEvent>().DeleteMany(e => e.EventDate < oldest);
                 }
             }
             catch (Exception ex)

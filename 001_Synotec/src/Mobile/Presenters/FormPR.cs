@@ -29,7 +29,7 @@ using ServiceStack.Logging;
 
 namespace Synotec.Mobile.Presenters
 {
-	public class FormPR : ScreenPresenterBase<FormScreen, FormVPage>, IErrorContext, IFormElementStateListener
+	public class FormPR : ScreenPresenterBase<FormScreen, FormVPage>, IErrorContext, IFormElementStateListener, Workers.IFormSaveSource
 	{
 		private Guid _entryGuid;
 		#region Parameters for Applying Initial Cascade Down

@@ -5,7 +5,6 @@ using Synotec.Mobile.UI;
 using IO = System.IO;
 using Synotec.Mobile.Services;
 using Synotec.Common;
-using Synotec.Mobile.IO.SQLite;
 using Synotec.Mobile.Abstraction;
 
 namespace Synotec.Mobile.Presenters

@@ -7,7 +7,6 @@ using Synotec.Common.ServiceModel.Mobile;
 using Synotec.Common.ServiceModel.Screens;
 using IO = System.IO;
 using Synotec.Common.Utils;
-using File = Synotec.Mobile.IO.FSFwkFiles.File;
 using Synotec.Mobile.Services;
 using Synotec.Mobile.Pages;
 

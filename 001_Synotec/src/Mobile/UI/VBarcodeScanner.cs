@@ -10,7 +10,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Synotec.Droid.Utils;
-using Synotec.Mobile.Common;
 
 using Android.Hardware;
 using Synotec.Common.Utils;

@@ -12,7 +12,6 @@ using Synotec.Droid;
 using Synotec.Droid.Activities;
 using Synotec.Droid.UI;
 using Synotec.Droid.Utils;
-using Synotec.Mobile.Common;
 using Synotec.Mobile.Workers;
 
 namespace Synotec.Mobile.UI

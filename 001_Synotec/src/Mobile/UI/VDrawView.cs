@@ -6,7 +6,6 @@ using Synotec.Common;
 using Synotec.Common.Utils;
 using Synotec.Droid.UI;
 using Synotec.Droid.Utils;
-using Synotec.Mobile.Common;
 
 namespace Synotec.Mobile.UI
 {

@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
-using Synotec.Mobile.Common;
 using Android.Print;
 using Android.Content.Res;
 using Synotec.Droid.Utils;

@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Views;
 using Android.Content;
 using Android.Graphics;
-using Synotec.Mobile.Common;
 using Synotec.Droid.Utils;
 using Android.Widget;
 using Synotec.Droid.UI;

@@ -10,7 +10,6 @@ using Android.Views.InputMethods;
 using Android.Content;
 using Android.App;
 using Synotec.Common.Utils.Security;
-using Synotec.Common.ServiceModel.System;
 using Android.Widget;
 using Synotec.Mobile.Models.Interfaces.Provider;
 using Synotec.Common.ServiceModel.Mobile;

@@ -9,7 +9,6 @@ using Synotec.Common.Utils.Http;
 using Synotec.Mobile.UI.Pages;
 using Newtonsoft.Json;
 using Synotec.Common.ServiceModel.Mobile;
-using Synotec.Common.ServiceModel.System;
 
 namespace Synotec.Mobile.Utils
 {

@@ -29,7 +29,7 @@ using ServiceStack.Text.Common;
 
 namespace Synotec.Mobile.ViewModels
 {
-	public class FormVM : ScreenViewModelBase<Models.FormScreen>, IErrorContext, IFormElementStateListener
+	public class FormVM : ScreenViewModelBase<Models.FormScreen>, IErrorContext, IFormElementStateListener, Workers.IFormSaveSource
     {
         private Guid _entryGuid;
         private List<KeyValue> _fieldParams = null;

@@ -28,13 +28,13 @@ namespace Synotec.Mobile.Workers
         public const int VALIDATE_ERROR = 502;
         public const int VALIDATED = 503;
 
-        FormPR _pr;
+        IFormSaveSource _pr;
         FormEntry _entry;
         FormController _fc;
         public string ErrorMessage { get; set; }
         public bool _transferSent, _dsBindingsProcessed;
 
-        public int SaveForm(FormPR pr, bool markComplete)
+        public int SaveForm(IFormSaveSource pr, bool markComplete)
         {
             _pr = pr;
             _entry = pr.FormEntry;
@@ -784,5 +784,13 @@ namespace Synotec.Mobile.Workers
         public string Key { get; set; }
 
         public FormAnswer Answer { get; set; }
+    }
+
+    /// <summary>What a save reads from the form being filled: the presenter, or the older view model.</summary>
+    public interface IFormSaveSource
+    {
+        FormEntry FormEntry { get; }
+        FormController FormController { get; }
+        FormScreen Model { get; }
     }
 }

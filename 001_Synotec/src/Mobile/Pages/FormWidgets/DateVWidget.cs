@@ -1,7 +1,6 @@
 using Synotec.Mobile.Presenters.FormWidgets;
 using Synotec.Mobile.UI;
 using Synotec.Services.Dtos;
-using Synotec.Mobile.Common.Expressions;
 using Synotec.Mobile.Pages.Forms;
 
 namespace Synotec.Mobile.Pages.FormWidgets

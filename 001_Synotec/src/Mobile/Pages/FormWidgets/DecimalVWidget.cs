@@ -1,7 +1,6 @@
 using Synotec.Common.Utils;
 using Synotec.Mobile.Presenters.FormWidgets;
 using Synotec.Mobile.UI;
-using Synotec.Mobile.Common.Expressions;
 using Synotec.Services.Dtos;
 using Synotec.Mobile.Pages.Forms;
 

@@ -1,5 +1,4 @@
 using Synotec.Mobile.UI;
-using Synotec.Mobile.Common.Expressions;
 using Synotec.Services.Dtos;
 using Synotec.Mobile.Pages.Forms;
 

@@ -1,6 +1,5 @@
 using Synotec.Mobile.UI;
 using Synotec.Services.Dtos;
-using Synotec.Mobile.Common.Expressions;
 using Synotec.Mobile.Pages.Forms;
 
 namespace Synotec.Mobile.Pages.FormWidgets

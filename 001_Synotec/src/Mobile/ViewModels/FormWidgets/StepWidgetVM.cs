@@ -1,7 +1,6 @@
 using Synotec.Common;
 using Synotec.Common.Logging;
 using Synotec.Mobile.Abstraction;
-using Synotec.Mobile.Common.Data;
 using Synotec.Mobile.UI;
 using Synotec.Mobile.ViewModels.FormHelpers;
 using NRosa.Core.Model;
