@@ -21,7 +21,7 @@ namespace Synotec.Headless
 			}
 			catch (FileNotFoundException e)
 			{
-				Console.Error.WriteLine(e.Message + " (build the program with -p:WithApp=true, or give --app)");
+				Console.Error.WriteLine(e.Message + " (give --app)");
 				return 1;
 			}
 			for (string line; (line = Console.ReadLine()?.Trim()) != null && line != "quit";)
