@@ -31,13 +31,14 @@ namespace Synotec.Headless
 		Assembly _app;
 		Spinner _picker;
 		int _toasts, _launches;
+		DateTime _lastTap;
 
 		/// <summary>How long one command may keep the app busy before the screen is shown anyway.</summary>
 		public int TimeoutMs { get; set; } = 60000;
 
 		/// <summary>
 		/// Loads the app (null: the Synotec assembly next to the program), gives it its data folder and API URL as
-		/// Xamarin's runtime and environment file would (HOME is the files folder), starts it and returns the first screen.
+		/// Xamarin's runtime and environment file would (HOME and the personal folder are the files folder), starts it and returns the first screen.
 		/// </summary>
 		public string Start(string appAssemblyPath, string dataDir, string apiUrl)
 		{
@@ -46,6 +47,7 @@ namespace Synotec.Headless
 			var files = Path.Combine(HeadlessAndroid.DataFolder, "files");
 			Directory.CreateDirectory(files);
 			Environment.SetEnvironmentVariable("HOME", files);
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
 			Environment.SetEnvironmentVariable("SYNOTEC_API_URL", apiUrl);
 			var name = appAssemblyPath == null ? "Synotec" : Path.GetFileNameWithoutExtension(appAssemblyPath);
 			_app = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name)
@@ -341,8 +343,15 @@ namespace Synotec.Headless
 				?? (loose ? views.FirstOrDefault(v => Text(v)?.Contains(what.Trim(), StringComparison.OrdinalIgnoreCase) == true) : null);
 		});
 
+		/// <summary>A finger lifts and comes down again in no less than this; the app drops a second tap within half a second.</summary>
+		const int TapGapMs = 600;
+
 		string Tap(string what)
 		{
+			var gap = _lastTap.AddMilliseconds(TapGapMs) - DateTime.UtcNow;
+			if (gap > TimeSpan.Zero)
+				Thread.Sleep(gap);
+			_lastTap = DateTime.UtcNow;
 			var d = HeadlessAndroid.Dialogs.LastOrDefault();
 			if (d != null)
 				foreach (var b in HeadlessAndroid.DialogButtons(d))
@@ -389,13 +398,13 @@ namespace Synotec.Headless
 			return -1;
 		}
 
-		/// <summary>The longest leading words that name a field (by name or hint, quotes allowed) pick it; the rest is typed.</summary>
+		/// <summary>The longest leading words that name a field (by name or hint, quotes allowed) pick it; the rest is typed, each key once the app has taken the one before.</summary>
 		string TypeInto(string rest)
 		{
 			var words = rest.Split(' ');
 			for (int k = words.Length; k >= 1; k--)
 				if (Find(string.Join(" ", words.Take(k)).Trim('"'), v => v is EditText, false) is EditText field)
-					return Do(() => HeadlessAndroid.Type(field, string.Join(" ", words.Skip(k))));
+					return Do(() => HeadlessAndroid.Type(field, string.Join(" ", words.Skip(k)), () => HeadlessAndroid.WaitForIdle(TimeoutMs, 0, AppIdle)));
 			return "no field " + Q(rest);
 		}
 

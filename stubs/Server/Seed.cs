@@ -178,7 +178,7 @@ namespace Synotec.Server
     /// Loads seed/server.json and seed/providers/*.json. Ids are derived from names, so they stay
     /// the same across restarts; ETags are hashes of what is sent. Text in layouts, targets and
     /// configs may name other objects: $screen(Name) and $doc(Name) give their keys, $list(Name)
-    /// the list id.
+    /// the list id. Seed files end with a newline, which the app's JSV reader does not take, so it is cut.
     /// </summary>
     public class Seed
     {
@@ -229,7 +229,7 @@ namespace Synotec.Server
         public string Text(string rel)
         {
             if (rel == null) return null;
-            if (File.Exists(PathOf(rel))) return File.ReadAllText(PathOf(rel));
+            if (File.Exists(PathOf(rel))) return File.ReadAllText(PathOf(rel)).TrimEnd('\r', '\n');
             Console.Error.WriteLine("seed: missing file " + rel);
             return null;
         }

@@ -41,7 +41,7 @@ namespace Synotec.Common
         IEnumerable<string> Cells(List<int> onlyInCols) => (onlyInCols ?? Enumerable.Range(0, Data?.Count ?? 0)).Select(CellString).Where(c => c != null);
 
         /// <summary>
-        /// True when the (lower-case) text starts at a word boundary of one of the columns: the
+        /// True when the text (any case) starts at a word boundary of one of the columns: the
         /// start of the cell, of a word or of a comma separated value.
         /// </summary>
         public bool MatchesText(string text, List<int> onlyInCols)
@@ -50,10 +50,9 @@ namespace Synotec.Common
                 return true;
             foreach (var cell in Cells(onlyInCols))
             {
-                var lower = cell.ToLowerInvariant();
-                for (var i = lower.IndexOf(text, StringComparison.Ordinal); i >= 0; i = lower.IndexOf(text, i + 1, StringComparison.Ordinal))
+                for (var i = cell.IndexOf(text, StringComparison.OrdinalIgnoreCase); i >= 0; i = cell.IndexOf(text, i + 1, StringComparison.OrdinalIgnoreCase))
                 {
-                    if (i == 0 || !char.IsLetterOrDigit(lower[i - 1]))
+                    if (i == 0 || !char.IsLetterOrDigit(cell[i - 1]))
                         return true;
                 }
             }

@@ -188,13 +188,17 @@ namespace Android.Headless
 		/// <summary>Taps a row of a list or spinner.</summary>
 		public static void TapRow (AdapterView list, int position) => Run (() => list.PerformItemClick (position));
 
-		/// <summary>Types into a text field as a user does: focus, delete the old text, then each character through the input filters.</summary>
-		public static void Type (TextView view, string text)
+		/// <summary>Types into a text field as a user does: focus, delete the old text, then each character through the input filters, one key press at a time (beforeKey paces them).</summary>
+		public static void Type (TextView view, string text, Action beforeKey = null)
 		{
 			Run (() => {
 				view.RequestFocus ();
-				view.Type (text);
+				view.Type ("");
 			});
+			foreach (var c in text) {
+				beforeKey?.Invoke ();
+				Run (() => view.TypeKey (c));
+			}
 		}
 
 		/// <summary>Presses a hardware key (Enter, Back) on a view: its key listener, KeyPress, then OnKeyDown.</summary>

@@ -521,10 +521,11 @@ namespace Android.Widget
 		internal void Type (string text)
 		{
 			Replace (0, _text.Length, "", _filters);
-			var filters = KeyListener is IInputFilter k ? _filters.Append (k).ToArray () : _filters;
 			foreach (var c in text)
-				Replace (_text.Length, _text.Length, c.ToString (), filters);
+				TypeKey (c);
 		}
+
+		internal void TypeKey (char c) => Replace (_text.Length, _text.Length, c.ToString (), KeyListener is IInputFilter k ? _filters.Append (k).ToArray () : _filters);
 
 		internal void RaiseEditorAction (Android.Views.InputMethods.ImeAction action)
 		{

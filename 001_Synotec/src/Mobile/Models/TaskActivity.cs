@@ -139,7 +139,7 @@ namespace Synotec.Mobile.Models
                 if (this.Id == 0)
                 {
                     // Make unique
-                    BsonValue maxId = db.Collection<TaskActivity>().Max();
+                    BsonValue maxId = db.Collection<TaskActivity>().Count() == 0 ? BsonValue.Null : db.Collection<TaskActivity>().Max();
 
                     // An empty collection gives 1 as the first Id.
                     var id = (maxId.IsNull ? 0 : maxId.AsInt32);

@@ -43,7 +43,7 @@ namespace NRosa.Xform.Parse
             XDocument doc;
             try
             {
-                doc = XDocument.Load(layout);
+                doc = XDocument.Load(new StreamReader(layout));
             }
             catch (XmlException e)
             {
