@@ -22,7 +22,6 @@ namespace Synotec.Tests.Core
 			// .NET reads SpecialFolder.Personal as HOME/Documents, Xamarin as HOME
 			Home = Directory.CreateDirectory(Path.Combine(HeadlessAndroid.DataFolder, "files", "Documents")).Parent.FullName;
 			Environment.SetEnvironmentVariable("SYNOTEC_API_URL", "http://127.0.0.1:5080");
-			Start();
 		}
 
 		public void Start()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using NRosa.Core.Model.Data;
 using Synotec.Common;
 using Synotec.Common.Utils;
 using Xunit;
@@ -52,6 +53,19 @@ namespace Synotec.Tests.Core
 			Assert.Equal((-33.8688, 151.2093, 58d, 5d), (pos.Latitude, pos.Longitude, pos.Altitude, pos.Accuracy));
 			Assert.Null(Row("k", "somewhere").ToGeoPosition(1));
 			Assert.Null(Row("k").ToGeoPosition(3));
+		}
+
+		[Fact]
+		public void GeoAnswersReadBackAsTheFormWritesThem()
+		{
+			var written = new GeoPointData(new GeoPosition { Latitude = -33.5, Longitude = 151.25, Altitude = 12, Accuracy = 4.5, Heading = 270 },
+				new GeoAddress { SubThoroughFare = "10", ThoroughFare = "George St", Locality = "Sydney", PostalCode = "2000", CountryISO = "AU" });
+			var text = (string)written.Uncast().Value;
+			var pos = text.ToGeoPosition();
+			Assert.Equal((-33.5, 151.25, 12d, 4.5, 270d), (pos.Latitude, pos.Longitude, pos.Altitude, pos.Accuracy, pos.Heading));
+			var address = text.ToGeoAddress();
+			Assert.Equal(("10", "George St", "Sydney", "2000", "AU"), (address.SubThoroughFare, address.ThoroughFare, address.Locality, address.PostalCode, address.CountryISO));
+			Assert.Null("-33.5 151.25".ToGeoAddress());
 		}
 
 		[Fact]

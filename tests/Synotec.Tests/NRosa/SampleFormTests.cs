@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Android.Headless;
 using NRosa.Core.Model.Data;
 using NRosa.Core.Model.Data.Helper;
 using NRosa.Form.Api;
@@ -21,17 +22,18 @@ using Xunit;
 namespace Synotec.Tests.NRosa
 {
 	/// <summary>A signed-in user's folder in a temp folder, with the Sites list and the sample form stored as a download leaves them.</summary>
-	public sealed class AppFolder
+	public sealed class AppFolder : IDisposable
 	{
+		readonly string _root = Directory.CreateTempSubdirectory("nrosa-").FullName;
 		public static readonly Guid Sites = new Guid("51735173-0000-0000-0000-000000000001");
 		public readonly FormScreen Screen = new FormScreen { Id = Guid.NewGuid(), ScreenKey = Guid.NewGuid(), DataSourceJsv = "[" + Sites + "]" };
 
 		public AppFolder()
 		{
-			var home = Environment.GetEnvironmentVariable("HOME");
-			Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("nrosa-").CreateSubdirectory("Documents").Parent.FullName);
+			HeadlessAndroid.DataFolder = _root;
+			// the runtime's HOME is the files folder; .NET reads SpecialFolder.Personal as HOME/Documents
+			Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(HeadlessAndroid.DataFolder, "files", "Documents")).Parent.FullName);
 			AppConfig.IoC.Register<FileSystemBase>(new Droid.Abstraction.FileSystem(Android.App.Application.Context));
-			Environment.SetEnvironmentVariable("HOME", home);
 			AppConfig.IoC.Register<LoggerBase>(new Droid.Abstraction.Logger());
 			AppConfig.Initialise();
 			AppConfig.SetUser(new AppUser { Id = 1 });
@@ -42,10 +44,16 @@ namespace Synotec.Tests.NRosa
 			AppConfig.FileSystem.FileWriteText(Screen.LayoutJsvPath, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed", "forms", "sample-form.xml")).Replace("$list(Sites)", Sites.ToString()), false);
 		}
 
-		public FormController Load(string instanceXmlPath = null, IWorker worker = null)
+		public FormController Load(string instanceXmlPath = null, IWorker worker = null, List<KeyValue> fieldParams = null, bool readOnly = false)
 		{
 			var loader = new FormLoader();
-			return loader.LoadForm(Screen, instanceXmlPath, null, Guid.NewGuid(), null, false, worker) ?? throw new Exception(loader.ErrorMessage);
+			return loader.LoadForm(Screen, instanceXmlPath, fieldParams, Guid.NewGuid(), null, readOnly, worker) ?? throw new Exception(loader.ErrorMessage);
+		}
+
+		public void Dispose()
+		{
+			AppConfig.SetUser(null);
+			Directory.Delete(_root, true);
 		}
 	}
 
@@ -88,7 +96,11 @@ namespace Synotec.Tests.NRosa
 			Assert.Equal("10", Text("cost"));
 			Set("rate", new DecimalData(3));
 			Assert.Equal("12", Text("cost"));
-			Assert.Equal("12", fc.Instance.GetElementForDataName("total").GetValue().Uncast().Value);
+			Set("inspector", new StringData("Jo"));
+			Assert.Equal("Coût de 4 visites", q["cost"].LongText);
+			fc.JumpToIndex(FormIndex.CreateEndOfFormIndex());
+			Assert.Equal(FormController.QUESTION_PROMPT, fc.StepToPreviousEvent());
+			Assert.Equal("Coût total pour Jo: 12", fc.QuestionPrompt.LongText + ": " + fc.QuestionPrompt.AnswerText);
 
 			Set("site", new SelectOneData(new Selection(q["site"].SelectChoices.Single(c => c.Value() == "S02"))));
 			Assert.Equal("York 1", Text("site"));
@@ -98,9 +110,30 @@ namespace Synotec.Tests.NRosa
 		}
 
 		[Fact]
+		public void FieldParametersFillANewEntryAndReadOnlyModeLocksIt()
+		{
+			var fc = _app.Load(null, null, new List<KeyValue> { new KeyValue { Key = "inspector", Val = "Al" }, new KeyValue { Key = "visits", Val = "3" } }, true);
+			fc.StepToNextEvent();
+			var q = fc.GetQuestionPrompts().ToDictionary(p => p.DataName);
+			Assert.Equal("Al 3 Al", q["inspector"].AnswerText + " " + q["visits"].AnswerText + " " + q["rate"].EvalFormula("$PARAM1"));
+			Assert.True(q["rate"].IsReadOnly);
+		}
+
+		[Fact]
+		public void ABrokenFormulaFailsTheLoadNamingIt()
+		{
+			var screen = new FormScreen { Id = Guid.NewGuid() };
+			AppConfig.FileSystem.DirectoryCreate(screen.DataDirectory);
+			AppConfig.FileSystem.FileWriteText(screen.LayoutJsvPath, AppConfig.FileSystem.FileReadText(_app.Screen.LayoutJsvPath, false).Replace(". &gt; 0", ". &gt;"), false);
+			var loader = new FormLoader();
+			Assert.Null(loader.LoadForm(screen, null, null, Guid.NewGuid(), null, false, null));
+			Assert.Contains("/data/p2/grid/qty", loader.ErrorMessage);
+		}
+
+		[Fact]
 		public void WalkAnswerSaveAndRestore()
 		{
-			var worker = new BackgroundWorker("form");
+			using var worker = new BackgroundWorker("form");
 			var fc = _app.Load(null, worker);
 			var names = new[] { "Ann", "Bob", "Cy" };
 			FormIndex bob = null;
@@ -119,7 +152,7 @@ namespace Synotec.Tests.NRosa
 				["doc"] = p => new StringData("plan.pdf"), ["sign"] = p => new StringData("sign.png"),
 				["item"] = p => new StringData("Valve"), ["qty"] = p => new IntegerData(2), ["price"] = p => new DecimalData(3.5),
 				["part"] = p => One(p, "Valve"), ["pname"] = p => new StringData(names[fc.LastRepeatCount]),
-				["role"] = p => p.SelectChoices[fc.LastRepeatCount % 2] is var c ? new SelectOneData(new Selection(c)) : null,
+				["role"] = p => new SelectOneData(new Selection(p.SelectChoices[fc.LastRepeatCount % 2])),
 			};
 			void Answer(FormEntryPrompt p)
 			{
@@ -165,7 +198,11 @@ namespace Synotec.Tests.NRosa
 			Assert.Equal("57", fc.Instance.GetElementForDataName("total").GetValue().Uncast().Value);
 
 			fc.PostProcessInstance();
-			var xml = fc.GetSubmissionXml(new FormAnswerVisitor(null, fc, null));
+			var visitor = new FormAnswerVisitor(HistoryEntry.New(_app.Screen), fc, "inspector");
+			var xml = fc.GetSubmissionXml(visitor);
+			Assert.Equal("photo.jpg voice.m4a clip.mp4 plan.pdf sign.png front.jpg back.jpg", string.Join(" ", visitor.FileNames));
+			var kind = visitor.HistoryEntry.Answers.Single(a => a.Name == "kind");
+			Assert.Equal("Jo Smith: Kind of visit Urgent", visitor.HistoryEntry.DisplayTitle + ": " + kind.QuestionText + " " + kind.Value);
 			var path = Path.Combine(_app.Screen.DataDirectory, "entry.xml");
 			AppConfig.FileSystem.FileWriteText(path, xml, AppConfig.UseEncryption);
 			var restored = _app.Load(path);

@@ -37,6 +37,7 @@ namespace Synotec.Tests.NRosa
 		[InlineData("round(2.5) * 10 + int(-3.7)", "27")]
 		[InlineData("concat(substr('abcdef', 1, 3), string-length('héllo'), substring('abc', 2))", "bc5bc")]
 		[InlineData("join('-', /data/r/x)", "r0-r1")]
+		[InlineData("/data/r/x", "r0 r1")]
 		[InlineData("date('2024-03-01') - date('2024-02-28')", "2")]
 		[InlineData("format-date(date('2024-03-05'), '%d/%m/%Y')", "05/03/2024")]
 		[InlineData("REGEX('AB-12', '^[A-Z]+-[0-9]+$')", "true")]
@@ -50,7 +51,7 @@ namespace Synotec.Tests.NRosa
 		public void MalformedFormulaIsASyntaxError(string xpath) => Assert.Throws<XPathSyntaxException>(() => new XPathConditional(xpath));
 
 		[Fact]
-		public void VariablesResolveSetValueThenRowNodeThenBuiltInThenGlobal()
+		public void VariablesResolveInOrderAndHotDataIsReadFresh()
 		{
 			var row1 = new EvaluationContext(Data.GetRoot().GetChild("r", 1).GetRef());
 			row1.BuiltInValues["x"] = "builtin";
@@ -64,6 +65,14 @@ namespace Synotec.Tests.NRosa
 			child.SetVariable("x", 7);
 			Assert.Equal("8", Eval("$x + 1", child));
 			Assert.Throws<XPathException>(() => Eval("$nothing", child));
+			Assert.Throws<XPathException>(() => Eval("nothing(1)", child));
+			var hot = XPathParseTool.ParseXPath("concat(format-date(IMGDATE('photo'), '%Y'), IMGDATE('other'))");
+			EvaluationContext.InitHotData("photo");
+			EvaluationContext.SetHotData(HotDataType.ImgDate, new DateTime(2024, 5, 1));
+			Assert.Equal("2024", XPathFuncExpr.ToString(hot.Eval(Data, child), true));
+			EvaluationContext.SetHotData(HotDataType.ImgDate, new DateTime(2025, 5, 1));
+			Assert.Equal("2025", XPathFuncExpr.ToString(hot.Eval(Data, child), true));
+			EvaluationContext.ClearHotData();
 		}
 
 		[Theory]

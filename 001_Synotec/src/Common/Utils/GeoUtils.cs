@@ -61,7 +61,7 @@ namespace Synotec.Common.Utils
 
         /// <summary>
         /// Reads "lat lon [alt acc heading]" (numbers culture-invariant), the start of a geo
-        /// answer; an address may follow. Null without two numbers.
+        /// answer; "|" and an address may follow. Null without two numbers.
         /// </summary>
         public static GeoPosition ToGeoPosition(this string value)
         {
@@ -79,19 +79,16 @@ namespace Synotec.Common.Utils
         }
 
         /// <summary>
-        /// The address ("a|b|...") that follows the position numbers of a geo answer; null when
-        /// there is none.
+        /// The address that follows the position numbers and a "|" in a geo answer
+        /// ("lat lon alt acc heading|a|b|..."); null when there is none.
         /// </summary>
         public static GeoAddress ToGeoAddress(this string value)
         {
-            if (!value.HasValue() || !value.Contains("|"))
-                return null;
-            var tokens = value.Trim().Split(' ');
-            var skip = PositionNumbers(value).Length;
-            return GeoAddress.FromDataString(string.Join(" ", tokens.Skip(skip)));
+            var bar = value?.IndexOf('|') ?? -1;
+            return bar < 0 ? null : GeoAddress.FromDataString(value.Substring(bar + 1));
         }
 
         static double[] PositionNumbers(string value) =>
-            (value ?? string.Empty).Trim().Split(' ').Take(5).Select(t => t.ToDoubleOrNull()).TakeWhile(d => d.HasValue).Select(d => d.Value).ToArray();
+            (value ?? string.Empty).Split('|')[0].Trim().Split(' ').Take(5).Select(t => t.ToDoubleOrNull()).TakeWhile(d => d.HasValue).Select(d => d.Value).ToArray();
     }
 }

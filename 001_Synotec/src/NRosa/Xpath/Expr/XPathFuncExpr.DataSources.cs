@@ -20,7 +20,6 @@ namespace NRosa.Xpath.Expr
         /// Headers and rows of a data source given by id or external id (null when unknown).
         /// Reads the app's stored data sources unless replaced.
         /// </summary>
-        public static Func<string, Tuple<List<HeaderConfig>, List<RowData>>> DataSourceRows { get; set; } = LoadDataSourceRows;
 
         private static Tuple<List<HeaderConfig>, List<RowData>> LoadDataSourceRows(string idOrExternalId)
         {
@@ -40,7 +39,7 @@ namespace NRosa.Xpath.Expr
         {
             CheckArgs(1, Any);
             var source = Str(c, 0);
-            var data = DataSourceRows(source) ?? throw new XPathException("Unknown data source: " + source);
+            var data = LoadDataSourceRows(source) ?? throw new XPathException("Unknown data source: " + source);
             var headers = data.Item1;
             int column = -1;
             if (_args.Length > 1)
