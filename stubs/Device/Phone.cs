@@ -13,6 +13,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
 using Android.Content;
+using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
 using Android.Headless;
 using Android.Provider;
 using Android.Text;
@@ -74,6 +76,9 @@ namespace Synotec.Headless
 					"tap" => Tap(rest),
 					"type" => TypeInto(rest),
 					"back" => Do(HeadlessAndroid.Back),
+					"swipe" => Swipe(rest),
+					"zoom" => Zoom(rest),
+					"hold" => Hold(rest),
 					"pick" => Pick(rest, picker),
 					"camera" => Answer(rest, MediaStore.ActionImageCapture, MediaStore.ActionVideoCapture, MediaStore.Audio.Media.RecordSoundAction),
 					"gallery" or "file" => Answer(rest, Intent.ActionGetContent),
@@ -81,6 +86,7 @@ namespace Synotec.Headless
 					"gps" => Gps(rest),
 					"nfc" => Nfc(rest),
 					"push" => Push(rest),
+					"link" => Link(rest),
 					_ => "unknown command " + Q(verb),
 				};
 			}
@@ -143,13 +149,44 @@ namespace Synotec.Headless
 			return report.ToString();
 		}
 
-		/// <summary>The app's workers: the transfer worker, and each activity's presenter (busy while a call is out), its worker and its page's input worker.</summary>
+		/// <summary>The app's workers: the transfer worker, the background upload and download, and each activity's presenter (busy while a call is out), its worker and its page's input worker.</summary>
 		bool AppIdle()
 		{
-			if (_app.GetType("Synotec.Mobile.Workers.TransferWorker")?.GetProperty("IsRunning")?.GetValue(null) is true)
+			// the uploader and downloader need the app's file system from their first use: they are asked once someone is signed in
+			var workers = _app.GetType("Synotec.Mobile.AppConfig")?.GetProperty("User")?.GetValue(null) != null ? new[] { "TransferWorker", "FileUploader", "FileDownloader" } : new[] { "TransferWorker" };
+			if (workers.Any(w => _app.GetType("Synotec.Mobile.Workers." + w)?.GetProperty("IsRunning")?.GetValue(null) is true))
 				return false;
+			// the user is in another app the app opened (a browser sign-in): a presenter waiting for its return is idle
+			if (HeadlessAndroid.OtherAppsOnTop.Count > 0)
+				return true;
+			// a location capture someone waits on, still without a fix, waits for the GPS: the next command gives one
+			if (GeoWaiting())
+				return true;
+			// an NFC read or write is armed: the busy widget waits for a tag to come near, which the next command brings
+			if (TagWaiting())
+				return true;
 			return HeadlessAndroid.Activities.Select(a => Get(a, "IPresenter"))
 				.All(p => Get(p, "IsBusy") is not true && Get(Get(p, "BgWorker"), "IsBusy") is not true && Get(Get(Get(p, "VPage"), "InputWorker"), "IsBusy") is not true);
+		}
+
+		bool GeoWaiting()
+		{
+			try
+			{
+				var geo = _app.GetType("Synotec.Mobile.AppConfig")?.GetProperty("Geo")?.GetValue(null);
+				var callback = geo?.GetType().BaseType?.GetField("_capturedCallback", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(geo);
+				return callback != null && Get(geo, "IsCapturing") is true && Get(geo, "LastPosition") == null;
+			}
+			catch (TargetInvocationException)
+			{
+				return false;
+			}
+		}
+
+		bool TagWaiting()
+		{
+			var device = Get(_app.GetType("Synotec.Mobile.AppConfig")?.GetProperty("DeviceInfo")?.GetValue(null), "NFCManager");
+			return device?.GetType().GetField("_timeout", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(device) != null;
 		}
 
 		static object Get(object o, string name)
@@ -201,7 +238,8 @@ namespace Synotec.Headless
 			}
 		}
 
-		string NameOf(View v) => _names.TryGetValue(v.Id, out var n) ? n : null;
+		/// <summary>A picker that fills a named frame goes by the frame's name.</summary>
+		string NameOf(View v) => _names.TryGetValue(v.Id, out var n) ? n : v is Spinner && v.Parent is ViewGroup g && g.ChildCount == 1 ? NameOf(g) : null;
 
 		/// <summary>The activity, its visible views, the open dialogs and picker, the other apps waiting or opened, and the new toasts.</summary>
 		public string Screen() => HeadlessAndroid.Run(() =>
@@ -249,6 +287,8 @@ namespace Synotec.Headless
 				return;
 			if (Line(v) is string line)
 				s.Append(indent).AppendLine(line);
+			if (HeadlessAndroid.MapIn(v) is GoogleMap map)
+				DescribeMap(map, s, indent + "  ");
 			if (v is ListView list)
 			{
 				for (int i = 0; i < list.ChildCount; i++)
@@ -261,6 +301,24 @@ namespace Synotec.Headless
 			else if (v is ViewGroup g && v is not AdapterView)
 				for (int i = 0; i < g.ChildCount; i++)
 					Describe(g.GetChildAt(i), s, indent);
+		}
+
+		/// <summary>The map's zoom and its markers, numbered for "tap marker n": each with its title, else the text on its icon (a cluster's count), and its open info window.</summary>
+		void DescribeMap(GoogleMap map, StringBuilder s, string indent)
+		{
+			var markers = HeadlessAndroid.Markers(map);
+			s.Append(indent).AppendLine(FormattableString.Invariant($"map, zoom {map.CameraPosition.Zoom:0.#}, {markers.Count} markers"));
+			for (int i = 0; i < markers.Count; i++)
+			{
+				var m = markers[i];
+				s.Append(indent).AppendLine(FormattableString.Invariant($"  marker {i + 1} {Q(m.Title ?? HeadlessAndroid.MarkerText(m))} at {m.Position.Latitude:0.#####} {m.Position.Longitude:0.#####}"));
+				if (m.IsInfoWindowShown)
+				{
+					s.Append(indent).AppendLine("    popup");
+					if (HeadlessAndroid.InfoWindow(m) is View window)
+						Describe(window, s, indent + "      ");
+				}
+			}
 		}
 
 		string Line(View v)
@@ -285,6 +343,12 @@ namespace Synotec.Headless
 					return label + "list, " + l.ChildCount + " rows";
 				case ImageView:
 					return name != null ? label + "image" : null;
+				case DatePicker d:
+					return label + "date " + Q($"{d.Year:0000}-{d.Month + 1:00}-{d.DayOfMonth:00}") + state;
+				case TimePicker t:
+					return label + "time " + Q($"{t.Hour:00}:{t.Minute:00}") + state;
+				case Android.Webkit.WebView w:
+					return label + "web page " + Q(w.Url);
 				default:
 					return null;
 			}
@@ -331,13 +395,18 @@ namespace Synotec.Headless
 			return d != null ? HeadlessAndroid.DialogView(d) : HeadlessAndroid.CurrentActivity?.Window.DecorView;
 		}
 
-		/// <summary>The first visible view of the kind with that name, text, hint or (loosely) text.</summary>
+		/// <summary>The first visible view of the kind with that name, text, hint or (loosely) text; "what#n" is the n-th with that name, text or hint.</summary>
 		View Find(string what, Func<View, bool> kind, bool loose) => HeadlessAndroid.Run(() =>
 		{
 			var all = new List<View>();
 			Visible(Root(), all);
 			var views = all.Where(kind).ToList();
 			string Text(View v) => v is TextView t ? t.Text : v is Spinner p ? Items(p).ElementAtOrDefault(p.SelectedItemPosition) : null;
+			if (Regex.Match(what, @"^(.+)#(\d+)$") is { Success: true } nth)
+			{
+				what = nth.Groups[1].Value;
+				views = views.Where(v => Same(NameOf(v), what) || Same(Text(v), what) || v is TextView t && Same(t.Hint, what)).Skip(int.Parse(nth.Groups[2].Value) - 1).Take(1).ToList();
+			}
 			return views.FirstOrDefault(v => Same(NameOf(v), what)) ?? views.FirstOrDefault(v => Same(Text(v), what))
 				?? views.FirstOrDefault(v => v is TextView t && Same(t.Hint, what))
 				?? (loose ? views.FirstOrDefault(v => Text(v)?.Contains(what.Trim(), StringComparison.OrdinalIgnoreCase) == true) : null);
@@ -357,6 +426,8 @@ namespace Synotec.Headless
 				foreach (var b in HeadlessAndroid.DialogButtons(d))
 					if (Same(b.Value, what))
 						return Do(() => HeadlessAndroid.PressButton(d, b.Key));
+			if (d == null && TapMap(what) is string onMap)
+				return onMap.Length == 0 ? null : onMap;
 			var view = Find(what, v => true, true);
 			if (view == null)
 				return "nothing on screen is " + Q(what);
@@ -364,9 +435,62 @@ namespace Synotec.Headless
 			return null;
 		}
 
+		/// <summary>The map on screen, or null.</summary>
+		static GoogleMap ScreenMap() => HeadlessAndroid.Run(() =>
+		{
+			var all = new List<View>();
+			Visible(Root(), all);
+			return all.Select(HeadlessAndroid.MapIn).FirstOrDefault(m => m != null);
+		});
+
+		/// <summary>"marker n" taps the n-th marker, "popup" the open info window, "map lat lon" the map at that point; null when it is none of these, "" when done.</summary>
+		static string TapMap(string what)
+		{
+			if (Regex.Match(what, @"^(marker (?<n>\d+)|popup|map (?<at>.+))$") is not { Success: true } m)
+				return null;
+			var map = ScreenMap();
+			if (map == null)
+				return null;
+			if (m.Groups["at"].Success)
+				return Hold(m.Groups["at"].Value, false) ?? "";
+			var markers = HeadlessAndroid.Markers(map);
+			if (m.Groups["n"].Success)
+				return int.Parse(m.Groups["n"].Value) is int n && n >= 1 && n <= markers.Count ? Do(() => HeadlessAndroid.TapMarker(markers[n - 1])) ?? "" : "no marker " + m.Groups["n"].Value;
+			var open = markers.FirstOrDefault(x => x.IsInfoWindowShown);
+			return open == null ? "no popup is open" : Do(() => HeadlessAndroid.TapInfoWindow(open)) ?? "";
+		}
+
+		/// <summary>"map lat lon": a long press on the map at that point (or a tap).</summary>
+		static string Hold(string rest, bool longPress = true)
+		{
+			var parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 3 && parts[0] == "map")
+				parts = parts[1..];
+			if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
+				|| !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
+				return "hold map <latitude> <longitude>";
+			if (ScreenMap() == null)
+				return "no map on screen";
+			return Do(() => HeadlessAndroid.TapMap(lat, lon, longPress));
+		}
+
+		/// <summary>The fingers zoom the map on screen to the level, around its centre or a point.</summary>
+		static string Zoom(string rest)
+		{
+			var parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => double.TryParse(p, NumberStyles.Float, CultureInfo.InvariantCulture, out var x) ? x : double.NaN).ToArray();
+			if (parts.Length is not (1 or 3) || parts.Any(double.IsNaN))
+				return "zoom <level> [<latitude> <longitude>]";
+			var map = ScreenMap();
+			if (map == null)
+				return "no map on screen";
+			return Do(() => HeadlessAndroid.Run(() => map.MoveCamera(CameraUpdateFactory.NewLatLngZoom(parts.Length == 3 ? new LatLng(parts[1], parts[2]) : map.CameraPosition.Target, (float)parts[0]))));
+		}
+
 		/// <summary>A touch goes to the view, and on to its parents while none takes it, as on Android: a field takes focus, a list row is the list's item click, a spinner opens its choices.</summary>
 		void Press(View v)
 		{
+			if (v is ViewGroup frame && frame.ChildCount == 1 && frame.GetChildAt(0) is Spinner filling)
+				v = filling;
 			for (; v != null; v = v.Parent as View)
 			{
 				if (!v.Enabled)
@@ -403,9 +527,31 @@ namespace Synotec.Headless
 		{
 			var words = rest.Split(' ');
 			for (int k = words.Length; k >= 1; k--)
-				if (Find(string.Join(" ", words.Take(k)).Trim('"'), v => v is EditText, false) is EditText field)
-					return Do(() => HeadlessAndroid.Type(field, string.Join(" ", words.Skip(k)), () => HeadlessAndroid.WaitForIdle(TimeoutMs, 0, AppIdle)));
+				switch (Find(string.Join(" ", words.Take(k)).Trim('"'), v => v is EditText or DatePicker or TimePicker, false))
+				{
+					case EditText field:
+						return Do(() => HeadlessAndroid.Type(field, string.Join(" ", words.Skip(k)), () => HeadlessAndroid.WaitForIdle(TimeoutMs, 0, AppIdle)));
+					case DatePicker date:
+						return DateTime.TryParse(words[k..].FirstOrDefault(), CultureInfo.InvariantCulture, DateTimeStyles.None, out var day)
+							? Do(() => HeadlessAndroid.Run(() => date.UpdateDate(day.Year, day.Month - 1, day.Day))) : "a date picker takes yyyy-mm-dd";
+					case TimePicker time:
+						return TimeSpan.TryParse(words[k..].FirstOrDefault(), CultureInfo.InvariantCulture, out var at)
+							? Do(() => HeadlessAndroid.Run(() => { time.Hour = at.Hours; time.Minute = at.Minutes; })) : "a time picker takes hh:mm";
+				}
 			return "no field " + Q(rest);
+		}
+
+		/// <summary>A quick swipe across the middle of the screen: "left" moves the finger right to left, "right" the other way.</summary>
+		static string Swipe(string direction)
+		{
+			if (direction != "left" && direction != "right")
+				return "swipe left|right";
+			if (HeadlessAndroid.Dialogs.Count > 0)
+				return "a dialog is open";
+			float w = HeadlessAndroid.DisplayWidth, y = HeadlessAndroid.DisplayHeight / 2f, from = direction == "left" ? w * 0.8f : w * 0.2f;
+			HeadlessAndroid.Touch(MotionEventActions.Down, from, y);
+			HeadlessAndroid.Touch(MotionEventActions.Up, w - from, y);
+			return null;
 		}
 
 		string Pick(string item, Spinner picker)
@@ -415,6 +561,8 @@ namespace Synotec.Headless
 			{
 				if (d is DatePickerDialog && DateTime.TryParse(item, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
 					return Do(() => HeadlessAndroid.SetDate(d, date));
+				if (d is TimePickerDialog && TimeSpan.TryParse(item, CultureInfo.InvariantCulture, out var time))
+					return Do(() => HeadlessAndroid.SetTime(d, time.Hours, time.Minutes));
 				var items = HeadlessAndroid.DialogItems(d).ToList();
 				var i = items.FindIndex(x => Same(x, item));
 				if (i >= 0)
@@ -489,6 +637,14 @@ namespace Synotec.Headless
 		{
 			var record = text.Contains("://") ? Android.Nfc.NdefRecord.CreateUri(text) : Android.Nfc.NdefRecord.CreateTextRecord("en", text);
 			return Do(() => HeadlessAndroid.RaiseNfcTag(System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(text))[..7], record));
+		}
+
+		/// <summary>A link opened outside the app (a browser returning to it, a link tapped elsewhere): the system starts the activity its manifest names for edata: links with the VIEW intent.</summary>
+		string Link(string url)
+		{
+			if (!Uri.TryCreate(url, UriKind.Absolute, out _))
+				return "link <url>";
+			return Do(() => HeadlessAndroid.StartActivity(_app.GetType("Synotec.Droid.Activities.AppLinksActivity"), new Intent(Intent.ActionView, Android.Net.Uri.Parse(url))));
 		}
 
 		/// <summary>A push message as the server sends it: one data value holding the JSON of the app's PushMessageDto.</summary>

@@ -165,6 +165,8 @@ namespace Synotec.Server
         public bool IsOptional { get; set; }
         public string Prefill { get; set; }
         public List<string> PrefillFiles { get; set; } = new();
+        /// <summary>The workflow steps taken so far (JSV list of FormStepResult) sent with the prefilled entry.</summary>
+        public string StepsJsv { get; set; }
     }
 
     public class TaskFileSeed
@@ -250,10 +252,12 @@ namespace Synotec.Server
                 "doc" => p.Docs.First(d => d.Name == name).Key,
                 _ => p.Lists.First(l => l.Name == name).Id
             };
-            return id.ToString("N");
+            // a form's slistid is matched as the app writes a list id (Guid.ToString())
+            return m.Groups[1].Value == "list" ? id.ToString() : id.ToString("N");
         });
 
-        public ScreenData ToScreen(ProviderSeed p, ScreenSeed s) => new ScreenData
+        /// <summary>The screen as the app gets it; $site in its layout is the site root.</summary>
+        public ScreenData ToScreen(ProviderSeed p, ScreenSeed s, string site = null) => new ScreenData
         {
             Id = s.Id,
             ProviderId = p.Provider.Id,
@@ -272,7 +276,7 @@ namespace Synotec.Server
             AppTemplateName = s.AppTemplate == null ? null : Path.GetFileName(s.AppTemplate),
             BaseConfigJsv = s.BaseConfigJsv,
             ConfigJsv = s.Config == null ? null : TypeSerializer.SerializeToString(s.Config),
-            LayoutJsv = s.LayoutText,
+            LayoutJsv = site == null ? s.LayoutText : s.LayoutText?.Replace("$site", site),
             ElementsJsv = Text(s.Elements),
             ETag = s.ETag
         };

@@ -102,6 +102,7 @@ namespace Synotec.Mobile
         {
             MessengerHub = new TinyMessengerHub();
             FileSystem.DirectoryCreate(FileSystem.AppRoot);
+            FileSystem.DirectoryCreate(FileSystem.TempFilesRoot);
             Settings = AppSettings.GetInstance();
             if (!Settings.ApiServiceUrl.HasValue())
                 Settings.ApiServiceUrl = GetProdAPIUrl();

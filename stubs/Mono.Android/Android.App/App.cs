@@ -109,8 +109,11 @@ namespace Android.App
 				HeadlessAndroid.Record (HeadlessAndroid.PendingRequests, new ExternalRequest (requester, intent, requestCode));
 				Looper.MainLooper.Post (() => Hide (requester), 0);
 			}
-			else
+			else {
 				HeadlessAndroid.Record (HeadlessAndroid.ExternalLaunches, intent);
+				HeadlessAndroid.Record (HeadlessAndroid.AppsOnTop, intent);
+				Looper.MainLooper.Post (() => { if (Top != null) Hide (Top); }, 0);
+			}
 		}
 
 		internal static Activity Launch (Type type, Intent intent, Activity resultTo, int requestCode)
@@ -118,6 +121,8 @@ namespace Android.App
 			if (intent.Flags.HasFlag (ActivityFlags.ClearTask))
 				foreach (var old in Stack.ToArray ().Reverse ())
 					Destroy (old);
+			lock (HeadlessAndroid.AppsOnTop)
+				HeadlessAndroid.AppsOnTop.Clear ();
 			var prev = Top;
 			if (prev != null && prev.Resumed) {
 				prev.Resumed = false;

@@ -269,6 +269,8 @@ namespace Android.Gms.Maps
 			var container = Activity.FindViewById (ContainerId);
 			_map = new GoogleMap (container?.Width ?? HeadlessAndroid.DisplayWidth, container?.Height ?? HeadlessAndroid.DisplayHeight) { MapType = _options.MapType };
 			_map.UiSettings.CompassEnabled = _options.CompassEnabled;
+			if (container != null)
+				HeadlessAndroid.MapViews.AddOrUpdate (container, _map);
 			Deliver ();
 		}
 

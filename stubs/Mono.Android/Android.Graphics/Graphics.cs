@@ -9,6 +9,8 @@ namespace Android.Graphics
 	public sealed class Bitmap : Java.Lang.Object
 	{
 		internal SKBitmap Sk;
+		/// <summary>The text drawn on it, as someone reading the screen sees it.</summary>
+		internal string Text;
 
 		internal Bitmap (SKBitmap sk)
 		{
@@ -84,7 +86,7 @@ namespace Android.Graphics
 
 		public static Android.Graphics.Bitmap CreateScaledBitmap (Android.Graphics.Bitmap src, int dstWidth, int dstHeight, bool filter)
 		{
-			return new Bitmap (src.Sk.Resize (new SKImageInfo (dstWidth, dstHeight), Sampling (filter)));
+			return new Bitmap (src.Sk.Resize (new SKImageInfo (dstWidth, dstHeight), Sampling (filter))) { Text = src.Text };
 		}
 
 		internal static SKSamplingOptions Sampling (bool filter)
@@ -206,6 +208,7 @@ namespace Android.Graphics
 			var align = paint.TextAlign == Paint.Align.Center ? SKTextAlign.Center : paint.TextAlign == Paint.Align.Right ? SKTextAlign.Right : SKTextAlign.Left;
 			using (var font = paint.Font ())
 				_sk.DrawText (text, x, y, align, font, paint.ToSk ());
+			_bitmap.Text += text;
 		}
 	}
 

@@ -33,10 +33,14 @@ namespace Android.Headless
 		public static bool NfcAvailable { get; set; } = true;
 		/// <summary>FirebaseInstanceId.Instance.Token.</summary>
 		public static string FirebaseToken { get; set; }
+		/// <summary>The places the geocoding service knows (lock it to change it).</summary>
+		public static readonly List<Android.Locations.Address> Places = new List<Android.Locations.Address> ();
 
 		internal static readonly List<Dialog> OpenDialogs = new List<Dialog> ();
 		internal static readonly List<ExternalRequest> PendingRequests = new List<ExternalRequest> ();
 		internal static readonly List<Intent> ExternalLaunchList = new List<Intent> ();
+		/// <summary>Other apps started without a result (a viewer, the browser), on top of the app until the back key closes them.</summary>
+		internal static readonly List<Intent> AppsOnTop = new List<Intent> ();
 		internal static readonly List<Intent> Broadcasts = new List<Intent> ();
 		internal static readonly List<string> ToastList = new List<string> ();
 		internal static readonly List<string> PrintJobs = new List<string> ();
@@ -118,18 +122,29 @@ namespace Android.Headless
 		public static IReadOnlyList<string> Toasts => Snapshot (ToastList);
 		public static IReadOnlyList<Intent> ExternalApps => Snapshot (ExternalLaunchList);
 		public static IReadOnlyList<ExternalRequest> ExternalRequests => Snapshot (PendingRequests);
+		public static IReadOnlyList<Intent> OtherAppsOnTop => Snapshot (AppsOnTop);
 		public static IReadOnlyList<Intent> SentBroadcasts => Snapshot (Broadcasts);
 		public static IReadOnlyList<string> Printed => Snapshot (PrintJobs);
 		public static IReadOnlyList<string> Logcat => Snapshot (LogLines);
 		public static IReadOnlyDictionary<int, Notification> PostedNotifications => new Dictionary<int, Notification> (Notifications);
 
 		/// <summary>The hardware back key: a pending external request is cancelled (as backing out of the other app), else
+		/// another app on top closes (the app comes back once none is left), else
 		/// the open dialog is cancelled if it may be, else the top activity's OnBackPressed runs.</summary>
 		public static void Back ()
 		{
 			var request = ExternalRequests.LastOrDefault ();
 			if (request != null) {
 				request.Complete (Result.Canceled, null);
+				return;
+			}
+			var app = Snapshot (AppsOnTop).LastOrDefault ();
+			if (app != null) {
+				Remove (AppsOnTop, app);
+				Run (() => {
+					if (AppsOnTop.Count == 0 && ActivityRuntime.Top is Activity a && !a.Resumed && !a.Finishing)
+						ActivityRuntime.Show (a);
+				});
 				return;
 			}
 			Run (() => {
@@ -218,6 +233,19 @@ namespace Android.Headless
 		}
 
 		internal static Android.Gms.Maps.GoogleMap LastMap;
+		internal static readonly System.Runtime.CompilerServices.ConditionalWeakTable<View, Android.Gms.Maps.GoogleMap> MapViews = new System.Runtime.CompilerServices.ConditionalWeakTable<View, Android.Gms.Maps.GoogleMap> ();
+
+		/// <summary>The map shown in the view (the one its map fragment was added to), or null.</summary>
+		public static Android.Gms.Maps.GoogleMap MapIn (View view) => MapViews.TryGetValue (view, out var map) ? map : null;
+
+		/// <summary>The markers on the map, in the order they were added.</summary>
+		public static IReadOnlyList<Android.Gms.Maps.Model.Marker> Markers (Android.Gms.Maps.GoogleMap map) => Run (() => map.Markers.ToArray ());
+
+		/// <summary>The text on a marker's icon (a cluster's count), or null.</summary>
+		public static string MarkerText (Android.Gms.Maps.Model.Marker marker) => marker.Icon?.Bitmap?.Text;
+
+		/// <summary>The view of a marker's open info window, or null.</summary>
+		public static View InfoWindow (Android.Gms.Maps.Model.Marker marker) => marker.InfoWindow;
 
 		/// <summary>A tap (or long press) on the last map shown, at a point.</summary>
 		public static void TapMap (double latitude, double longitude, bool longPress = false) => Run (() => LastMap.Tap (new Android.Gms.Maps.Model.LatLng (latitude, longitude), longPress));
@@ -226,10 +254,10 @@ namespace Android.Headless
 		public static IReadOnlyList<Android.Gms.Maps.Model.Marker> MapMarkers => Run (() => LastMap?.Markers.ToArray () ?? new Android.Gms.Maps.Model.Marker [0]);
 
 		/// <summary>A tap on a marker of the last map shown.</summary>
-		public static void TapMarker (Android.Gms.Maps.Model.Marker marker) => Run (() => LastMap.TapMarker (marker));
+		public static void TapMarker (Android.Gms.Maps.Model.Marker marker) => Run (() => (marker.Map ?? LastMap).TapMarker (marker));
 
 		/// <summary>A tap on the open info window of a marker of the last map shown.</summary>
-		public static void TapInfoWindow (Android.Gms.Maps.Model.Marker marker) => Run (() => LastMap.TapInfoWindow (marker));
+		public static void TapInfoWindow (Android.Gms.Maps.Model.Marker marker) => Run (() => (marker.Map ?? LastMap).TapInfoWindow (marker));
 
 		/// <summary>A preview frame for every previewing camera: frame(width, height) gives the NV21 bytes (the luminance plane first) at the camera's preview size.</summary>
 		public static void RaiseCameraFrame (Func<int, int, byte[]> frame) => Run (() => Android.Hardware.Camera.RaiseFrame (frame));
@@ -268,10 +296,12 @@ namespace Android.Headless
 			lock (OpenDialogs) OpenDialogs.Clear ();
 			lock (PendingRequests) PendingRequests.Clear ();
 			lock (ExternalLaunchList) ExternalLaunchList.Clear ();
+			lock (AppsOnTop) AppsOnTop.Clear ();
 			lock (Broadcasts) Broadcasts.Clear ();
 			lock (ToastList) ToastList.Clear ();
 			lock (PrintJobs) PrintJobs.Clear ();
 			lock (LogLines) LogLines.Clear ();
+			lock (Places) Places.Clear ();
 			Notifications.Clear ();
 			LastMap = null;
 			Android.Nfc.NfcAdapter.Dispatching = null;

@@ -1,6 +1,7 @@
 // Stand-in for Android (Mono.Android): the Android.Locations surface the app calls, running headless.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Headless;
 
 namespace Android.Locations
@@ -19,12 +20,27 @@ namespace Android.Locations
 		public virtual string? Thoroughfare { get; set; }
 	}
 
-	/// <summary>There is no geocoding service on this device: no addresses are found.</summary>
+	/// <summary>The geocoding service knows the places in HeadlessAndroid.Places: the nearest within a kilometre, or those whose address has every word of the name.</summary>
 	public sealed class Geocoder : Java.Lang.Object
 	{
 		public Geocoder (Android.Content.Context context) { }
-		public System.Collections.Generic.IList<Android.Locations.Address>? GetFromLocation (double latitude, double longitude, int maxResults) => new List<Address> ();
-		public System.Collections.Generic.IList<Android.Locations.Address>? GetFromLocationName (string locationName, int maxResults) => new List<Address> ();
+
+		public System.Collections.Generic.IList<Android.Locations.Address>? GetFromLocation (double latitude, double longitude, int maxResults)
+		{
+			double Metres (Address a) => 6371000 * Math.Acos (Math.Min (1, Math.Sin (R (latitude)) * Math.Sin (R (a.Latitude)) + Math.Cos (R (latitude)) * Math.Cos (R (a.Latitude)) * Math.Cos (R (a.Longitude - longitude))));
+			lock (HeadlessAndroid.Places)
+				return HeadlessAndroid.Places.Where (a => Metres (a) <= 1000).OrderBy (Metres).Take (maxResults).ToList ();
+		}
+
+		public System.Collections.Generic.IList<Android.Locations.Address>? GetFromLocationName (string locationName, int maxResults)
+		{
+			var words = locationName.Split (new [] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+			string Text (Address a) => string.Join (" ", a.FeatureName, a.SubThoroughfare, a.Thoroughfare, a.Locality, a.SubAdminArea, a.AdminArea, a.PostalCode, a.CountryCode);
+			lock (HeadlessAndroid.Places)
+				return HeadlessAndroid.Places.Where (a => words.Length > 0 && words.All (w => Text (a).Contains (w, StringComparison.OrdinalIgnoreCase))).Take (maxResults).ToList ();
+		}
+
+		static double R (double degrees) => degrees * Math.PI / 180;
 	}
 
 	public class Location : Java.Lang.Object

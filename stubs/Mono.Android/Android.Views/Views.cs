@@ -38,17 +38,30 @@ namespace Android.Views
 		}
 	}
 
-	/// <summary>Gestures are not synthesised from touches: the device program taps and types instead.</summary>
+	/// <summary>A down and an up touch make a fling, at the speed between them; taps and other gestures are not synthesised.</summary>
 	public class GestureDetector : Java.Lang.Object
 	{
 		readonly IOnGestureListener _listener;
+		MotionEvent? _down;
+		long _downAt;
 
 		public GestureDetector (Android.Content.Context? context, Android.Views.GestureDetector.IOnGestureListener listener)
 		{
 			_listener = listener;
 		}
 
-		public virtual bool OnTouchEvent (Android.Views.MotionEvent ev) => false;
+		public virtual bool OnTouchEvent (Android.Views.MotionEvent ev)
+		{
+			if (ev.Action == MotionEventActions.Down) {
+				(_down, _downAt) = (ev, System.Diagnostics.Stopwatch.GetTimestamp ());
+				return _listener.OnDown (ev);
+			}
+			if (ev.Action != MotionEventActions.Up || _down is not MotionEvent down)
+				return false;
+			_down = null;
+			var s = Math.Max (System.Diagnostics.Stopwatch.GetElapsedTime (_downAt).TotalSeconds, 0.001);
+			return _listener.OnFling (down, ev, (float) ((ev.GetX () - down.GetX ()) / s), (float) ((ev.GetY () - down.GetY ()) / s));
+		}
 
 		public interface IOnGestureListener : Android.Runtime.IJavaObject
 		{

@@ -1,6 +1,7 @@
 // Stand-in for Android (Mono.Android): the Android.Webkit surface the app calls, running headless.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 
@@ -56,6 +57,7 @@ namespace Android.Webkit
 		public WebView (Android.Content.Context context, Android.Util.IAttributeSet? attrs, int defStyleAttr, int defStyleRes) : base (context) { }
 		public virtual Android.Webkit.WebSettings Settings { get; } = new WebSettings.Settings ();
 		public virtual string? Title { get; private set; }
+		public virtual string? Url => Loaded.LastOrDefault ();
 		public virtual bool CanGoBack () => Loaded.Count > 1;
 
 		public virtual void GoBack ()

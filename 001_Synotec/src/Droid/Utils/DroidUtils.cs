@@ -18,6 +18,7 @@ using Android.OS;
 using Android.Provider;
 using Android.Views;
 using Android.Widget;
+using NRosa.Core.Model.Condition;
 using Synotec.Common.ServiceModel.Screens;
 using Synotec.Common.Utils;
 using Synotec.Droid.Activities;
@@ -386,7 +387,8 @@ namespace Synotec.Droid.Utils
         /// Turns what an external app returned into files of the app: the photo just taken, the
         /// picked file (a path string to onResult), or several picked images (a tuple of the paths
         /// and the number left out). Images are resized to imgResizeTo and, with captureGeo, get
-        /// the last known position in their EXIF data. Failures go to onError.
+        /// the last known position in their EXIF data; their position is kept as gallery
+        /// hot data by file. Failures go to onError.
         /// </summary>
         public static void ProcessActivityResult(AppView fromView, Intent data, Activity host,
             Action<AppView, object> onResult, Action<string> onError, int imgResizeTo, bool captureGeo)
@@ -487,6 +489,10 @@ namespace Synotec.Droid.Utils
                 exif.SetAttribute(ExifInterface.TagGpsLongitudeRef, position.Longitude < 0 ? "W" : "E");
                 exif.SaveAttributes();
             }
+            if (!(EvaluationContext.GetHotData(HotDataType.GalleryMeta) is Dictionary<string, Synotec.Common.GalleryImageData> meta))
+                EvaluationContext.SetHotData(HotDataType.GalleryMeta, meta = new Dictionary<string, Synotec.Common.GalleryImageData>());
+            var gps = AppConfig.Geo?.GetGpsDataFromImage(path);
+            meta[path] = new Synotec.Common.GalleryImageData { GeoData = gps == null || double.IsNaN(gps.Latitude) ? null : gps.ToDataString() };
             return path;
         }
 

@@ -2489,6 +2489,8 @@ namespace Synotec.Mobile.Presenters
 			Page.Batcher.Pause();
 			try
 			{
+				// the old page leaves layout with its widgets, until SetContent replaces it
+				if (Page.ContentHost?.Count > 0) Page.ContentHost.Children[0].Excluded = true;
 				if (CurrentWidgets != null)
 					foreach (var widget in CurrentWidgets) widget.Dispose();
 				CurrentWidgets = new List<IFormWidgetPresenter>();

@@ -51,11 +51,18 @@ namespace Synotec.Mobile.Presenters
         }
 
         /// <summary>
-        /// Reloads on the background worker; background reloads are throttled.
+        /// Reloads on the background worker, with the page's flushes held back while it is rebuilt;
+        /// background reloads are throttled.
         /// </summary>
         public void Reload(bool callerIsBackground, bool force = false)
         {
-            BgWorker?.Schedule(() => ReloadInternal(callerIsBackground, force));
+            BgWorker?.Schedule(() =>
+            {
+                var batcher = NativeUIBatcher.Instance;
+                batcher.Pause();
+                try { ReloadInternal(callerIsBackground, force); }
+                finally { batcher.Resume(); }
+            });
         }
 
         /// <summary>

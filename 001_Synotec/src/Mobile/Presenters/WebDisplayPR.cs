@@ -27,6 +27,9 @@ namespace Synotec.Mobile.Presenters
         protected override void InitialisePage()
         {
             base.InitialisePage();
+            // Shown before the view starts loading, so the page's own progress events come after it.
+            if (_vm.IsBusy)
+                ViewModelState.Show(_vm, this, nameof(_vm.IsBusy));
             Page.WebView.Set(
                 _vm.HasCriticalError ? null : _vm.WebAddress,
                 _vm.OnLoadingProgressChanged,
@@ -39,7 +42,8 @@ namespace Synotec.Mobile.Presenters
         public override void OnResume()
         {
             base.OnResume();
-            ViewModelState.ShowCurrent(_vm, this);
+            if (_vm.HasCriticalError)
+                ViewModelState.Show(_vm, this, nameof(_vm.CriticalError));
         }
 
         void HandleVMPropertyChanged(object sender, PropertyChangedEventArgs e)

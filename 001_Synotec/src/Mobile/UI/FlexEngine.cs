@@ -43,15 +43,30 @@ namespace Synotec.Mobile.UI
 
         public static bool IsSet(float v) => !float.IsNaN(v);
 
+        /// <summary>
+        /// A worker may change the tree while the UI thread lays it out: a pass that fails after
+        /// the root's MutationId moved is run again on the changed tree.
+        /// </summary>
         public static void Layout(IFlexRoot root, bool viewportOnly)
         {
-            var pass = new Pass();
-            var f = root.Flex;
-            var size = pass.Measure(root, Resolve(f.Width, float.NaN), Resolve(f.Height, float.NaN),
-                float.NaN, float.NaN, float.NaN, float.NaN);
-            f.Frame[UIRect.Width] = size.W;
-            f.Frame[UIRect.Height] = size.H;
-            pass.Place(root, size.W, size.H);
+            for (int tries = 0; ; tries++)
+            {
+                int mutation = root.MutationId;
+                try
+                {
+                    var pass = new Pass();
+                    var f = root.Flex;
+                    var size = pass.Measure(root, Resolve(f.Width, float.NaN), Resolve(f.Height, float.NaN),
+                        float.NaN, float.NaN, float.NaN, float.NaN);
+                    f.Frame[UIRect.Width] = size.W;
+                    f.Frame[UIRect.Height] = size.H;
+                    pass.Place(root, size.W, size.H);
+                    return;
+                }
+                catch (Exception) when (root.MutationId != mutation && tries < 10)
+                {
+                }
+            }
         }
 
         static float Resolve(float v, float parent)
@@ -211,7 +226,7 @@ namespace Synotec.Mobile.UI
                 float mainBase = row ? pw : ph, crossBase = row ? ph : pw;
 
                 IEnumerable<VVisualElement> children = c.Children
-                    .Where(ch => !ch.Excluded && ch.Visibility != Visibility.Gone);
+                    .Where(ch => !ch.Excluded && ch.Visibility != Visibility.Gone).ToList();
                 if (f.OrderChildren)
                     children = children.OrderBy(ch => ch.Flex.Order);
 

@@ -24,7 +24,7 @@ namespace Synotec.Mobile.UI
         Dictionary<VVisualElement, List<CallInfo>> _calls = new Dictionary<VVisualElement, List<CallInfo>>();
         bool _layout;
         bool _viewportOnly = true;
-        bool _flushPosted;
+        bool _flushPosted, _flushing;
         int _paused;
 
         /// <summary>
@@ -33,7 +33,9 @@ namespace Synotec.Mobile.UI
         public bool IsCallerOfUIThread { get; private set; }
 
         /// <summary>
-        /// Batches now go to this page; what was pending for another page is dropped.
+        /// Batches now go to this page; regenerations and layout pending for another page are
+        /// dropped, while its setters and calls still reach their own views (a paused page's views
+        /// live on, a detached page's ignore them).
         /// </summary>
         public void SetPage(VPage page)
         {
@@ -43,10 +45,9 @@ namespace Synotec.Mobile.UI
                     return;
                 _page = page;
                 _regens = new Queue<VLayout>();
-                _setters = new Dictionary<VVisualElement, HashSet<string>>();
-                _calls = new Dictionary<VVisualElement, List<CallInfo>>();
                 _layout = false;
                 _viewportOnly = true;
+                ScheduleFlush();
             }
         }
 
@@ -95,12 +96,17 @@ namespace Synotec.Mobile.UI
         }
 
         /// <summary>
-        /// Holds back flushes until the matching Resume, so a page can be rebuilt in one batch.
+        /// Holds back flushes until the matching Resume, so a page can be rebuilt in one batch; off
+        /// the UI thread it first waits for a running flush, which reads the tree.
         /// </summary>
         public void Pause()
         {
             lock (_lock)
+            {
+                while (_flushing && !VUtils.CurrentThreadIsUi)
+                    System.Threading.Monitor.Wait(_lock);
                 _paused++;
+            }
         }
 
         public void Resume()
@@ -146,10 +152,10 @@ namespace Synotec.Mobile.UI
                 _calls = new Dictionary<VVisualElement, List<CallInfo>>();
                 _layout = false;
                 _viewportOnly = true;
+                if (page == null || page.IsDetaching)
+                    return;
+                _flushing = true;
             }
-
-            if (page == null || page.IsDetaching)
-                return;
 
             IsCallerOfUIThread = true;
             try
@@ -167,6 +173,11 @@ namespace Synotec.Mobile.UI
             finally
             {
                 IsCallerOfUIThread = false;
+                lock (_lock)
+                {
+                    _flushing = false;
+                    System.Threading.Monitor.PulseAll(_lock);
+                }
             }
         }
     }

@@ -82,12 +82,15 @@ namespace Synotec.Mobile.Workers
 
         public static void DownloadAll()
         {
-            // Stops re-entry while a run is in progress. The flag is a plain bool, so this check
-            // is not atomic across threads.
-            if (IsRunning || AppConfig.Provider == null)
-                return;
+            // Stops re-entry while a run is in progress; two jobs started together would
+            // otherwise assemble the same file at once.
+            lock (_failureLog)
+            {
+                if (IsRunning || AppConfig.Provider == null)
+                    return;
 
-            IsRunning = true;
+                IsRunning = true;
+            }
 
             try
             {

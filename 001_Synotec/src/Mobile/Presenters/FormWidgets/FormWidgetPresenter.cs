@@ -84,7 +84,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
             // Add the hint text (if present)..
             if (SharedUtils.HasValue(Model.HelpTextRaw))
             {
-                fwV.HelpText.TextFn = delegate (VTextControl v) { return Model.HelpText; };
+                fwV.HelpText.TextFn = delegate (VTextControl v) { return Model?.HelpText; };
                 ScreenDesignUtils.ApplyDesignStyle(fwV.HelpText, Model.HintStyle, _HelpFontSize_M, 1);
             }
             else

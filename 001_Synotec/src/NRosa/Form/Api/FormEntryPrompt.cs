@@ -209,7 +209,7 @@ namespace NRosa.Form.Api
 
         public string EvalText(string text, TreeReference contextRef = null, bool decodeUnicode = false)
         {
-            return _form.EvalText(text, contextRef ?? Reference, _index, decodeUnicode);
+            return text == null ? string.Empty : _form.EvalText(text, contextRef ?? Reference, _index, decodeUnicode);
         }
 
         /// <summary>Starts forwarding the node's state changes to widget.</summary>
