@@ -77,6 +77,7 @@ namespace Synotec.Headless
 					"type" => TypeInto(rest),
 					"back" => Do(HeadlessAndroid.Back),
 					"swipe" => Swipe(rest),
+					"draw" => Draw(rest),
 					"zoom" => Zoom(rest),
 					"hold" => Hold(rest),
 					"pick" => Pick(rest, picker),
@@ -165,7 +166,8 @@ namespace Synotec.Headless
 			// an NFC read or write is armed: the busy widget waits for a tag to come near, which the next command brings
 			if (TagWaiting())
 				return true;
-			return HeadlessAndroid.Activities.Select(a => Get(a, "IPresenter"))
+			// a presenter without its worker is disposed (a logout cleared the navigation stack under the activity): nothing it started answers any more
+			return HeadlessAndroid.Activities.Select(a => Get(a, "IPresenter")).Where(p => Get(p, "BgWorker") != null)
 				.All(p => Get(p, "IsBusy") is not true && Get(Get(p, "BgWorker"), "IsBusy") is not true && Get(Get(Get(p, "VPage"), "InputWorker"), "IsBusy") is not true);
 		}
 
@@ -539,6 +541,19 @@ namespace Synotec.Headless
 							? Do(() => HeadlessAndroid.Run(() => { time.Hour = at.Hours; time.Minute = at.Minutes; })) : "a time picker takes hh:mm";
 				}
 			return "no field " + Q(rest);
+		}
+
+		/// <summary>A finger draws a zigzag across the middle of the view with that name, as on a signature pad or sketch.</summary>
+		string Draw(string what)
+		{
+			if (Find(what, v => true, false) is not View view)
+				return "nothing on screen is " + Q(what);
+			float w = view.Width, h = view.Height;
+			HeadlessAndroid.Touch(view, MotionEventActions.Down, w / 4, h / 2);
+			for (int i = 1; i <= 8; i++)
+				HeadlessAndroid.Touch(view, MotionEventActions.Move, w / 4 + i * w / 16, h / 2 + (i % 2 == 0 ? -h : h) / 8);
+			HeadlessAndroid.Touch(view, MotionEventActions.Up, w * 3 / 4, h / 2);
+			return null;
 		}
 
 		/// <summary>A quick swipe across the middle of the screen: "left" moves the finger right to left, "right" the other way.</summary>

@@ -222,6 +222,7 @@ namespace Synotec.Server
                 }
                 foreach (var l in p.Lists) l.ETag = Hash(l.HeadersJsv + l.SortOrderJsv + l.Interaction + l.InteractTarget + l.InteractColumn + l.Hosted + Text(l.Rows));
                 foreach (var t in p.Tasks) t.Id = Id(pid, "task", t.Name);
+                if (p.AppConfig != null) p.AppConfig = Wire.FromJson<AppConfigData>(Refs(p, Wire.ToJson(p.AppConfig)));
                 p.Provider.ETag = Hash(p.Provider.ToJson() + p.AppConfig.ToJson());
             }
         }

@@ -39,6 +39,9 @@ namespace Synotec.Server
         public bool TotpEnrolled { get; set; }
         public string PnsId { get; set; }
         public GeoPosition Location { get; set; }
+        /// <summary>One-shot support requests for the next content sync (R2).</summary>
+        public string DumpRequest { get; set; }
+        public List<MissingFileRequest> MissingFileRequests { get; set; }
     }
 
     public class ActivityState

@@ -57,12 +57,15 @@ namespace Android.Graphics
 			return new Bitmap (sk);
 		}
 
+		/// <summary>Android's colour ints lie in memory as unpremultiplied BGRA: copied in at once, then drawn onto a premultiplied bitmap.</summary>
 		public static Android.Graphics.Bitmap CreateBitmap (int[] colors, int width, int height, Android.Graphics.Bitmap.Config config)
 		{
+			using var src = new SKBitmap (new SKImageInfo (width, height, SKColorType.Bgra8888, SKAlphaType.Unpremul));
+			System.Runtime.InteropServices.Marshal.Copy (colors, 0, src.GetPixels (), width * height);
 			var sk = new SKBitmap (width, height);
-			for (int y = 0; y < height; y++)
-				for (int x = 0; x < width; x++)
-					sk.SetPixel (x, y, (SKColor) (uint) colors [y * width + x]);
+			sk.Erase (SKColors.Transparent);
+			using (var canvas = new SKCanvas (sk))
+				canvas.DrawBitmap (src, 0, 0);
 			return new Bitmap (sk);
 		}
 

@@ -222,6 +222,13 @@ namespace Android.Headless
 		/// <summary>A touch at screen coordinates, delivered through the top activity's DispatchTouchEvent.</summary>
 		public static bool Touch (MotionEventActions action, float x, float y) => Run (() => ActivityRuntime.Top.DispatchTouchEvent (MotionEvent.Obtain (0, 0, action, x, y, 0)));
 
+		/// <summary>A touch on the view at its own coordinates; a finger coming down finds it laid out and drawn.</summary>
+		public static bool Touch (View view, MotionEventActions action, float x, float y) => Run (() => {
+			if (action == MotionEventActions.Down)
+				view.Draw ();
+			return view.DispatchTouch (MotionEvent.Obtain (0, 0, action, x, y, 0), 0, 0);
+		});
+
 		/// <summary>Presses the IME action key (Next, Done) of a text field.</summary>
 		public static void EditorAction (TextView view, Android.Views.InputMethods.ImeAction action) => Run (() => view.RaiseEditorAction (action));
 

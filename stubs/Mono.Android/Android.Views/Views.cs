@@ -378,7 +378,33 @@ namespace Android.Views
 		}
 
 		public virtual void GetWindowVisibleDisplayFrame (Android.Graphics.Rect? outRect) => outRect.Set (0, 0, HeadlessAndroid.DisplayWidth, HeadlessAndroid.DisplayHeight);
-		public virtual void Invalidate () { }
+		/// <summary>Asks for a draw pass, which runs soon after on the UI thread as on Android.</summary>
+		public virtual void Invalidate ()
+		{
+			if (_drawPosted)
+				return;
+			_drawPosted = true;
+			Post (Draw);
+		}
+
+		int _drawnWidth, _drawnHeight;
+		bool _drawPosted;
+		static Android.Graphics.Canvas _screen;
+
+		/// <summary>The draw pass of an attached view: a size new since the last pass first (OnSizeChanged), then OnDraw onto a canvas nobody looks at.</summary>
+		internal void Draw ()
+		{
+			_drawPosted = false;
+			if (!Attached)
+				return;
+			int w = Width, h = Height, oldw = _drawnWidth, oldh = _drawnHeight;
+			if (w != oldw || h != oldh) {
+				(_drawnWidth, _drawnHeight) = (w, h);
+				OnSizeChanged (w, h, oldw, oldh);
+			}
+			OnDraw (_screen ??= new Android.Graphics.Canvas (Android.Graphics.Bitmap.CreateBitmap (1, 1, Android.Graphics.Bitmap.Config.Argb8888)));
+		}
+
 		protected virtual void OnDraw (Android.Graphics.Canvas canvas) { }
 		public virtual bool OnKeyDown (Android.Views.Keycode keyCode, Android.Views.KeyEvent? e) => false;
 		protected virtual void OnSizeChanged (int w, int h, int oldw, int oldh) { }
@@ -471,19 +497,25 @@ namespace Android.Views
 		/// <summary>Frames come from the margins the app's layout engine writes into the layout params.</summary>
 		internal (int x, int y) Origin => LayoutParameters is ViewGroup.MarginLayoutParams m ? (m.LeftMargin, m.TopMargin) : (0, 0);
 
+		/// <summary>The view sees the event in its own coordinates, and the caller gets it back in its own, as Android's ViewGroup offsets and restores it.</summary>
 		internal virtual bool DispatchTouch (MotionEvent e, float left, float top)
 		{
+			var (x, y) = (e.OffsetX, e.OffsetY);
 			e.OffsetX = left;
 			e.OffsetY = top;
-			if (_touchListener != null && Enabled && _touchListener.OnTouch (this, e))
-				return true;
-			if (Touch != null) {
-				var args = new TouchEventArgs (true, e);
-				Touch (this, args);
-				if (args.Handled)
+			try {
+				if (_touchListener != null && Enabled && _touchListener.OnTouch (this, e))
 					return true;
+				if (Touch != null) {
+					var args = new TouchEventArgs (true, e);
+					Touch (this, args);
+					if (args.Handled)
+						return true;
+				}
+				return OnTouchEvent (e);
+			} finally {
+				(e.OffsetX, e.OffsetY) = (x, y);
 			}
-			return OnTouchEvent (e);
 		}
 
 		/// <summary>Called when the view joins (true) or leaves (false) a window.</summary>
@@ -492,6 +524,8 @@ namespace Android.Views
 		internal void DispatchAttach (bool attached)
 		{
 			OnAttach (attached);
+			if (attached)
+				Invalidate ();
 			if (this is ViewGroup g)
 				foreach (var c in g.Children.ToArray ())
 					c.DispatchAttach (attached);

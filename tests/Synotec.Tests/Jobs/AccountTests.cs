@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using Android.Headless;
 using Synotec.Common;
+using Synotec.Common.ServiceModel.Screens;
 using Synotec.Mobile;
 using Synotec.Mobile.Models;
 using Xunit;
@@ -17,8 +18,7 @@ namespace Synotec.Tests.Jobs
 	public class AccountTests
 	{
 		static string SignIn(AppRun run, string loginId, string password = "password1") =>
-			Dump(run.Run("type LoginIdBox " + loginId, "tap Next", "type PasswordBox " + password, "tap Sign in"));
-		static string Dump(string s) { File.AppendAllText("/tmp/acct/screens.txt", s + "\n----\n"); return s; }
+			run.Run("type LoginIdBox " + loginId, "tap Next", "type PasswordBox " + password, "tap Sign in");
 
 		static string Code(string secret) => server::Synotec.Server.Totp.Code(secret, DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30);
 
@@ -109,7 +109,7 @@ namespace Synotec.Tests.Jobs
 		public void A3_SingleSignOn_ThroughTheBrowser_SignsInWithTheIdentityProvidersSubject()
 		{
 			using var run = new AppRun();
-			var screen = Dump(run.Run("type LoginIdBox sso@example.com", "tap Next"));
+			var screen = run.Run("type LoginIdBox sso@example.com", "tap Next");
 			var authorize = HeadlessAndroid.ExternalApps.Last().Data.ToString();
 			Assert.Contains("opened Intent { act=android.intent.action.VIEW dat=" + authorize, screen);
 			Assert.StartsWith(run.ApiUrl.Replace("/api/mobile/v2/", "/oidc/authorize?"), authorize);
@@ -133,6 +133,11 @@ namespace Synotec.Tests.Jobs
 			Assert.EndsWith("&post_logout_redirect_uri=edata://oidclogout", user.LogOutUrl);
 			Assert.DoesNotContain("{0}", user.LogOutUrl);
 			Assert.Single(run.ServerState.Users["1001:4"].Devices);
+
+			// A6 for a single sign-on user: log out opens the identity provider's sign-out page
+			screen = run.Run("tap RightBtn0", "tap Log out");
+			Assert.Contains("opened Intent { act=android.intent.action.VIEW dat=" + user.LogOutUrl, screen);
+			Assert.Contains("activity LoginActivity", screen);
 		}
 
 		[Fact]
@@ -170,20 +175,173 @@ namespace Synotec.Tests.Jobs
 		{
 			using var run = new AppRun();
 			SignIn(run, "alice@example.com");
-			var screen = Dump(run.Run("tap RightBtn0", "tap Log out"));
+			var screen = run.Run("tap RightBtn0", "tap Log out");
 			Assert.Contains("activity LoginActivity", screen);
 			Assert.Null(AppConfig.User);
 			Assert.Contains("activity LoginActivity", run.Launch());
 
 			SignIn(run, "alice@example.com");
 			run.ServerState.Users["1001:1"].Devices.Clear();
-			run.Phone.TimeoutMs = 5000;
-			screen = Dump(run.Run("tap Sync"));
-			Dump(string.Join("\n", HeadlessAndroid.Logcat.TakeLast(30)));
-			Dump("running " + Synotec.Mobile.Workers.TransferWorker.IsRunning + " acts " + string.Join(",", HeadlessAndroid.Activities.Select(a => a.GetType().Name + ":" + (a as Synotec.Droid.Activities.ShelledActivityBase)?.IPresenter?.IsBusy + ":" + (a as Synotec.Droid.Activities.ShelledActivityBase)?.IPresenter?.BgWorker?.IsBusy + ":" + (a as Synotec.Droid.Activities.ShelledActivityBase)?.IPresenter?.GetType().Name)));
+			screen = run.Run("tap Sync");
 			Assert.Contains("activity LoginActivity", screen);
 			Assert.Contains("dialog \"Please log out and sign in again.\"", screen);
 			Assert.Null(AppConfig.User);
+		}
+
+		[Fact]
+		public void B1_Settings_ShowTheUser_AndKeepTheOptions()
+		{
+			using var run = new AppRun();
+			SignIn(run, "alice@example.com");
+			var screen = run.Run("tap RightBtn0");
+			Assert.Contains("[Company] label \"Acme Field Services\"", screen);
+			Assert.Contains("[FirstName] label \"Alice\"", screen);
+			Assert.Contains("[LoginId] label \"alice@example.com\"", screen);
+			Assert.Contains("Nothing is waiting to upload.", screen);
+
+			screen = run.Run("tap BasicCamera");
+			Assert.Contains("dialog \"Basic camera\"", screen);
+			screen = run.Run("tap Cancel");
+			Assert.Contains("[BasicCamera] check [ ]", screen);
+			screen = run.Run("tap BasicCamera", "tap Yes", "tap RememberAnswers");
+			Assert.Contains("[BasicCamera] check [x]", screen);
+			Assert.Contains("[RememberAnswers] check [x]", screen);
+			var saved = Assert.Single(AppUser.GetUsersInOrderOfLastSync("alice@example.com"));
+			Assert.True(saved.BasicCamera && saved.RememberAnswers);
+
+			// turning remembered answers off deletes what every form remembered
+			var form = Screen.GetAll<FormScreen>(ScreenType.Form, false).First();
+			Directory.CreateDirectory(form.RememberedFilesDirectoryPath);
+			File.WriteAllText(form.RememberedInstanceXmlPath, "<data/>");
+			run.Run("tap RememberAnswers");
+			Assert.False(File.Exists(form.RememberedInstanceXmlPath));
+			Assert.False(Directory.Exists(form.RememberedFilesDirectoryPath));
+			Assert.False(Assert.Single(AppUser.GetUsersInOrderOfLastSync("alice@example.com")).RememberAnswers);
+		}
+
+		[Fact]
+		public void B2_ChangePassword_ShowsThePolicyError_ThenChangesItOnBothSides()
+		{
+			using var run = new AppRun();
+			SignIn(run, "alice@example.com");
+			run.Run("tap RightBtn0");
+			var screen = run.Run("type NewPassword short1", "type ConfirmPassword short1", "tap Change password");
+			Assert.Contains("toast \"The password must have at least 8 characters.\"", screen);
+			Assert.Null(run.ServerState.Users["1001:1"].Password);
+
+			screen = run.Run("type NewPassword newpass123", "type ConfirmPassword newpass123", "tap Change password");
+			Assert.Contains("toast \"Your password has been changed.\"", screen);
+			Assert.Equal("newpass123", run.ServerState.Users["1001:1"].Password);
+			Assert.Single(AppUser.GetUsersInOrderOfLastSync("alice@example.com", "newpass123", 0));
+			Assert.Empty(AppUser.GetUsersInOrderOfLastSync("alice@example.com", "password1", 0));
+		}
+
+		[Fact]
+		public void P1_PushNotifications_RegisterTheToken_AndShowTheMessage()
+		{
+			HeadlessAndroid.FirebaseToken = "fcm-token-1";
+			try
+			{
+				using var run = new AppRun();
+				SignIn(run, "alice@example.com");
+				run.Run("tap Sync");
+				Assert.Equal("fcm-token-1", run.ServerState.Users["1001:1"].PnsId);
+
+				run.Run("push \"Site visit\" Please visit York today");
+				Assert.Contains(HeadlessAndroid.PostedNotifications.Values, n => HeadlessAndroid.NotificationTitle(n) == "Site visit"
+					&& HeadlessAndroid.NotificationText(n) == "Please visit York today");
+			}
+			finally
+			{
+				HeadlessAndroid.FirebaseToken = null;
+			}
+		}
+
+		[Fact]
+		public void Q1_AppLink_OpensTheScreenItsLaunchRuleNames()
+		{
+			using var run = new AppRun();
+			SignIn(run, "alice@example.com");
+			var screen = run.Run("link edata://site?id=S02");
+			Assert.Contains("[Title] label \"Site detail\"", screen);
+			Assert.Contains("label \"York pump station 1\"", screen);
+
+			// a link no rule names leaves the app where it is
+			screen = run.Run("back", "link edata://unknown?id=S01");
+			Assert.Contains("activity IconBoardActivity", screen);
+		}
+
+		static string EventsOnServer(AppRun run, params string[] expected)
+		{
+			var path = Path.Combine(run.ServerState.DataDir, "events.jsonl");
+			for (var until = DateTime.UtcNow.AddSeconds(10); ; System.Threading.Thread.Sleep(50))
+			{
+				var text = File.Exists(path) ? File.ReadAllText(path) : "";
+				if (expected.All(text.Contains) || DateTime.UtcNow > until)
+					return text;
+			}
+		}
+
+		[Fact]
+		public void R1_CrashLogAndErrors_AreUploadedAsDeviceEvents()
+		{
+			using var run = new AppRun();
+			Synotec.Mobile.Utils.CrashLog.Write(new InvalidOperationException("start-up failed"));
+			Assert.Contains("start-up failed", Synotec.Mobile.Utils.CrashLog.Read());
+			run.Launch();
+			var events = EventsOnServer(run, "start-up failed");
+			Assert.Contains("AppCrash", events);
+			Assert.Null(Synotec.Mobile.Utils.CrashLog.Read());
+
+			// alice's log level 1 sends her errors with the next sync
+			SignIn(run, "alice@example.com");
+			AppConfig.Logger.Error("R1", new Exception("pump reading out of range"));
+			run.Run("tap Sync");
+			events = EventsOnServer(run, "pump reading out of range");
+			Assert.Contains("ErrorLog", events);
+			Assert.Contains("alice@example.com", events);
+		}
+
+		static string[] AppStateOnServer(AppRun run, int count)
+		{
+			var dir = Path.Combine(run.ServerState.DataDir, "appstate");
+			for (var until = DateTime.UtcNow.AddSeconds(10); ; System.Threading.Thread.Sleep(50))
+			{
+				var names = Directory.Exists(dir) ? Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n).ToArray() : new string[0];
+				if (names.Length >= count || DateTime.UtcNow > until)
+					return names;
+			}
+		}
+
+		[Fact]
+		public void R2_ServerRequestedDump_UploadsTheDatabasesAndListing_ThenTheNamedFiles()
+		{
+			using var run = new AppRun();
+			SignIn(run, "alice@example.com");
+			var prefix = $"1001-1-{AppConfig.User.DeviceIdPlain}-";
+			run.ServerState.Users["1001:1"].DumpRequest = "DUMP-1";
+			run.Run("tap Sync");
+			Assert.Equal(new[] { prefix + "app.ldb", prefix + "dirlisting.txt", prefix + "users.ldb" }, AppStateOnServer(run, 3));
+			Assert.Contains("settings.jsv", File.ReadAllText(Path.Combine(run.ServerState.DataDir, "appstate", prefix + "dirlisting.txt")));
+			Assert.Equal("DUMP-1", AppConfig.User.LastDumpRequest);
+
+			run.ServerState.Users["1001:1"].DumpRequest = "DUMP-2|settings.jsv";
+			run.Run("tap Sync");
+			Assert.Contains(prefix + "settings.jsv", AppStateOnServer(run, 4));
+		}
+
+		[Fact]
+		public void R3_SessionRecorder_IsNeverStartedOnAndroid()
+		{
+			using var run = new AppRun();
+			SignIn(run, "alice@example.com");
+			var screen = run.Run("tap RightBtn0");
+			Assert.Contains("[LogOutBtn] button \"Log out\"", screen);
+			// the start/stop controls stay hidden, nothing assigns the recorder and Android gives it no folder
+			Assert.DoesNotContain("AppRecording", screen);
+			Assert.Null(AppConfig.Recorder);
+			Assert.Null(AppConfig.FileSystem.AppRecordingRoot);
+			Assert.Contains("activity LoginActivity", run.Run("tap Log out"));
 		}
 	}
 }

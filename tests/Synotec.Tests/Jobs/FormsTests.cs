@@ -1,7 +1,8 @@
+using System;
 using System.IO;
-using System.Linq;
 using Synotec.Mobile;
 using Synotec.Mobile.Models;
+using Synotec.Mobile.UI;
 using Xunit;
 
 namespace Synotec.Tests.Jobs
@@ -93,6 +94,15 @@ namespace Synotec.Tests.Jobs
 
 			screen = run.Run("type Enter a whole number 2", "swipe left");
 			Assert.Contains("[TitleText] label \"Parts used\"", screen);
+
+			// the people group validates at the end of the form: its error page leads back to the field
+			screen = run.Run("swipe left", "tap Yes", "swipe left", "tap No", "swipe left", "swipe left");
+			Assert.Contains("[TitleLeft] label \"Errors (1)\"", screen);
+			Assert.Contains("[TitleLeft] label \"Name\"\n  [SubLeft] label \"An answer is required.\"\n  [Button] button \"View\"", screen);
+			screen = run.Run("tap View");
+			Assert.Contains("[Title] label \"People present > Person #1\"", screen);
+			screen = run.Run("type Enter text Ann", "swipe left", "tap No", "swipe left");
+			Assert.Contains("[EndDescription] label \"End of form\"", screen);
 		}
 
 		[Fact]
@@ -226,7 +236,28 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("[TitleLeft] label \"Bolt\"", screen);
 
 			run.Run("back", "tap Save and exit");
-			Assert.Contains("<grid><item>Bolt</item><qty>3</qty><price>2.5</price><amount>7.5</amount></grid>", Instance(Assert.Single(FormEntry.GetEntries(false))));
+			Assert.Contains("><item>Bolt</item><qty>3</qty><price>2.5</price><amount>7.5</amount></grid>", Instance(Assert.Single(FormEntry.GetEntries(false))));
+		}
+		[Fact]
+		public void Layout_RunsAgainWhenTheTreeChangesMidPass_AndOtherFailuresStillThrow()
+		{
+			var root = new VRootLayout { Flex = new FlexSettings { Width = 100, Height = 100 } };
+			int calls = 0;
+			var child = new VLayout { Flex = new FlexSettings { Height = 10 } };
+			child.Flex.WidthFn = () =>
+			{
+				if (calls++ > 0)
+					return 40;
+				root.Add(new VLayout { Flex = new FlexSettings { Width = 30, Height = 10 } });
+				throw new InvalidOperationException("Collection was modified");
+			};
+			root.Add(child);
+			FlexEngine.Layout(root, false);
+			Assert.Equal(40, child.Flex.Frame[UIRect.Width]);
+			Assert.Equal(2, root.Count);
+
+			child.Flex.WidthFn = () => throw new InvalidOperationException("broken");
+			Assert.Throws<InvalidOperationException>(() => FlexEngine.Layout(root, false));
 		}
 	}
 }

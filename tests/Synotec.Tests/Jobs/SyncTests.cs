@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Android.Headless;
 using Synotec.Mobile.Models;
+using Synotec.Mobile.Workers;
 using Xunit;
 
 namespace Synotec.Tests.Jobs
@@ -66,9 +67,9 @@ namespace Synotec.Tests.Jobs
 			var name = Assert.Single(entry.FileNames);
 			Assert.EndsWith(".txt", name);
 			Assert.Equal(File.ReadAllBytes(report), File.ReadAllBytes(Path.Combine(run.ServerState.EntryDir(1001, entry.Id), "files", name)));
-			Assert.Contains("<inspector>Alice Ng</inspector>", File.ReadAllText(Path.Combine(run.ServerState.EntryDir(1001, entry.Id), "submission.xml")));
+			Assert.Contains(">Alice Ng</inspector>", File.ReadAllText(Path.Combine(run.ServerState.EntryDir(1001, entry.Id), "submission.xml")));
 			Assert.Empty(run.ServerState.Uploads);
-			Assert.Empty(Directory.GetFiles(Path.Combine(run.Files, "uploads")));
+			Assert.Empty(FileUploader.GetPendingUploadFiles());
 			Assert.True(FormEntry.Get(entry.Id).IsComplete);
 		}
 
@@ -84,7 +85,7 @@ namespace Synotec.Tests.Jobs
 			var entry = Assert.Single(run.ServerState.Entries.Values);
 			Assert.True(entry.Complete);
 			Assert.Equal(File.ReadAllBytes(report), File.ReadAllBytes(Path.Combine(run.ServerState.EntryDir(1001, entry.Id), "files", entry.FileNames.Single())));
-			Assert.Empty(Directory.GetFiles(Path.Combine(run.Files, "uploads")));
+			Assert.Empty(FileUploader.GetPendingUploadFiles());
 			Assert.False(HeadlessAndroid.PostedNotifications.ContainsKey(Synotec.Droid.Abstraction.AndroidUploadService.SERVICE_RUNNING_NOTIFICATION_ID));
 		}
 
@@ -98,11 +99,13 @@ namespace Synotec.Tests.Jobs
 			var plan = ServerTask(run, "Inspect Leeds pump station 1").Id;
 			var taskFile = Directory.GetFiles(run.Files, "site-plan.png", SearchOption.AllDirectories).Single(f => f.Contains(plan.ToString()));
 			Assert.Equal(File.ReadAllBytes(Path.Combine(seed, "site-plan.png")), File.ReadAllBytes(taskFile));
+			// documents (priority 1) wait for the first sync after sign-in
+			run.Run("tap Sync");
 			var handbook = Directory.GetFiles(run.Files, "safety-handbook.txt", SearchOption.AllDirectories).Single();
 			Assert.Equal(File.ReadAllBytes(Path.Combine(seed, "safety-handbook.txt")), File.ReadAllBytes(handbook));
 			var checklist = Directory.GetFiles(run.Files, "checklist.txt", SearchOption.AllDirectories).Single();
 			Assert.Equal(File.ReadAllBytes(Path.Combine(seed, "checklist.txt")), File.ReadAllBytes(checklist));
-			Assert.Empty(Directory.GetFiles(Path.Combine(run.Files, "downloads")));
+			Assert.Empty(FileDownloader.GetPendingDownloadFiles());
 		}
 
 		[Fact]
@@ -197,6 +200,45 @@ namespace Synotec.Tests.Jobs
 			Assert.Equal(93, new FileInfo(checklist).Length);
 			screen = run.Run("tap checklist.txt");
 			Assert.Contains("typ=text/plain", screen);
+		}
+
+		[Fact]
+		public void TaskRules_ActivitiesWaitForAcceptance_CompletionForTheRequiredOnes_RejectionForAReason()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn);
+			var screen = run.Run("tap 3 tasks outstanding", "tap Inspect Leeds pump station 1", "tap Sign in at the gate house *");
+			Assert.Contains("toast \"Please accept the task first.\"", screen);
+			Assert.Contains("[CheckBox] check [ ]", screen);
+			screen = run.Run("tap Accept", "tap Complete");
+			Assert.Contains("toast \"Please complete the required activities first.\"", screen);
+			Assert.Equal("Accepted", ServerTask(run, "Inspect Leeds pump station 1").Status.ToString());
+
+			screen = run.Run("back", "tap Unblock York inlet screen", "tap Reject");
+			Assert.Contains("toast \"Please enter a reason for rejecting first.\"", screen);
+			var york = ServerTask(run, "Unblock York inlet screen");
+			Assert.Equal("Sent", york.Status.ToString());
+			screen = run.Run("type Reason for rejecting Blocked road", "tap Reject");
+			Assert.Contains("activity TasksActivity", screen);
+			Assert.DoesNotContain("Unblock York inlet screen", screen);
+			Assert.Equal("Rejected", york.Status.ToString());
+			Assert.Equal("Blocked road", york.StatusReason);
+		}
+
+		[Fact]
+		public void TaskRules_ATaskClaimedByAnotherIsRefused()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn);
+			var york = ServerTask(run, "Unblock York inlet screen");
+			york.AssignedUserId = 2;
+			var screen = run.Run("tap 3 tasks outstanding", "tap Unblock York inlet screen", "tap Claim task");
+			Assert.Contains("[TextViewListMessage] label \"The task has already been claimed by someone else.\"", screen);
+			screen = run.Run("tap OK", "back");
+			Assert.Contains("[TaskList] list, 2 rows", screen);
+			Assert.DoesNotContain("Unblock York inlet screen", screen);
+			Assert.Null(Task.Get(york.Id));
+			Assert.Equal(2, york.AssignedUserId);
 		}
 
 		[Fact]

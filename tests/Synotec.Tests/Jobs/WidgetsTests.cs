@@ -45,7 +45,7 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("dialog \"\"", screen);
 			screen = run.Run("pick 09:30", "tap OK");
 			Assert.Contains("[Time] label \"09:30\"", screen);
-			screen = run.Run("type Date#2 2026-04-01", "type Time#2 08:15");
+			screen = run.Run("type Date#2 2026-04-01", "type Time 08:15");
 			Assert.Contains("[Date] date \"2026-04-01\"", screen);
 			Assert.Contains("[Time] time \"08:15\"", screen);
 
@@ -149,6 +149,30 @@ namespace Synotec.Tests.Jobs
 
 			run.Run("back", "tap Save and exit");
 			Assert.Contains("<location>53.8 -1.55 0 5 0|12|Canal Road|Leeds||England|LS12 2PX|GB</location>", Instance(Assert.Single(FormEntry.GetEntries(false))));
+		}
+
+		[Fact]
+		public void Rules_AnUnknownAddressKeepsTheButtonText_AndLocationOffAsksToTurnItOn()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn());
+			run.Run("tap Site actions", "type \"Enter text\" 1 Nowhere Lane");
+			var screen = run.Run("tap Find coordinates");
+			Assert.Contains("toast \"The location of the address could not be found.\"", screen);
+			Assert.Contains("[Result] label \"Find coordinates\"", screen);
+
+			run.Run("tap Save and close", "tap Site inspection", "tap Inspection");
+			HeadlessAndroid.GpsEnabled = false;
+			try
+			{
+				screen = run.Run("tap Get GPS location");
+			}
+			finally
+			{
+				HeadlessAndroid.GpsEnabled = true;
+			}
+			Assert.Contains("\"Please turn on location services.\"", screen);
+			Assert.DoesNotContain("Capturing GPS location", screen);
 		}
 	}
 }

@@ -272,7 +272,6 @@ namespace Synotec.Mobile.Abstraction
             }
             this.ScreenStack.Clear();
 
-            System.IO.File.AppendAllText("/tmp/acct/dbg.txt", "ClearStack " + CurrentPresenter?.GetType().Name + " ctx " + (CurrentPresenter?.Context != null) + " thread " + System.Threading.Thread.CurrentThread.ManagedThreadId + "\n");
             if (CurrentPresenter?.Context != null)
                 CurrentPresenter.Context.QueueOnUiThread(ClearStackNative);
         }

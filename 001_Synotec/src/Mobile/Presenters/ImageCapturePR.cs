@@ -57,6 +57,7 @@ namespace Synotec.Mobile.Presenters
             Page.CaptureBtn.Tapped = Capture;
             Page.CancelBtn.Tapped = Cancel;
             Page.DoneBtn.Tapped = Done;
+            Page.RetakeBtn.Tapped = Retake;
         }
 
 		public override void OnResume()
