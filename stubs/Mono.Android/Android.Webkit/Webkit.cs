@@ -88,12 +88,13 @@ namespace Android.Webkit
 			if (record)
 				Loaded.Add (url);
 			Title = url;
+			// a page takes a moment to load: its events come apart, as on a device
+			Looper.MainLooper.Post (() => _client?.OnPageStarted (this, url, null), 0);
 			Looper.MainLooper.Post (() => {
-				_client?.OnPageStarted (this, url, null);
 				_chrome?.OnProgressChanged (this, 100);
 				_chrome?.OnReceivedTitle (this, Title);
-				_client?.OnPageFinished (this, url);
-			}, 0);
+			}, 50);
+			Looper.MainLooper.Post (() => _client?.OnPageFinished (this, url), 100);
 		}
 
 		public virtual void SetWebChromeClient (Android.Webkit.WebChromeClient? client) => _chrome = client;

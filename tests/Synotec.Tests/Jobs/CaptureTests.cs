@@ -121,7 +121,7 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("[DeleteRepeatBtn] button \"X\"", screen);
 
 			var xml = Instance(SaveAndExit(run));
-			Assert.Equal(2, xml.Split("<pics>").Length - 1);
+			Assert.Equal(2, xml.Split("<pics").Length - 1);
 			Assert.Contains("</picture><caption>Front gate</caption>", xml);
 			Assert.Contains("</picture><caption>Back gate</caption>", xml);
 		}
@@ -266,6 +266,7 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("[CaptureBtn] button \"Record video\" (disabled)", screen);
 			Assert.Contains("opened Intent { act=android.intent.action.VIEW", screen);
 			Assert.Contains("typ=video/*", screen);
+			Assert.Contains("activity FormActivity", run.Run("back"));
 
 			var entry = SaveAndExit(run);
 			var xml = Instance(entry);
@@ -292,11 +293,57 @@ namespace Synotec.Tests.Jobs
 			screen = run.Run("tap View file");
 			Assert.Contains("opened Intent { act=android.intent.action.VIEW", screen);
 			Assert.Contains("typ=text/plain", screen);
+			Assert.Contains("activity FormActivity", run.Run("back"));
 
 			var entry = SaveAndExit(run);
 			var name = Instance(entry).Split("<doc>")[1].Split("</doc>")[0];
 			Assert.EndsWith(".txt", name);
 			Assert.Equal("all checked", File.ReadAllText(Path.Combine(entry.DataDirectory, name)));
+		}
+
+		[Fact]
+		public void G1_Rule_WithLocationOff_AGeotaggedPhotoIsNotStarted()
+		{
+			using var run = Open("Site inspection");
+			HeadlessAndroid.GpsEnabled = false;
+			try
+			{
+				var screen = run.Run("tap Take photo");
+				Assert.Contains("Please turn on location services.", screen);
+				Assert.DoesNotContain("waiting for an answer", screen);
+			}
+			finally
+			{
+				HeadlessAndroid.GpsEnabled = true;
+			}
+		}
+
+		[Fact]
+		public void H4_Rule_WithoutNfc_ReadingReportsTheTagUnreadable()
+		{
+			using var run = Open("Asset capture");
+			HeadlessAndroid.NfcAvailable = false;
+			try
+			{
+				var screen = run.Run("tap Read tag");
+				Assert.Contains("The tag could not be read.", screen);
+				Assert.DoesNotContain("[Result]", screen);
+			}
+			finally
+			{
+				HeadlessAndroid.NfcAvailable = true;
+			}
+		}
+
+		[Fact]
+		public void I2_Rule_AFileOverTheLimitIsRefused()
+		{
+			using var run = Open("Site inspection");
+			var big = Path.Combine(run.Root, "big.txt");
+			File.WriteAllBytes(big, new byte[26 * 1024 * 1024]);
+			var screen = run.Run("tap Choose file", "file " + big);
+			Assert.Contains("The file is larger than the maximum of 25 MB.", screen);
+			Assert.DoesNotContain("[ViewBtn]", screen);
 		}
 	}
 }

@@ -239,6 +239,20 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("><item>Bolt</item><qty>3</qty><price>2.5</price><amount>7.5</amount></grid>", Instance(Assert.Single(FormEntry.GetEntries(false))));
 		}
 		[Fact]
+		public void E1_AFormWithoutItsPrintingTemplate_IsRefused()
+		{
+			using var run = new AppRun();
+			run.Run("type LoginIdBox alice@example.com", "tap Next", "type PasswordBox password1", "tap Sign in");
+			File.Delete(Assert.Single(Directory.GetFiles(run.Files, "inspection-print.html", SearchOption.AllDirectories)));
+
+			var screen = run.Run("tap Site inspection");
+			Assert.Contains("dialog \"An error occurred.\"", screen);
+			Assert.Contains("Some data this form needs is missing. Please synchronise and try again.", screen);
+			Assert.DoesNotContain("button \"Inspection\"", screen);
+			Assert.Empty(FormEntry.GetEntries(false));
+		}
+
+		[Fact]
 		public void Layout_RunsAgainWhenTheTreeChangesMidPass_AndOtherFailuresStillThrow()
 		{
 			var root = new VRootLayout { Flex = new FlexSettings { Width = 100, Height = 100 } };

@@ -127,6 +127,18 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
+		public void K2_Filter_EveryLineMustHold_WithItsOwnOperator()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn);
+			run.Run("tap Sites", "tap FilterBtn", "tap Id", "pick Town", "tap equals", "pick does not equal", "type ValueBox York", "tap Add filter");
+			var screen = run.Run("tap Id", "pick Status", "tap equals", "pick contains", "type ValueBox#2 repair", "tap Apply");
+			Assert.Contains("[SearchBox] field \"\" hint \"Filter: Town, Status\"", screen);
+			Assert.Contains("[ItemsList] list, 7 rows", screen);
+			Assert.Equal(6, Regex.Matches(screen, "label \"Harrogate pump station \\d\" \\| \\[TitleRight\\] label \"Under repair\"").Count);
+		}
+
+		[Fact]
 		public void K3_Detail_ShowsTheRowsLines_AndItsButtonRunsTheInteraction()
 		{
 			using var run = new AppRun();
@@ -165,6 +177,16 @@ namespace Synotec.Tests.Jobs
 			screen = run.Run("tap popup");
 			Assert.Contains("activity DetailActivity", screen);
 			Assert.Contains("[TitleRight] label \"York pump station 1\"", screen);
+		}
+
+		[Fact]
+		public void L1_MappingScreen_SearchKeepsOnlyTheMatchingPins()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn);
+			var screen = run.Run("tap Site map", "type SearchBox Leeds", "zoom 5");
+			Assert.Equal(new[] { "7" }, Markers(screen));
+			Assert.Contains("at 53.78398 -1.54566", screen);
 		}
 
 		[Fact]

@@ -234,11 +234,38 @@ namespace Synotec.Tests.Jobs
 			york.AssignedUserId = 2;
 			var screen = run.Run("tap 3 tasks outstanding", "tap Unblock York inlet screen", "tap Claim task");
 			Assert.Contains("[TextViewListMessage] label \"The task has already been claimed by someone else.\"", screen);
-			screen = run.Run("tap OK", "back");
+			screen = run.Run("tap OK");
 			Assert.Contains("[TaskList] list, 2 rows", screen);
 			Assert.DoesNotContain("Unblock York inlet screen", screen);
 			Assert.Null(Task.Get(york.Id));
 			Assert.Equal(2, york.AssignedUserId);
+		}
+
+		[Fact]
+		public void UploadRules_ASmallFileGoesInOnePost()
+		{
+			using var run = new AppRun();
+			var note = Report(run, 2_000);
+			run.Run(SignIn);
+			run.Run("tap Site inspection");
+			run.Run(Inspection("tap Choose file", "file " + note));
+
+			var entry = Assert.Single(run.ServerState.Entries.Values);
+			Assert.True(entry.Complete);
+			Assert.Equal(File.ReadAllBytes(note), File.ReadAllBytes(Path.Combine(run.ServerState.EntryDir(1001, entry.Id), "files", entry.FileNames.Single())));
+			Assert.False(Directory.Exists(Path.Combine(run.ServerState.DataDir, "uploads")));
+		}
+
+		[Fact]
+		public void SyncRules_ADeviceTheOfficeRemovedIsSignedOut()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn);
+			run.ServerState.Users["1001:1"].Devices.Clear();
+			var screen = run.Run("tap Sync");
+			Assert.Contains("activity LoginActivity", screen);
+			Assert.Contains("dialog \"Please log out and sign in again.\"", screen);
+			Assert.Null(Synotec.Mobile.AppConfig.User);
 		}
 
 		[Fact]

@@ -152,6 +152,22 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
+		public void Rules_RestOnCondition_CallsOnceTheConditionHolds_AndAFailureKeepsItsStatus()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn());
+			run.Run("tap Site actions");
+			var screen = run.Run("type \"Enter text\" Unit");
+			Assert.DoesNotContain("toast", screen);
+			screen = run.Run("type \"Enter text\" Unit 9");
+			Assert.Contains("toast \"The remote server returned an error: (404) Not Found.\"", screen);
+
+			run.Run("tap Save and close");
+			Assert.Contains("<address>Unit 9</address>", Instance(Assert.Single(FormEntry.GetEntries(false))));
+			Assert.Contains("<lookup>404|</lookup>", Instance(Assert.Single(FormEntry.GetEntries(false))));
+		}
+
+		[Fact]
 		public void Rules_AnUnknownAddressKeepsTheButtonText_AndLocationOffAsksToTurnItOn()
 		{
 			using var run = new AppRun();

@@ -146,7 +146,7 @@ namespace Synotec.Tests.NRosa
 				["visitdate"] = p => new DateData(new DateTime(2026, 12, 1)), ["visittime"] = p => new TimeData(new DateTime(2026, 12, 1, 9, 30, 0)),
 				["finished"] = p => new DateTimeData(new DateTime(2026, 12, 1, 10, 0, 0)), ["kind"] = p => One(p, "urgent"), ["reason"] = p => new StringData("Leak"),
 				["hazards"] = p => new SelectMultiData(p.SelectChoices.Where(c => c.Value() != "water").Select(c => new Selection(c)).ToList()),
-				["category"] = p => new SelectOneData(new Selection("C2")), ["site"] = p => One(p, "S02"),
+				["category"] = p => new SelectOneData(new Selection("C2")), ["site"] = p => One(p, "S02"), ["newstatus"] = p => new StringData("Repaired"),
 				["location"] = p => new GeoPointData().Cast(new UncastData("53.9512 -1.07319 12 5")), ["code"] = p => new StringData("TAG-9"),
 				["photo"] = p => new StringData("photo.jpg"), ["voice"] = p => new StringData("voice.m4a"), ["clip"] = p => new StringData("clip.mp4"),
 				["doc"] = p => new StringData("plan.pdf"), ["sign"] = p => new StringData("sign.png"),

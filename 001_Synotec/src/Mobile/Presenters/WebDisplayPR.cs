@@ -1,4 +1,3 @@
-using System.Linq;
 using System.ComponentModel;
 using Synotec.Mobile.Pages;
 using Synotec.Mobile.ViewModels;
@@ -49,7 +48,6 @@ namespace Synotec.Mobile.Presenters
 
         void HandleVMPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            System.Console.Error.WriteLine("TRACE " + e.PropertyName + " busy=" + _vm.IsBusy + " msg=" + _vm.IsBusyMessage + " thread=" + System.Threading.Thread.CurrentThread.Name + " page=" + (Page != null) + "\n" + System.Environment.StackTrace.Split('\n').Skip(2).Take(8).Aggregate("", (a, b) => a + b + "\n"));
             if (Page == null)
                 return;
             if (e.PropertyName == nameof(WebDisplayVM.Title))
