@@ -167,7 +167,7 @@ namespace Synotec.Headless
 			if (TagWaiting())
 				return true;
 			// a presenter without its worker is disposed (a logout cleared the navigation stack under the activity): nothing it started answers any more
-			return HeadlessAndroid.Activities.Select(a => Get(a, "IPresenter")).Where(p => Get(p, "BgWorker") != null)
+			return HeadlessAndroid.Activities.Select(a => Get(a, "IPresenter"))
 				.All(p => Get(p, "IsBusy") is not true && Get(Get(p, "BgWorker"), "IsBusy") is not true && Get(Get(Get(p, "VPage"), "InputWorker"), "IsBusy") is not true);
 		}
 
@@ -404,10 +404,12 @@ namespace Synotec.Headless
 			Visible(Root(), all);
 			var views = all.Where(kind).ToList();
 			string Text(View v) => v is TextView t ? t.Text : v is Spinner p ? Items(p).ElementAtOrDefault(p.SelectedItemPosition) : null;
-			if (Regex.Match(what, @"^(.+)#(\d+)$") is { Success: true } nth)
+			bool Named(View v, string s) => Same(NameOf(v), s) || Same(Text(v), s) || v is TextView t && Same(t.Hint, s);
+			if (Regex.Match(what, @"^(.+)#(\d+)$") is { Success: true } nth
+				&& !views.Any(v => Named(v, what) || loose && Text(v)?.Contains(what.Trim(), StringComparison.OrdinalIgnoreCase) == true))
 			{
 				what = nth.Groups[1].Value;
-				views = views.Where(v => Same(NameOf(v), what) || Same(Text(v), what) || v is TextView t && Same(t.Hint, what)).Skip(int.Parse(nth.Groups[2].Value) - 1).Take(1).ToList();
+				views = views.Where(v => Named(v, what)).Skip(int.Parse(nth.Groups[2].Value) - 1).Take(1).ToList();
 			}
 			return views.FirstOrDefault(v => Same(NameOf(v), what)) ?? views.FirstOrDefault(v => Same(Text(v), what))
 				?? views.FirstOrDefault(v => v is TextView t && Same(t.Hint, what))

@@ -18,9 +18,9 @@ namespace Synotec.Tests.Jobs
 		static AppRun Open(string form)
 		{
 			var run = new AppRun();
-			run.Run("type LoginIdBox alice@example.com", "tap Next", "type PasswordBox password1", "tap Sign in", "tap " + form,
-				form == "Site inspection" ? "tap Evidence" : "swipe left");
-			Assert.Contains("activity FormActivity", run.Screen);
+			run.Run("type LoginIdBox alice@example.com", "tap Next", "type PasswordBox password1", "tap Sign in", "tap " + form);
+			Assert.Contains("[FormName] label \"" + form + "\"", run.Screen);
+			Assert.Contains("activity FormActivity", run.Run(form == "Site inspection" ? "tap Evidence" : "swipe left"));
 			return run;
 		}
 
@@ -156,7 +156,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G6_Sketch_DrawnOnABlankCanvas_IsSavedAsTheAnswer()
+		public void G6_Sketch_DrawnOnABlankCanvas_ThenDrawnOver_IsSavedAsTheAnswer()
 		{
 			using var run = Open("Asset capture");
 			var screen = run.Run("tap Capture new");
@@ -166,9 +166,17 @@ namespace Synotec.Tests.Jobs
 			screen = run.Run("draw DrawArea", "back");
 			Assert.Contains("activity FormActivity", screen);
 			Assert.Contains("[InfoText] label \"Tap the image to edit it.\"", screen);
-			var entry = SaveAndExit(run);
+			var entry = Assert.Single(FormEntry.GetEntries(false));
+			var first = Assert.Single(Directory.GetFiles(entry.DataDirectory, "*.png"));
+
+			screen = run.Run("tap Image#2");
+			Assert.Contains("[SketchTitle] label \"Sketch\"", screen);
+			run.Run("draw DrawArea", "back");
+			entry = SaveAndExit(run);
 			var name = Instance(entry).Split("<sketch>")[1].Split("</sketch>")[0];
 			Assert.EndsWith(".png", name);
+			Assert.NotEqual(Path.GetFileName(first), name);
+			Assert.False(File.Exists(first));
 			Assert.True(HasInk(Path.Combine(entry.DataDirectory, name)));
 		}
 
@@ -201,10 +209,10 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void H2_QrCode_IsGeneratedFromTheSerial_AndStoredAsTheAnswer()
+		public void H2_QrCode_IsGeneratedFromTheScannedCode_AndStoredAsTheAnswer()
 		{
 			using var run = Open("Asset capture");
-			run.Run("type Answer SN-4471");
+			run.Run("tap Scan barcode", "scan SN-4471");
 			var entry = SaveAndExit(run);
 			var name = Instance(entry).Split("<qr>")[1].Split("</qr>")[0];
 			Assert.EndsWith(".jpeg", name);
@@ -231,7 +239,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void H4_NfcTag_IsReadIntoTheField_AndTheSerialWrittenToAnother()
+		public void H4_NfcTag_IsReadIntoTheField_AndTheScannedCodeWrittenToAnother()
 		{
 			using var run = Open("Asset capture");
 			var screen = run.Run("tap Read tag");
@@ -239,12 +247,13 @@ namespace Synotec.Tests.Jobs
 			screen = run.Run("nfc PUMP-7");
 			Assert.Contains("[Result] label \"PUMP-7\"", screen);
 
-			screen = run.Run("type Answer SN-4471", "tap Write tag");
+			Assert.Contains("[Result] label \"AB12\"", run.Run("tap Scan barcode", "scan AB12"));
+			screen = run.Run("tap Write tag");
 			Assert.Contains("\"Hold the tag against the back of the device...\"", screen);
 			var tag = HeadlessAndroid.RaiseNfcTag(new byte[] { 4, 1, 2, 3, 4, 5, 6 }, Android.Nfc.NdefRecord.CreateTextRecord("en", "blank"));
 			Assert.Contains("toast \"The tag was written.\"", run.Run("screen"));
 			var record = Assert.Single(HeadlessAndroid.NfcRecords(tag));
-			Assert.EndsWith("SN-4471", Encoding.UTF8.GetString(record.GetPayload()));
+			Assert.EndsWith("AB12", Encoding.UTF8.GetString(record.GetPayload()));
 
 			Assert.Contains("<tag>PUMP-7</tag>", Instance(SaveAndExit(run)));
 		}

@@ -117,10 +117,12 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("[Answer] field \"Jo\" hint \"Name\"", screen);
 
 			screen = run.Run("back", "tap Exit without saving");
-			screen = screen.Contains("dialog") ? run.Run("tap Yes") : screen;
+			Assert.Contains("dialog \"Confirm exit\"", screen);
+			screen = run.Run("tap Yes, exit");
 			Assert.Contains("activity IconBoardActivity", screen);
 			Assert.Empty(FormEntry.GetEntries(false));
 			Assert.Empty(FormEntry.GetEntries(true));
+			Assert.Empty(Directory.GetFiles(run.Files, "instance.xml", SearchOption.AllDirectories));
 		}
 		/// <summary>From the first page (inspector filled in) to the end page, declining the optional Person group.</summary>
 		static string ToTheEnd(AppRun run)

@@ -257,6 +257,23 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
+		public void UploadRules_WithTheServerOutOfReach_TheEntryStaysQueued()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn);
+			var steps = Inspection();
+			run.Run(new[] { "tap Site inspection" }.Concat(steps.SkipLast(1)).ToArray());
+			run.Web.StopAsync().GetAwaiter().GetResult();
+			var screen = run.Run(steps.Last());
+			Assert.Contains("activity IconBoardActivity", screen);
+
+			var entry = Assert.Single(FormEntry.GetEntries(true));
+			var queued = Assert.Single(Transfer.Get(Synotec.Common.ServiceModel.Mobile.TransferType.FormEntry));
+			Assert.Equal(entry.Id, queued.TypeId);
+			Assert.Empty(run.ServerState.Entries);
+		}
+
+		[Fact]
 		public void SyncRules_ADeviceTheOfficeRemovedIsSignedOut()
 		{
 			using var run = new AppRun();

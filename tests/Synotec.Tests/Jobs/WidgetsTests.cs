@@ -118,11 +118,18 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F7_SectionHeader_ShowsTheFormsImage_AndEnlargesItOnATap()
+		public void F7_SectionHeader_ShowsAnAnswersImage_OrTheFormsImage_AndEnlargesItOnATap()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn());
-			var screen = run.Run("tap Site inspection", "tap Evidence");
+			var screen = run.Run("tap Site actions");
+			Assert.Contains("[TitleText] label \"Pump\"\n  [Image] image", screen);
+			var image = Synotec.Droid.Utils.DroidUtils.GetIdFromString("Image");
+			Assert.True(HeadlessAndroid.Run(() => HeadlessAndroid.CurrentActivity.Window.DecorView.FindViewById(image) is Android.Widget.ImageView { Drawable: not null }), "the downloaded image is shown");
+			run.Run("tap Save and close");
+			Assert.Contains("/Content/Provider/1001/Icons/pump.png</banner>", Instance(Assert.Single(FormEntry.GetEntries(false))));
+
+			screen = run.Run("tap Site inspection", "tap Evidence");
 			Assert.Contains("[TitleText] label \"Media\"\n  [Image] image", screen);
 
 			screen = run.Run("tap Image");

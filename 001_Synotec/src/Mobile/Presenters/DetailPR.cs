@@ -56,13 +56,21 @@ namespace Synotec.Mobile.Presenters
                 ViewModelState.Show(_vm, this, e.PropertyName);
         }
 
+        /// <summary>
+        /// The lines are rebuilt with the batcher paused, so a flush on the UI thread never reads them half built.
+        /// </summary>
         void ShowLines()
         {
-            var lines = Page.Lines;
-            lines.Clear();
-            if (_vm.DetailLines != null)
-                foreach (var line in _vm.DetailLines)
-                    lines.Add(ToVLine(line));
+            Page.Batcher?.Pause();
+            try
+            {
+                var lines = Page.Lines;
+                lines.Clear();
+                if (_vm.DetailLines != null)
+                    foreach (var line in _vm.DetailLines)
+                        lines.Add(ToVLine(line));
+            }
+            finally { Page.Batcher?.Resume(); }
             Page.UpdateUI();
         }
 

@@ -75,7 +75,10 @@ namespace Synotec.Mobile.Workers
         /// </summary>
         internal static string MD5(this string input)
         {
-            byte[] hash = checksum.ComputeHash(Encoding.UTF8.GetBytes(input));
+            byte[] hash;
+            // one hasher for every thread: the list workers and the image loaders hash at once
+            lock (checksum)
+                hash = checksum.ComputeHash(Encoding.UTF8.GetBytes(input));
             char[] array = new char[32];
             for (int i = 0; i < 16; i++)
             {
