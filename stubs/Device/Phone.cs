@@ -167,7 +167,7 @@ namespace Synotec.Headless
 			if (TagWaiting())
 				return true;
 			// a presenter without its worker is disposed (a logout cleared the navigation stack under the activity): nothing it started answers any more
-			return HeadlessAndroid.Activities.Select(a => Get(a, "IPresenter"))
+			return HeadlessAndroid.Activities.Select(a => Get(a, "IPresenter")).Where(p => Get(p, "BgWorker") != null)
 				.All(p => Get(p, "IsBusy") is not true && Get(Get(p, "BgWorker"), "IsBusy") is not true && Get(Get(Get(p, "VPage"), "InputWorker"), "IsBusy") is not true);
 		}
 
