@@ -32,7 +32,7 @@ namespace Synotec.Mobile
 
         protected override IDateTimeFormatter DateTimeFormatter
         {
-            get { throw new NotImplementedException(); }
+            get { return new DateTimeFormatter(); }
         }
 
         /// <summary>
