@@ -47,6 +47,7 @@ namespace Synotec.Tests.Jobs
 			using var run = OpenForm();
 			var screen = run.Run("type Name Jo", "swipe left");
 			Assert.Contains("[TitleText] label \"Parts used\"", screen);
+			Assert.DoesNotContain("Object reference not set", screen);
 			Assert.DoesNotContain("Inspector", screen);
 
 			screen = run.Run("swipe right");

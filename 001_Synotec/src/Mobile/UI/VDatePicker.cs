@@ -45,6 +45,8 @@ namespace Synotec.Mobile.UI
     /// </summary>
     public class VDateInlinePicker : VDatePickerBase
     {
+        bool _settingDate;
+
         public override View ToNative()
         {
             var view = new DatePicker(GetContext());
@@ -61,7 +63,8 @@ namespace Synotec.Mobile.UI
 
         void HandleDateChanged(object sender, DatePicker.DateChangedEventArgs e)
         {
-            OnDateChange(new DateTime(e.Year, e.MonthOfYear + 1, e.DayOfMonth));
+            if (!_settingDate)
+                OnDateChange(new DateTime(e.Year, e.MonthOfYear + 1, e.DayOfMonth));
         }
 
         public override bool SetNativeProperty(string propertyName = "")
@@ -71,7 +74,9 @@ namespace Synotec.Mobile.UI
             if (propertyName != nameof(Selected) || NativeView is not DatePicker picker)
                 return false;
             var date = Selected == default ? CoreTime.Now : Selected;
+            _settingDate = true;
             picker.UpdateDate(date.Year, date.Month - 1, date.Day);
+            _settingDate = false;
             return true;
         }
 
