@@ -143,11 +143,11 @@ namespace Synotec.Tests.Jobs
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
-			var screen = run.Run("tap Sites", "tap York pump station 1");
+			var screen = run.Run("tap Sites", "tap York pump station 2");
 			Assert.Contains("activity DetailActivity", screen);
-			Assert.Contains("[TitleLeft] label \"Site\"\n  [TitleLeft] label \"Site\"\n  [TitleRight] label \"York pump station 1\"", screen);
+			Assert.Contains("[TitleLeft] label \"Site\"\n  [TitleLeft] label \"Site\"\n  [TitleRight] label \"York pump station 2\"", screen);
 			Assert.Contains("[TitleLeft] label \"Status\"\n  [TitleRight] label \"Closed\"", screen);
-			Assert.Contains("[TitleRight] label \"53.95120 -1.07319\"", screen);
+			Assert.Contains("[TitleRight] label \"53.94456 -1.10275\"", screen);
 
 			screen = run.Run("tap Start inspection");
 			Assert.Contains("activity FormActivity", screen);
