@@ -68,6 +68,7 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("[GeoText] label \"53.800000 -1.550000\"", screen);
 			Assert.Contains("[InfoText] label \"Tap the image to edit it.\"", screen);
 
+			run.Run(FormsTests.AddPart);
 			run.Run("tap Inspection", "type Name Jo Bloggs", "tap Evidence", "swipe left", "tap No", "swipe left");
 			screen = run.Run("tap Upload");
 			Assert.Contains("toast \"Your data will upload when a connection is available.\"", screen);

@@ -21,6 +21,9 @@ namespace Synotec.Tests.Jobs
 
 		static string Instance(FormEntry entry) => File.ReadAllText(entry.InstanceXmlPath);
 
+		/// <summary>On the evidence page: the one row that "Parts used" needs (repeatMin 1), back on the page.</summary>
+		internal static readonly string[] AddPart = { "tap Add part", "type Enter text Bolt", "swipe right" };
+
 		[Fact]
 		public void E1_StartANewEntry_ThenResumeTheSavedDraft()
 		{
@@ -55,6 +58,7 @@ namespace Synotec.Tests.Jobs
 
 			screen = run.Run("tap Evidence");
 			Assert.Contains("[RowAddBtn] button \"Add part\"", screen);
+			run.Run(AddPart);
 			screen = run.Run("tap Inspection");
 			Assert.Contains("[TitleText] label \"Inspector *\"", screen);
 		}
@@ -63,7 +67,9 @@ namespace Synotec.Tests.Jobs
 		public void E3_RepeatGroup_AddsAnInstanceOnRequest_AndDeletesIt()
 		{
 			using var run = OpenForm();
-			var screen = run.Run("type Name Jo", "swipe left", "swipe left");
+			run.Run("type Name Jo", "swipe left");
+			run.Run(AddPart);
+			var screen = run.Run("swipe left");
 			Assert.Contains("dialog \"Add \"Person\"\"", screen);
 
 			screen = run.Run("tap Yes");
@@ -97,6 +103,7 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("[TitleText] label \"Parts used\"", screen);
 
 			// the people group validates at the end of the form: its error page leads back to the field
+			run.Run(AddPart);
 			screen = run.Run("swipe left", "tap Yes", "swipe left", "tap No", "swipe left", "swipe left");
 			Assert.Contains("[TitleLeft] label \"Errors (1)\"", screen);
 			Assert.Contains("[TitleLeft] label \"Name\"\n  [SubLeft] label \"An answer is required.\"\n  [Button] button \"View\"", screen);
@@ -128,7 +135,9 @@ namespace Synotec.Tests.Jobs
 		/// <summary>From the first page (inspector filled in) to the end page, declining the optional Person group.</summary>
 		static string ToTheEnd(AppRun run)
 		{
-			var screen = run.Run("swipe left", "swipe left", "tap No", "swipe left");
+			run.Run("swipe left");
+			run.Run(AddPart);
+			var screen = run.Run("swipe left", "tap No", "swipe left");
 			Assert.Contains("[EndDescription] label \"End of form\"", screen);
 			return screen;
 		}
@@ -226,10 +235,14 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F8_TableOfRepeatRows_AddsARowOnItsOwnPage()
+		public void F8_TableOfRepeatRows_RefusesThePageBelowItsMinimum_AndAddsARowOnItsOwnPage()
 		{
 			using var run = OpenForm();
-			var screen = run.Run("type Name Jo", "tap Evidence", "tap Add part");
+			var screen = run.Run("type Name Jo", "tap Evidence", "swipe left");
+			Assert.Contains("toast \"Parts used needs at least 1 entries.\"", screen);
+			Assert.DoesNotContain("dialog", screen);
+
+			screen = run.Run("tap Add part");
 			Assert.Contains("[Title] label \"Parts used - NEW\"", screen);
 			screen = run.Run("type Enter text Bolt", "type Enter a whole number 3", "type Enter a number 2.5");
 			Assert.Contains("[Answer] field \"7.5\"", screen);
@@ -237,8 +250,9 @@ namespace Synotec.Tests.Jobs
 			screen = run.Run("swipe right");
 			Assert.Contains("label \"Amount\"\n  label \"Bolt\"\n  label \"3\"\n  label \"2.5\"\n  label \"7.5\"", screen);
 			Assert.Contains("[TitleLeft] label \"Bolt\"", screen);
+			Assert.Contains("dialog \"Add \"Person\"\"", run.Run("swipe left"));
 
-			run.Run("back", "tap Save and exit");
+			run.Run("tap No", "back", "tap Save and exit");
 			Assert.Contains("><item>Bolt</item><qty>3</qty><price>2.5</price><amount>7.5</amount></grid>", Instance(Assert.Single(FormEntry.GetEntries(false))));
 		}
 		[Fact]

@@ -16,7 +16,7 @@ namespace Synotec.Tests.Jobs
 
 		/// <summary>From the form's first screen: the inspector on page 1, then (after the evidence page) one person, then Upload.</summary>
 		static string[] Inspection(params string[] onEvidencePage) =>
-			new[] { "tap Inspection", "type Name Alice Ng", "swipe left" }.Concat(onEvidencePage)
+			new[] { "tap Inspection", "type Name Alice Ng", "swipe left" }.Concat(onEvidencePage).Concat(FormsTests.AddPart)
 				.Concat(new[] { "swipe left", "tap Yes", "type Enter text Bob", "swipe left", "tap No", "swipe left", "tap Upload" }).ToArray();
 
 		static string Report(AppRun run, int bytes)

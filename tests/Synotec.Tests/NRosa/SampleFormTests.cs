@@ -170,7 +170,7 @@ namespace Synotec.Tests.NRosa
 			for (var ev = fc.StepToNextEvent(); ev != FormController.FORM_END; ev = fc.StepToNextEvent())
 			{
 				var prompt = fc.QuestionPrompt;
-				if (ev == FormController.QUESTION_PROMPT)
+				if (ev == FormController.QUESTION_PROMPT && prompt.TableIndex == null)
 					Answer(prompt);
 				else if (ev == FormController.REPEAT_JUNCTURE && !deleted && fc.LastRepeatCount < names.Length)
 					fc.NewRepeat();

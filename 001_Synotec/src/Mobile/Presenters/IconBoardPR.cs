@@ -44,7 +44,7 @@ namespace Synotec.Mobile.Presenters
             var page = Page;
 
             // Hides the tray entirely when no tray button passed its display condition.
-            page.TrayIcons.VisibleFn = v => Page.TrayIcons.Count > 0;
+            page.TrayIcons.VisibleFn = v => page.TrayIcons.Count > 0;
 
             page.TasksLayout.Tapped = () => AppConfig.Navigation.Navigate(AppView.Tasks);
 

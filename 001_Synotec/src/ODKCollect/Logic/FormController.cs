@@ -64,7 +64,8 @@ namespace ODKCollect.Logic
             if (index.IsEndOfFormIndex())
                 return FORM_END;
             var e = FormDef.GetChild(index);
-            if (e is QuestionDef)
+            // A table or gallery is one widget: its rows are answered through it, like a question.
+            if (e is QuestionDef || FormDef.IsTableHost(e))
                 return QUESTION_PROMPT;
             if (e is GroupDef g && g.Repeat)
                 return index.InstanceAt(index.GetDepth() - 1) < RepeatCount(index) ? REPEAT_JUNCTURE_NEXT : REPEAT_JUNCTURE;

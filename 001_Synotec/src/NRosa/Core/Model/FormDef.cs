@@ -113,6 +113,9 @@ namespace NRosa.Core.Model
                     r.SetMultiplicity(k, 0);
             if (e is GroupDef g && g.Repeat)
                 r.SetMultiplicity(r.Size - 1, instance);
+            // A table or gallery bound to its rows' own nodeset stands on their template while it has no row.
+            else if (IsTableHost(e) && _instance.ResolveReference(r) == null)
+                r.SetMultiplicity(r.Size - 1, TreeReference.IndexTemplate);
             return r;
         }
 
