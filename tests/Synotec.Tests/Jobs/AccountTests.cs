@@ -31,11 +31,14 @@ namespace Synotec.Tests.Jobs
 			screen = run.Run("tap Acme Field Services");
 			Assert.Contains("  item \"Acme Field Services\"\n  item \"Beta Utilities\"", screen);
 
-			screen = run.Run("pick Acme Field Services", "tap Sign in");
-			Assert.Contains("[Title] label \"Acme Field Services\"", screen);
-			Assert.Equal(1001, Assert.Single(AppUser.GetUsersInOrderOfLastSync("multi@example.com")).ProviderId);
-			Assert.Single(run.ServerState.Users["1001:3"].Devices);
-			Assert.Empty(run.ServerState.Users["1002:31"].Devices);
+			// Beta Utilities asks for a code, which the app sends without the organisation
+			screen = run.Run("pick Beta Utilities", "tap Sign in", "type TOTPBox 000000", "tap Next");
+			Assert.Contains("toast \"The verification code is not valid.\"", screen);
+			screen = run.Run("type TOTPBox " + Code("JBSWY3DPEHPK3PXP"), "tap Next");
+			Assert.Contains("activity IconBoardActivity", screen);
+			Assert.Equal(1002, Assert.Single(AppUser.GetUsersInOrderOfLastSync("multi@example.com")).ProviderId);
+			Assert.Single(run.ServerState.Users["1002:31"].Devices);
+			Assert.Empty(run.ServerState.Users["1001:3"].Devices);
 		}
 
 		[Fact]
