@@ -27,6 +27,8 @@ namespace Synotec.Server
         public int DownloadChunkSize { get; set; } = 65536;
         public int DemoProviderId { get; set; }
         public string DemoLoginId { get; set; }
+        /// <summary>Seed file of the app's translations: JSV of translation name to (entry name to text).</summary>
+        public string Translations { get; set; }
     }
 
     public class ProviderSeed
@@ -188,11 +190,14 @@ namespace Synotec.Server
         public ServerSeed Server;
         public Dictionary<int, ProviderSeed> Providers = new();
         public DateTime Loaded = DateTime.UtcNow;
+        public string TranslationJsv, TranslationETag;
 
         public Seed(string root)
         {
             Root = root;
             Server = Read<ServerSeed>("server.json");
+            TranslationJsv = Text(Server.Translations);
+            TranslationETag = Hash(TranslationJsv);
             foreach (var f in Directory.GetFiles(Path.Combine(root, "providers"), "*.json").OrderBy(f => f))
             {
                 var p = Wire.FromJson<ProviderSeed>(File.ReadAllText(f));

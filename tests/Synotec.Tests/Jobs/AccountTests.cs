@@ -220,6 +220,16 @@ namespace Synotec.Tests.Jobs
 			Assert.False(File.Exists(form.RememberedInstanceXmlPath));
 			Assert.False(Directory.Exists(form.RememberedFilesDirectoryPath));
 			Assert.False(Assert.Single(AppUser.GetUsersInOrderOfLastSync("alice@example.com")).RememberAnswers);
+
+			// the server's second language: picked here it shows at once, stays over a relaunch, and the login screen has it too
+			screen = run.Run("tap LanguagePicker");
+			Assert.Contains("  item \"English\"\n  item \"Deutsch\"", screen);
+			Assert.Contains("[OptionsHeader] label \"Optionen\"", run.Run("pick Deutsch"));
+			run.Launch();
+			Assert.Contains("[OptionsHeader] label \"Optionen\"", run.Run("tap RightBtn0"));
+			Assert.Contains("[OptionsHeader] label \"Options\"", run.Run("tap LanguagePicker", "pick English"));
+			screen = run.Run("tap LogOutBtn", "tap Translations", "pick Deutsch");
+			Assert.Contains("[LoginBtn] button \"Weiter\"", screen);
 		}
 
 		[Fact]
