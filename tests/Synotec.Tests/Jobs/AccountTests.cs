@@ -31,11 +31,14 @@ namespace Synotec.Tests.Jobs
 			screen = run.Run("tap Acme Field Services");
 			Assert.Contains("  item \"Acme Field Services\"\n  item \"Beta Utilities\"", screen);
 
-			screen = run.Run("pick Acme Field Services", "tap Sign in");
-			Assert.Contains("[Title] label \"Acme Field Services\"", screen);
-			Assert.Equal(1001, Assert.Single(AppUser.GetUsersInOrderOfLastSync("multi@example.com")).ProviderId);
-			Assert.Single(run.ServerState.Users["1001:3"].Devices);
-			Assert.Empty(run.ServerState.Users["1002:31"].Devices);
+			// Beta Utilities asks for a code, which the app sends without the organisation
+			screen = run.Run("pick Beta Utilities", "tap Sign in", "type TOTPBox 000000", "tap Next");
+			Assert.Contains("toast \"The verification code is not valid.\"", screen);
+			screen = run.Run("type TOTPBox " + Code("JBSWY3DPEHPK3PXP"), "tap Next");
+			Assert.Contains("activity IconBoardActivity", screen);
+			Assert.Equal(1002, Assert.Single(AppUser.GetUsersInOrderOfLastSync("multi@example.com")).ProviderId);
+			Assert.Single(run.ServerState.Users["1002:31"].Devices);
+			Assert.Empty(run.ServerState.Users["1001:3"].Devices);
 		}
 
 		[Fact]
@@ -217,6 +220,16 @@ namespace Synotec.Tests.Jobs
 			Assert.False(File.Exists(form.RememberedInstanceXmlPath));
 			Assert.False(Directory.Exists(form.RememberedFilesDirectoryPath));
 			Assert.False(Assert.Single(AppUser.GetUsersInOrderOfLastSync("alice@example.com")).RememberAnswers);
+
+			// the server's second language: picked here it shows at once, stays over a relaunch, and the login screen has it too
+			screen = run.Run("tap LanguagePicker");
+			Assert.Contains("  item \"English\"\n  item \"Deutsch\"", screen);
+			Assert.Contains("[OptionsHeader] label \"Optionen\"", run.Run("pick Deutsch"));
+			run.Launch();
+			Assert.Contains("[OptionsHeader] label \"Optionen\"", run.Run("tap RightBtn0"));
+			Assert.Contains("[OptionsHeader] label \"Options\"", run.Run("tap LanguagePicker", "pick English"));
+			screen = run.Run("tap LogOutBtn", "tap Translations", "pick Deutsch");
+			Assert.Contains("[LoginBtn] button \"Weiter\"", screen);
 		}
 
 		[Fact]
