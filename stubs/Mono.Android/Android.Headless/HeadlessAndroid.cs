@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -22,7 +23,7 @@ namespace Android.Headless
 		public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.UpsideDownCake;
 		public static string Manufacturer { get; set; } = "Headless";
 		public static string Model { get; set; } = "Stand-in";
-		/// <summary>Settings.Secure.AndroidId.</summary>
+		/// <summary>Settings.Secure.AndroidId: made on the phone's first start (Launch) and kept in its data folder.</summary>
 		public static string DeviceId { get; set; } = "0123456789abcdef";
 		public static int DisplayWidth { get; set; } = 1080;
 		public static int DisplayHeight { get; set; } = 1920;
@@ -31,8 +32,10 @@ namespace Android.Headless
 		public static bool Online { get; set; } = true;
 		public static bool GpsEnabled { get; set; } = true;
 		public static bool NfcAvailable { get; set; } = true;
-		/// <summary>FirebaseInstanceId.Instance.Token.</summary>
+		/// <summary>FirebaseInstanceId.Instance.Token: issued on the phone's first start (Launch) and kept in its data folder.</summary>
 		public static string FirebaseToken { get; set; }
+		/// <summary>After the home key, until an activity of the app starts again.</summary>
+		public static bool InBackground { get; internal set; }
 		/// <summary>The places the geocoding service knows (lock it to change it).</summary>
 		public static readonly List<Android.Locations.Address> Places = new List<Android.Locations.Address> ();
 
@@ -66,15 +69,39 @@ namespace Android.Headless
 				return list.ToArray ();
 		}
 
-		/// <summary>Starts the activity (by default the one marked MainLauncher in the assembly) as the launcher does.</summary>
+		/// <summary>Starts the activity marked MainLauncher in the assembly with MAIN/LAUNCHER, on the live task if there is one, as the launcher icon does.
+		/// The phone's first start (a new data folder) makes its Android id and Firebase token, kept there; the app's OnTokenRefresh then runs once.</summary>
 		public static void Launch (Assembly app, IDictionary<string, string> extras = null)
 		{
+			DeviceId = Kept ("android_id", 8, out _);
+			FirebaseToken = Kept ("firebase_token", 32, out var issued);
 			var type = app.GetTypes ().First (t => t.GetCustomAttribute<ActivityAttribute> ()?.MainLauncher == true);
 			var intent = new Intent (Intent.ActionMain).AddCategory (Intent.CategoryLauncher);
 			foreach (var kv in extras ?? new Dictionary<string, string> ())
 				intent.PutExtra (kv.Key, kv.Value);
 			StartActivity (type, intent);
+			if (issued)
+				Looper.MainLooper.Post (() => Firebase.Iid.FirebaseInstanceIdService.Refresh (app), 0);
 		}
+
+		/// <summary>The value kept in the data folder's file: random bytes in hex, made when the file is not there yet.</summary>
+		static string Kept (string file, int bytes, out bool made)
+		{
+			var path = Path.Combine (DataFolder, file);
+			made = !File.Exists (path);
+			if (made) {
+				Directory.CreateDirectory (DataFolder);
+				File.WriteAllText (path, Convert.ToHexString (RandomNumberGenerator.GetBytes (bytes)).ToLowerInvariant ());
+			}
+			return File.ReadAllText (path);
+		}
+
+		/// <summary>The home key: the top activity pauses and stops; the app stays in the background until one of its activities starts (the launcher icon, a link, a tag, a notification).</summary>
+		public static void Home () => Run (() => {
+			InBackground = true;
+			if (ActivityRuntime.Top is Activity a)
+				ActivityRuntime.Hide (a);
+		});
 
 		/// <summary>Starts an activity by type, as another app's intent would.</summary>
 		public static void StartActivity (Type activity, Intent intent = null)

@@ -47,7 +47,7 @@ namespace Android.Provider
 		{
 			public const string AndroidId = "android_id";
 
-			/// <summary>The device id is the device program's HeadlessAndroid.DeviceId; other settings are unset.</summary>
+			/// <summary>The device id is the phone's HeadlessAndroid.DeviceId, made on its first start; other settings are unset.</summary>
 			public static string GetString (Android.Content.ContentResolver resolver, string name) => name == AndroidId ? HeadlessAndroid.DeviceId : null;
 		}
 	}

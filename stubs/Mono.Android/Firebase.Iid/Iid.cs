@@ -1,5 +1,6 @@
 // Stand-in for Firebase: the Firebase.Iid surface the app calls, running headless.
 using System;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Headless;
@@ -11,7 +12,7 @@ namespace Firebase.Iid
 	{
 		FirebaseInstanceId () { }
 		public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId ();
-		/// <summary>The device program's token (HeadlessAndroid.FirebaseToken); null until it sets one.</summary>
+		/// <summary>The phone's token (HeadlessAndroid.FirebaseToken), issued on its first start.</summary>
 		public virtual string Token => HeadlessAndroid.FirebaseToken;
 	}
 
@@ -20,5 +21,14 @@ namespace Firebase.Iid
 		public FirebaseInstanceIdService () { }
 		public virtual void OnTokenRefresh () { }
 		public override IBinder OnBind (Intent intent) => null;
+
+		/// <summary>Runs the app's OnTokenRefresh, as the Firebase client does once it has issued the token.</summary>
+		internal static void Refresh (System.Reflection.Assembly app)
+		{
+			var type = app.GetTypes ().First (t => typeof (FirebaseInstanceIdService).IsAssignableFrom (t) && t != typeof (FirebaseInstanceIdService) && !t.IsAbstract);
+			var s = (FirebaseInstanceIdService) Activator.CreateInstance (type);
+			s.Attach (Application.Context);
+			s.OnTokenRefresh ();
+		}
 	}
 }
