@@ -280,6 +280,8 @@ namespace Synotec.Headless
 			foreach (var t in toasts.Skip(_toasts))
 				s.AppendLine("toast " + Q(t));
 			_toasts = toasts.Count;
+			foreach (var n in HeadlessAndroid.PostedNotifications.OrderBy(n => n.Key).Select(n => n.Value))
+				s.AppendLine("notification " + Q(HeadlessAndroid.NotificationTitle(n)) + " " + Q(HeadlessAndroid.NotificationText(n)));
 			return s.ToString();
 		});
 
@@ -425,6 +427,8 @@ namespace Synotec.Headless
 			if (gap > TimeSpan.Zero)
 				Thread.Sleep(gap);
 			_lastTap = DateTime.UtcNow;
+			if (what.StartsWith("notification ") && HeadlessAndroid.PostedNotifications.Values.FirstOrDefault(n => Same(HeadlessAndroid.NotificationTitle(n), what.Substring(13))) is Notification posted)
+				return Do(() => HeadlessAndroid.TapNotification(posted));
 			var d = HeadlessAndroid.Dialogs.LastOrDefault();
 			if (d != null)
 				foreach (var b in HeadlessAndroid.DialogButtons(d))
@@ -664,11 +668,14 @@ namespace Synotec.Headless
 			return Do(() => HeadlessAndroid.StartActivity(_app.GetType("Synotec.Droid.Activities.AppLinksActivity"), new Intent(Intent.ActionView, Android.Net.Uri.Parse(url))));
 		}
 
-		/// <summary>A push message as the server sends it: one data value holding the JSON of the app's PushMessageDto.</summary>
+		/// <summary>A push message as the server sends it: one data value holding the JSON of the app's PushMessageDto; a last word with "://" is its URL.</summary>
 		static string Push(string rest)
 		{
 			var (title, body) = Split(rest);
-			var json = System.Text.Json.JsonSerializer.Serialize(new { Title = title, Body = body });
+			var url = body.Split(' ').Last() is string last && last.Contains("://") ? last : null;
+			if (url != null)
+				body = body.Substring(0, body.Length - url.Length).TrimEnd();
+			var json = System.Text.Json.JsonSerializer.Serialize(new { Title = title, Body = body, Url = url });
 			return Do(() => HeadlessAndroid.RaisePushMessage(new Dictionary<string, string> { ["message"] = json }));
 		}
 

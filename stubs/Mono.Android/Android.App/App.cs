@@ -148,6 +148,16 @@ namespace Android.App
 			return a;
 		}
 
+		/// <summary>An intent the system sends for the user (a notification's content intent): to the app's activity it names or whose manifest
+		/// filter takes it, else to another app; an intent with no action reaches nothing.</summary>
+		internal static void Send (Intent intent)
+		{
+			if ((intent.Component ?? Android.Content.PM.PackageManager.ResolveActivity (intent)) is Type activity)
+				Launch (activity, intent, null, -1);
+			else if (intent.Action != null)
+				Start (Application.Context, intent, -1);
+		}
+
 		/// <summary>Another app covers the activity: it pauses and stops.</summary>
 		internal static void Hide (Activity a)
 		{
@@ -588,6 +598,9 @@ namespace Android.App
 		}
 
 		internal Intent Intent { get; }
+
+		/// <summary>Starts the activity, as when the system sends the pending intent.</summary>
+		internal void Send () => ActivityRuntime.Send (Intent);
 
 		public static Android.App.PendingIntent? GetActivity (Android.Content.Context? context, int requestCode, Android.Content.Intent? intent, Android.App.PendingIntentFlags flags) => new PendingIntent (intent);
 	}

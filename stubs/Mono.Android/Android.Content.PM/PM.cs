@@ -1,5 +1,8 @@
 // Stand-in for Android (Mono.Android): the Android.Content.PM surface the app calls, running headless.
 using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Android.Headless;
 
 namespace Android.Content.PM
@@ -26,6 +29,20 @@ namespace Android.Content.PM
 			if (packageName != HeadlessAndroid.PackageName)
 				throw new NameNotFoundException (packageName);
 			return new PackageInfo { VersionName = HeadlessAndroid.VersionName };
+		}
+
+		/// <summary>The app's activity whose intent filter in the manifest (AndroidManifest.xml next to the program) takes the intent's action and
+		/// its data's scheme, or null.</summary>
+		internal static Type ResolveActivity (Intent intent)
+		{
+			var manifest = Path.Combine (AppContext.BaseDirectory, "AndroidManifest.xml");
+			if (!File.Exists (manifest))
+				return null;
+			XNamespace android = "http://schemas.android.com/apk/res/android";
+			var name = XDocument.Load (manifest).Descendants ("activity").FirstOrDefault (a => a.Elements ("intent-filter").Any (f =>
+				f.Elements ("action").Any (x => (string) x.Attribute (android + "name") == intent.Action)
+				&& f.Elements ("data").Select (x => (string) x.Attribute (android + "scheme")).Contains (intent.Data?.Scheme)))?.Attribute (android + "name");
+			return name == null ? null : AppDomain.CurrentDomain.GetAssemblies ().Where (a => !a.IsDynamic).Select (a => a.GetType ((string) name, false, true)).FirstOrDefault (t => t != null);
 		}
 
 		public class NameNotFoundException : Java.Lang.Exception

@@ -189,6 +189,9 @@ namespace Android.Headless
 
 		public static string NotificationTitle (Notification n) => n.Title;
 		public static string NotificationText (Notification n) => n.Text;
+
+		/// <summary>A tap on a posted notification: the system sends its content intent.</summary>
+		public static void TapNotification (Notification n) => Run (() => n.ContentIntent?.Send ());
 		public static string DialogTitle (Dialog d) => d.Title;
 		public static string DialogMessage (Dialog d) => d.Message;
 		public static View DialogView (Dialog d) => d.View;

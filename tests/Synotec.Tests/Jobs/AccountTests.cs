@@ -239,22 +239,16 @@ namespace Synotec.Tests.Jobs
 		[Fact]
 		public void P1_PushNotifications_RegisterTheToken_AndShowTheMessage()
 		{
-			HeadlessAndroid.FirebaseToken = "fcm-token-1";
-			try
-			{
-				using var run = new AppRun();
-				SignIn(run, "alice@example.com");
-				run.Run("tap Sync");
-				Assert.Equal("fcm-token-1", run.ServerState.Users["1001:1"].PnsId);
+			using var run = new AppRun();
+			var token = File.ReadAllText(Path.Combine(run.DataDir, "firebase_token"));
+			SignIn(run, "alice@example.com");
+			run.Run("tap Sync");
+			Assert.Equal(token, run.ServerState.Users["1001:1"].PnsId);
 
-				run.Run("push \"Site visit\" Please visit York today");
-				Assert.Contains(HeadlessAndroid.PostedNotifications.Values, n => HeadlessAndroid.NotificationTitle(n) == "Site visit"
-					&& HeadlessAndroid.NotificationText(n) == "Please visit York today");
-			}
-			finally
-			{
-				HeadlessAndroid.FirebaseToken = null;
-			}
+			var screen = run.Run("push \"Site visit\" Please visit York today edata://site?id=S02");
+			Assert.Contains("notification \"Site visit\" \"Please visit York today\"", screen);
+			screen = run.Run("tap notification Site visit");
+			Assert.Contains("label \"York pump station 1\"", screen);
 		}
 
 		[Fact]
