@@ -76,6 +76,8 @@ namespace Synotec.Headless
 					"tap" => Tap(rest),
 					"type" => TypeInto(rest),
 					"back" => Do(HeadlessAndroid.Back),
+					"home" => Do(HeadlessAndroid.Home),
+					"open" => Do(() => HeadlessAndroid.Launch(_app)),
 					"swipe" => Swipe(rest),
 					"draw" => Draw(rest),
 					"zoom" => Zoom(rest),
@@ -243,12 +245,12 @@ namespace Synotec.Headless
 		/// <summary>A picker that fills a named frame goes by the frame's name.</summary>
 		string NameOf(View v) => _names.TryGetValue(v.Id, out var n) ? n : v is Spinner && v.Parent is ViewGroup g && g.ChildCount == 1 ? NameOf(g) : null;
 
-		/// <summary>The activity, its visible views, the open dialogs and picker, the other apps waiting or opened, and the new toasts.</summary>
+		/// <summary>The activity (or the home screen), its visible views, the open dialogs and picker, the other apps waiting or opened, the new toasts and the notifications showing.</summary>
 		public string Screen() => HeadlessAndroid.Run(() =>
 		{
 			var s = new StringBuilder();
-			var activity = HeadlessAndroid.CurrentActivity;
-			s.AppendLine("activity " + (activity?.GetType().Name ?? "none"));
+			var activity = HeadlessAndroid.InBackground ? null : HeadlessAndroid.CurrentActivity;
+			s.AppendLine(HeadlessAndroid.InBackground ? "home screen: the app is in the background" : "activity " + (activity?.GetType().Name ?? "none"));
 			if (activity != null)
 				Describe(activity.Window.DecorView, s, "  ");
 			foreach (var d in HeadlessAndroid.Dialogs)
@@ -395,6 +397,8 @@ namespace Synotec.Headless
 		/// <summary>What a touch can reach: the top dialog while one is open, else the top activity.</summary>
 		static View Root()
 		{
+			if (HeadlessAndroid.InBackground)
+				return null;
 			var d = HeadlessAndroid.Dialogs.LastOrDefault();
 			return d != null ? HeadlessAndroid.DialogView(d) : HeadlessAndroid.CurrentActivity?.Window.DecorView;
 		}

@@ -123,6 +123,7 @@ namespace Android.App
 					Destroy (old);
 			lock (HeadlessAndroid.AppsOnTop)
 				HeadlessAndroid.AppsOnTop.Clear ();
+			HeadlessAndroid.InBackground = false;
 			var prev = Top;
 			if (prev != null && prev.Resumed) {
 				prev.Resumed = false;
@@ -264,9 +265,9 @@ namespace Android.App
 	{
 		internal ActivityManager () { }
 
-		/// <summary>The app is the one process, always in the foreground.</summary>
+		/// <summary>The app is the one process, in the foreground unless the home key sent it to the background.</summary>
 		public virtual System.Collections.Generic.IList<Android.App.ActivityManager.RunningAppProcessInfo>? RunningAppProcesses =>
-			new List<RunningAppProcessInfo> { new RunningAppProcessInfo { ProcessName = HeadlessAndroid.PackageName, Importance = Importance.Foreground } };
+			new List<RunningAppProcessInfo> { new RunningAppProcessInfo { ProcessName = HeadlessAndroid.PackageName, Importance = HeadlessAndroid.InBackground ? Importance.Background : Importance.Foreground } };
 
 		public class RunningAppProcessInfo : Java.Lang.Object
 		{
@@ -516,6 +517,7 @@ namespace Android.App
 
 	public enum Importance
 	{
+		Background = 400,
 		Foreground = 100,
 	}
 

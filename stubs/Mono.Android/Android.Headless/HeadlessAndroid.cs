@@ -160,6 +160,8 @@ namespace Android.Headless
 		/// the open dialog is cancelled if it may be, else the top activity's OnBackPressed runs.</summary>
 		public static void Back ()
 		{
+			if (InBackground)
+				return;
 			var request = ExternalRequests.LastOrDefault ();
 			if (request != null) {
 				request.Complete (Result.Canceled, null);
@@ -305,12 +307,21 @@ namespace Android.Headless
 		/// <summary>Picks an item of a spinner, as the user does in its drop-down.</summary>
 		public static void Select (AbsSpinner spinner, int position) => Run (() => spinner.SetSelection (position));
 
-		/// <summary>An NFC tag in the field: the tag intent goes to the activity that asked for NFC foreground dispatch (else the top one); returns the tag to read what the app wrote.</summary>
+		/// <summary>An NFC tag in the field: the tag intent goes to the activity that asked for NFC foreground dispatch. With none, as Android's
+		/// tag dispatch, an NDEF_DISCOVERED intent with the first record's URI starts the app's activity whose manifest filter takes it (else nothing
+		/// happens). Returns the tag to read what the app wrote.</summary>
 		public static Android.Nfc.Tag RaiseNfcTag (byte[] id, params Android.Nfc.NdefRecord[] records)
 		{
 			var tag = new Android.Nfc.Tag (id, records.Length == 0 ? null : new Android.Nfc.NdefMessage (records));
-			var intent = new Intent (Android.Nfc.NfcAdapter.ActionTagDiscovered).PutExtra (Android.Nfc.NfcAdapter.ExtraTag, tag);
-			Run (() => (Android.Nfc.NfcAdapter.Dispatching ?? ActivityRuntime.Top)?.PerformNewIntent (intent));
+			Run (() => {
+				if (Android.Nfc.NfcAdapter.Dispatching is Activity a)
+					a.PerformNewIntent (new Intent (Android.Nfc.NfcAdapter.ActionTagDiscovered).PutExtra (Android.Nfc.NfcAdapter.ExtraTag, tag));
+				else if (records.FirstOrDefault ()?.ToUri () is Android.Net.Uri uri) {
+					var intent = new Intent (Android.Nfc.NfcAdapter.ActionNdefDiscovered, uri).PutExtra (Android.Nfc.NfcAdapter.ExtraTag, tag);
+					if (Android.Content.PM.PackageManager.ResolveActivity (intent) is Type activity)
+						ActivityRuntime.Launch (activity, intent, null, -1);
+				}
+			});
 			return tag;
 		}
 
@@ -340,6 +351,7 @@ namespace Android.Headless
 			lock (LogLines) LogLines.Clear ();
 			lock (Places) Places.Clear ();
 			Notifications.Clear ();
+			InBackground = false;
 			LastMap = null;
 			Android.Nfc.NfcAdapter.Dispatching = null;
 			Android.Gms.Location.LocationServices.Reset ();

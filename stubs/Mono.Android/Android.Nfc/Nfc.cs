@@ -13,6 +13,7 @@ namespace Android.Nfc
 
 		NfcAdapter () { }
 
+		internal const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
 		public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
 		public const string ExtraTag = "android.nfc.extra.TAG";
 		internal static Android.App.Activity Dispatching;

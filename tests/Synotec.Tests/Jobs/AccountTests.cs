@@ -263,6 +263,12 @@ namespace Synotec.Tests.Jobs
 			// a link no rule names leaves the app where it is
 			screen = run.Run("back", "link edata://unknown?id=S01");
 			Assert.Contains("activity IconBoardActivity", screen);
+
+			// a tag read with the app in the background opens its screen; the launcher icon brings the app back as it was
+			screen = run.Run("home", "nfc edata://site?id=S05");
+			Assert.Contains("label \"York pump station 2\"", screen);
+			Assert.Contains("home screen: the app is in the background", run.Run("home"));
+			Assert.Contains("label \"York pump station 2\"", run.Run("open"));
 		}
 
 		static string EventsOnServer(AppRun run, params string[] expected)
