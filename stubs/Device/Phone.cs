@@ -90,6 +90,7 @@ namespace Synotec.Headless
 					"nfc" => Nfc(rest),
 					"push" => Push(rest),
 					"link" => Link(rest),
+					"place" => Place(rest),
 					_ => "unknown command " + Q(verb),
 				};
 			}
@@ -681,6 +682,25 @@ namespace Synotec.Headless
 				body = body.Substring(0, body.Length - url.Length).TrimEnd();
 			var json = System.Text.Json.JsonSerializer.Serialize(new { Title = title, Body = body, Url = url });
 			return Do(() => HeadlessAndroid.RaisePushMessage(new Dictionary<string, string> { ["message"] = json }));
+		}
+
+		/// <summary>"lat lon address line": the geocoding service knows a place there. The line's first part is the house number and street, the next the town, the rest the region.</summary>
+		static string Place(string rest)
+		{
+			var parts = rest.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length != 3 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
+				|| !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
+				return "place <latitude> <longitude> <address line>";
+			var line = parts[2].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+			var street = Regex.Match(line[0], @"^(\d\S*)\s+(.+)$");
+			var place = new Android.Locations.Address
+			{
+				FeatureName = parts[2], SubThoroughfare = street.Success ? street.Groups[1].Value : null, Thoroughfare = street.Success ? street.Groups[2].Value : line[0],
+				Locality = line.ElementAtOrDefault(1), AdminArea = line.Length > 2 ? string.Join(", ", line[2..]) : null, Latitude = lat, Longitude = lon,
+			};
+			lock (HeadlessAndroid.Places)
+				HeadlessAndroid.Places.Add(place);
+			return null;
 		}
 
 		#endregion

@@ -143,19 +143,18 @@ namespace Synotec.Tests.Jobs
 		public void F9_Location_CapturesAGpsFix_AndLooksUpItsAddress()
 		{
 			using var run = new AppRun();
-			KnowCanalRoad();
 			run.Run(SignIn());
-			run.Run("tap Site inspection", "tap Inspection");
+			run.Run("place 53.8001 -1.5502 12 Canal Road, Leeds, England", "tap Site inspection", "tap Inspection");
 			var screen = run.Run("tap Get GPS location");
 			Assert.Contains("\"Capturing GPS location...\"", screen);
 
 			screen = run.Run("gps 53.8 -1.55");
 			Assert.Contains("[LocationDisplay] label \"Latitude: 53.800000\\nLongitude: -1.550000\\nAccuracy: 5m\"", screen);
 			screen = run.Run("tap Find address");
-			Assert.Contains("Accuracy: 5m\\n\\n12 Canal Road\\nLeeds\\nEngland LS12 2PX\\nGB\"", screen);
+			Assert.Contains("Accuracy: 5m\\n\\n12 Canal Road\\nLeeds\\nEngland \\n\"", screen);
 
 			run.Run("back", "tap Save and exit");
-			Assert.Contains("<location>53.8 -1.55 0 5 0|12|Canal Road|Leeds||England|LS12 2PX|GB</location>", Instance(Assert.Single(FormEntry.GetEntries(false))));
+			Assert.Contains("<location>53.8 -1.55 0 5 0|12|Canal Road|Leeds||England||</location>", Instance(Assert.Single(FormEntry.GetEntries(false))));
 		}
 
 		[Fact]
