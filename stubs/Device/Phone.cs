@@ -76,6 +76,8 @@ namespace Synotec.Headless
 					"tap" => Tap(rest),
 					"type" => TypeInto(rest),
 					"back" => Do(HeadlessAndroid.Back),
+					"home" => Do(HeadlessAndroid.Home),
+					"open" => Do(() => HeadlessAndroid.Launch(_app)),
 					"swipe" => Swipe(rest),
 					"draw" => Draw(rest),
 					"zoom" => Zoom(rest),
@@ -88,6 +90,7 @@ namespace Synotec.Headless
 					"nfc" => Nfc(rest),
 					"push" => Push(rest),
 					"link" => Link(rest),
+					"place" => Place(rest),
 					_ => "unknown command " + Q(verb),
 				};
 			}
@@ -243,12 +246,12 @@ namespace Synotec.Headless
 		/// <summary>A picker that fills a named frame goes by the frame's name.</summary>
 		string NameOf(View v) => _names.TryGetValue(v.Id, out var n) ? n : v is Spinner && v.Parent is ViewGroup g && g.ChildCount == 1 ? NameOf(g) : null;
 
-		/// <summary>The activity, its visible views, the open dialogs and picker, the other apps waiting or opened, and the new toasts.</summary>
+		/// <summary>The activity (or the home screen), its visible views, the open dialogs and picker, the other apps waiting or opened, the new toasts and the notifications showing.</summary>
 		public string Screen() => HeadlessAndroid.Run(() =>
 		{
 			var s = new StringBuilder();
-			var activity = HeadlessAndroid.CurrentActivity;
-			s.AppendLine("activity " + (activity?.GetType().Name ?? "none"));
+			var activity = HeadlessAndroid.InBackground ? null : HeadlessAndroid.CurrentActivity;
+			s.AppendLine(HeadlessAndroid.InBackground ? "home screen: the app is in the background" : "activity " + (activity?.GetType().Name ?? "none"));
 			if (activity != null)
 				Describe(activity.Window.DecorView, s, "  ");
 			foreach (var d in HeadlessAndroid.Dialogs)
@@ -280,6 +283,8 @@ namespace Synotec.Headless
 			foreach (var t in toasts.Skip(_toasts))
 				s.AppendLine("toast " + Q(t));
 			_toasts = toasts.Count;
+			foreach (var n in HeadlessAndroid.PostedNotifications.OrderBy(n => n.Key).Select(n => n.Value))
+				s.AppendLine("notification " + Q(HeadlessAndroid.NotificationTitle(n)) + " " + Q(HeadlessAndroid.NotificationText(n)));
 			return s.ToString();
 		});
 
@@ -393,6 +398,8 @@ namespace Synotec.Headless
 		/// <summary>What a touch can reach: the top dialog while one is open, else the top activity.</summary>
 		static View Root()
 		{
+			if (HeadlessAndroid.InBackground)
+				return null;
 			var d = HeadlessAndroid.Dialogs.LastOrDefault();
 			return d != null ? HeadlessAndroid.DialogView(d) : HeadlessAndroid.CurrentActivity?.Window.DecorView;
 		}
@@ -425,6 +432,8 @@ namespace Synotec.Headless
 			if (gap > TimeSpan.Zero)
 				Thread.Sleep(gap);
 			_lastTap = DateTime.UtcNow;
+			if (what.StartsWith("notification ") && HeadlessAndroid.PostedNotifications.Values.FirstOrDefault(n => Same(HeadlessAndroid.NotificationTitle(n), what.Substring(13))) is Notification posted)
+				return Do(() => HeadlessAndroid.TapNotification(posted));
 			var d = HeadlessAndroid.Dialogs.LastOrDefault();
 			if (d != null)
 				foreach (var b in HeadlessAndroid.DialogButtons(d))
@@ -664,12 +673,34 @@ namespace Synotec.Headless
 			return Do(() => HeadlessAndroid.StartActivity(_app.GetType("Synotec.Droid.Activities.AppLinksActivity"), new Intent(Intent.ActionView, Android.Net.Uri.Parse(url))));
 		}
 
-		/// <summary>A push message as the server sends it: one data value holding the JSON of the app's PushMessageDto.</summary>
+		/// <summary>A push message as the server sends it: one data value holding the JSON of the app's PushMessageDto; a last word with "://" is its URL.</summary>
 		static string Push(string rest)
 		{
 			var (title, body) = Split(rest);
-			var json = System.Text.Json.JsonSerializer.Serialize(new { Title = title, Body = body });
+			var url = body.Split(' ').Last() is string last && last.Contains("://") ? last : null;
+			if (url != null)
+				body = body.Substring(0, body.Length - url.Length).TrimEnd();
+			var json = System.Text.Json.JsonSerializer.Serialize(new { Title = title, Body = body, Url = url });
 			return Do(() => HeadlessAndroid.RaisePushMessage(new Dictionary<string, string> { ["message"] = json }));
+		}
+
+		/// <summary>"lat lon address line": the geocoding service knows a place there. The line's first part is the house number and street, the next the town, the rest the region.</summary>
+		static string Place(string rest)
+		{
+			var parts = rest.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length != 3 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
+				|| !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
+				return "place <latitude> <longitude> <address line>";
+			var line = parts[2].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+			var street = Regex.Match(line[0], @"^(\d\S*)\s+(.+)$");
+			var place = new Android.Locations.Address
+			{
+				FeatureName = parts[2], SubThoroughfare = street.Success ? street.Groups[1].Value : null, Thoroughfare = street.Success ? street.Groups[2].Value : line[0],
+				Locality = line.ElementAtOrDefault(1), AdminArea = line.Length > 2 ? string.Join(", ", line[2..]) : null, Latitude = lat, Longitude = lon,
+			};
+			lock (HeadlessAndroid.Places)
+				HeadlessAndroid.Places.Add(place);
+			return null;
 		}
 
 		#endregion

@@ -123,6 +123,7 @@ namespace Android.App
 					Destroy (old);
 			lock (HeadlessAndroid.AppsOnTop)
 				HeadlessAndroid.AppsOnTop.Clear ();
+			HeadlessAndroid.InBackground = false;
 			var prev = Top;
 			if (prev != null && prev.Resumed) {
 				prev.Resumed = false;
@@ -146,6 +147,16 @@ namespace Android.App
 					Finish (prev);
 			}
 			return a;
+		}
+
+		/// <summary>An intent the system sends for the user (a notification's content intent): to the app's activity it names or whose manifest
+		/// filter takes it, else to another app; an intent with no action reaches nothing.</summary>
+		internal static void Send (Intent intent)
+		{
+			if ((intent.Component ?? Android.Content.PM.PackageManager.ResolveActivity (intent)) is Type activity)
+				Launch (activity, intent, null, -1);
+			else if (intent.Action != null)
+				Start (Application.Context, intent, -1);
 		}
 
 		/// <summary>Another app covers the activity: it pauses and stops.</summary>
@@ -254,9 +265,9 @@ namespace Android.App
 	{
 		internal ActivityManager () { }
 
-		/// <summary>The app is the one process, always in the foreground.</summary>
+		/// <summary>The app is the one process, in the foreground unless the home key sent it to the background.</summary>
 		public virtual System.Collections.Generic.IList<Android.App.ActivityManager.RunningAppProcessInfo>? RunningAppProcesses =>
-			new List<RunningAppProcessInfo> { new RunningAppProcessInfo { ProcessName = HeadlessAndroid.PackageName, Importance = Importance.Foreground } };
+			new List<RunningAppProcessInfo> { new RunningAppProcessInfo { ProcessName = HeadlessAndroid.PackageName, Importance = HeadlessAndroid.InBackground ? Importance.Background : Importance.Foreground } };
 
 		public class RunningAppProcessInfo : Java.Lang.Object
 		{
@@ -506,6 +517,7 @@ namespace Android.App
 
 	public enum Importance
 	{
+		Background = 400,
 		Foreground = 100,
 	}
 
@@ -588,6 +600,9 @@ namespace Android.App
 		}
 
 		internal Intent Intent { get; }
+
+		/// <summary>Starts the activity, as when the system sends the pending intent.</summary>
+		internal void Send () => ActivityRuntime.Send (Intent);
 
 		public static Android.App.PendingIntent? GetActivity (Android.Content.Context? context, int requestCode, Android.Content.Intent? intent, Android.App.PendingIntentFlags flags) => new PendingIntent (intent);
 	}
