@@ -308,7 +308,7 @@ namespace Synotec.Common
                         return false;
                     }
 
-                    string[] languages = strResult.Split(XFormAnswerDataSerializer.Delimiter);
+                    string[] languages = strResult.Length == 0 ? new string[0] : strResult.Split(XFormAnswerDataSerializer.Delimiter);
 
                     if (languages.Length == 0 && RowValues.Length == 0)
                     {
