@@ -168,7 +168,14 @@ namespace Synotec.Common
             {
                 // dataValue is used as the pattern after lower-casing, so upper-case escapes or
                 // classes such as \D or \S change meaning.
-                return Regex.IsMatch(cellValue, dataValue);
+                try
+                {
+                    return Regex.IsMatch(cellValue, dataValue);
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
             }
 
             // A cell that cannot be converted to a number yields the MinValue sentinel and fails
