@@ -37,7 +37,7 @@ namespace Synotec.Common.Utils
         }
 
         private const string LOCATIONIQ_GEOCODE_URL =
-            "http://locationiq.org/v1/search.php?key=YOUR_LOCATIONIQ_API_KEY&format=json&addressdetails=1&q={0}";
+            "https://locationiq.org/v1/search.php?key=YOUR_LOCATIONIQ_API_KEY&format=json&addressdetails=1&q={0}";
 
         public static List<LocationIQPlace> Geocode(string query)
         {
@@ -56,7 +56,7 @@ namespace Synotec.Common.Utils
         }
 
         private const string LOCATIONIQ_REVERSE_URL =
-          "http://locationiq.org/v1/reverse.php?key=YOUR_LOCATIONIQ_API_KEY&format=json&addressdetails=1&zoom=18&lat={0}&lon={1}";
+          "https://locationiq.org/v1/reverse.php?key=YOUR_LOCATIONIQ_API_KEY&format=json&addressdetails=1&zoom=18&lat={0}&lon={1}";
 
         public static List<LocationIQPlace> ReverseGeocode(double lat, double lon)
         {
