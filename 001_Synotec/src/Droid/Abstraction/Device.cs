@@ -178,7 +178,7 @@ namespace Synotec.Droid.Abstraction
                 var cleanedUrlComponents = url.GetUrlAndCredentials();
                 intent.SetData(Android.Net.Uri.Parse(cleanedUrlComponents.RawUrl));
             }
-            builder.SetContentIntent(PendingIntent.GetActivity(currentView.ApplicationContext, 0, intent, PendingIntentFlags.Mutable));
+            builder.SetContentIntent(PendingIntent.GetActivity(currentView.ApplicationContext, 0, intent, PendingIntentFlags.Immutable));
 
             if (playSound)
             {
