@@ -69,7 +69,7 @@ namespace Synotec.Droid.Abstraction
 					var addresses = coder.GetFromLocationName(addressText, 10);
 					if (addresses == null || addresses.Count == 0)
 					{
-						_geocodeCallback(null);
+						if (_geocodeCallback == callback) callback(null);
 						return;
 					}
 					var list = new List<GeoPosition>();
@@ -82,18 +82,18 @@ namespace Synotec.Droid.Abstraction
 							Title = address.FeatureName
 						});
 					}
-					_geocodeCallback(list);
+					if (_geocodeCallback == callback) callback(list);
 				}
 				catch (Exception ex)
 				{
 					AppConfig.Logger.Error("Geocode", ex);
-					if (_geocodeCallback != null) _geocodeCallback(null);
+					if (_geocodeCallback == callback && callback != null) callback(null);
 				}
 				finally
 				{
-					// This clears the shared field. If a newer request has started by then, its
-					// callback is dropped.
-					_geocodeCallback = null;
+					// This clears the shared field unless a newer request has replaced its
+					// callback.
+					if (_geocodeCallback == callback) _geocodeCallback = null;
 				}
 			}).Start();
 		}
@@ -111,7 +111,7 @@ namespace Synotec.Droid.Abstraction
 					var addresses = coder.GetFromLocation(pos.Latitude, pos.Longitude, 1);
 					if (addresses == null || addresses.Count == 0)
 					{
-						_reverseGeocodeCallback(null);
+						if (_reverseGeocodeCallback == callback) callback(null);
 						return;
 					}
 					var a = new GeoAddress
@@ -124,16 +124,16 @@ namespace Synotec.Droid.Abstraction
 						PostalCode = addresses[0].PostalCode,
 						CountryISO = addresses[0].CountryCode
 					};
-					_reverseGeocodeCallback(a);
+					if (_reverseGeocodeCallback == callback) callback(a);
 				}
 				catch (Exception ex)
 				{
 					AppConfig.Logger.Error("ReverseGeocode", ex);
-					if (_reverseGeocodeCallback != null) _reverseGeocodeCallback(null);
+					if (_reverseGeocodeCallback == callback && callback != null) callback(null);
 				}
 				finally
 				{
-					_reverseGeocodeCallback = null;
+					if (_reverseGeocodeCallback == callback) _reverseGeocodeCallback = null;
 				}
 			}).Start();
 		}
