@@ -96,10 +96,17 @@ namespace Synotec.Droid.Abstraction
                     bool navResult = false;
                     try
                     {
-                        // The activity is started even when permission was refused; navResult just
+                        // The activity is started only when permission was granted; navResult
                         // carries the permission outcome to the caller.
                         navResult = permResult;
-                        CurrentActivity.StartActivity(mapping.ViewType);
+                        if (permResult)
+                        {
+                            CurrentActivity.StartActivity(mapping.ViewType);
+                        }
+                        else
+                        {
+                            ScreenStack.Pop().Exit();
+                        }
                     }
                     catch(Exception ex)
                     {
@@ -123,7 +130,14 @@ namespace Synotec.Droid.Abstraction
                     try
                     {
                         navResult = permResult;
-                        CurrentActivity.StartActivity(mapping.ViewType);
+                        if (permResult)
+                        {
+                            CurrentActivity.StartActivity(mapping.ViewType);
+                        }
+                        else
+                        {
+                            ScreenStack.Pop().Exit();
+                        }
                     }
                     catch (Exception ex)
                     {
