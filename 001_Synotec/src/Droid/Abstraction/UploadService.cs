@@ -90,12 +90,6 @@ namespace Synotec.Droid.Abstraction
         {
             try
             {
-                // With nothing pending, the service returns without ever calling StartForeground.
-                if ((FileUploader.GetPendingUploadFiles()?.Count ?? 0) == 0)
-                {
-                    return StartCommandResult.Sticky;
-                }
-
                 _notificationManager = NotificationManagerCompat.From(this);
                 var notification = new NotificationCompat.Builder(this)
                     .SetContentTitle(AppStrings.Current.UploadingFiles)
@@ -108,6 +102,13 @@ namespace Synotec.Droid.Abstraction
                 // Must run soon after StartForegroundService on API 26 and later, or the system
                 // stops the app.
                 StartForeground(SERVICE_RUNNING_NOTIFICATION_ID, notification);
+
+                // With nothing pending, the service stops again straight after StartForeground.
+                if ((FileUploader.GetPendingUploadFiles()?.Count ?? 0) == 0)
+                {
+                    this.StopAll();
+                    return StartCommandResult.NotSticky;
+                }
 
                 // Refreshes the remaining-file count every second while the upload runs.
                 this._notificationTimer = new System.Timers.Timer { Interval = 1000, AutoReset = true };
