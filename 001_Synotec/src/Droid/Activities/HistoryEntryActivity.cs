@@ -33,6 +33,7 @@ namespace Synotec.Droid.Activities
             base.OnResume();
 
             _answersLayout = FindViewById<LinearLayout>(Resource.Id.screenAnswers);
+            _answersLayout.RemoveAllViews();
 
             // Each repeat group label is shown once, no matter how many repeat entries share that
             // name.
