@@ -142,7 +142,7 @@ namespace Synotec.Droid.Activities
         {
             if (AppConfig.Styles.HasImageBackground)
                 Window.SetBackgroundDrawableResource(Synotec.Droid.Resource.Drawable.login);
-            else
+            else if (IPresenter?.VPage?.BgGradient != null)
             {
                 var bg = LayoutUtils.GetCustomBackground(IPresenter.VPage.BgGradient.Select(c => (int)c.Color.ToColor()).ToArray(), CornerRadius.None, Android.Graphics.Color.Transparent, 0);
                 Window.SetBackgroundDrawable(bg);
@@ -257,7 +257,7 @@ namespace Synotec.Droid.Activities
                 // creating a new one. Android 12 and later require an explicit mutability flag on
                 // a PendingIntent.
                 var nfcIntent = new Intent(this, GetType()).AddFlags(ActivityFlags.SingleTop);
-                var pendingNFCIntent = PendingIntent.GetActivity(this, 0, nfcIntent, PendingIntentFlags.Immutable);
+                var pendingNFCIntent = PendingIntent.GetActivity(this, 0, nfcIntent, PendingIntentFlags.Mutable);
                 // Only ACTION_TAG_DISCOVERED is filtered, with no tech lists.
                 NfcAdapter.EnableForegroundDispatch(this, pendingNFCIntent, new[] { new IntentFilter(NfcAdapter.ActionTagDiscovered) }, null);
             }
