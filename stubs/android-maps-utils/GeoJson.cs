@@ -27,6 +27,8 @@ namespace Android.Gms.Maps.Utils.Data
 	{
 		/// <summary>Puts the features on the map: polygons, lines and points (as markers).</summary>
 		public abstract void AddLayerToMap ();
+		/// <summary>Takes the features that AddLayerToMap put on the map off it again.</summary>
+		public abstract void RemoveLayerFromMap ();
 	}
 }
 
@@ -79,6 +81,7 @@ namespace Android.Gms.Maps.Utils.Data.GeoJson
 	{
 		readonly GoogleMap _map;
 		readonly List<GeoJsonFeature> _features = new List<GeoJsonFeature> ();
+		readonly List<System.Action> _removals = new List<System.Action> ();
 
 		public GeoJsonLayer (GoogleMap map, JSONObject geoJsonFile)
 		{
@@ -109,21 +112,27 @@ namespace Android.Gms.Maps.Utils.Data.GeoJson
 			foreach (var f in _features)
 				switch (f.Geometry) {
 				case GeoJsonPoint p:
-					_map.AddMarker (new MarkerOptions ().SetPosition (p.Coordinates));
+					_removals.Add (_map.AddMarker (new MarkerOptions ().SetPosition (p.Coordinates)).Remove);
 					break;
 				case GeoJsonLineString l:
 					var line = new PolylineOptions ().InvokeColor (f.LineStringStyle.Color).InvokeWidth (10);
 					l.Coordinates.ForEach (c => line.Add (c));
-					_map.AddPolyline (line);
+					_removals.Add (_map.AddPolyline (line).Remove);
 					break;
 				case GeoJsonPolygon g:
 					var polygon = new PolygonOptions ().InvokeStrokeColor (f.PolygonStyle.StrokeColor).InvokeStrokeWidth (f.PolygonStyle.PolygonStrokeWidth).InvokeFillColor (f.PolygonStyle.FillColor);
 					g.Rings [0].ForEach (c => polygon.Add (c));
 					foreach (var hole in g.Rings.Skip (1))
 						polygon.AddHole (hole);
-					_map.AddPolygon (polygon);
+					_removals.Add (_map.AddPolygon (polygon).Remove);
 					break;
 				}
+		}
+
+		public override void RemoveLayerFromMap ()
+		{
+			_removals.ForEach (remove => remove ());
+			_removals.Clear ();
 		}
 
 		static GeoJsonFeature Feature (JsonElement f)

@@ -17,6 +17,7 @@ using Synotec.Mobile.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Android.App;
 using Android.Gms.Maps.Utils.Clustering;
 using Android.Gms.Maps.Utils.Clustering.Algorithm;
@@ -53,6 +54,7 @@ namespace Synotec.Droid
         private List<ClusterItem> _initialRegion;
         private GeoPoint _initialMapCenter;
         private Polyline _routeLine;
+        private GeoJsonLayer _geoJsonLayer;
         string _destinationUri;
         private List<int> _toIterate = new List<int>();
         private List<int> _iterated = new List<int>();
@@ -112,11 +114,16 @@ namespace Synotec.Droid
 
         private void PlaceAnnotations()
         {
-            if (Annotations.IsNullOrEmpty() || _map == null)
+            if (_map == null)
                 return;
             try
             {
                 DisposeClusterItems();
+                if (Annotations.IsNullOrEmpty())
+                {
+                    _clusterManager?.Cluster();
+                    return;
+                }
 
                 _clusters = new List<ClusterItem>();
                 foreach (var ann in Annotations)
@@ -178,12 +185,16 @@ namespace Synotec.Droid
         {
             try
             {
+                _geoJsonLayer?.RemoveLayerFromMap();
+                _geoJsonLayer = null;
+
                 if (OverlayGeo.IsNullOrEmpty())
                     return;
 
                 var l = new GeoJsonLayer(_map, new JSONObject(OverlayGeo));
                 AddFeaturesToMap(l);
                 l.AddLayerToMap();
+                _geoJsonLayer = l;
             }
             catch (Exception e)
             {
@@ -197,7 +208,7 @@ namespace Synotec.Droid
         /// </summary>
         private Color GetColor(string hex, string opacityString = "1")
         {
-            var opacity = double.TryParse(opacityString, out var val) ? val : 1;
+            var opacity = double.TryParse(opacityString, NumberStyles.Float, CultureInfo.InvariantCulture, out var val) ? val : 1;
             var color = Color.ParseColor(hex);
             return Color.Argb((int)(opacity * 255), color.R, color.G, color.B);
         }
@@ -602,7 +613,7 @@ namespace Synotec.Droid
                 _routeLine.Remove();
             }
 
-            if (_mapFragment == null || _map == null || _locations?.Count == 0)
+            if (_mapFragment == null || _map == null || routeWayPoints?.Count == 0)
                 return;
 
             var lineOptions = new PolylineOptions();
