@@ -61,8 +61,8 @@ namespace Synotec.Droid
 			_answer.SetHorizontallyScrolling(false);
 			_answer.SetBackgroundColor(Color.Transparent);
 			_answer.SetPadding(10.Dps(), _answer.PaddingTop, 10.Dps(), _answer.PaddingBottom);
-			using(var sensitivity = new AdjustResizeTouchListener(context))
-				_answer.SetOnTouchListener(sensitivity);
+			var sensitivity = new AdjustResizeTouchListener(context);
+			_answer.SetOnTouchListener(sensitivity);
 			
 			BindingHelper.RegisterView("Answer", _answer);
 			this.AddView(_answer);
