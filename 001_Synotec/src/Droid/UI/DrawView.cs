@@ -299,6 +299,9 @@ namespace Synotec.Droid.UI
                 return;
             }
 
+            _captureCanvas?.Dispose();
+            _captureCanvas = new Canvas(_captureBitmap);
+
             using (var os = AppConfig.FileSystem.FileOpen(filePath, FileMode.OpenOrCreate))
             {
                 _captureBitmap.Compress(Bitmap.CompressFormat.Png, 100, os);
@@ -430,11 +433,13 @@ namespace Synotec.Droid.UI
                             scaledHeight = h;
                         }
 
-                        // The `using` disposes the unscaled source once the scaled copy replaces
+                        // The unscaled source is disposed once a separate scaled copy replaces
                         // it.
-                        using (var scaledBackgroundBitmap = _backgroundBitmap)
+                        var scaledBackgroundBitmap = _backgroundBitmap;
+                        _backgroundBitmap = Bitmap.CreateScaledBitmap(scaledBackgroundBitmap, scaledWidth, scaledHeight, false);
+                        if (scaledBackgroundBitmap != _backgroundBitmap)
                         {
-                            _backgroundBitmap = Bitmap.CreateScaledBitmap(scaledBackgroundBitmap, scaledWidth, scaledHeight, false);
+                            scaledBackgroundBitmap.Dispose();
                         }
                     }
 
