@@ -195,8 +195,11 @@ namespace Synotec.Droid.UI
                 return base.PerformClick();
             }
 
-            // Multi-select requires SetItems to have been called first, because _items is read
-            // without a null check.
+            // Multi-select shows no dialog until SetItems has been called.
+            if (_items == null)
+            {
+                return true;
+            }
             var template = _items.Select(i => i.Text).ToArray();
             var bools = _items.Select(i => i.Selected).ToArray();
             AlertDialog.Builder builder = new AlertDialog.Builder(Context);
