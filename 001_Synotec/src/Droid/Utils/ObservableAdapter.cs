@@ -109,6 +109,11 @@ namespace Synotec.Droid.Utils
                     viewHolder.Description.Text = desc;
                     viewHolder.Description.Visibility = Android.Views.ViewStates.Visible;
                 }
+                else
+                {
+                    viewHolder.Description.Text = "";
+                    viewHolder.Description.Visibility = Android.Views.ViewStates.Gone;
+                }
 
                 var disp = _collection[position] as IDisplayable;
                 viewHolder.SubHeading.Text = disp.SubHeading;
@@ -138,6 +143,11 @@ namespace Synotec.Droid.Utils
                         drawable?.Dispose();
                     }
                 }
+            }
+            else if (viewHolder.Icon != null)
+            {
+                viewHolder.Icon.SetImageDrawable(null);
+                viewHolder.Icon.Visibility = Android.Views.ViewStates.Gone;
             }
 			return convertView;
 		}
