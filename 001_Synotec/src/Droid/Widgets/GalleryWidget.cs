@@ -54,9 +54,8 @@ namespace Synotec.Droid.Widgets
 				_search.SetTextSize(ComplexUnitType.Dip, _AnswerFontSize);
 				_search.SetBackgroundColor(Color.Transparent);
 				_search.SetPadding(DroidUtils.Dps(10), _search.PaddingTop, DroidUtils.Dps(10), _search.PaddingBottom);
-                // The listener is handed to the view before the using block disposes the managed
-                // wrapper.
-                using (var touchListener = new AdjustResizeTouchListener(context))
+                // The listener is handed to the view, which keeps it for as long as the view lives.
+                var touchListener = new AdjustResizeTouchListener(context);
                     _search.SetOnTouchListener(touchListener);
                 using (var answerLayoutParams = GetAnswerLayout())
 				    _search.LayoutParameters = answerLayoutParams;
@@ -211,7 +210,7 @@ namespace Synotec.Droid.Widgets
                         if (row.Count == 0)
                             continue;
 
-                        using (var itemLayout = new LinearLayout(base.Context))
+                        var itemLayout = new LinearLayout(base.Context);
                         {
                             // The same params object is set up again for every cell in this row.
                             // Each cell gets the same gravity, width and weight.
