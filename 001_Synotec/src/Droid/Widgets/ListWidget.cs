@@ -123,14 +123,19 @@ namespace Synotec.Droid.Widgets
 
             // A selection change redraws every button's gradient from its choice colour. This
             // assumes _buttons still mirrors FilteredChoices; if the list changed before the
-            // rebuild ran, _buttons[index] can be out of range.
-            if (e.PropertyName == "SelectedChoice_Text")
+            // rebuild ran, the redraw is skipped and the pending rebuild creates fresh buttons.
+            if (e.PropertyName == "SelectedChoice_Text" && _buttons.Count == ViewModel.FilteredChoices.Count)
             {
                 foreach (var btn in ViewModel.FilteredChoices)
                 {
                     var index = ViewModel.FilteredChoices.IndexOf(btn);
 
                     var buttonView = _buttons[index] as Button;
+
+                    if (buttonView == null || buttonView.Text != btn.Label_Text)
+                    {
+                        continue;
+                    }
 
                     // The drawable is disposed as a managed wrapper once assigned; the view keeps
                     // the Java object.
