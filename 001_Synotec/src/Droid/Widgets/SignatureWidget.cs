@@ -101,7 +101,7 @@ namespace Synotec.Droid.Widgets
 		    {
 			    FormEntryActivity.IgnoreTouches = true;
 		    }
-		    else if (action == MotionEventActions.Up)
+		    else if (action == MotionEventActions.Up || action == MotionEventActions.Cancel)
 		    {
 			    FormEntryActivity.IgnoreTouches = false;
 
@@ -133,7 +133,7 @@ namespace Synotec.Droid.Widgets
             }
 	        else if (e.PropertyName == "SignatureImage_ReadOnly" && _DrawView != null)
 	        {
-		        _DrawView.IsReadOnly = ViewModel.SignatureImage_ReadOnly;
+		        _DrawView.IsReadOnly = ViewModel.IsReadOnly || ViewModel.SignatureImage_ReadOnly;
 	        }
 			else if (e.PropertyName == "BinaryPath" 
 				|| e.PropertyName == "ShowIcon")

@@ -98,10 +98,10 @@ namespace Synotec.Mobile.UI
         void OnTouch(object sender, View.TouchEventArgs e)
         {
             // While a stroke is in progress the form ignores touches so it does not scroll; it
-            // releases them only on Up.
+            // releases them on Up or when the system cancels the stroke.
             var formActivity = GetContext() as FormActivity;
             if (formActivity != null)
-                formActivity.IgnoreTouches = e.Event.Action != MotionEventActions.Up;
+                formActivity.IgnoreTouches = e.Event.Action != MotionEventActions.Up && e.Event.Action != MotionEventActions.Cancel;
 
             (sender as DrawView).OnTouch(sender as View, e.Event);
         }
