@@ -44,10 +44,7 @@ namespace Synotec.Droid.Widgets
             _answer.FocusChange += AnswerFocusChanged;
             // Every touch on the field switches the window to AdjustResize, so the on-screen
             // keyboard shrinks the layout instead of covering the field.
-            using (var touchListener = new AdjustResizeTouchListener(context))
-            {
-                _answer.SetOnTouchListener(touchListener);
-            }
+            _answer.SetOnTouchListener(new AdjustResizeTouchListener(context));
 
             _answer.KeyPress += HandleKeyPress;
 
@@ -115,6 +112,7 @@ namespace Synotec.Droid.Widgets
         private void HandleKeyPress(object sender, View.KeyEventArgs e)
         {
             e.Handled = false;
+            if (e.Event.Action != KeyEventActions.Down) return;
 
             // Enter only moves on from a single-line field, and only once. Multi-line fields keep
             // Enter for new lines.
@@ -151,6 +149,7 @@ namespace Synotec.Droid.Widgets
                 if (_keyboardWasHidden)
                 {
                     ((Activity)FormEntryActivity).OnBackPressed();
+                    e.Handled = true;
                 }
                 _keyboardWasHidden = true;
             }
@@ -173,7 +172,7 @@ namespace Synotec.Droid.Widgets
 
             if (ViewModel.AnswerFormat == StringFormat.EmailAddress)
             {
-                _answer.InputType = InputTypes.TextVariationEmailAddress;
+                _answer.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
             }
             else if (ViewModel.AnswerFormat == StringFormat.LocalPhone)
             {
@@ -195,7 +194,7 @@ namespace Synotec.Droid.Widgets
             }
             else if (ViewModel.AnswerFormat == StringFormat.WebAddress)
             {
-                _answer.InputType = InputTypes.TextVariationUri;
+                _answer.InputType = InputTypes.ClassText | InputTypes.TextVariationUri;
             }
             else
             {
@@ -207,7 +206,7 @@ namespace Synotec.Droid.Widgets
                 }
                 if (ViewModel.DisablePredictiveSpelling)
                 {
-                    _answer.InputType = ViewModel.DisablePredictiveSpelling ? InputTypes.TextVariationEmailAddress : InputTypes.ClassText | InputTypes.TextFlagCapSentences;
+                    _answer.InputType = ViewModel.DisablePredictiveSpelling ? InputTypes.ClassText | InputTypes.TextVariationEmailAddress : InputTypes.ClassText | InputTypes.TextFlagCapSentences;
                 }
                 if (ViewModel.NumLines > 1)
                 {
