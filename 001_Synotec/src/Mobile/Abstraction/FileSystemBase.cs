@@ -203,9 +203,9 @@ namespace Synotec.Mobile.Abstraction
                     }
                     else
                     {
-                        // OpenWrite does not truncate. If the new encrypted output is shorter than
-                        // the existing file, old trailing bytes remain after it.
-                        using (var fs = System.IO.File.OpenWrite(filePath))
+                        // Create mode truncates an existing file, so no old trailing bytes remain
+                        // after shorter encrypted output.
+                        using (var fs = System.IO.File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
                             AppConfig.Crypto.EncryptTextFile(contents, fs);
                     }
                     // Leaves the retry loop only after a write has fully succeeded.
@@ -240,7 +240,7 @@ namespace Synotec.Mobile.Abstraction
                     }
                     else
                     {
-                        using (var fs = System.IO.File.OpenWrite(filePath))
+                        using (var fs = System.IO.File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
                             AppConfig.Crypto.EncryptBytesFile(contents, fs);
                     }
                     return;
