@@ -424,7 +424,7 @@ namespace Synotec.Mobile.Abstraction
                     GeoMapType type = GeoMapType.Standard;
                     var bits = interaction.InteractValue.Split('|');
                     if (bits.Length > 1)
-                        type = (GeoMapType)Enum.Parse(typeof(GeoMapType), interaction.InteractValue);
+                        type = (GeoMapType)Enum.Parse(typeof(GeoMapType), bits[1]);
 
                     Navigate(AppView.MapDisplay, new object[] { bits[0], title, false, type });
                     return null;
@@ -435,7 +435,7 @@ namespace Synotec.Mobile.Abstraction
                     GeoMapType type = GeoMapType.Standard;
                     var bits = interaction.InteractValue.Split('|');
                     if (bits.Length > 1)
-                        type = (GeoMapType)Enum.Parse(typeof(GeoMapType), interaction.InteractValue);
+                        type = (GeoMapType)Enum.Parse(typeof(GeoMapType), bits[1]);
 
                     string[] coords = bits[0].Split(' ');
 
