@@ -140,19 +140,19 @@ namespace Synotec.Mobile
         public double GetLatitude()
         {
             if (this.Type == FormElementType.GeoPoint)
-                return this.Value.ToGeoPosition().Latitude;
+                return this.Value.ToGeoPosition()?.Latitude ?? 0;
 
             return this.Type == FormElementType.Image
-                ? SharedUtils.GetMediaGeo(this.Value).ToGeoPosition().Latitude : 0;
+                ? SharedUtils.GetMediaGeo(this.Value).ToGeoPosition()?.Latitude ?? 0 : 0;
         }
 
         public double GetLongitude()
         {
             if (this.Type == FormElementType.GeoPoint)
-                return this.Value.ToGeoPosition().Longitude;
+                return this.Value.ToGeoPosition()?.Longitude ?? 0;
 
             return this.Type == FormElementType.Image
-               ? SharedUtils.GetMediaGeo(this.Value).ToGeoPosition().Longitude : 0;
+               ? SharedUtils.GetMediaGeo(this.Value).ToGeoPosition()?.Longitude ?? 0 : 0;
         }
 
         public Uri GetStaticMapImageUri()
