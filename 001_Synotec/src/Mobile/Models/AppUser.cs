@@ -422,9 +422,8 @@ namespace Synotec.Mobile.Models
                 AppConfig.Provider.PublicKey = AppConfig.Crypto.EncryptString(publicKey);
                 AppConfig.Provider.Update();
             }
-            // This dereferences AppConfig.Provider without a null check, unlike the public-key
-            // lookup above it.
-            if (AppConfig.Provider.Config.SaveUser)
+            // A missing provider or config counts as not saving the user.
+            if (AppConfig.Provider?.Config?.SaveUser == true)
                 AppConfig.DeviceInfo.SavedPassword = newPassword;
         }
 
@@ -715,9 +714,9 @@ namespace Synotec.Mobile.Models
             // Builds a random numeric key in the range 100000 to int.MaxValue - 1. The random uint
             // is reduced modulo (int.MaxValue - 100000), which keeps the cast to int non-negative,
             // and adding 100000 guarantees at least six digits. For example, a random value of 5
-            // gives "100005". The plain key is not kept in FileKeyPlain here; it only becomes
-            // available again through TryDecrypt.
+            // gives "100005". The plain key is kept in FileKeyPlain before it is encrypted.
             FileKey = (100000 + (int)(BitConverter.ToUInt32(keyBytes, 0) % (uint)(int.MaxValue - 100000))).ToString();
+            FileKeyPlain = FileKey;
             // FileKey overwrites the plain value with its encrypted form, so only the encrypted
             // key reaches disk.
             FileKey = AppConfig.Crypto.EncryptString(FileKey);
