@@ -151,17 +151,20 @@ namespace Synotec.Mobile.Models
         }
 
         /// <summary>
-        /// The lookup is not itself locked, so two threads calling this for a new Id at the same
-        /// time can both try to add it.
+        /// The lookup is locked, so two threads calling this for a new Id at the same time get
+        /// the same object.
         /// </summary>
         public object GetLockObj()
         {
-            if (!_lockObjs.ContainsKey(Id))
+            lock (_lockObjs)
             {
-                _lockObjs.Add(Id, new object());
-            }
+                if (!_lockObjs.ContainsKey(Id))
+                {
+                    _lockObjs.Add(Id, new object());
+                }
 
-            return _lockObjs[Id];
+                return _lockObjs[Id];
+            }
         }
 
         public int GetColumnIndexIfInRange(int? tryIndex)
@@ -279,21 +282,19 @@ namespace Synotec.Mobile.Models
             {
                 foreach (var filter in filters)
                 {
-                    // A filter's own column is added if missing; its referenced row-variable
-                    // columns are added only when its own column was already present.
+                    // A filter's own column is added if missing, along with its referenced
+                    // row-variable columns.
                     if (!usedCols.Exists(c => c == filter.Header))
                     {
                         usedCols.AddIfNotExists(filter.Header);
                     }
-                    else
+
+                    //Add referenced TV columns
+                    if (filter.FormulaRowVars != null)
                     {
-                        //Add referenced TV columns
-                        if (filter.FormulaRowVars != null)
+                        foreach (var tvHeaderIdx in filter.FormulaRowVars.Keys)
                         {
-                            foreach (var tvHeaderIdx in filter.FormulaRowVars.Keys)
-                            {
-                                usedCols.AddIfNotExists(tvHeaderIdx);
-                            }
+                            usedCols.AddIfNotExists(tvHeaderIdx);
                         }
                     }
 
@@ -535,9 +536,9 @@ namespace Synotec.Mobile.Models
 
         public ScreenDesignInteraction GetInteractionForRow(RowData row)
         {
-            // Column 0 is used when InteractColumn is 0 or beyond the row's width.
+            // Column 0 is used when InteractColumn is 0 or less, or beyond the row's width.
             var interactValue = row.Data[0];
-            if (InteractColumn != 0 && row.Data.Count > InteractColumn)
+            if (InteractColumn > 0 && row.Data.Count > InteractColumn)
             {
                 interactValue = row.Data[InteractColumn];
             }
@@ -775,6 +776,18 @@ namespace Synotec.Mobile.Models
                     var filePath = ColFilePath(i);
                     AppConfig.FileSystem.FileWriteText(filePath, data.ShardedJsvColumns[i], AppConfig.UseEncryption);
                 }
+
+                lock (_rowCache)
+                {
+                    _rowCache.Remove(Id);
+                }
+
+                if (data.ShardedJsvColumns.Count > 0)
+                {
+                    RowCount = TypeSerializer.DeserializeFromString<List<string>>(data.ShardedJsvColumns[0])?.Count ?? 0;
+                }
+
+                Update();
             }
             else if (!string.IsNullOrEmpty(data.ItemsJsv))
             {
@@ -918,7 +931,10 @@ namespace Synotec.Mobile.Models
 
         public static void ClearRowCache()
         {
-            _rowCache?.Clear();
+            lock (_rowCache)
+            {
+                _rowCache.Clear();
+            }
         }
 
         /// <summary>
@@ -994,7 +1010,10 @@ namespace Synotec.Mobile.Models
 
                 // The cache for this source is dropped only after every file has been written, so
                 // the next load reads the new files. On failure the cache is kept.
-                _rowCache.Remove(this.Id);
+                lock (_rowCache)
+                {
+                    _rowCache.Remove(this.Id);
+                }
             }
 
             // RowCount and the stored record are updated outside the lock, and only when writing
@@ -1048,12 +1067,15 @@ namespace Synotec.Mobile.Models
                 }
                 catch (Exception)
                 {
-                    if (!_rowCache.ContainsKey(Id))
+                    lock (_rowCache)
                     {
-                        throw;
-                    }
+                        if (!_rowCache.ContainsKey(Id))
+                        {
+                            throw;
+                        }
 
-                    _rowCache.Remove(Id);
+                        _rowCache.Remove(Id);
+                    }
                     _lastColLoaded = 0;
                     return LoadRowsFromShardsInternal(columns);
                 }
@@ -1063,7 +1085,10 @@ namespace Synotec.Mobile.Models
                 // The re-download is queued before the cache is cleared and the error is logged.
                 ReDownload(10);
 
-                _rowCache.Remove(Id);
+                lock (_rowCache)
+                {
+                    _rowCache.Remove(Id);
+                }
                 AppConfig.Logger.Error("DataSource.LoadFromShards", e);
 
                 throw new ArgumentException(AppStrings.Current.FailedToLoadColumn.FormatWith(_lastColLoaded, this.Name));
@@ -1107,9 +1132,13 @@ namespace Synotec.Mobile.Models
         {
             DataSourceRowCache cached = null;
             var colsToLoad = columns.ToList();
-            if (_rowCache.ContainsKey(Id))
+            lock (_rowCache)
             {
-                cached = _rowCache[Id];
+                _rowCache.TryGetValue(Id, out cached);
+            }
+
+            if (cached != null)
+            {
 
                 // When every requested column is already cached, the cached rows are returned
                 // without any file access; the list is copied so callers can reorder or filter it
@@ -1201,11 +1230,14 @@ namespace Synotec.Mobile.Models
                 colsToLoad.AddRange(cached.ColumnsLoaded);
             }
 
-            CacheRows(res, colsToLoad);
-            // The returned list is taken from the cache, not from res, so callers see the merged
-            // rows when earlier columns were already cached; it is a shallow copy, so the RowData
-            // objects are shared with the cache.
-            return _rowCache[Id].Rows.ToList();
+            lock (_rowCache)
+            {
+                CacheRows(res, colsToLoad);
+                // The returned list is taken from the cache, not from res, so callers see the merged
+                // rows when earlier columns were already cached; it is a shallow copy, so the RowData
+                // objects are shared with the cache.
+                return _rowCache[Id].Rows.ToList();
+            }
         }
 
         public bool AutoDownloadImages(RowData item, int colIdx)
