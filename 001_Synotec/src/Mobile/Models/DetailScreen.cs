@@ -55,7 +55,11 @@ namespace Synotec.Mobile.Models
                 return null;
             }
             var results = new List<int>();
-            // Layout can be null when its file is missing, which would throw here.
+            // Layout can be null when its file is missing, in which case no columns are bound.
+            if (Layout == null)
+            {
+                return results;
+            }
             foreach (var ctl in Layout.Controls)
             {
                 // Column indexes are merged without duplicates across every bindable property of
