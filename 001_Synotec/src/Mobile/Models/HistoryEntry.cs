@@ -225,9 +225,11 @@ namespace Synotec.Mobile.Models
                 if (clearDataFiles)
                 {
                     var entry = FormEntry.Get(Id);
-                    if (entry == null)
+                    // Only a completed entry that no longer waits to upload goes with its history,
+                    // and its files too unless some still wait to upload.
+                    if (entry != null && entry.IsComplete && Transfer.Get(Id, TransferType.FormEntry) == null)
                     {
-                        clearDataFiles = Transfer.Get(Id, TransferType.FormEntryFileUp) != null;
+                        clearDataFiles = Transfer.Get(Id, TransferType.FormEntryFileUp) == null;
                         entry.Delete(clearDataFiles);
                     }
                 }
