@@ -64,6 +64,11 @@ namespace Synotec.Mobile.Models
             }
 
             var columnBinds = new List<int>();
+            if (Layout == null)
+            {
+                return columnBinds;
+            }
+
             foreach (var ctrl in Layout.Controls)
             {
                 // Button and interaction formulas are resolved against the headers. Only
