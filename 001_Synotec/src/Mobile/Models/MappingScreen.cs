@@ -63,6 +63,10 @@ namespace Synotec.Mobile.Models
             }
 
             var columnBinds = new List<int>();
+            if (Layout == null)
+            {
+                return columnBinds;
+            }
             foreach (var ctrl in Layout.Controls)
             {
                 columnBinds.AddRangeIfNotExists(ScreenUtils.GetColumnBinds(ctrl.TitleLeftBtn0, FormulaPlaceholderType.This,
