@@ -312,7 +312,7 @@ namespace Synotec.Mobile.Models
         }
 
         /// <summary>
-        /// A screen referenced by any task cannot be removed. Only Listing screens also check saved
+        /// A screen referenced by any task cannot be removed. Only Form screens also check saved
         /// form and history entries for this Id.
         /// </summary>
         private bool CanDelete()
@@ -323,7 +323,7 @@ namespace Synotec.Mobile.Models
                 if (taskCount > 0)
                     return false;
             }
-            if (ScreenType != ScreenType.Listing)
+            if (ScreenType != ScreenType.Form)
                 return true;
             var hasForms = FormEntry.GetForForm(Id).Any();
             var hasHistory = HistoryEntry.GetForForm(Id).Any();
