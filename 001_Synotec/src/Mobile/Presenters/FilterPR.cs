@@ -162,6 +162,7 @@ namespace Synotec.Mobile.Presenters
                     // Value picker indices refer to rows of the previous header's lookup, so the
                     // picker selection is cleared when the header changes.
                     Page.FilterLines[idx].ValuePckr.SelectedIndices.Clear();
+                    RowFilters[idx].DataValues = new List<string>();
                     RowFilters[idx].Header = sel;
                     RowFilters[idx].HeaderName = AvailableHeaders[sel].Name;
                     RowFilters[idx].HeaderType = AvailableHeaders[sel].DataType;
@@ -267,7 +268,7 @@ namespace Synotec.Mobile.Presenters
             RowFormula rf = RowFilters[idx];
             // Defaults are "eq" and the first data source header, mapped to its AvailableHeaders
             // index. When that header is not filterable, Header stays 0 and the name and type are
-            // not set here.
+            // taken from the first available header.
             rf.FilterType = "eq";
             rf.Header = 0;
             rf.InUse = false;
@@ -281,6 +282,11 @@ namespace Synotec.Mobile.Presenters
                 rf.HeaderName = h.Name;
                 rf.HeaderType = h.DataType;
 
+            }
+            else if (AvailableHeaders.Count > 0)
+            {
+                rf.HeaderName = AvailableHeaders[0].Name;
+                rf.HeaderType = AvailableHeaders[0].DataType;
             }
 
             if (rf.DataValues == null) rf.DataValues = new List<string>();
