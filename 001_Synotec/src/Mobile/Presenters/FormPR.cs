@@ -1131,7 +1131,8 @@ namespace Synotec.Mobile.Presenters
 					return;
 
 				// Final Form Validation
-				List<ValidationFail> fails = ValidateForm(this.CurrentWidgets.Last().Model.FormIndex);
+				var stepWidget = FindQuestionVMOfType<StepWidgetPR>();
+				List<ValidationFail> fails = ValidateForm(stepWidget != null && stepWidget.IsCurrentStep ? this.CurrentWidgets.Last().Model.FormIndex : null);
 				if (fails.Count > 0)
 				{
 					InvalidFields = fails;
