@@ -408,7 +408,7 @@ public class ChoicesSuperWidgetPR : FormWidgetPresenter<ChoiceVWidget>, IGetsExt
 			{
 				Index = i,
 				Text = Model.GetDisplayTextForChoice(FilteredChoices[i], RowDisplayPosition.Title),
-				Selected = selectedIdx == i
+				Selected = selectedIdx == i + 1
 			});
 		}
 		return displayValues;
