@@ -164,7 +164,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 				try
 				{
 					tempFile = AppConfig.TempFileCapturePath;
-					var extension = Path.GetExtension(targetUrl);
+					var extension = Path.GetExtension(targetUrl?.Split('?', '#')[0]);
 					// The temp path's ".file" placeholder takes the URL's extension, so type
 					// checks and file openers see the real type.
 					if (extension != null)

@@ -196,7 +196,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 				try
 				{
 					tempFile = AppConfig.TempFileCapturePath;
-					string ext = Path.GetExtension(targetUrl);
+					string ext = Path.GetExtension(targetUrl?.Split('?', '#')[0]);
 					if (ext != null)
 					{
 						// Swaps the ".file" placeholder in the temp path for the URL's extension
