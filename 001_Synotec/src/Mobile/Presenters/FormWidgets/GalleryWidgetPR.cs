@@ -654,8 +654,16 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 // The search text replaces {{this}} as is, so regex characters typed by the user
                 // take effect in the pattern.
                 var pattern = SearchRegexPattern.Replace(REGEXSEARCHTERMPARAMETER, Search ?? string.Empty);
-                var regex = new Regex(pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
-                SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(regex, SearchColumns)).ToList();
+                try
+                {
+                    var regex = new Regex(pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                    SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(regex, SearchColumns)).ToList();
+                }
+                catch (ArgumentException)
+                {
+                    // An incomplete pattern, such as while still typing, falls back to plain text matching.
+                    SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesText(Search, SearchColumns)).ToList();
+                }
             }
             else
             {

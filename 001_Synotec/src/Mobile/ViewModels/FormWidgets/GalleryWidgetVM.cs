@@ -640,8 +640,16 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 {
                     // The search term is substituted for "{{this}}" as is, without escaping, so
                     // regex characters the user types take effect in the pattern.
-                    Regex rx = new Regex(SearchRegexPattern.Replace(REGEXSEARCHTERMPARAMETER, Search ?? string.Empty), RegexOptions.Compiled | RegexOptions.IgnoreCase);
-                    SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(rx, SearchColumns)).ToList();
+                    try
+                    {
+                        Regex rx = new Regex(SearchRegexPattern.Replace(REGEXSEARCHTERMPARAMETER, Search ?? string.Empty), RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                        SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(rx, SearchColumns)).ToList();
+                    }
+                    catch (ArgumentException)
+                    {
+                        // An incomplete pattern, such as while still typing, falls back to plain text matching.
+                        SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesText(Search, SearchColumns)).ToList();
+                    }
                 }
                 else
                 { SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesText(Search, SearchColumns)).ToList(); }
