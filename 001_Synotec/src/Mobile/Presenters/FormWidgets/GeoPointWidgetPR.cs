@@ -80,9 +80,13 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 					string kindStr = Model.FormElement.Attributes["kind"];
 					if (kindStr.HasValue())
 					{
-						// Enum.Parse is case-sensitive here and throws on a "kind" value that
-						// names no GeoMapType member.
-						return (GeoMapType)Enum.Parse(typeof(GeoMapType), kindStr);
+						// Matching ignores case; a "kind" value that names no GeoMapType member
+						// falls back to the standard map.
+						GeoMapType mapType;
+						if (Enum.TryParse(kindStr, true, out mapType))
+						{
+							return mapType;
+						}
 					}
 				}
 				return GeoMapType.Standard;

@@ -84,9 +84,9 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         public bool IsReadOnly => (Icon == SystemIcon.Loading.ToString()) || Model.IsReadOnly;
         public bool IncludeGeo => Model.FormElement.Attributes.ContainsKey("includeGeo") && Model.FormElement.Attributes["includeGeo"].HasValue();
         /// <summary>
-        /// Enum.Parse throws if "displayKind" holds a name that is not a GeoMapType member.
+        /// A "displayKind" naming no GeoMapType member gives the standard map, like a missing one.
         /// </summary>
-        public GeoMapType MapDisplayType => Model.FormElement.Attributes.ContainsKey("displayKind") ? (GeoMapType)Enum.Parse(typeof(GeoMapType), Model.FormElement.Attributes["displayKind"]) : GeoMapType.Standard;
+        public GeoMapType MapDisplayType => Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
         public int GeoAccuracy
         {
             get

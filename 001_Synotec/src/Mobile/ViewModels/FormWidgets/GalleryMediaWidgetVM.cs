@@ -142,8 +142,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 GeoMapType result = GeoMapType.Standard;
                 if (Model.FormElement.Attributes.ContainsKey("displayKind"))
                 {
-                    // Enum.Parse throws when displayKind does not match a GeoMapType name.
-                    result = (GeoMapType)Enum.Parse(typeof(GeoMapType), Model.FormElement.Attributes["displayKind"]);
+                    // A displayKind that matches no GeoMapType name falls back to Standard.
+                    result = Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
                 }
                 return result;
             }

@@ -92,8 +92,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 				if(Model.FormElement.Attributes.ContainsKey("kind"))
 				{
 					var kind = Model.FormElement.Attributes["kind"];
-					if (string.IsNullOrEmpty(kind) == false)
-						return (GeoMapType)Enum.Parse(typeof(GeoMapType), kind);
+					if (string.IsNullOrEmpty(kind) == false && Enum.TryParse(kind, true, out GeoMapType mapType))
+						return mapType;
 				}
 				return GeoMapType.Standard;
 			}

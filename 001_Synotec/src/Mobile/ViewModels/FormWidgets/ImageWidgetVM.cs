@@ -91,9 +91,9 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
                 if (Model.FormElement.Attributes.ContainsKey("displayKind"))
                 {
-                    // An unrecognized displayKind value makes Enum.Parse throw; a missing key
-                    // falls back to Standard.
-                    result = (GeoMapType)Enum.Parse(typeof(GeoMapType), Model.FormElement.Attributes["displayKind"]);
+                    // An unrecognized displayKind value, like a missing key, falls back to
+                    // Standard.
+                    result = Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
                 }
 
                 return result;
