@@ -473,8 +473,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                     return;
                 }
 
-                // Unlike the constructor, a plain answer here resets the name, but _geoData keeps
-                // its previous value.
+                // Unlike the constructor, a plain answer here resets the name and clears _geoData.
                 if (Model.AnswerText.HasValue() && Model.AnswerText.Contains("|"))
                 {
                     var fields = Model.AnswerText.Split('|');
@@ -484,6 +483,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 else
                 {
                     _binaryName = Model.AnswerText;
+                    _geoData = null;
                 }
                 VView.UpdateUI();
             }
@@ -518,12 +518,13 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             if (result.HasValue())
             {
-                // An oversized result is rejected before SetFile, leaving the old photo, its file
-                // and IsWaitingForData unchanged.
+                // An oversized result is rejected before SetFile, leaving the old photo and its file
+                // unchanged.
                 var res = IsFileTooLarge(result);
                 if (res.Failed)
                 {
                     Parent.ShowAlert(res.Message);
+                    IsWaitingForData = false;
                     return;
                 }
             }

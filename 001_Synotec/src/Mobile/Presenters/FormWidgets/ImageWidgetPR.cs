@@ -425,6 +425,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                         else
                         {
                             _binaryName = Model.AnswerText;
+                            _geoData = null;
                         }
                         // Re-fetches for the new answer, running at once if the screen is being
                         // saved.
@@ -466,6 +467,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 if (oversize.Failed)
                 {
                     Parent.ShowAlert(oversize.Message);
+                    IsWaitingForData = false;
                     return;
                 }
             }

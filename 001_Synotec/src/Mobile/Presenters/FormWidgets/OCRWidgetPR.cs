@@ -282,6 +282,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                     if (val.Failed)
                     {
                         Parent.ShowAlert(val.Message);
+                        IsWaitingForData = false;
                         return;
                     }
                 }

@@ -388,8 +388,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 if (IgnoreDataChange) return;
                 
                 // Same split as the constructor: "name|geo" fills both fields, while any answer
-                // without "|" (including null) becomes the bare name and leaves the previous geo
-                // data as it was.
+                // without "|" (including null) becomes the bare name and clears the previous geo
+                // data.
                 if ((Model.AnswerText ?? string.Empty).HasValue() && Model.AnswerText.Contains("|"))
                 {
                     var tokens = Model.AnswerText.Split('|');
@@ -399,6 +399,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 else
                 {
                     _binaryName = Model.AnswerText;
+                    _geoData = null;
                 }
 
                 RaiseAllBindPropertiesChanged();

@@ -261,8 +261,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                     return;
                 }
 
-                // Same "name|geo" split as on construction; a plain name leaves the previous geo
-                // data untouched.
+                // Same "name|geo" split as on construction; a plain name clears the previous geo
+                // data.
                 if (!string.IsNullOrEmpty(Model.AnswerText) && Model.AnswerText.Contains("|")) // Image text contains geo data too
                 {
                     var parts = Model.AnswerText.Split('|');
@@ -272,6 +272,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 else
                 {
                     _binaryName = Model.AnswerText;
+                    _geoData = null;
                 }
 
                 ResetDynamicImageTimer();
@@ -534,6 +535,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 if (checkResult.Failed)
                 {
                     SetAlert(checkResult.Message, true);
+                    IsWaitingForData = false;
                     return;
                 }
             }
