@@ -90,11 +90,11 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             int lines = Model.FormElement.GetAttributeValueInt("numlines", -1);
             // Content only counts when numlines is missing or at most 1. The count is of line
-            // breaks, capped at 10: "a\nb\nc" gives 2, so the box grows to 2 lines.
+            // breaks plus one, capped at 10: "a\nb\nc" gives 3, so the box grows to 3 lines.
             if (lines <= 1 && SharedUtils.HasValue(Model.AnswerText))
             {
                 var contentLines = Regex.Matches(Model.AnswerText, "(\r\n)|(\r)|(\n)");
-                lines = Math.Max(lines, Math.Min(10, contentLines.Count));
+                lines = Math.Max(lines, Math.Min(10, contentLines.Count + 1));
             }
 
             // A missing or non-positive value falls back to a single line.

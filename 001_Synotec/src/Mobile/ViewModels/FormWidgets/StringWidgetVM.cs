@@ -110,15 +110,15 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         }
 
         /// <summary>
-        /// A "numlines" above 1 is used as set. Otherwise the count of line breaks in the text, at
-        /// most 10, is used, and at least 1: "a\nb" gives 1 line, unset and empty gives 1.
+        /// A "numlines" above 1 is used as set. Otherwise the count of lines in the text, at
+        /// most 10, is used, and at least 1: "a\nb" gives 2 lines, unset and empty gives 1.
         /// </summary>
         public int NumLines {
             get {
                 int lines = this.Model.FormElement.GetAttributeValueInt("numlines", -1);
                 if (lines <= 1) {
                     int newLinesCount = Regex.Matches(this.Answer_Text ?? string.Empty, "(\r\n)|(\r)|(\n)").Count;
-                    newLinesCount = Math.Min(10, newLinesCount);
+                    newLinesCount = Math.Min(10, newLinesCount + 1);
                     lines = Math.Max(lines, newLinesCount);
                 }
                 return (lines <= 0) ? 1 : lines;
