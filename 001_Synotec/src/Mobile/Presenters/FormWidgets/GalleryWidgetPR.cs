@@ -122,7 +122,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             get
             {
-                if (TotalRows < PageSize)
+                if (PageSize == 0 || TotalRows < PageSize)
                 {
                     return FirstPage;
                 }

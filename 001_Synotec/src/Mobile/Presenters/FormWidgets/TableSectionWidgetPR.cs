@@ -78,15 +78,14 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             get
             {
-                if (TotalRows < PageSize)
+                if (PageSize == 0 || TotalRows < PageSize)
                     return FirstPage;
 
                 var remainder = TotalRows % PageSize;
                 // Rounds TotalRows up to a whole number of pages, then subtracts one to get a
                 // zero-based index. With PageSize 10: 25 rows gives (25 + 10 - 5) / 10 - 1 = 2, 30
                 // rows gives 30 / 10 - 1 = 2, and 10 rows gives 0. With PageSize 0 the modulo
-                // would throw, but line 82 returns first only while TotalRows is negative, which
-                // cannot happen, so a threshold of 0 is not guarded.
+                // would throw, so the check above returns FirstPage for it.
                 return ((remainder == 0 ? TotalRows : TotalRows + PageSize - remainder) / PageSize) - (TotalRows == 0 ? 0 : 1);
             }
         }
@@ -397,11 +396,11 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
             if (SearchRegexPattern.HasValue())
             {
-                // Each occurrence of {{this}} in the configured pattern is replaced with the raw
-                // search text, which is not escaped. For example, a pattern of "^{{this}}" with
-                // the search "ab" becomes "^ab". Regex metacharacters in the typed text therefore
-                // act as regex syntax, and an invalid combination throws here.
-                var regex = new Regex(SearchRegexPattern.Replace(REGEXSEARCHTERMPARAMETER, Search ?? string.Empty),
+                // Each occurrence of {{this}} in the configured pattern is replaced with the
+                // search text, escaped so it matches literally. For example, a pattern of
+                // "^{{this}}" with the search "ab" becomes "^ab". Regex metacharacters in the
+                // typed text therefore match as plain characters.
+                var regex = new Regex(SearchRegexPattern.Replace(REGEXSEARCHTERMPARAMETER, Regex.Escape(Search ?? string.Empty)),
                                       RegexOptions.Compiled | RegexOptions.IgnoreCase);
 				SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(regex, SearchColumns)).ToList();
             }

@@ -92,7 +92,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         {
             get
             {
-                if (TotalRows < PageSize)
+                if (PageSize == 0 || TotalRows < PageSize)
                 { return FirstPage; }
                 int reminder = TotalRows % PageSize;
                 // Rounds the row count up to whole pages and turns it into a zero-based index.

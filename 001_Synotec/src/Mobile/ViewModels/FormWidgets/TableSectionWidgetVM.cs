@@ -501,7 +501,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
     {
       get
       {
-        if (this.TotalRows < this.PageSize)
+        if (this.PageSize == 0 || this.TotalRows < this.PageSize)
           return this.FirstPage;
         var div = this.TotalRows % this.PageSize;
         return (int)(div == 0
