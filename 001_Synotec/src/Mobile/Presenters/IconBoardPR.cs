@@ -155,6 +155,7 @@ namespace Synotec.Mobile.Presenters
                 {
                     _iconDesigns.ForEach(c =>
                     {
+                        BackCompat(c);
                         if (string.IsNullOrEmpty(c.IconBtn.BgColor) || c.IconBtn.BgColor == "transparent")
                             c.IconBtn.BgColor = VirtualUI.P.Config.IconColor;
                     });
@@ -163,6 +164,7 @@ namespace Synotec.Mobile.Presenters
                 {
                     _trayDesigns.ForEach(c =>
                     {
+                        BackCompat(c);
                         if (string.IsNullOrEmpty(c.IconBtn.BgColor) || c.IconBtn.BgColor == "transparent")
                             c.IconBtn.BgColor = VirtualUI.P.Config.IconColor;
                     });

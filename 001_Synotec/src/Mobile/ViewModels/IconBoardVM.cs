@@ -154,6 +154,7 @@ namespace Synotec.Mobile.ViewModels
                 {
                     _iconControls.ForEach(c =>
                     {
+                        BackCompat(c);
                         if (string.IsNullOrEmpty(c.IconBtn.BgColor) || c.IconBtn.BgColor == "transparent")
                         {
                             c.IconBtn.BgColor = AppConfig.Provider.Config.IconColor;
@@ -164,6 +165,7 @@ namespace Synotec.Mobile.ViewModels
                 {
                     _trayControls.ForEach(c =>
                     {
+                        BackCompat(c);
                         if (string.IsNullOrEmpty(c.IconBtn.BgColor) || c.IconBtn.BgColor == "transparent")
                         {
                             c.IconBtn.BgColor = AppConfig.Provider.Config.IconColor;
