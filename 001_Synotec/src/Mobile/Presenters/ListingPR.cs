@@ -286,7 +286,8 @@ namespace Synotec.Mobile.Presenters
             }
             // Clamps the header to the data source's column range. OrderBy.Header is later used to
             // index row data in ItemTapped.
-            OrderBy.Header = DataSource.GetColumnIndexIfInRange(OrderBy.Header);
+            int orderIndex = DataSource.GetColumnIndexIfInRange(OrderBy.Header);
+            OrderBy.Header = orderIndex != -1 ? orderIndex : 0;
 
             GroupBy = FilterBar.DSGroupBind;
             if (GroupBy == null)

@@ -258,7 +258,8 @@ namespace Synotec.Mobile.ViewModels
                     :1)));
             }
             // Re-validated because a configured order bind may point beyond the loaded headers.
-            OrderBy.Header = DataSource.GetColumnIndexIfInRange(OrderBy.Header);
+            int orderIndex = DataSource.GetColumnIndexIfInRange(OrderBy.Header);
+            OrderBy.Header = orderIndex != -1 ? orderIndex : 0;
             GroupBy = FilterBar.DSGroupBind;
             if (GroupBy == null)
             {
