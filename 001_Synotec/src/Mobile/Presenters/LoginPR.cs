@@ -332,14 +332,15 @@ namespace Synotec.Mobile.Presenters
 					{
 						SetBusy(true, VirtualUI.T.SigningIn);
 						// The prefix check repeats here because a user from the offline store may
-						// still carry it; the API URL is set again for this sign-in.
+						// still carry it; otherwise the URL chosen in step one is kept, except for
+						// a support login, which skips step one.
 						if (AppConfig.User.LoginId.StartsWithIgnoreCase("test+"))
 						{
 							AppConfig.User.LoginId = AppConfig.User.LoginId[5..];
 							AppConfig.Settings.ApiServiceUrl = AppConfig.GetTestAPIUrl();
 							AppConfig.Settings.Save();
 						}
-						else
+						else if (supportLogin != null)
 						{
 							AppConfig.Settings.ApiServiceUrl = AppConfig.GetProdAPIUrl();
 							AppConfig.Settings.Save();
@@ -636,7 +637,7 @@ namespace Synotec.Mobile.Presenters
 			SetBusy(false, string.Empty);
 
 			//Handle offline credentials that need revalidating
-			if (Model.AuthMethod.In(LoginAuthMethod.Oidc) && _hasOfflineLogin && e is (WebServiceException or WebException))
+			if (Model.AuthMethod.In(LoginAuthMethod.Oidc) && _hasOfflineLogin && e.IsConnectionFailure())
 			{
 				// forceOffline skips the SSO exclusion in the offline lookup and the online
 				// branch, so this retry cannot recurse back into VerifyFail.

@@ -937,7 +937,7 @@ namespace Synotec.Mobile.ViewModels
             SetBusy(false, string.Empty);
             if (SharedUtils.In(Model.AuthMethod, LoginAuthMethod.Oidc)
                 && _hasOfflineLogin
-                && (e is WebServiceException || e is System.Net.WebException))
+                && e.IsConnectionFailure())
             {
                 LoginStep2(true);
                 return;
