@@ -380,9 +380,9 @@ namespace Synotec.Mobile.Presenters
             List<int> searchCols = new List<int>() { TitleColumnIndex, SubtitleColumnIndex };
             searchCols = searchCols.Distinct().ToList();
 
-            // The placeholder in the search pattern is replaced by the lowercased search text
-            // before the pattern is compiled.
-            Regex searchRegex = FilterBar.SearchRegex.HasValue() ? new Regex(FilterBar.SearchRegex.Replace(REGEXSEARCHTERMPARAMETER, term), RegexOptions.IgnoreCase | RegexOptions.Compiled) : null;
+            // The placeholder in the search pattern is replaced by the lowercased, escaped search
+            // text before the pattern is compiled.
+            Regex searchRegex = FilterBar.SearchRegex.HasValue() ? new Regex(FilterBar.SearchRegex.Replace(REGEXSEARCHTERMPARAMETER, Regex.Escape(term)), RegexOptions.IgnoreCase | RegexOptions.Compiled) : null;
             var srch = new List<RowData>();
             foreach (var row in DataSource.Rows)
             {
