@@ -333,9 +333,9 @@ namespace Synotec.Mobile.Presenters
                 }
             }
 
-            // Read outside the lock. With isBusy true the count is at least 1, so only a balancing
-            // false call reaches this branch.
-            if (_busyCounter <= 0)
+            // Read outside the lock. A busy call always updates the spinner; an idle call does so
+            // only once the count drops to zero.
+            if (isBusy || _busyCounter <= 0)
                 SetBusy(isBusy, busyMessage);
         }
 
@@ -542,6 +542,7 @@ namespace Synotec.Mobile.Presenters
 
         private void InitialiseBgWorker()
         {
+            BgWorker?.Dispose();
             BgWorker = new BackgroundWorker($"BgWorker({GetType().Name})")
             {
                 OnException = e =>
