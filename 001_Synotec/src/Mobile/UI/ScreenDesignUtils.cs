@@ -110,9 +110,9 @@ namespace Synotec.Mobile.UI
         {
             if (style == null)
             {
-                // With no style only the size changes, and it is set to mediumSize even when that
-                // is zero.
-                label.FontSize = mediumSize;
+                // With no style only the size changes, and it is set to mediumSize, or to the
+                // configured medium size when that is zero.
+                label.FontSize = style.ToTextSize(mediumSize, offset);
                 return;
             }
 
