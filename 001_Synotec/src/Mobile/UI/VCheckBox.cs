@@ -115,7 +115,10 @@ namespace Synotec.Mobile.UI
                 CheckedChangedEventThrottler = new EventThrottler();
 
             if (!CheckedChangedEventThrottler.TryEnter(500))
+            {
+                SetNativeProperty(nameof(IsChecked));
                 return;
+            }
 
             RecordUIEvent(newValue);
 
