@@ -54,7 +54,7 @@ namespace Synotec.Mobile.UI
             {
                 case "Icon":
                     if (Icon.HasValue() == false)
-                        return true;
+                        return SetNativeProperty("Path");
 
                     // Icon size is the Size property in dp, or the style icon size when Size is
                     // zero or negative.
@@ -92,6 +92,8 @@ namespace Synotec.Mobile.UI
                                 view.SetImageBitmap(bitmap);
                         }
                     }
+                    else
+                        return SetNativeProperty("Url");
                     return true;
 
                 case "Url":
