@@ -53,9 +53,9 @@ namespace Synotec.Mobile.UI
             if (cameraView == null)
                 return;
 
-            // The ImageCaptured delegate itself is subscribed, so replacing it after attach leaves
-            // the old delegate subscribed and OnDetachNative does not remove it.
-            cameraView.CapturePreview.ImageCaptured += ImageCaptured;
+            // OnImageCaptured is subscribed, so it always invokes the current ImageCaptured delegate
+            // and OnDetachNative removes it.
+            cameraView.CapturePreview.ImageCaptured += OnImageCaptured;
         }
 
         public Action<string> ImageCaptured { get; set; }
@@ -152,7 +152,7 @@ namespace Synotec.Mobile.UI
             var icv = NativeView as ImageCaptureView;
             if (icv != null)
             {
-                icv.CapturePreview.ImageCaptured -= ImageCaptured;
+                icv.CapturePreview.ImageCaptured -= OnImageCaptured;
 
                 // The native view is disposed later on the UI thread, after its capture handler
                 // has been removed.
