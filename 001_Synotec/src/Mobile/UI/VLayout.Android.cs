@@ -67,12 +67,11 @@ namespace Synotec.Mobile.UI
 
                     break;
 
-                // Corner and border changes are only recorded here; they take effect the next time
-                // BgColor is applied.
+                // Corner and border changes rebuild the background the same way BgColor does.
                 case nameof(CornerRadius):
                 case nameof(BorderWidth):
                 case nameof(BorderColor):
-                    return true;
+                    return SetNativeProperty(nameof(BgColor));
 
                 default:
                     return false;
