@@ -46,6 +46,7 @@ namespace Android.Widget
 
 	public abstract class AdapterView : Android.Views.ViewGroup
 	{
+		public const int ItemViewTypeIgnore = -1;
 		BaseAdapter _observed;
 		internal int Selected = -1;
 

@@ -310,8 +310,8 @@ namespace Synotec.Mobile.UI
         }
 
         /// <summary>
-        /// Android needs a fixed type count; more than 10 distinct ReuseKey values yields a view
-        /// type out of range.
+        /// Android needs a fixed type count; ReuseKey values beyond the first 10 distinct ones are
+        /// not recycled.
         /// </summary>
         public override int ViewTypeCount => MAX_REUSEKEY_TYPES;
 
@@ -342,7 +342,11 @@ namespace Synotec.Mobile.UI
             VListItem item = _vListView.GetItem(position);
             // Calls GetItem, which detaches and may lay out the row, on every view-type query.
             if (!_itemKeys.Contains(item.ReuseKey))
+            {
+                if (_itemKeys.Count >= MAX_REUSEKEY_TYPES)
+                    return Android.Widget.AdapterView.ItemViewTypeIgnore;
                 _itemKeys.Add(item.ReuseKey);
+            }
             return _itemKeys.IndexOf(item.ReuseKey);
         }
 
