@@ -118,10 +118,9 @@ namespace Synotec.Mobile.UI {
                     if(MapCenter != null)
                         view.SetCameraPosition(MapCenter);
                     return true;
-                // Turning the location off sends nothing to the native view here.
+                // Turning the location off clears the user location on the native view.
                 case nameof(ShowUserLocation):
-                    if(ShowUserLocation)
-                        view.UserLocation = UserLocation;
+                    view.UserLocation = ShowUserLocation ? UserLocation : null;
                     return true;
                 case nameof(ClusterColor):
                     if (view.ClusterColor != ClusterColor)
@@ -186,7 +185,11 @@ namespace Synotec.Mobile.UI {
         }
         public Func<VMapView, string?>? ClusterColorFn { set; get; }
         public string? Attribution { get; set; }
-        public string? OverlayGeo { get; set; }
+        string? _OverlayGeo;
+        public string? OverlayGeo {
+            get => _OverlayGeo;
+            set => AssignAndSet(ref _OverlayGeo, value);
+        }
 
         public GeoPoint? Selected { get; set; }
         public int SelectedIndex { get; set; }
