@@ -106,7 +106,14 @@ namespace Synotec.Mobile.UI
         /// IndexOf, so duplicate entries match their first position only. Throws when Items is
         /// null.
         /// </summary>
-        public string SelectedText => string.Join(", ", Items.Where(l => _selectedIndices != null && _selectedIndices.Contains(Items.IndexOf(l))).Select(l => l.Text)) ?? string.Empty;
+        public string SelectedText
+        {
+            get
+            {
+                var selectedIndices = SelectedIndices;
+                return string.Join(", ", Items.Where(l => selectedIndices != null && selectedIndices.Contains(Items.IndexOf(l))).Select(l => l.Text)) ?? string.Empty;
+            }
+        }
 
         public List<int> SelectedIndices
         {

@@ -98,10 +98,10 @@ namespace Synotec.Mobile.UI
         }
 
         /// <summary>
-        /// Reads the stored index, not SelectedIndexFn, and throws when Items is non-null and the
-        /// index is out of range, for example 0 on an empty list.
+        /// Reads SelectedIndex, so SelectedIndexFn is honoured, and throws when Items is non-null
+        /// and the index is out of range, for example 0 on an empty list.
         /// </summary>
-        public string SelectedText => Items?[_SelectedIndex].Text ?? string.Empty;
+        public string SelectedText => Items?[SelectedIndex].Text ?? string.Empty;
 
         public int SelectedIndex
         {
