@@ -146,9 +146,9 @@ namespace Synotec.Mobile.UI
             if (AppConfig.Recorder == null) return;
             base.UpdatePath(parent);
             Dialog.UIPath = UIPath.Create(Dialog, this, typeof(VPage).GetProperty("Dialog"));
-            InputDialog.UIPath = UIPath.Create(Dialog, this, typeof(VPage).GetProperty("InputDialog"));
-            LoadingIndicator.UIPath = UIPath.Create(Dialog, this, typeof(VPage).GetProperty("LoadingIndicator"));
-            Toast.UIPath = UIPath.Create(Dialog, this, typeof(VPage).GetProperty("Toast"));
+            InputDialog.UIPath = UIPath.Create(InputDialog, this, typeof(VPage).GetProperty("InputDialog"));
+            LoadingIndicator.UIPath = UIPath.Create(LoadingIndicator, this, typeof(VPage).GetProperty("LoadingIndicator"));
+            Toast.UIPath = UIPath.Create(Toast, this, typeof(VPage).GetProperty("Toast"));
         }
 
         public override void OnDetach()
