@@ -38,6 +38,8 @@ namespace Android.Text
 		ClassNumber = 2,
 		ClassPhone = 3,
 		ClassText = 1,
+		MaskClass = 15,
+		MaskVariation = 4080,
 		NumberFlagDecimal = 8192,
 		NumberFlagSigned = 4096,
 		NumberVariationPassword = 16,

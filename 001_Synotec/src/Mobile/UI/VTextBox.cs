@@ -153,9 +153,13 @@ namespace Synotec.Mobile.UI
 						VUtils.SetKeyListenerForInputFormat(view, this.InputFormat);
                     }
 					
-					// Disabling prediction replaces the input type with the email variation.
-					if (DisablePredictiveSpelling && view.InputType != global::Android.Text.InputTypes.TextVariationEmailAddress)
-						view.InputType = global::Android.Text.InputTypes.TextVariationEmailAddress;
+					// Disabling prediction replaces the text variation with the email variation; the
+					// cached type is cleared so the format's own type is applied again next time.
+					if (DisablePredictiveSpelling && (view.InputType & global::Android.Text.InputTypes.MaskClass) == global::Android.Text.InputTypes.ClassText)
+					{
+						view.InputType = (view.InputType & ~global::Android.Text.InputTypes.MaskVariation) | global::Android.Text.InputTypes.TextVariationEmailAddress;
+						_inputType = null;
+					}
 
                     view.TextChanged += HandleTextChanged;
 					return true;
