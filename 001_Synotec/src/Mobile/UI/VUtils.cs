@@ -131,10 +131,10 @@ namespace Synotec.Mobile.UI
 
         public static InputTypes ToInputType(this InputFormat format) => format switch
         {
-            InputFormat.EmailAddress => InputTypes.TextVariationEmailAddress,
+            InputFormat.EmailAddress => InputTypes.ClassText | InputTypes.TextVariationEmailAddress,
             InputFormat.LocalPhone or InputFormat.InternationalPhone => InputTypes.ClassPhone,
-            InputFormat.WebAddress => InputTypes.TextVariationUri,
-            InputFormat.PinNumber => InputTypes.NumberVariationPassword,
+            InputFormat.WebAddress => InputTypes.ClassText | InputTypes.TextVariationUri,
+            InputFormat.PinNumber => InputTypes.ClassNumber | InputTypes.NumberVariationPassword,
             InputFormat.Integer => InputTypes.ClassNumber | InputTypes.NumberFlagSigned,
             InputFormat.Decimal => InputTypes.ClassNumber | InputTypes.NumberFlagDecimal | InputTypes.NumberFlagSigned,
             _ => InputTypes.ClassText
