@@ -126,12 +126,12 @@ namespace Synotec.Mobile.Utils
             var userRoot = AppConfig.FileSystem.UserRoot;
 
             AppDbPath = System.IO.Path.Combine(userRoot, DATABASE_NAME);
-            // A file from older installs is renamed to the current name before the existence
-            // check, so its contents count as an existing database.
+            // A file from older installs is renamed to the old SQLite name before the existence
+            // check, so its contents are migrated like any other SQLite database.
             var tapto = System.IO.Path.Combine(userRoot, "tapto.db"); // was tapto.db (<= version 2.7)
             if (AppConfig.FileSystem.FileExists(tapto))
             {
-                AppConfig.FileSystem.FileCopy(tapto, AppDbPath);
+                AppConfig.FileSystem.FileCopy(tapto, AppDbPath.Replace(".ldb", ".db"));
                 AppConfig.FileSystem.FileDelete(tapto);
             }
 
