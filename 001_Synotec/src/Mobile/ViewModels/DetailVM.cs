@@ -221,6 +221,12 @@ namespace Synotec.Mobile.ViewModels
 
                 if (control.DeprecatedInteraction != null)
                 {
+                    line.Interaction = new ScreenDesignInteraction
+                    {
+                        InteractionType = control.DeprecatedInteraction.InteractionType,
+                        InteractScreen = control.DeprecatedInteraction.InteractScreen,
+                        InteractValue = control.DeprecatedInteraction.InteractValue
+                    };
                     if (!string.IsNullOrEmpty(control.DeprecatedInteraction.InteractValue))
                     {
                         var usesFormulaParam = control.DeprecatedInteraction.OpensScreenWithFormulaParameter();
@@ -233,7 +239,8 @@ namespace Synotec.Mobile.ViewModels
                         var colBind = control.DeprecatedInteraction.InteractValueBind.Value;
                         // Takes the interaction value straight from the bound column and records
                         // that column as used.
-                        line.Interaction.InteractValue = _dsItem.Data[colBind];
+                        if (colBind < _dsItem.Data.Count)
+                            line.Interaction.InteractValue = _dsItem.Data[colBind];
                         _usedCols.AddIfNotExists(colBind);
                     }
                 }
@@ -365,7 +372,7 @@ namespace Synotec.Mobile.ViewModels
                 _dsUpdateStartToken = AppConfig.MessengerHub.Subscribe<DSUpdateStartMessage>(m =>
                 {
                     // Only messages for this screen's data source are handled.
-                    if (m.DataSourceId != _dataSource.Id) return;
+                    if (_dataSource == null || m.DataSourceId != _dataSource.Id) return;
 
                     SetBusy(true, AppStrings.Current.Loading);
                 });
@@ -375,7 +382,7 @@ namespace Synotec.Mobile.ViewModels
             {
                 _dsUpdateEndToken = AppConfig.MessengerHub.Subscribe<DSUpdateEndMessage>(m =>
                 {
-                    if (m.DataSourceId != _dataSource.Id) return;
+                    if (_dataSource == null || m.DataSourceId != _dataSource.Id) return;
 
                     if (!string.IsNullOrWhiteSpace(m.ErrorMessage))
                         SetAlert(AppStrings.Current.DataSourceUpdateError.FormatWith(m.ErrorMessage), true);
