@@ -105,11 +105,17 @@ namespace Synotec.Mobile.ViewModels
 			var h = Model.Headers[f.Header];
 			int availIdx = AvailableHeaders.IndexOf(h);
 			// If the first column is not filterable, Header stays 0 and so points at the first
-			// available column, but HeaderType is left unset.
+			// available column, which then supplies the name and type.
 			if (availIdx >= 0)
 			{
 				f.Header = availIdx;
+				f.HeaderName = h.Name;
 				f.HeaderType = h.DataType;
+			}
+			else if (AvailableHeaders.Count > 0)
+			{
+				f.HeaderName = AvailableHeaders[0].Name;
+				f.HeaderType = AvailableHeaders[0].DataType;
 			}
 			if (f.DataValues == null)
 			{
