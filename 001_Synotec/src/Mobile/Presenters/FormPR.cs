@@ -1284,7 +1284,7 @@ namespace Synotec.Mobile.Presenters
 			var minRepeats = 0;
 			if (groupDef.Attributes.ContainsKey("repeatMin")) int.TryParse(groupDef.Attributes["repeatMin"], out minRepeats);
 			// A repeatMin that is missing, unparseable or 0 always counts as exceeded.
-			return minRepeats == 0 || (_fc.LastRepeatGroupRepeatCount >= minRepeats);
+			return minRepeats == 0 || (_fc.LastRepeatGroupRepeatCount > minRepeats);
 		}
 
 		enum RepeatMinMaxResult { NewRepeat, HitLimit, None };

@@ -303,9 +303,9 @@ namespace Synotec.Mobile.ViewModels
         public override void TitleBtn_Execute(int btnIndex)
         {
             if (btnIndex == 1)
-                PreviousView_Execute(null);
-			else
                 NextView_Execute(null);
+			else
+                PreviousView_Execute(null);
         }
         #endregion
 
@@ -1310,7 +1310,7 @@ namespace Synotec.Mobile.ViewModels
                 int.TryParse(groupDef.Attributes[Constants.REPEAT_MIN], out repMin);
 
             // A missing, zero or unparseable minimum counts as no minimum.
-            return repMin == 0 || _fc.LastRepeatGroupRepeatCount >= repMin;
+            return repMin == 0 || _fc.LastRepeatGroupRepeatCount > repMin;
         }
 
 	    /// <summary>
