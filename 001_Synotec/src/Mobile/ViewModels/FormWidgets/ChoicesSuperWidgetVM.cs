@@ -27,6 +27,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         bool _isMultiSelect;
         bool _isLoadingAnswer;
         Timer _filterTimer;
+        System.Threading.SynchronizationContext _uiContext;
         UIElementConfig _alwaysShowOption;
         List<UIElementConfig> _selectedChoices;
         string _optionalSearchRegex = string.Empty;
@@ -129,7 +130,19 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
         void HandleFilterTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            FilterChoices();
+            var context = _uiContext;
+            if (context == null)
+            {
+                FilterChoices();
+                return;
+            }
+            context.Post(_ =>
+            {
+                if (_filterTimer != null)
+                {
+                    FilterChoices();
+                }
+            }, null);
         }
 
         #region XAML Bindings : UI
@@ -156,6 +169,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 if (_searchText != value)
                 {
                     _searchText = value;
+                    _uiContext = System.Threading.SynchronizationContext.Current;
                     // Turning the timer off and back on restarts the 500 ms wait, so filtering
                     // runs only after the user pauses typing.
                     _filterTimer.Enabled = false;//Reset filter timer (to prevent filtering too early)
@@ -835,10 +849,10 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             }
             var ds = Model.Question.DataSource;
             var index = (int)parameter;
-            //Account for the title cell used as an extra spinner holder at position 0
-            if (DisplayAsSpinner)
+            //The title cell used as an extra spinner holder at position 0 has no row to interact with
+            if (DisplayAsSpinner && index == 0)
             {
-                index -= 1;
+                return;
             }
             var config = FilteredChoices[index];
             var source = config.Label_Text;
