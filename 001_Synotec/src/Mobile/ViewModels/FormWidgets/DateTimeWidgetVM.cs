@@ -154,7 +154,15 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 				// The change came from this widget's own save; reloading it would undo the edit.
 				if (IgnoreDataChange)
 					return;
-				SetAnswer();
+				_updateModelOnTimeAndDatePropertySetters = false;
+				try
+				{
+					SetAnswer();
+				}
+				finally
+				{
+					_updateModelOnTimeAndDatePropertySetters = true;
+				}
 				RaisePropertyChanged("DateSelect_Date");
 				RaisePropertyChanged("SelectedTime");
 			}
