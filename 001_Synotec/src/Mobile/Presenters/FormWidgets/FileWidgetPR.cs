@@ -23,10 +23,10 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
 		/// <summary>
 		/// Entries are matched against Path.GetExtension, which keeps the leading dot, so entries
-		/// need the ".pdf" form; surrounding spaces are trimmed only from the whole list.
+		/// need the ".pdf" form; spaces around each entry are trimmed.
 		/// </summary>
 		public string[] AcceptableFileTypes => this.Model.FormElement.Attributes.ContainsKey("limitFileTypes")
-			? this.Model.FormElement.Attributes["limitFileTypes"].Trim().Split(',')
+			? this.Model.FormElement.Attributes["limitFileTypes"].Split(',').Select(t => t.Trim()).ToArray()
 			: new string[0];
 
 		public FileWidgetPR(FormEntryPrompt model, FormPR parent) : base(model, parent)

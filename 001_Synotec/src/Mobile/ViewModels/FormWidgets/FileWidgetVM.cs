@@ -27,11 +27,11 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 			Model.FormElement.Attributes.ContainsKey("limitFileTypes") && Model.FormElement.Attributes["limitFileTypes"].HasValue();
 
 		/// <summary>
-		/// Split on commas only after trimming the whole string, so entries keep any inner spaces;
+		/// Split on commas, then trim each entry so spaces around the commas are ignored;
 		/// each entry is compared to Path.GetExtension, which includes the dot, e.g. ".pdf".
 		/// </summary>
 		public string[] AcceptableFileTypes =>
-			Model.FormElement.Attributes["limitFileTypes"].Trim().Split(',');
+			Model.FormElement.Attributes["limitFileTypes"].Split(',').Select(t => t.Trim()).ToArray();
 
 		public string Choose_Text => DisplayHorizontal ? AppStrings.Current.Choose : AppStrings.Current.ChooseFile;
 
