@@ -75,15 +75,15 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         }
 
         /// <summary>
-        /// Defaults to 10 when no accuracy is given or it does not parse, since TryParse leaves
-        /// zero only on a failed parse of a present value.
+        /// Read from the parent gallery; defaults to 10 when no accuracy is given or it does not
+        /// parse, since TryParse leaves zero only on a failed parse of a present value.
         /// </summary>
         public int GeoAccuracy
         {
             get
             {
                 int acc = 10;
-                if (Model.FormElement.Attributes.ContainsKey("accuracy"))
+                if (Model.ParentTableOrGallery.Attributes.ContainsKey("accuracy"))
                 {
                     int.TryParse(Model.ParentTableOrGallery.Attributes["accuracy"], out acc);
                     
@@ -254,11 +254,11 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 var iParams = new List<object>();
                 if (IncludeGeo)
                 {
-                    // Without GPS the capture is abandoned, but IsWaitingForData was already set
-                    // true and is left so.
+                    // Without GPS the capture is abandoned and the widget stops waiting.
                     if (!AppConfig.Geo.HasGPS)
                     {
                         Parent.ShowAlert(VirtualUI.T.EnableGPS);
+                        IsWaitingForData = false;
                         return;
                     }
                     // Location capture starts before the camera opens so a fix can be gathered

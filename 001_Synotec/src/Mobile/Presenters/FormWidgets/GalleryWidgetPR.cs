@@ -524,6 +524,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 if (!AppConfig.Geo.HasGPS)
                 {
                     Parent.ShowAlert(VirtualUI.T.EnableGPS);
+                    IsWaitingForData = false;
                     return;
                 }
 

@@ -89,7 +89,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         public bool IncludeGeo { get { return Model?.ParentTableOrGallery?.GetAttributeValueBool("includeGeo") == true; } }
         public bool FastAcquisition { get { return Model?.ParentTableOrGallery?.GetAttributeValueBool("fastAcquisition") == true; } }
         /// <summary>
-        /// Defaults to 10. The key is checked on FormElement but the value is read from
+        /// Defaults to 10. The key is checked and the value is read on
         /// ParentTableOrGallery; if the value does not parse, TryParse leaves 0.
         /// </summary>
         public int GeoAccuracy
@@ -97,7 +97,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             get
             {
                 int geoAccuracyInt = 10;
-                if (Model.FormElement.Attributes.ContainsKey("accuracy"))
+                if (Model.ParentTableOrGallery.Attributes.ContainsKey("accuracy"))
                 {
                     int.TryParse(Model.ParentTableOrGallery.Attributes["accuracy"], out geoAccuracyInt);
                 }
@@ -227,6 +227,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                     if (AppConfig.Geo.HasGPS == false)
                     {
                         ParentVM.SetAlert(AppStrings.Current.EnableGPS, true);
+                        IsWaitingForData = false;
                         return;
                     }
 

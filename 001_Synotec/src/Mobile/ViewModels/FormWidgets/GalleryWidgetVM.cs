@@ -425,11 +425,11 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 			List<object> args = new List<object>();
 			if (IncludeGeo)
 			{
-				// Stops before navigation when GPS is missing, but IsWaitingForData has already
-				// been set to true here.
+				// Stops before navigation when GPS is missing, and the widget stops waiting.
 				if (!AppConfig.Geo.HasGPS)
 				{
 					ParentVM.SetAlert(AppStrings.Current.EnableGPS, true);
+					IsWaitingForData = false;
 					return;
 				}
 				// Location capture starts before the camera opens, so a fix can be gathered while
