@@ -401,7 +401,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 var newFileName = SetFile(newFile, timestamp.ToString("yyMMddHHmmssffffff"));
                 // The metadata entry moves from the temporary path to the saved name, because
                 // ApplyWatermarkAndTriggerHotDataDependencies looks it up by the saved name.
-                if (galleryItemDetails.ContainsKey(newFile))
+                if (galleryItemDetails != null && galleryItemDetails.ContainsKey(newFile))
                 {
                     galleryItemDetails[newFileName] = galleryItemDetails[newFile];
                     galleryItemDetails.Remove(newFile);

@@ -506,7 +506,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 string fileName = SetFile(file, time.ToString("yyMMddHHmmssffffff"));
                 // Metadata keyed by the source path is moved to the new stored name, so
                 // ApplyWatermark can find it by that name later.
-                if (metadata.ContainsKey(file))
+                if (metadata != null && metadata.ContainsKey(file))
                 {
                     metadata[fileName] = metadata[file];
                     metadata.Remove(file);
