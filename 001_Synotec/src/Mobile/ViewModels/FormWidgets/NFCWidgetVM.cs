@@ -151,6 +151,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             catch (Exception)
             {
                 IsWaitingForData = false;
+                ParentVM.SetBusy(false);
                 SetAlert(AppStrings.Current.NFCError, true);
             }
         }
