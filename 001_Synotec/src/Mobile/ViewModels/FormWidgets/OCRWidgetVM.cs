@@ -51,6 +51,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 			}
 		}
 		public bool Answer_Visible => ProcessFile && Clear_Visible;
+		public override bool Clear_Visible => base.Clear_Visible || (Model != null && !Model.IsReadOnly && Answer_Text.HasValue());
 
 		public DelegateCommand Capture_Command { get; private set; }
 		/// <summary>
@@ -125,6 +126,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 						// file is still open.
 						Answer_Text = client.PostFile<string>(userUrl, fs, fileName, "application/octet-stream");
 						SaveAnswer();
+						RaisePropertyChanged(nameof(Answer_Visible));
 						fs.Close();
 					}
 				}
@@ -139,6 +141,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 			{
 				// Any failure, including the 30 second timeout, clears the answer.
 				ClearAnswer();
+				ParentVM?.SetBusy(false);
 				ParentVM?.SetAlert (ex.Message.StripSynotecMentions(), false);
 			}
 			finally
