@@ -71,8 +71,8 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             if (Model == null) return;
             // Stored as the numeric status then the body, e.g. 200 and "{}" give "200|{}"; a
-            // missing code counts as 200.
-            _answerText = $"{(int)(code ?? HttpStatusCode.OK)}|{answer ?? String.Empty}";
+            // missing code is stored as 0.
+            _answerText = $"{(int)(code ?? default(HttpStatusCode))}|{answer ?? String.Empty}";
             IgnoreDataChange = true;
             Parent.SaveAnswer(GetAnswer(), Model.FormIndex, ValidateConstraintsInline);
             IgnoreDataChange = false;

@@ -49,7 +49,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
         private void SetAnswer(string result, HttpStatusCode? code = null)
         {
-            var codeVal = code ?? HttpStatusCode.OK;
+            var codeVal = code ?? default(HttpStatusCode);
             var bodyVal = result ?? string.Empty;
 
             // The status code is stored as a number before the first bar; the body may itself
