@@ -236,6 +236,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             };
             // One-shot debounce: each keystroke restarts the 500 ms wait, so the search runs once,
             // after typing pauses.
+            _uiContext = System.Threading.SynchronizationContext.Current;
             _filterTimer = new Timer(500) { AutoReset = false }; // set filter to 1/2 second
             _filterTimer.Elapsed += HandleFilterTimerElapsed;
 
@@ -684,6 +685,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         }
 
         private Timer _filterTimer = null;
+        private readonly System.Threading.SynchronizationContext _uiContext;
         private int _currentPage;
         private void ResetFilterTimer()
         {
@@ -696,7 +698,11 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
         private void HandleFilterTimerElapsed(object sender, EventArgs e)
         {
-            ApplySearch(false);
+            var context = _uiContext;
+            if (context != null)
+                context.Post(_ => ApplySearch(false), null);
+            else
+                ApplySearch(false);
         }
 
         public bool IsWaitingForData { get; set; }

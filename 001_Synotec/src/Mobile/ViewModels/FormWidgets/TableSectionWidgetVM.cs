@@ -92,6 +92,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
       // The timer is one-shot at 500 ms and restarted on each keystroke, so a search runs only
       // after typing pauses. It fires on a thread-pool thread, not the UI thread.
+      _uiContext = SynchronizationContext.Current;
       _filterTimer = new System.Timers.Timer(500) { AutoReset = false, };
       _filterTimer.Elapsed += HandleFilterTimerElapsed;
 
@@ -169,8 +170,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
     }
 
     /// <summary>
-    /// rowIdx is an index into the current page. It is matched against tree Multiplicity for inline
-    /// edits and against PagedRows for row edits.
+    /// rowIdx is an index into the current page. It is looked up in PagedRows for both inline
+    /// edits and row edits.
     /// </summary>
     public void CellClicked(int rowIdx, int dispColIdx)
     {
@@ -185,9 +186,10 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
       var conditionalFlowQuestions = this.Model.mTreeElement.Parent.GetChildrenWithName(FormulaUtils.RemoveInternal(this.Model.DataName));
 
       Dictionary<string, int> colNameMultiplicityMap = new Dictionary<string, int>();
-      // The row is found by Multiplicity equal to the page-relative index. A missing row or a row
+      // The row is found by Multiplicity equal to the paged row's repeat index. A missing row or a row
       // with no children leaves the click unhandled.
-      TreeElement row = conditionalFlowQuestions.FirstOrDefault(t => t.Multiplicity == rowIdx);
+      int repeatIdx = PagedRows[rowIdx].RepeatIndex;
+      TreeElement row = conditionalFlowQuestions.FirstOrDefault(t => t.Multiplicity == repeatIdx);
       int rowCount = (row != null) ? row.GetNumChildren() : 0;
 
       if (rowCount == 0)
@@ -463,6 +465,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
     #region Filtering and Paging
 
     private System.Timers.Timer _filterTimer;
+    private readonly SynchronizationContext _uiContext;
 
     /// <summary>
     /// Stop followed by Start restarts the full 500 ms delay.
@@ -478,7 +481,11 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
     private void HandleFilterTimerElapsed(object sender, EventArgs e)
     {
-      this.ApplySearch();
+      var context = _uiContext;
+      if (context != null)
+        context.Post(_ => this.ApplySearch(), null);
+      else
+        this.ApplySearch();
     }
 
     public Synotec.Mobile.ViewModels.FormWidgets.PageDirection PageDirection { get; set; }
