@@ -492,7 +492,7 @@ namespace Synotec.Mobile.Presenters
             Regex regex = !string.IsNullOrEmpty(FilterBar.SearchRegex)
                             ? new Regex(FilterBar.SearchRegex.Replace(REGEXSEARCHTERMPARAMETER, Regex.Escape(toMatch)),
                                     RegexOptions.Compiled | RegexOptions.IgnoreCase)
-                            : new Regex("(" + string.Join("|", toMatch.Trim().Split(' ').Select(Regex.Escape)) + ")",
+                            : new Regex("(" + string.Join("|", toMatch.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Regex.Escape)) + ")",
                                 RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
             var matches = new List<(int matchCount, int longestMatch, RowData item)>();

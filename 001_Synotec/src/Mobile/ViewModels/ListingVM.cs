@@ -42,6 +42,7 @@ namespace Synotec.Mobile.ViewModels
             _currentPage = 0;
             _pageSize = _maxResultsDisplayed;
             ItemSelected_Command = new DelegateCommand(ItemSelected_Execute);
+            Filter_Command = new DelegateCommand(Filter_Execute);
             NextPage_Command = new DelegateCommand(NextPage_Execute);
             PreviousPage_Command = new DelegateCommand(PreviousPage_Execute);
             FilteredItems = new EnhancedObservableCollection<UIElementConfig>();
@@ -487,9 +488,9 @@ namespace Synotec.Mobile.ViewModels
                     }
                 }
                 //Evaluating a regex object expressed in the validation configuration, which can be committed as a like-to-like match
-                Regex validationRegx = !string.IsNullOrEmpty(FilterBar.SearchRegex) ? new Regex(FilterBar.SearchRegex.Replace(REGEXSEARCHTERMPARAMETER, searchText), RegexOptions.IgnoreCase | RegexOptions.Compiled)
+                Regex validationRegx = !string.IsNullOrEmpty(FilterBar.SearchRegex) ? new Regex(FilterBar.SearchRegex.Replace(REGEXSEARCHTERMPARAMETER, Regex.Escape(searchText)), RegexOptions.IgnoreCase | RegexOptions.Compiled)
                     //by default any word of the search text is a match
-                    : new Regex(@"(" + searchText.Trim().Replace(" ", "|") + ")", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                    : new Regex(@"(" + string.Join("|", searchText.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Regex.Escape)) + ")", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 List<(int Occur, int Length, RowData row)> results = new List<(int Occur, int Length, RowData row)>();
                 // When the text pass found more than 50 rows, the regex pass is skipped entirely.
                 if (results.Count + searchedRows.Count <= _maxResultsDisplayed)
