@@ -540,6 +540,7 @@ namespace Synotec.Mobile.ViewModels
         void LoginStep1()
         {
             _responseProviders.Clear();
+            _lastContextSelected = 0;
 
             if (!Model.ValidateEmail())
             {
