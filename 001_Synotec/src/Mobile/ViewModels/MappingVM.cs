@@ -42,6 +42,7 @@ namespace Synotec.Mobile.ViewModels
         {
             FilteredItems = new EnhancedObservableCollection<RowData>();
             ItemSelected_Command = new DelegateCommand(ItemSelected_Execute);
+            Filter_Command = new DelegateCommand(Filter_Execute);
         }
 
         public override void Initialise(object[] parameters)
@@ -470,9 +471,9 @@ namespace Synotec.Mobile.ViewModels
             checkIndexes = checkIndexes.Distinct().ToList();
 
             // The typed text replaces the "{{this}}" placeholder in the designer's pattern, e.g.
-            // "^{{this}}" with "ab" becomes "^ab"; it is inserted without escaping, so regex
-            // characters in the search act as pattern syntax.
-            var regex = string.IsNullOrEmpty(FilterBar.SearchRegex) ? null : new Regex(FilterBar.SearchRegex.Replace(REGEXSEARCHTERMPARAMETER, f), RegexOptions.IgnoreCase | RegexOptions.Compiled); 
+            // "^{{this}}" with "ab" becomes "^ab"; it is escaped first, so regex characters in
+            // the search match literally.
+            var regex = string.IsNullOrEmpty(FilterBar.SearchRegex) ? null : new Regex(FilterBar.SearchRegex.Replace(REGEXSEARCHTERMPARAMETER, Regex.Escape(f)), RegexOptions.IgnoreCase | RegexOptions.Compiled); 
 
             var returnedResult = new List<RowData>();
             foreach (var item in DataSource.Rows)
