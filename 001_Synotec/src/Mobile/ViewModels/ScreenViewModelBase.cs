@@ -185,7 +185,7 @@ namespace Synotec.Mobile.ViewModels
 
 			// Title-bar buttons pass the screen title, not the button text, as the title for the
 			// target.
-			RunInteraction(btn.Interaction, btn.Interaction.InteractValue, Title);
+			RunInteraction(btn.Interaction, btn.Interaction != null ? btn.Interaction.InteractValue : null, Title);
         }
 
         protected void RunInteraction(ScreenDesignButton btn, Action<string> result = null)
