@@ -59,6 +59,7 @@ namespace Synotec.Mobile.ViewModels
 
         public void OnPageLoadFinished()
         {
+            IsPageLoading = false;
             SetBusy(false);
         }
 
