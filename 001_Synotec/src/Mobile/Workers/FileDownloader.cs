@@ -140,6 +140,10 @@ namespace Synotec.Mobile.Workers
                             {
                                 _DownloadedFiles.Remove(downloadedPath);
                             }
+                            else
+                            {
+                                _failureLog[statFile.GetSelfFileName()] = CoreTime.Now;
+                            }
                         }
                     }
 
@@ -230,7 +234,7 @@ namespace Synotec.Mobile.Workers
                         statFile.DeleteSelfAndParts(AppConfig.FileSystem);
                         TransferScheduler.FileDownload(statFile.DestinationPath, statFile.Id, statFile.Type, 3);
                     }
-                    else if (resp != null && resp.StatusCode == HttpStatusCode.InternalServerError)
+                    else
                     {
                         if (!_failureLog.ContainsKey(statFile.GetSelfFileName()))
                             _failureLog.Add(statFile.GetSelfFileName(), CoreTime.Now);
