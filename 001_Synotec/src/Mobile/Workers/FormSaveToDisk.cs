@@ -126,7 +126,7 @@ namespace Synotec.Mobile.Workers
                 AppConfig.Logger.Error(ex, null, true);
 
                 // Was it worth trying to transmit?
-                if (string.IsNullOrEmpty(submissionOutput) || ex is IOException)
+                if (!markCompleted || string.IsNullOrEmpty(submissionOutput) || ex is IOException)
                 {
                     throw;
                 }
