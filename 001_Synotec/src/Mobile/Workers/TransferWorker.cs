@@ -26,6 +26,9 @@ namespace Synotec.Mobile.Workers
     {
         private static object CompleteCallbackLock = new object();
 	    private static Action _completedCallback = null;
+        private static readonly object StartLock = new object();
+        private static volatile bool _stopRequested = false;
+        private static Action _startAfterStop = null;
         private static int _minPriority = 0;
         private static int _newTaskCount = 0;
         private static string _userNotice = null;
@@ -116,10 +119,22 @@ namespace Synotec.Mobile.Workers
 
             // A caller that arrives while a run is active still gets a callback: registering it
             // fires the callback stored before it, so no caller is left waiting.
-            if (IsRunning || IsDisabled)
-            { 
-                if (callBack != null) HandleCompleteCallback(callBack);
-	            return;
+            lock (StartLock)
+            {
+                if (IsRunning || IsDisabled)
+                { 
+                    // A run that is being stopped is started again for this caller once it ends.
+                    if (IsRunning && _stopRequested)
+                    {
+                        var earlier = _startAfterStop;
+                        _startAfterStop = () => { earlier?.Invoke(); Start(callBack, minPriority, isSilent); };
+                        return;
+                    }
+                    if (callBack != null) HandleCompleteCallback(callBack);
+                    return;
+                }
+                IsRunning = true;
+                _stopRequested = false;
             }
             IsSilent = isSilent;
 			_minPriority = minPriority;
@@ -153,8 +168,13 @@ namespace Synotec.Mobile.Workers
                 var wasConnectionFailure = true;
                 try
                 {
-                    CancelSource = new CancellationTokenSource();
-                    var cancelToken = CancelSource.Token;
+                    CancellationToken cancelToken;
+                    lock (StartLock)
+                    {
+                        CancelSource = new CancellationTokenSource();
+                        if (_stopRequested) CancelSource.Cancel();
+                        cancelToken = CancelSource.Token;
+                    }
 
                     // Each priority type is drained in turn on this single thread before any
                     // parallel work starts. Form entries go up first, then user content, task
@@ -236,16 +256,34 @@ namespace Synotec.Mobile.Workers
                     // wasConnectionFailure actually holds "connection was OK". It starts true and
                     // only the QuitTransfersException branch can set it false.
                     AppConfig.DeviceInfo.LastConnectionOk = wasConnectionFailure;
-                    if (CancelSource != null) CancelSource.Dispose();
-                    CancelSource = null;
-                    Complete(failureMsg);
+                    lock (StartLock)
+                    {
+                        if (CancelSource != null) CancelSource.Dispose();
+                        CancelSource = null;
+                    }
+                    Complete(failureMsg, _stopRequested);
+                    Action startAfterStop;
+                    lock (StartLock)
+                    {
+                        startAfterStop = _startAfterStop;
+                        _startAfterStop = null;
+                    }
+                    try { startAfterStop?.Invoke(); } catch (Exception ex) { AppConfig.Logger.Error(ex, null, false, "Start"); }
                 }
             });
         }
 
         public static void Stop()
         {
-	        if (IsRunning || IsDisabled)
+	        if (IsRunning)
+	        {
+				lock (StartLock)
+				{
+					_stopRequested = true;
+					if (CancelSource != null) CancelSource.Cancel();
+				}
+	        }
+	        else if (IsDisabled)
 	        {
 				Complete(null, true);
 	        }
@@ -256,8 +294,7 @@ namespace Synotec.Mobile.Workers
             try
             {
                 // Cancelling stops the parallel workers at their next loop check. The Start
-                // thread's finally block then calls Complete a second time, and CancelSource is
-                // already null by then.
+                // thread's finally block clears CancelSource before it calls Complete.
                 if (CancelSource != null)
                 {
                     CancelSource.Cancel();
@@ -361,6 +398,10 @@ namespace Synotec.Mobile.Workers
                         AppConfig.Logger.Error("Unknown TransferType: " + transfer.TransferType, null, false, "RunTransfer");
                         break;
                 }
+            }
+            catch (QuitTransfersException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
@@ -1207,7 +1248,7 @@ namespace Synotec.Mobile.Workers
 						ProcessUploadDirectResponse(response, transfer);
 					}
 				}
-				catch (Exception ex)
+				catch (Exception ex) when (!(ex is QuitTransfersException))
 				{
                     if (AppConfig.Provider != null && (AppConfig.Provider.MasterId.In(UploadLogProviderIds) || AppConfig.Provider.Id.In(UploadLogProviderIds))) {
                         AppConfig.Logger.Error (string.Format ("UploadFile (Direct) (UploadDirectException) - EntryID: {0}, FileName: {1}, FilePath: {2}", transfer.TypeId, uploadFileName, transfer.FilePath), ex, null, true);
@@ -1272,7 +1313,7 @@ namespace Synotec.Mobile.Workers
 			}
 
             if (AppConfig.Provider != null && (AppConfig.Provider.MasterId.In(UploadLogProviderIds) || AppConfig.Provider.Id.In(UploadLogProviderIds))){
-                AppConfig.Logger.Error (string.Format ("UploadFile (Direct) (ProcessUploadDirectResponse) - EntryID: {0}, FilePath: {1}, ErrorCode:{2}", transfer.TypeId, transfer.FilePath, r?.ResponseStatus.ErrorCode), null, true, "ProcessUploadDirectResponse");
+                AppConfig.Logger.Error (string.Format ("UploadFile (Direct) (ProcessUploadDirectResponse) - EntryID: {0}, FilePath: {1}, ErrorCode:{2}", transfer.TypeId, transfer.FilePath, r?.ResponseStatus?.ErrorCode), null, true, "ProcessUploadDirectResponse");
 			}
 
 
