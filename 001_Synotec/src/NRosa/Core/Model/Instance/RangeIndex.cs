@@ -124,6 +124,8 @@ namespace NRosa.Core.Model.Instance
 				} else {
 					var inRangeStart = StartIndex(inRange);
 					if(index == inRangeStart) {
+						if(!_allowDuplicates && _rangeInfos.Any(r => r.Key.Equals(rangeKey)))
+							throw NoDuplicatesAllowedException(rangeKey);
 						_rangeInfos.AddBefore(inRange, NewRange(element, 1));
 					} else {
 						if(!_allowDuplicates) 
