@@ -14,10 +14,12 @@ namespace Synotec.Utils
             // in normal field data.
             string boundary = Guid.NewGuid().ToString("N").PadLeft(40, '-');
             webclient.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;    //Not required on android, but needed on windows.
-            // Attached once per call; calling this twice on the same WebClient makes both handlers
-            // run on each completion.
-            webclient.OpenWriteCompleted += delegate (object writeSender, OpenWriteCompletedEventArgs writeArgs)
+            // Attached once per call and detached when it runs, so only this call's handler
+            // runs on its completion.
+            OpenWriteCompletedEventHandler handler = null;
+            handler = delegate (object writeSender, OpenWriteCompletedEventArgs writeArgs)
             {
+                webclient.OpenWriteCompleted -= handler;
                 try
                 {
                     // Disposing this writer also closes the request stream, which is what sends
@@ -91,6 +93,7 @@ namespace Synotec.Utils
                 if (callback != null)
                     callback(null);
             };
+            webclient.OpenWriteCompleted += handler;
 
             webclient.OpenWriteAsync(uri, WebRequestMethods.Http.Post, userToken);
 
