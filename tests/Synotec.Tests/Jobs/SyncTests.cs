@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Android.Headless;
+using Microsoft.Extensions.DependencyInjection;
 using Synotec.Mobile.Models;
 using Synotec.Mobile.Workers;
 using Xunit;
@@ -31,6 +32,8 @@ namespace Synotec.Tests.Jobs
 
 		static server::Synotec.Server.TaskState ServerTask(AppRun run, string name) => run.ServerState.Tasks.Values.Single(t => t.Name == name);
 
+		static server::Synotec.Server.Seed Seed(AppRun run) => run.Web.Services.GetRequiredService<server::Synotec.Server.Server>().Seed;
+
 		[Fact]
 		public void C1_SyncNow_BringsTheOfficesChanges()
 		{
@@ -42,12 +45,20 @@ namespace Synotec.Tests.Jobs
 			var closed = ServerTask(run, "Check Harrogate alarm panel");
 			closed.Status = server::Synotec.Common.TaskStatus.Completed;
 			closed.Rev++;
+			// the list is read once before the office renames a site in it
+			run.Run("tap Sites", "back");
+			var sites = Seed(run).Providers[1001].Lists.Single(l => l.Name == "Sites");
+			var renamed = Path.Combine(run.Root, "sites.csv");
+			File.WriteAllText(renamed, File.ReadAllText(Seed(run).PathOf(sites.Rows)).Replace("Leeds pump station 1", "Leeds pumping station 1"));
+			sites.Rows = renamed;
+			sites.ETag = "renamed";
 			screen = run.Run("tap Sync");
 			Assert.Contains("activity IconBoardActivity", screen);
 			Assert.Contains("label \"2 tasks outstanding\"", screen);
 			Assert.Null(Task.Get(closed.Id));
 			Assert.Equal(2, Task.GetTasks(true).Count);
 			Assert.Equal("Synchronisation completed.", HeadlessAndroid.NotificationText(HeadlessAndroid.PostedNotifications.Values.Single()));
+			Assert.Contains("[TitleLeft] label \"Leeds pumping station 1\"", run.Run("tap Sites"));
 		}
 
 		[Fact]
@@ -304,6 +315,14 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("label \"There is nothing here yet.\"", screen);
 			Assert.Null(FormEntry.Get(draft.Id));
 			Assert.Empty(run.ServerState.Entries);
+
+			// a draft outlives its form when the office drops the form
+			run.Run("back", "tap Asset capture", "back", "tap Save and exit");
+			var kept = Assert.Single(FormEntry.GetEntries(false));
+			Seed(run).Providers[1001].Screens.RemoveAll(f => f.Name == "Asset capture");
+			screen = run.Run("tap Sync");
+			Assert.DoesNotContain("button \"Asset capture\"", screen);
+			Assert.NotNull(FormEntry.Get(kept.Id));
 		}
 
 		[Fact]
