@@ -84,6 +84,16 @@ namespace Synotec.Tests.Jobs
 		{
 			using var run = Open("Asset capture");
 			var photo = Picture(run, "aligned.jpg");
+			// the camera is refused once: the form stays
+			HeadlessAndroid.GrantPermissions = false;
+			try
+			{
+				Assert.Contains("activity FormActivity", run.Run("tap Take photo#2"));
+			}
+			finally
+			{
+				HeadlessAndroid.GrantPermissions = true;
+			}
 			var screen = run.Run("tap Take photo#2");
 			Assert.Contains("activity ImageCaptureActivity", screen);
 

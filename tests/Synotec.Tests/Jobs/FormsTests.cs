@@ -244,6 +244,8 @@ namespace Synotec.Tests.Jobs
 
 			screen = run.Run("tap Add part");
 			Assert.Contains("[Title] label \"Parts used - NEW\"", screen);
+			// the one row the minimum needs offers no delete
+			Assert.DoesNotContain("button \"X\"", screen);
 			screen = run.Run("type Enter text Bolt", "type Enter a whole number 3", "type Enter a number 2.5");
 			Assert.Contains("[Answer] field \"7.5\"", screen);
 

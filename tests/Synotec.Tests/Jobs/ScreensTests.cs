@@ -98,6 +98,8 @@ namespace Synotec.Tests.Jobs
 			screen = run.Run("type SearchBox Harrogate");
 			Assert.Contains("[ItemsList] list, 7 rows", screen);
 			Assert.DoesNotContain("York", screen);
+			// words are split on any run of spaces
+			Assert.Contains("[ItemsList] list, 12 rows", run.Run("type SearchBox york  1"));
 			screen = run.Run("type SearchBox station 3");
 			Assert.Matches("row 1: \\[Thumb\\] image \\| \\[TitleLeft\\] label \"\\w+ pump station 3\"", screen);
 
