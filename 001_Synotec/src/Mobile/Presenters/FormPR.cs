@@ -1131,7 +1131,8 @@ namespace Synotec.Mobile.Presenters
 					return;
 
 				// Final Form Validation
-				List<ValidationFail> fails = ValidateForm(this.CurrentWidgets.Last().Model.FormIndex);
+				var stepWidget = FindQuestionVMOfType<StepWidgetPR>();
+				List<ValidationFail> fails = ValidateForm(stepWidget != null && stepWidget.IsCurrentStep ? this.CurrentWidgets.Last().Model.FormIndex : null);
 				if (fails.Count > 0)
 				{
 					InvalidFields = fails;
@@ -1283,7 +1284,7 @@ namespace Synotec.Mobile.Presenters
 			var minRepeats = 0;
 			if (groupDef.Attributes.ContainsKey("repeatMin")) int.TryParse(groupDef.Attributes["repeatMin"], out minRepeats);
 			// A repeatMin that is missing, unparseable or 0 always counts as exceeded.
-			return minRepeats == 0 || (_fc.LastRepeatGroupRepeatCount >= minRepeats);
+			return minRepeats == 0 || (_fc.LastRepeatGroupRepeatCount > minRepeats);
 		}
 
 		enum RepeatMinMaxResult { NewRepeat, HitLimit, None };

@@ -286,7 +286,8 @@ namespace Synotec.Mobile.Presenters
             }
             // Clamps the header to the data source's column range. OrderBy.Header is later used to
             // index row data in ItemTapped.
-            OrderBy.Header = DataSource.GetColumnIndexIfInRange(OrderBy.Header);
+            int orderIndex = DataSource.GetColumnIndexIfInRange(OrderBy.Header);
+            OrderBy.Header = orderIndex != -1 ? orderIndex : 0;
 
             GroupBy = FilterBar.DSGroupBind;
             if (GroupBy == null)
@@ -491,7 +492,7 @@ namespace Synotec.Mobile.Presenters
             Regex regex = !string.IsNullOrEmpty(FilterBar.SearchRegex)
                             ? new Regex(FilterBar.SearchRegex.Replace(REGEXSEARCHTERMPARAMETER, Regex.Escape(toMatch)),
                                     RegexOptions.Compiled | RegexOptions.IgnoreCase)
-                            : new Regex("(" + string.Join("|", toMatch.Trim().Split(' ').Select(Regex.Escape)) + ")",
+                            : new Regex("(" + string.Join("|", toMatch.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Regex.Escape)) + ")",
                                 RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
             var matches = new List<(int matchCount, int longestMatch, RowData item)>();

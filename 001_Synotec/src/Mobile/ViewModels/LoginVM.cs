@@ -540,6 +540,7 @@ namespace Synotec.Mobile.ViewModels
         void LoginStep1()
         {
             _responseProviders.Clear();
+            _lastContextSelected = 0;
 
             if (!Model.ValidateEmail())
             {
@@ -937,7 +938,7 @@ namespace Synotec.Mobile.ViewModels
             SetBusy(false, string.Empty);
             if (SharedUtils.In(Model.AuthMethod, LoginAuthMethod.Oidc)
                 && _hasOfflineLogin
-                && (e is WebServiceException || e is System.Net.WebException))
+                && e.IsConnectionFailure())
             {
                 LoginStep2(true);
                 return;

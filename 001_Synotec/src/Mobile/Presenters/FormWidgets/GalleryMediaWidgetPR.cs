@@ -75,15 +75,15 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         }
 
         /// <summary>
-        /// Defaults to 10 when no accuracy is given or it does not parse, since TryParse leaves
-        /// zero only on a failed parse of a present value.
+        /// Read from the parent gallery; defaults to 10 when no accuracy is given or it does not
+        /// parse, since TryParse leaves zero only on a failed parse of a present value.
         /// </summary>
         public int GeoAccuracy
         {
             get
             {
                 int acc = 10;
-                if (Model.FormElement.Attributes.ContainsKey("accuracy"))
+                if (Model.ParentTableOrGallery.Attributes.ContainsKey("accuracy"))
                 {
                     int.TryParse(Model.ParentTableOrGallery.Attributes["accuracy"], out acc);
                     
@@ -254,11 +254,11 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 var iParams = new List<object>();
                 if (IncludeGeo)
                 {
-                    // Without GPS the capture is abandoned, but IsWaitingForData was already set
-                    // true and is left so.
+                    // Without GPS the capture is abandoned and the widget stops waiting.
                     if (!AppConfig.Geo.HasGPS)
                     {
                         Parent.ShowAlert(VirtualUI.T.EnableGPS);
+                        IsWaitingForData = false;
                         return;
                     }
                     // Location capture starts before the camera opens so a fix can be gathered
@@ -473,8 +473,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                     return;
                 }
 
-                // Unlike the constructor, a plain answer here resets the name, but _geoData keeps
-                // its previous value.
+                // Unlike the constructor, a plain answer here resets the name and clears _geoData.
                 if (Model.AnswerText.HasValue() && Model.AnswerText.Contains("|"))
                 {
                     var fields = Model.AnswerText.Split('|');
@@ -484,6 +483,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 else
                 {
                     _binaryName = Model.AnswerText;
+                    _geoData = null;
                 }
                 VView.UpdateUI();
             }
@@ -518,12 +518,13 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             if (result.HasValue())
             {
-                // An oversized result is rejected before SetFile, leaving the old photo, its file
-                // and IsWaitingForData unchanged.
+                // An oversized result is rejected before SetFile, leaving the old photo and its file
+                // unchanged.
                 var res = IsFileTooLarge(result);
                 if (res.Failed)
                 {
                     Parent.ShowAlert(res.Message);
+                    IsWaitingForData = false;
                     return;
                 }
             }

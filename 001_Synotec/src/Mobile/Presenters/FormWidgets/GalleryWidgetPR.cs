@@ -122,7 +122,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             get
             {
-                if (TotalRows < PageSize)
+                if (PageSize == 0 || TotalRows < PageSize)
                 {
                     return FirstPage;
                 }
@@ -401,7 +401,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 var newFileName = SetFile(newFile, timestamp.ToString("yyMMddHHmmssffffff"));
                 // The metadata entry moves from the temporary path to the saved name, because
                 // ApplyWatermarkAndTriggerHotDataDependencies looks it up by the saved name.
-                if (galleryItemDetails.ContainsKey(newFile))
+                if (galleryItemDetails != null && galleryItemDetails.ContainsKey(newFile))
                 {
                     galleryItemDetails[newFileName] = galleryItemDetails[newFile];
                     galleryItemDetails.Remove(newFile);
@@ -524,6 +524,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 if (!AppConfig.Geo.HasGPS)
                 {
                     Parent.ShowAlert(VirtualUI.T.EnableGPS);
+                    IsWaitingForData = false;
                     return;
                 }
 
@@ -654,8 +655,16 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 // The search text replaces {{this}} as is, so regex characters typed by the user
                 // take effect in the pattern.
                 var pattern = SearchRegexPattern.Replace(REGEXSEARCHTERMPARAMETER, Search ?? string.Empty);
-                var regex = new Regex(pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
-                SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(regex, SearchColumns)).ToList();
+                try
+                {
+                    var regex = new Regex(pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                    SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(regex, SearchColumns)).ToList();
+                }
+                catch (ArgumentException)
+                {
+                    // An incomplete pattern, such as while still typing, falls back to plain text matching.
+                    SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesText(Search, SearchColumns)).ToList();
+                }
             }
             else
             {

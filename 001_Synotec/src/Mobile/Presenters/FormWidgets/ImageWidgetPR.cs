@@ -84,9 +84,9 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         public bool IsReadOnly => (Icon == SystemIcon.Loading.ToString()) || Model.IsReadOnly;
         public bool IncludeGeo => Model.FormElement.Attributes.ContainsKey("includeGeo") && Model.FormElement.Attributes["includeGeo"].HasValue();
         /// <summary>
-        /// Enum.Parse throws if "displayKind" holds a name that is not a GeoMapType member.
+        /// A "displayKind" naming no GeoMapType member gives the standard map, like a missing one.
         /// </summary>
-        public GeoMapType MapDisplayType => Model.FormElement.Attributes.ContainsKey("displayKind") ? (GeoMapType)Enum.Parse(typeof(GeoMapType), Model.FormElement.Attributes["displayKind"]) : GeoMapType.Standard;
+        public GeoMapType MapDisplayType => Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
         public int GeoAccuracy
         {
             get
@@ -425,6 +425,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                         else
                         {
                             _binaryName = Model.AnswerText;
+                            _geoData = null;
                         }
                         // Re-fetches for the new answer, running at once if the screen is being
                         // saved.
@@ -466,6 +467,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 if (oversize.Failed)
                 {
                     Parent.ShowAlert(oversize.Message);
+                    IsWaitingForData = false;
                     return;
                 }
             }

@@ -89,7 +89,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         public bool IncludeGeo { get { return Model?.ParentTableOrGallery?.GetAttributeValueBool("includeGeo") == true; } }
         public bool FastAcquisition { get { return Model?.ParentTableOrGallery?.GetAttributeValueBool("fastAcquisition") == true; } }
         /// <summary>
-        /// Defaults to 10. The key is checked on FormElement but the value is read from
+        /// Defaults to 10. The key is checked and the value is read on
         /// ParentTableOrGallery; if the value does not parse, TryParse leaves 0.
         /// </summary>
         public int GeoAccuracy
@@ -97,7 +97,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             get
             {
                 int geoAccuracyInt = 10;
-                if (Model.FormElement.Attributes.ContainsKey("accuracy"))
+                if (Model.ParentTableOrGallery.Attributes.ContainsKey("accuracy"))
                 {
                     int.TryParse(Model.ParentTableOrGallery.Attributes["accuracy"], out geoAccuracyInt);
                 }
@@ -142,8 +142,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 GeoMapType result = GeoMapType.Standard;
                 if (Model.FormElement.Attributes.ContainsKey("displayKind"))
                 {
-                    // Enum.Parse throws when displayKind does not match a GeoMapType name.
-                    result = (GeoMapType)Enum.Parse(typeof(GeoMapType), Model.FormElement.Attributes["displayKind"]);
+                    // A displayKind that matches no GeoMapType name falls back to Standard.
+                    result = Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
                 }
                 return result;
             }
@@ -227,6 +227,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                     if (AppConfig.Geo.HasGPS == false)
                     {
                         ParentVM.SetAlert(AppStrings.Current.EnableGPS, true);
+                        IsWaitingForData = false;
                         return;
                     }
 
@@ -388,8 +389,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 if (IgnoreDataChange) return;
                 
                 // Same split as the constructor: "name|geo" fills both fields, while any answer
-                // without "|" (including null) becomes the bare name and leaves the previous geo
-                // data as it was.
+                // without "|" (including null) becomes the bare name and clears the previous geo
+                // data.
                 if ((Model.AnswerText ?? string.Empty).HasValue() && Model.AnswerText.Contains("|"))
                 {
                     var tokens = Model.AnswerText.Split('|');
@@ -399,6 +400,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 else
                 {
                     _binaryName = Model.AnswerText;
+                    _geoData = null;
                 }
 
                 RaiseAllBindPropertiesChanged();

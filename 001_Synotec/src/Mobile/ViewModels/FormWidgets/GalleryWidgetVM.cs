@@ -92,7 +92,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         {
             get
             {
-                if (TotalRows < PageSize)
+                if (PageSize == 0 || TotalRows < PageSize)
                 { return FirstPage; }
                 int reminder = TotalRows % PageSize;
                 // Rounds the row count up to whole pages and turns it into a zero-based index.
@@ -236,6 +236,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             };
             // One-shot debounce: each keystroke restarts the 500 ms wait, so the search runs once,
             // after typing pauses.
+            _uiContext = System.Threading.SynchronizationContext.Current;
             _filterTimer = new Timer(500) { AutoReset = false }; // set filter to 1/2 second
             _filterTimer.Elapsed += HandleFilterTimerElapsed;
 
@@ -425,11 +426,11 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 			List<object> args = new List<object>();
 			if (IncludeGeo)
 			{
-				// Stops before navigation when GPS is missing, but IsWaitingForData has already
-				// been set to true here.
+				// Stops before navigation when GPS is missing, and the widget stops waiting.
 				if (!AppConfig.Geo.HasGPS)
 				{
 					ParentVM.SetAlert(AppStrings.Current.EnableGPS, true);
+					IsWaitingForData = false;
 					return;
 				}
 				// Location capture starts before the camera opens, so a fix can be gathered while
@@ -506,7 +507,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 string fileName = SetFile(file, time.ToString("yyMMddHHmmssffffff"));
                 // Metadata keyed by the source path is moved to the new stored name, so
                 // ApplyWatermark can find it by that name later.
-                if (metadata.ContainsKey(file))
+                if (metadata != null && metadata.ContainsKey(file))
                 {
                     metadata[fileName] = metadata[file];
                     metadata.Remove(file);
@@ -640,8 +641,16 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
                 {
                     // The search term is substituted for "{{this}}" as is, without escaping, so
                     // regex characters the user types take effect in the pattern.
-                    Regex rx = new Regex(SearchRegexPattern.Replace(REGEXSEARCHTERMPARAMETER, Search ?? string.Empty), RegexOptions.Compiled | RegexOptions.IgnoreCase);
-                    SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(rx, SearchColumns)).ToList();
+                    try
+                    {
+                        Regex rx = new Regex(SearchRegexPattern.Replace(REGEXSEARCHTERMPARAMETER, Search ?? string.Empty), RegexOptions.Compiled | RegexOptions.IgnoreCase);
+                        SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesRegex(rx, SearchColumns)).ToList();
+                    }
+                    catch (ArgumentException)
+                    {
+                        // An incomplete pattern, such as while still typing, falls back to plain text matching.
+                        SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesText(Search, SearchColumns)).ToList();
+                    }
                 }
                 else
                 { SearchedRows = SourceRows.Where(r => r.DisplayRow.MatchesText(Search, SearchColumns)).ToList(); }
@@ -676,6 +685,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         }
 
         private Timer _filterTimer = null;
+        private readonly System.Threading.SynchronizationContext _uiContext;
         private int _currentPage;
         private void ResetFilterTimer()
         {
@@ -688,7 +698,11 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
         private void HandleFilterTimerElapsed(object sender, EventArgs e)
         {
-            ApplySearch(false);
+            var context = _uiContext;
+            if (context != null)
+                context.Post(_ => ApplySearch(false), null);
+            else
+                ApplySearch(false);
         }
 
         public bool IsWaitingForData { get; set; }
