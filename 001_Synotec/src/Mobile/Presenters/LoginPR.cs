@@ -469,8 +469,8 @@ namespace Synotec.Mobile.Presenters
 				}
 				else if (response.OidcConfig.AuthType == AuthType.Ping)
 				{
-					string evneZoBase = AppConfig.GetProdAPIUrl().SubstringSafe(0, AppConfig.GetProdAPIUrl().IndexOf("/api")).TrimEnd('/');
-					config.RedirectUri = $"{evneZoBase}/appredirect?link={"EDATA"}://oidc".ToLowerInvariant();
+					string serverRoot = AppConfig.GetProdAPIUrl().SubstringSafe(0, AppConfig.GetProdAPIUrl().IndexOf("/api")).TrimEnd('/');
+					config.RedirectUri = $"{serverRoot}/appredirect?link={"EDATA"}://oidc".ToLowerInvariant();
 					config.Scope = "openid";
 					config.ClientSecret = response.OidcConfig.ClientSecret;
 					config.Policy = new Policy
