@@ -1,4 +1,4 @@
-// Stand-in for the Android, AndroidX, Google Maps, SkiaSharp.Views.Android, ZXing.Mobile and ZXing.Common.Detection namespaces the app imports without using anything from them.
+// Stand-in for the Android, AndroidX, Google Maps, SkiaSharp.Views.Android and ZXing.Mobile namespaces the app imports without using anything from them.
 namespace Android.Animation { sealed class Namespace { } }
 namespace Android.Net.Wifi { sealed class Namespace { } }
 namespace Android.Telephony { sealed class Namespace { } }
@@ -11,4 +11,3 @@ namespace Java.Lang.Ref { sealed class Namespace { } }
 namespace Java.Util.Zip { sealed class Namespace { } }
 namespace SkiaSharp.Views.Android { sealed class Namespace { } }
 namespace ZXing.Mobile { sealed class Namespace { } }
-namespace ZXing.Common.Detection { sealed class Namespace { } }

@@ -15,7 +15,7 @@ using Android.Hardware;
 using Synotec.Common.Utils;
 using Java.Util;
 using ZXing;
-using ZXing.Common.Detection;
+using ZXing.Common.Detector;
 using ZXing.Mobile;
 using Synotec.Droid;
 
