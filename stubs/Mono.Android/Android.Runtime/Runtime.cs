@@ -240,8 +240,4 @@ namespace Android.Runtime
 		public string Connector { get; }
 		public bool DoNotGenerateAcw { get; set; }
 	}
-
-	public enum GCCollectionMode
-	{
-	}
 }

@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using ZXing.Mobile;
-using GC = Android.Runtime.GCCollectionMode;
+using GC = System.GCCollectionMode;
 using Model = Synotec.Mobile.Models.FormWidgetModels;
 
 namespace Synotec.Droid.Widgets

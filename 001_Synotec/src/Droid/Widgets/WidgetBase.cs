@@ -11,7 +11,7 @@ using Synotec.Mobile.ViewModels;
 using Synotec.Droid.Views;
 using System.ComponentModel;
 using Android.Views.InputMethods;
-using GC = Android.Runtime.GCCollectionMode;
+using GC = System.GCCollectionMode;
 using Android.Graphics;
 using ZXing.Mobile;
 using Android.Graphics.Drawables;
