@@ -100,7 +100,7 @@ namespace Synotec.Droid.Activities
 
                         TransferWorker.CheckForUpdates(() =>
                         {
-                            //APPENG-1280 'A CheckForUpdates completion handler is given on background thread. This requires the use of RunOnUiThread for UI operations'
+                            //'A CheckForUpdates completion handler is given on background thread. This requires the use of RunOnUiThread for UI operations'
                             this.RunOnUiThread(() =>
                             {
                                 AppConfig.Navigation.CurrentPresenter?.SetBusy(false);

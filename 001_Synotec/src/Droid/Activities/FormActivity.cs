@@ -215,11 +215,11 @@ namespace Synotec.Droid.Activities
 
 			this.Presenter.SetBusy(true, loadingText);
 
-			//#46506 needs to be in a background thread. Found that when user has slow network connection
+			//Needs to be in a background thread. Found that when user has slow network connection
 			//after the photo has been taken, the app would get backgrounded and remain in that transition
 			//state losing its UI reference when the photos were being resized here. Putting this into a background
 			//thread solves thid issue because the BgWorker will stay alive. 
-			//Update: This could be having memory overload due to backgrounding the app while photos are being processed #181960
+			//Update: This could be having memory overload due to backgrounding the app while photos are being processed
 			this.Presenter.BgWorker?.Schedule(() =>
 			{
 				// Results and errors go through the handlers below. They fall back to navigation's

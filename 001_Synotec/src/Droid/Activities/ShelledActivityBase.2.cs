@@ -270,7 +270,7 @@ namespace Synotec.Droid.Activities
 
         protected override void OnPause()
         {
-            HideKeyboard(); //#41879 works for keyboard but not for speakers, so this doesn't hurt
+            HideKeyboard(); // works for keyboard but not for speakers, so this doesn't hurt
 
             System.GC.Collect();
             // Dispatch must be disabled before base.OnPause completes, because Android requires
@@ -352,7 +352,7 @@ namespace Synotec.Droid.Activities
             {
                 this._permCallback?.Invoke(success);
                 this._permCallback = null;// one time use
-                this._ignoreResume = true; // #42694 Dialogs showing the request appear to trigger a resume event which can possibly rapid fire
+                this._ignoreResume = true; // Dialogs showing the request appear to trigger a resume event which can possibly rapid fire
             }
         }
 
@@ -403,7 +403,7 @@ namespace Synotec.Droid.Activities
                             // focus. The keyboard is hidden only when nothing else took focus.
                             var b = base.DispatchTouchEvent(me);
 
-                            // This needs to fix #55807 (Showing multiple keyboards) by checking if the current
+                            // This needs to fix showing multiple keyboards by checking if the current
                             // FormEntry is still associated to a View. FormEntries are no longer used for Image, GPS, and Sketch,
                             // so this would instead be evinde by actually being a Restore.
                             if (CurrentFocus == null || CurrentFocus.Equals(FocusableDummyView))

@@ -1586,7 +1586,7 @@ namespace Synotec.Mobile.Presenters
 						// the copy. The shared interaction keeps its template for later screens.
 						interaction.InteractValue = FormulaUtils.ReplaceDataNames(FormController.FormDef, interaction.InteractValue, index, escaped);
 					}
-					if (interaction.InteractionType == InteractionType.GeocodeAddress) // fix for not ToString DataNames #516
+					if (interaction.InteractionType == InteractionType.GeocodeAddress) // fix for not ToString DataNames
 					{
 						GeocodeAddress(interaction.InteractValue, saveInteractionResult);
 						return true;
