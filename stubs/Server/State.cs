@@ -39,7 +39,7 @@ namespace Synotec.Server
         public bool TotpEnrolled { get; set; }
         public string PnsId { get; set; }
         public GeoPosition Location { get; set; }
-        /// <summary>One-shot support requests for the next content sync (R2).</summary>
+        /// <summary>One-shot support requests for the next content sync.</summary>
         public string DumpRequest { get; set; }
         public List<MissingFileRequest> MissingFileRequests { get; set; }
     }
