@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Synotec.Tests.Jobs
 {
-	/// <summary>A2's other cases, single sign-on, forgotten password, support login, log out, settings and password change.</summary>
+	/// <summary>Sign-in's other cases: single sign-on, forgotten password, support login, log out, settings and password change.</summary>
 	public class AccountTests
 	{
 		static string SignIn(AppRun run, string loginId, string password = "password1") =>
@@ -23,7 +23,7 @@ namespace Synotec.Tests.Jobs
 		static string Code(string secret) => server::Synotec.Server.Totp.Code(secret, DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30);
 
 		[Fact]
-		public void A2_OrganisationPicker_SignsIntoThePickedOne()
+		public void OrganisationPicker_SignsIntoThePickedOne()
 		{
 			using var run = new AppRun();
 			var screen = SignIn(run, "multi@example.com");
@@ -42,7 +42,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void A2_TwoFactorCode_RefusesAWrongOne_ThenSignsIn()
+		public void TwoFactorCode_RefusesAWrongOne_ThenSignsIn()
 		{
 			using var run = new AppRun();
 			var screen = SignIn(run, "totp@example.com");
@@ -60,7 +60,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void A2_TwoFactorEnrolment_OpensTheEnrolmentPage_ThenTakesTheCode()
+		public void TwoFactorEnrolment_OpensTheEnrolmentPage_ThenTakesTheCode()
 		{
 			using var run = new AppRun();
 			var screen = SignIn(run, "enrol@example.com");
@@ -77,7 +77,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void A2_DemoButton_SignsIntoTheDemoAccount()
+		public void DemoButton_SignsIntoTheDemoAccount()
 		{
 			using var run = new AppRun();
 			var screen = run.Run("tap See demo");
@@ -88,7 +88,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void A2_Refusals_SuspendedDeviceLimitAndUserLimit()
+		public void Refusals_SuspendedDeviceLimitAndUserLimit()
 		{
 			using var run = new AppRun();
 			var refusals = new Dictionary<string, string>
@@ -109,7 +109,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void A3_SingleSignOn_ThroughTheBrowser_SignsInWithTheIdentityProvidersSubject()
+		public void SingleSignOn_ThroughTheBrowser_SignsInWithTheIdentityProvidersSubject()
 		{
 			using var run = new AppRun();
 			var screen = run.Run("type LoginIdBox sso@example.com", "tap Next");
@@ -137,14 +137,14 @@ namespace Synotec.Tests.Jobs
 			Assert.DoesNotContain("{0}", user.LogOutUrl);
 			Assert.Single(run.ServerState.Users["1001:4"].Devices);
 
-			// A6 for a single sign-on user: log out opens the identity provider's sign-out page
+			// For a single sign-on user, log out opens the identity provider's sign-out page
 			screen = run.Run("tap RightBtn0", "tap Log out");
 			Assert.Contains("opened Intent { act=android.intent.action.VIEW dat=" + user.LogOutUrl, screen);
 			Assert.Contains("activity LoginActivity", screen);
 		}
 
 		[Fact]
-		public void A4_ForgotPassword_RequestsTheRecoveryEmail()
+		public void ForgotPassword_RequestsTheRecoveryEmail()
 		{
 			using var run = new AppRun();
 			run.Run("type LoginIdBox bob@example.com", "tap Next");
@@ -157,7 +157,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void A5_SupportLogin_ActsAsTheUserOnTheSupportDevice()
+		public void SupportLogin_ActsAsTheUserOnTheSupportDevice()
 		{
 			using var run = new AppRun();
 			const string support = "5f0c1a2b-3c4d-4e5f-8a9b-0c1d2e3f4a5b+1001+2+view+https://support.example/case+";
@@ -174,7 +174,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void A6_LogOut_ByHand_AndForcedByTheServer()
+		public void LogOut_ByHand_AndForcedByTheServer()
 		{
 			using var run = new AppRun();
 			SignIn(run, "alice@example.com");
@@ -192,7 +192,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void B1_Settings_ShowTheUser_AndKeepTheOptions()
+		public void Settings_ShowTheUser_AndKeepTheOptions()
 		{
 			using var run = new AppRun();
 			SignIn(run, "alice@example.com");
@@ -233,7 +233,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void B2_ChangePassword_ShowsThePolicyError_ThenChangesItOnBothSides()
+		public void ChangePassword_ShowsThePolicyError_ThenChangesItOnBothSides()
 		{
 			using var run = new AppRun();
 			SignIn(run, "alice@example.com");
@@ -250,7 +250,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void P1_PushNotifications_RegisterTheToken_AndShowTheMessage()
+		public void PushNotifications_RegisterTheToken_AndShowTheMessage()
 		{
 			using var run = new AppRun();
 			var token = File.ReadAllText(Path.Combine(run.DataDir, "firebase_token"));
@@ -265,7 +265,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void Q1_AppLink_OpensTheScreenItsLaunchRuleNames()
+		public void AppLink_OpensTheScreenItsLaunchRuleNames()
 		{
 			using var run = new AppRun();
 			SignIn(run, "alice@example.com");
@@ -296,7 +296,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void R1_CrashLogAndErrors_AreUploadedAsDeviceEvents()
+		public void CrashLogAndErrors_AreUploadedAsDeviceEvents()
 		{
 			using var run = new AppRun();
 			Synotec.Mobile.Utils.CrashLog.Write(new InvalidOperationException("start-up failed"));
@@ -327,7 +327,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void R2_ServerRequestedDump_UploadsTheDatabasesAndListing_ThenTheNamedFiles()
+		public void ServerRequestedDump_UploadsTheDatabasesAndListing_ThenTheNamedFiles()
 		{
 			using var run = new AppRun();
 			SignIn(run, "alice@example.com");
@@ -344,7 +344,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void R3_SessionRecorder_IsNeverStartedOnAndroid()
+		public void SessionRecorder_IsNeverStartedOnAndroid()
 		{
 			using var run = new AppRun();
 			SignIn(run, "alice@example.com");

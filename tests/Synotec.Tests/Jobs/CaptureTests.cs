@@ -9,7 +9,7 @@ using Xunit;
 namespace Synotec.Tests.Jobs
 {
 	/// <summary>
-	/// G1-G7, H1-H4, I1, I2: photos, drawings, codes, tags, media and files, on the Evidence page of "Site inspection"
+	/// Photos, drawings, codes, tags, media and files, on the Evidence page of "Site inspection"
 	/// and the single page of "Asset capture" in the seed.
 	/// </summary>
 	public class CaptureTests
@@ -57,7 +57,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G1_PhotoField_TakenWithAFix_IsGeotagged_AndUploadsWithTheEntry()
+		public void PhotoField_TakenWithAFix_IsGeotagged_AndUploadsWithTheEntry()
 		{
 			using var run = Open("Site inspection");
 			var photo = Picture(run, "photo.jpg");
@@ -80,7 +80,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G2_InAppCamera_WithTheOverlay_RetakesThenReturnsThePhoto()
+		public void InAppCamera_WithTheOverlay_RetakesThenReturnsThePhoto()
 		{
 			using var run = Open("Asset capture");
 			var photo = Picture(run, "aligned.jpg");
@@ -113,7 +113,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G3_GallerySection_AddsPickedAndTakenPhotos_AsCaptionedRows()
+		public void GallerySection_AddsPickedAndTakenPhotos_AsCaptionedRows()
 		{
 			using var run = Open("Site inspection");
 			var picked = Picture(run, "picked.jpg");
@@ -138,7 +138,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G4_SectionImage_OpensFullScreen()
+		public void SectionImage_OpensFullScreen()
 		{
 			using var run = Open("Asset capture");
 			var screen = run.Run("tap Image");
@@ -150,7 +150,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G5_CropBeforeOcr_CancelLeavesTheFieldEmpty()
+		public void CropBeforeOcr_CancelLeavesTheFieldEmpty()
 		{
 			using var run = Open("Asset capture");
 			var plate = Picture(run, "plate.png", "PUMP 4471");
@@ -167,7 +167,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G6_Sketch_DrawnOnABlankCanvas_ThenDrawnOver_IsSavedAsTheAnswer()
+		public void Sketch_DrawnOnABlankCanvas_ThenDrawnOver_IsSavedAsTheAnswer()
 		{
 			using var run = Open("Asset capture");
 			var screen = run.Run("tap Capture new");
@@ -192,7 +192,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G7_Signature_IsSavedAsATimestampedPng_AndCanBeCleared()
+		public void Signature_IsSavedAsATimestampedPng_AndCanBeCleared()
 		{
 			using var run = Open("Site inspection");
 			Assert.Contains("[ClearBtn] button \"Clear\"", run.Run("draw SignatureCanvas"));
@@ -204,7 +204,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void H1_ScanABarcode_FullScreenAndInline()
+		public void ScanABarcode_FullScreenAndInline()
 		{
 			using var run = Open("Asset capture");
 			var screen = run.Run("tap Scan barcode");
@@ -220,7 +220,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void H2_QrCode_IsGeneratedFromTheScannedCode_AndStoredAsTheAnswer()
+		public void QrCode_IsGeneratedFromTheScannedCode_AndStoredAsTheAnswer()
 		{
 			using var run = Open("Asset capture");
 			run.Run("tap Scan barcode", "scan SN-4471");
@@ -236,7 +236,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void H3_Ocr_TheCroppedPlate_IsReadByTheServer_IntoAnEditableAnswer()
+		public void Ocr_TheCroppedPlate_IsReadByTheServer_IntoAnEditableAnswer()
 		{
 			using var run = Open("Asset capture");
 			var plate = Picture(run, "plate.png", "PUMP 4471");
@@ -250,7 +250,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void H4_NfcTag_IsReadIntoTheField_AndTheScannedCodeWrittenToAnother()
+		public void NfcTag_IsReadIntoTheField_AndTheScannedCodeWrittenToAnother()
 		{
 			using var run = Open("Asset capture");
 			var screen = run.Run("tap Read tag");
@@ -270,7 +270,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void I1_AudioAndVideo_AreRecordedOrChosen_AndPlayedBack()
+		public void AudioAndVideo_AreRecordedOrChosen_AndPlayedBack()
 		{
 			using var run = Open("Site inspection");
 			var voice = Path.Combine(run.Root, "note.m4a");
@@ -297,7 +297,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void I2_FileAttachment_RefusesOtherTypes_KeepsAnAllowedOne_AndOpensIt()
+		public void FileAttachment_RefusesOtherTypes_KeepsAnAllowedOne_AndOpensIt()
 		{
 			using var run = Open("Site inspection");
 			var tool = Path.Combine(run.Root, "tool.exe");
@@ -322,7 +322,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void G1_Rule_WithLocationOff_AGeotaggedPhotoIsNotStarted()
+		public void Rule_WithLocationOff_AGeotaggedPhotoIsNotStarted()
 		{
 			using var run = Open("Site inspection");
 			HeadlessAndroid.GpsEnabled = false;
@@ -339,7 +339,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void H4_Rule_WithoutNfc_ReadingReportsTheTagUnreadable()
+		public void Rule_WithoutNfc_ReadingReportsTheTagUnreadable()
 		{
 			using var run = Open("Asset capture");
 			HeadlessAndroid.NfcAvailable = false;
@@ -356,7 +356,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void I2_Rule_AFileOverTheLimitIsRefused()
+		public void Rule_AFileOverTheLimitIsRefused()
 		{
 			using var run = Open("Site inspection");
 			var big = Path.Combine(run.Root, "big.txt");

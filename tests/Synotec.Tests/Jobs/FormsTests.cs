@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Synotec.Tests.Jobs
 {
-	/// <summary>E1-E8, F1, F3, F8: the "Site inspection" form of the seed, filled in on the device program.</summary>
+	/// <summary>The "Site inspection" form of the seed, filled in on the device program.</summary>
 	public class FormsTests
 	{
 		/// <summary>Signs alice in and opens a new entry of the form at its first page.</summary>
@@ -25,7 +25,7 @@ namespace Synotec.Tests.Jobs
 		internal static readonly string[] AddPart = { "tap Add part", "type Enter text Bolt", "swipe right" };
 
 		[Fact]
-		public void E1_StartANewEntry_ThenResumeTheSavedDraft()
+		public void StartANewEntry_ThenResumeTheSavedDraft()
 		{
 			using var run = new AppRun();
 			var screen = run.Run("type LoginIdBox alice@example.com", "tap Next", "type PasswordBox password1", "tap Sign in", "tap Site inspection");
@@ -45,7 +45,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void E2_SwipesAndTabsMoveBetweenPages()
+		public void SwipesAndTabsMoveBetweenPages()
 		{
 			using var run = OpenForm();
 			var screen = run.Run("type Name Jo", "swipe left");
@@ -64,7 +64,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void E3_RepeatGroup_AddsAnInstanceOnRequest_AndDeletesIt()
+		public void RepeatGroup_AddsAnInstanceOnRequest_AndDeletesIt()
 		{
 			using var run = OpenForm();
 			run.Run("type Name Jo", "swipe left");
@@ -88,7 +88,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void E4_InvalidAnswersHoldThePage_WithTheirMessage()
+		public void InvalidAnswersHoldThePage_WithTheirMessage()
 		{
 			using var run = OpenForm();
 			var screen = run.Run("swipe left");
@@ -114,7 +114,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void E5_ExitWithoutSaving_DeletesTheNewEntry()
+		public void ExitWithoutSaving_DeletesTheNewEntry()
 		{
 			using var run = OpenForm();
 			var screen = run.Run("type Name Jo", "back");
@@ -143,7 +143,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void E6_Upload_CompletesTheEntry_AndTheServerReceivesIt()
+		public void Upload_CompletesTheEntry_AndTheServerReceivesIt()
 		{
 			using var run = OpenForm();
 			run.Run("type Name Jo Bloggs", "type Enter a whole number 2");
@@ -162,7 +162,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void E7_SubmittedAnswers_UpdateTheBoundListRow_AndTheGlobalValue()
+		public void SubmittedAnswers_UpdateTheBoundListRow_AndTheGlobalValue()
 		{
 			using var run = OpenForm();
 			var screen = run.Run("type Name Jo Bloggs", "type SearchBox#4 york", "tap CheckBox#2");
@@ -179,7 +179,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void E8_UploadAndPrint_FillsTheTemplate_AndPrintsIt()
+		public void UploadAndPrint_FillsTheTemplate_AndPrintsIt()
 		{
 			using var run = OpenForm();
 			run.Run("type Name Jo Bloggs");
@@ -195,7 +195,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F1_TextAndNumberFields_FilterKeys_AndFeedCalculations()
+		public void TextAndNumberFields_FilterKeys_AndFeedCalculations()
 		{
 			using var run = OpenForm();
 			var screen = run.Run("type Name Jo Bloggs", "type Enter a whole number 2x.", "type Enter a number 12.5y");
@@ -210,7 +210,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F3_ChoiceLists_SearchAndSelect_FromTheFormAndFromAList()
+		public void ChoiceLists_SearchAndSelect_FromTheFormAndFromAList()
 		{
 			using var run = OpenForm();
 			var screen = run.Run("type SearchBox#2 fi");
@@ -235,7 +235,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F8_TableOfRepeatRows_RefusesThePageBelowItsMinimum_AndAddsARowOnItsOwnPage()
+		public void TableOfRepeatRows_RefusesThePageBelowItsMinimum_AndAddsARowOnItsOwnPage()
 		{
 			using var run = OpenForm();
 			var screen = run.Run("type Name Jo", "tap Evidence", "swipe left");
@@ -258,7 +258,7 @@ namespace Synotec.Tests.Jobs
 			Assert.Contains("><item>Bolt</item><qty>3</qty><price>2.5</price><amount>7.5</amount></grid>", Instance(Assert.Single(FormEntry.GetEntries(false))));
 		}
 		[Fact]
-		public void E1_AFormWithoutItsPrintingTemplate_IsRefused()
+		public void AFormWithoutItsPrintingTemplate_IsRefused()
 		{
 			using var run = new AppRun();
 			run.Run("type LoginIdBox alice@example.com", "tap Next", "type PasswordBox password1", "tap Sign in");

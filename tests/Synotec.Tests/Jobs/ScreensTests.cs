@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Synotec.Tests.Jobs
 {
-	/// <summary>D1-D3, K1-K3, L1-L2, M1-M2, O1: the icon board, designed interactions, documents, listing, filter, detail, maps and web page.</summary>
+	/// <summary>The icon board, designed interactions, documents, listing, filter, detail, maps and web page.</summary>
 	public class ScreensTests
 	{
 		const string AliceDevices = "1001:1";
@@ -15,7 +15,7 @@ namespace Synotec.Tests.Jobs
 		static string[] Markers(string screen) => Regex.Matches(screen, "marker \\d+ \"([^\"]*)\" at").Select(m => m.Groups[1].Value).ToArray();
 
 		[Fact]
-		public void D1_IconBoard_ShowsDesignedIconsThenAutomaticOnes_TheTrayAndTheTaskSummary()
+		public void IconBoard_ShowsDesignedIconsThenAutomaticOnes_TheTrayAndTheTaskSummary()
 		{
 			using var run = new AppRun();
 			var screen = run.Run(SignIn);
@@ -33,7 +33,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void D2_DesignedInteractions_OpenScreens_AskAboutDrafts_Sync_AndHandOffToTheDialler()
+		public void DesignedInteractions_OpenScreens_AskAboutDrafts_Sync_AndHandOffToTheDialler()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -58,7 +58,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void D3_OpenDocument_DownloadsItFirst_ThenOpensTheViewer_AndBackReturnsToTheApp()
+		public void OpenDocument_DownloadsItFirst_ThenOpensTheViewer_AndBackReturnsToTheApp()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -75,7 +75,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void D3_OpenDocument_TellsAStandardUserToUpgrade()
+		public void OpenDocument_TellsAStandardUserToUpgrade()
 		{
 			using var run = new AppRun();
 			var screen = run.Run("type LoginIdBox standard@example.com", "tap Next", "type PasswordBox password1", "tap Sign in", "tap Safety handbook");
@@ -85,7 +85,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void K1_Listing_GroupsAndSortsRows_SearchesAsYouType_AndOpensARow()
+		public void Listing_GroupsAndSortsRows_SearchesAsYouType_AndOpensARow()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -109,7 +109,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void K2_Filter_KeepsMatchingRows_IsRememberedForTheList_AndClears()
+		public void Filter_KeepsMatchingRows_IsRememberedForTheList_AndClears()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -129,7 +129,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void K2_Filter_EveryLineMustHold_WithItsOwnOperator()
+		public void Filter_EveryLineMustHold_WithItsOwnOperator()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -141,7 +141,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void K3_Detail_ShowsTheRowsLines_AndItsButtonRunsTheInteraction()
+		public void Detail_ShowsTheRowsLines_AndItsButtonRunsTheInteraction()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -157,7 +157,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void L1_L2_MappingScreen_ClustersPinsWhenZoomedOut_SeparatesThemZoomedIn_AndAPinOpensItsRow()
+		public void MappingScreen_ClustersPinsWhenZoomedOut_SeparatesThemZoomedIn_AndAPinOpensItsRow()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -182,7 +182,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void L1_MappingScreen_SearchKeepsOnlyTheMatchingPins()
+		public void MappingScreen_SearchKeepsOnlyTheMatchingPins()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -192,7 +192,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void M1_MapDisplay_ShowsThePoint_RoutesFromTheUser_AndHandsOffToNavigation()
+		public void MapDisplay_ShowsThePoint_RoutesFromTheUser_AndHandsOffToNavigation()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -213,7 +213,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void M2_MapCapture_ALongPressSetsTheLocationQuestion()
+		public void MapCapture_ALongPressSetsTheLocationQuestion()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -231,7 +231,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void O1_WebDisplay_ShowsTheRowsPageInTheApp_WithItsTitle()
+		public void WebDisplay_ShowsTheRowsPageInTheApp_WithItsTitle()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);

@@ -6,13 +6,13 @@ using Xunit;
 
 namespace Synotec.Tests.Jobs
 {
-	/// <summary>A1 and A2: launch, sign in with a password, and open the app again.</summary>
+	/// <summary>Launch, sign in with a password, and open the app again.</summary>
 	public class SignInTests
 	{
 		const string AliceDevices = "1001:1";
 
 		[Fact]
-		public void A1_RelaunchResumesTheSavedSignIn()
+		public void RelaunchResumesTheSavedSignIn()
 		{
 			using var run = new AppRun();
 			Assert.Contains("activity LoginActivity", run.Screen);
@@ -31,7 +31,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void A2_SignInWithPassword_RefusesAWrongOne_ThenReachesTheIconBoard()
+		public void SignInWithPassword_RefusesAWrongOne_ThenReachesTheIconBoard()
 		{
 			using var run = new AppRun();
 			var screen = run.Run("type LoginIdBox alice@example.com", "tap Next");

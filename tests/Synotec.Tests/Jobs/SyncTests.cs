@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Synotec.Tests.Jobs
 {
-	/// <summary>C1-C4 sync and transfers, N1-N4 tasks, J1-J2 saved drafts and history, against the replacement server.</summary>
+	/// <summary>Sync and transfers, tasks, saved drafts and history, against the replacement server.</summary>
 	public class SyncTests
 	{
 		static readonly string[] SignIn = { "type LoginIdBox alice@example.com", "tap Next", "type PasswordBox password1", "tap Sign in" };
@@ -35,7 +35,7 @@ namespace Synotec.Tests.Jobs
 		static server::Synotec.Server.Seed Seed(AppRun run) => run.Web.Services.GetRequiredService<server::Synotec.Server.Server>().Seed;
 
 		[Fact]
-		public void C1_SyncNow_BringsTheOfficesChanges()
+		public void SyncNow_BringsTheOfficesChanges()
 		{
 			using var run = new AppRun();
 			var screen = run.Run(SignIn);
@@ -62,7 +62,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void C2_UploadCompletedWork_AnEntryWithAFileOfSeveralParts()
+		public void UploadCompletedWork_AnEntryWithAFileOfSeveralParts()
 		{
 			using var run = new AppRun();
 			var report = Report(run, 150_000);
@@ -85,7 +85,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void C3_BackgroundUpload_SendsTwelvePartsAndClearsItsNotification()
+		public void BackgroundUpload_SendsTwelvePartsAndClearsItsNotification()
 		{
 			using var run = new AppRun();
 			var report = Report(run, 11 * 65536 + 1000);
@@ -101,7 +101,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void C4_BackgroundDownload_AssemblesTaskFilesAndDocumentsFromParts()
+		public void BackgroundDownload_AssemblesTaskFilesAndDocumentsFromParts()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -120,7 +120,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void N1_TaskList_SearchesFiltersAndOpensATask()
+		public void TaskList_SearchesFiltersAndOpensATask()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -141,7 +141,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void N2_ClaimAndReassignTasks()
+		public void ClaimAndReassignTasks()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -163,7 +163,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void N3_WorkThroughActivities_AndCompleteTheTask()
+		public void WorkThroughActivities_AndCompleteTheTask()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -190,7 +190,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void N4_TaskFiles_OpenOrDownloadOnDemand()
+		public void TaskFiles_OpenOrDownloadOnDemand()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -297,7 +297,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void J1_SavedDrafts_OpenAndDelete()
+		public void SavedDrafts_OpenAndDelete()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);
@@ -326,7 +326,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void J2_History_ViewsAReadOnlyCopy_AndClearsAll()
+		public void History_ViewsAReadOnlyCopy_AndClearsAll()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn);

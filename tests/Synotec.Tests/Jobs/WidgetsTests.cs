@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Synotec.Tests.Jobs
 {
-	/// <summary>F2, F4-F7, F9: date and time pickers, action and step buttons, the hidden REST call, the section image and the location field.</summary>
+	/// <summary>Date and time pickers, action and step buttons, the hidden REST call, the section image and the location field.</summary>
 	public class WidgetsTests
 	{
 		static string[] SignIn(string user = "alice@example.com") => new[] { "type LoginIdBox " + user, "tap Next", "type PasswordBox password1", "tap Sign in" };
@@ -23,7 +23,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F2_DateAndTimePickers_RoundANewTimeUpToTheInterval_AndSaveWhatIsPicked()
+		public void DateAndTimePickers_RoundANewTimeUpToTheInterval_AndSaveWhatIsPicked()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn());
@@ -56,7 +56,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F4_ActionButtons_GeocodeTheAddress_SaveInPlace_AndSaveAndClose()
+		public void ActionButtons_GeocodeTheAddress_SaveInPlace_AndSaveAndClose()
 		{
 			using var run = new AppRun();
 			KnowCanalRoad();
@@ -77,7 +77,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F5_StepButtons_OnTheCurrentStep_EndTheFormWithThePickedOutcome()
+		public void StepButtons_OnTheCurrentStep_EndTheFormWithThePickedOutcome()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn("bob@example.com"));
@@ -100,7 +100,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F6_RestCall_OnLoad_StoresStatusAndBody_AndIsNotRepeatedForTheSavedEntry()
+		public void RestCall_OnLoad_StoresStatusAndBody_AndIsNotRepeatedForTheSavedEntry()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn());
@@ -118,7 +118,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F7_SectionHeader_ShowsAnAnswersImage_OrTheFormsImage_AndEnlargesItOnATap()
+		public void SectionHeader_ShowsAnAnswersImage_OrTheFormsImage_AndEnlargesItOnATap()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn());
@@ -140,7 +140,7 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
-		public void F9_Location_CapturesAGpsFix_AndLooksUpItsAddress()
+		public void Location_CapturesAGpsFix_AndLooksUpItsAddress()
 		{
 			using var run = new AppRun();
 			run.Run(SignIn());
