@@ -1257,7 +1257,7 @@ namespace Synotec.Mobile.Presenters
 
 						// Events here are only skipped with a debug log; the loop keeps stepping
 						// until a page, a repeat juncture or the end of the form is reached.
-						case 32:
+						case Constants.EVENT_REPEAT_JUNCTURE:
 							AppConfig.Logger.Debug("repeat juncture: " + _fc.FormIndex.GetReference()?.ToString(), "MoveNextInternal");
 							continue;
 
@@ -2053,15 +2053,15 @@ namespace Synotec.Mobile.Presenters
 			SetBusy(false); // Show form after background task returns to UI thread.
 			switch (saveResult)
 			{
-				// A result of 500 counts as success. 501 shows a save error, and any other value
+				// SAVED counts as success. SAVE_ERROR shows a save error, and any other value
 				// returns false without a message.
-				case 500:
+				case FormSaveToDisk.SAVED:
 					if (isComplete && !Model.Config.NoUpload)
 						ShowInfoMessage(T.DataWillUpload, 3000);
 					else
 						ShowInfoMessage(T.Saved, 3000);
 					return true;
-				case 501:
+				case FormSaveToDisk.SAVE_ERROR:
 					ShowAlert(T.SaveError);
 					return false;
 			}

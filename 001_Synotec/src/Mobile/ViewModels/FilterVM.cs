@@ -15,10 +15,6 @@ namespace Synotec.Mobile.ViewModels
 	/// </summary>
 	public class FilterVM : ViewModelBase<DataSource>
 	{
-		/// <summary>
-		/// Not used by the loops below, which hard-code 3; keep both in step if the slot count
-		/// changes.
-		/// </summary>
 		private const int MAXFILTERS = 3;
 		private Guid _dataSourceId;
 		/// <summary>
@@ -89,7 +85,7 @@ namespace Synotec.Mobile.ViewModels
 
 			// Pad up to three slots so every UI row has a backing filter, even when nothing was
 			// restored.
-			for (int i = Filters.Count; i < 3; i++)
+			for (int i = Filters.Count; i < MAXFILTERS; i++)
 			{
 				AddNewFilter();
 			}
@@ -139,7 +135,7 @@ namespace Synotec.Mobile.ViewModels
 		{
 			Filters.Clear();
 			// Filters is empty after Clear, so this adds all three fresh slots.
-			for (int i = Filters.Count; i < 3; i++)
+			for (int i = Filters.Count; i < MAXFILTERS; i++)
 			{
 				AddNewFilter();
 			}

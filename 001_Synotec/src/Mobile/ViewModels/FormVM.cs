@@ -2078,16 +2078,16 @@ namespace Synotec.Mobile.ViewModels
 
             switch (result)
             {
-                // 500 means saved; 501 means the save failed. Any other code also returns false,
-                // with no message.
-                case 500:
+                // SAVED means saved; SAVE_ERROR means the save failed. Any other code also returns
+                // false, with no message.
+                case FormSaveToDisk.SAVED:
                     if (isComplete && !Model.Config.NoUpload)
                         SetInfoMessage(AppStrings.Current.DataWillUpload);
                     else
                         SetInfoMessage(AppStrings.Current.Saved);
                     return true;
 
-                case 501:
+                case FormSaveToDisk.SAVE_ERROR:
                     SetAlert(AppStrings.Current.SaveError);
                     return false;
             }

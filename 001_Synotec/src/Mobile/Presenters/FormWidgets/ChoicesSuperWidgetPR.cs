@@ -281,9 +281,9 @@ public class ChoicesSuperWidgetPR : FormWidgetPresenter<ChoiceVWidget>, IGetsExt
 	public bool CollapseOptionsOnSelected => this.VView?.ChoiceList is not null && !IsMultiSelect && Model.FormElement.Attributes.ContainsKey("collapse");
 
 	/// <summary>
-	/// Control type 3 is the multi-select kind; everything else is treated as single-select.
+	/// Only the multi-select control is multi-select; everything else is treated as single-select.
 	/// </summary>
-	public bool IsMultiSelect => Model?.ControlType == 3;
+	public bool IsMultiSelect => Model?.ControlType == Constants.CONTROL_SELECT_MULTI;
 
 	SelectChoice _alwaysShowOption;
 	public SelectChoice AlwaysShowOption

@@ -564,13 +564,13 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 return false;
             }
 
-            // Accepts control types 1, 2, 3 and 10 or the gallery appearance, but never columns
-            // marked noDisplay or with action or datasource appearances.
-            if (q.ControlType != 1 &&
-                q.ControlType != 2 &&
-                q.ControlType != 3 &&
+            // Accepts input, select and image-choose controls or the gallery appearance, but never
+            // columns marked noDisplay or with action or datasource appearances.
+            if (q.ControlType != Constants.CONTROL_INPUT &&
+                q.ControlType != Constants.CONTROL_SELECT_ONE &&
+                q.ControlType != Constants.CONTROL_SELECT_MULTI &&
                 q.AppearanceAttr != "gallery" &&
-                q.ControlType != 10)
+                q.ControlType != Constants.CONTROL_IMAGE_CHOOSE)
             {
                 return false;
             }

@@ -253,8 +253,8 @@ namespace Synotec.Mobile.Presenters.FormWidgets
         {
             return q != null
                    && !q.Attributes.ContainsKey("noDisplay")
-                   && (q.ControlType == 1 || q.ControlType == 2
-                       || q.ControlType == 3)
+                   && (q.ControlType == Constants.CONTROL_INPUT || q.ControlType == Constants.CONTROL_SELECT_ONE
+                       || q.ControlType == Constants.CONTROL_SELECT_MULTI)
                    //Hide action buttons e.g datasource, actions
                    && (q.AppearanceAttr == null || (!q.AppearanceAttr.Contains("action") && !q.AppearanceAttr.Contains("datasource")));
         }
@@ -534,17 +534,17 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
             // Fails with a NullReferenceException when no prompt has this data name.
             var format = cellPromp.AppearanceHint ?? string.Empty;
-            var isInt = cellPromp.ControlType == 1 &&
-					 (cellPromp.DataType == 2 || cellPromp.DataType == 13) &&
+            var isInt = cellPromp.ControlType == Constants.CONTROL_INPUT &&
+					 (cellPromp.DataType == Constants.DATATYPE_INT || cellPromp.DataType == Constants.DATATYPE_LONG) &&
 					 (format.Equals("numbers", StringComparison.CurrentCultureIgnoreCase) || format.Equals(string.Empty));
 
-            var isDecimal = cellPromp.ControlType == 1 &&
-                             cellPromp.DataType == 3 &&
+            var isDecimal = cellPromp.ControlType == Constants.CONTROL_INPUT &&
+                             cellPromp.DataType == Constants.DATATYPE_DECIMAL &&
                              format.Equals(string.Empty);
 
             var format2 = StringWidgetPR.GetInputFormat(format);
-			var isString = cellPromp.ControlType == 1 &&
-					cellPromp.DataType == 1 && (format.Equals(string.Empty) || format2 != InputFormat.None);
+			var isString = cellPromp.ControlType == Constants.CONTROL_INPUT &&
+					cellPromp.DataType == Constants.DATATYPE_TEXT && (format.Equals(string.Empty) || format2 != InputFormat.None);
 			
 			// Cells that are not plain text or numbers, and read-only cells, open the full row
 			// editor instead of the dialog.

@@ -2,7 +2,7 @@ namespace NRosa.Core.Model
 {
     /// <summary>
     /// JavaRosa's numbers for data types, controls and navigation events, plus Synotec's own
-    /// control and data types. The app compares some of them with literals (1, 2, 3, 10, 13).
+    /// control and data types.
     /// </summary>
     public static class Constants
     {
