@@ -46,8 +46,7 @@ namespace Synotec.Common.Utils
                 // The query goes through SharedUtils.FormatSafe before it is put into the URL.
                 var geocodeUrl = SharedUtils.FormatSafe(LOCATIONIQ_GEOCODE_URL, query);
                 var json = geocodeUrl.GetJsonFromUrl();
-                var places = json.FromJson<List<LocationIQPlace>>();
-                return places;
+                return json.FromJson<List<LocationIQPlace>>();
             }
             catch (Exception e)
             {
@@ -64,8 +63,7 @@ namespace Synotec.Common.Utils
             {
                 var geocodeUrl = SharedUtils.FormatSafe(LOCATIONIQ_REVERSE_URL, lat, lon);
                 var json = geocodeUrl.GetJsonFromUrl();
-                var places = json.FromJson<List<LocationIQPlace>>();
-                return places;
+                return json.FromJson<List<LocationIQPlace>>();
             }
             catch (Exception e)
             {

@@ -79,8 +79,7 @@ namespace Synotec.Droid.Widgets
 
 		private List<UIElementConfig> GetOptions()
         {
-	        var cfgs = ViewModel.FilteredChoices.ToList();
-	        return cfgs;
+	        return ViewModel.FilteredChoices.ToList();
         }
 
         /// <summary>

@@ -468,8 +468,7 @@ namespace Synotec.Mobile.Models
             {
                 // With no password, the users are returned still encrypted and their plain fields
                 // are left unset. Newest task check comes first.
-                var users1 = allUsers.OrderByDescending(u => u.LastTaskCheck).ToList();
-                return users1;
+                return allUsers.OrderByDescending(u => u.LastTaskCheck).ToList();
             }
 
             // Decrypt users that matched the tried password

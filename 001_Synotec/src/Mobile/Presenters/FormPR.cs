@@ -288,8 +288,7 @@ namespace Synotec.Mobile.Presenters
 			try
 			{
 				var exp = new XPathConditional(formula);
-				var res = exp.Eval(_fc.Instance, EvalContext);
-				return res;
+				return exp.Eval(_fc.Instance, EvalContext);
 			}
 			catch (Exception e)
 			{

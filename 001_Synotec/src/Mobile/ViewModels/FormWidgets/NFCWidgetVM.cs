@@ -333,8 +333,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         public override IAnswerData GetAnswer()
         {
             // An empty text saves as a null answer, not as an empty string.
-            var ret = (!string.IsNullOrEmpty(Answer_Text)) ? new StringData(Answer_Text) : null;
-            return ret;
+            return (!string.IsNullOrEmpty(Answer_Text)) ? new StringData(Answer_Text) : null;
         }
     }
 }

@@ -253,8 +253,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 
         public override IAnswerData GetAnswer()
         {
-            var ret = (!string.IsNullOrEmpty(Answer_Text)) ? new StringData(Answer_Text) : null;
-            return ret;
+            return (!string.IsNullOrEmpty(Answer_Text)) ? new StringData(Answer_Text) : null;
         }
 
         /// <summary>
