@@ -26,7 +26,7 @@ namespace Synotec.Common
                 return null;
             value = value.Trim();
             if (format != null)
-                return DateTime.TryParseExact(value, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out var exact) ? exact : (DateTime?)null;
+                return DateTime.TryParseExact(value, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out var exact) ? exact : null;
             if (DateTime.TryParseExact(value, IsoDateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
                 return date;
             return ParseDateTime(value)?.Date;
@@ -36,6 +36,6 @@ namespace Synotec.Common
         /// An ISO 8601 (or invariant) date and time, in local time when it carries an offset.
         /// </summary>
         public static DateTime? ParseDateTime(string value) =>
-            DateTime.TryParse(value?.Trim(), CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out var dt) ? dt : (DateTime?)null;
+            DateTime.TryParse(value?.Trim(), CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out var dt) ? dt : null;
     }
 }

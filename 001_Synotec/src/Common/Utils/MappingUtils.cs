@@ -207,7 +207,7 @@ namespace Synotec.Common.Utils
             // Zero is shown as not available rather than as 0 m.
             if (distance == 0) return AppStrings.Current.NotAvailable;
 
-            float val = (float) distance;
+            float val = distance;
             if (MeasurementType == MeasurementType.Imperial)
             {
                 val = GeoUtils.MetersToMiles(val);

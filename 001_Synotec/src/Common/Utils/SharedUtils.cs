@@ -211,13 +211,13 @@ namespace Synotec.Common.Utils
 
         public static int ParseIntSafe(this string s, int defaultValue = 0) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : defaultValue;
 
-        public static bool? ToBoolOrNull(this string s) => bool.TryParse(s?.Trim(), out var b) ? b : (bool?)null;
+        public static bool? ToBoolOrNull(this string s) => bool.TryParse(s?.Trim(), out var b) ? b : null;
 
-        public static double? ToDoubleOrNull(this string s) => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : (double?)null;
+        public static double? ToDoubleOrNull(this string s) => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : null;
 
-        public static int? ToIntOrNull(this string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : (int?)null;
+        public static int? ToIntOrNull(this string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : null;
 
-        public static Guid? ToGuidOrNull(this string s) => Guid.TryParse(s, out var g) ? g : (Guid?)null;
+        public static Guid? ToGuidOrNull(this string s) => Guid.TryParse(s, out var g) ? g : null;
 
         public static bool IsValidUrl(this string s) => s.HasValue() && Uri.TryCreate(s.Trim(), UriKind.Absolute, out var uri) && uri.Host.HasValue();
 
@@ -257,7 +257,7 @@ namespace Synotec.Common.Utils
         public static DateTime? GetMediaCreateDate(this string value)
         {
             var name = Path.GetFileNameWithoutExtension(value.GetMediaFileName() ?? string.Empty);
-            return DateTime.TryParseExact(name, MEDIA_DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : (DateTime?)null;
+            return DateTime.TryParseExact(name, MEDIA_DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : null;
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace Synotec.Common.Utils
                     else
                     {
                         var ticks = RowData.ValueAsNum(text, type, double.NaN);
-                        _number = double.IsNaN(ticks) ? (double?)null : ticks;
+                        _number = double.IsNaN(ticks) ? null : ticks;
                     }
                 }
             }

@@ -163,7 +163,7 @@ namespace Synotec.Droid.Utils
             // before dp scaling. Example: 20 characters gives 200. An empty items array makes Max
             // throw.
             var maxLen = items.Max(i => i.Length);
-            _minButtonWidth = System.Math.Min(260, System.Math.Max(150, (int) maxLen*10));
+            _minButtonWidth = System.Math.Min(260, System.Math.Max(150, maxLen * 10));
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)

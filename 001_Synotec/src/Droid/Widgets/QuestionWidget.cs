@@ -70,7 +70,7 @@ namespace Synotec.Droid.Widgets
 
 		public QuestionWidgetVM GetVM()
 		{
-			return (QuestionWidgetVM)ViewModel;
+			return ViewModel;
 		}
 
 		protected virtual void InitQuestionText()

@@ -272,7 +272,7 @@ namespace Synotec.Mobile.Models
 				StartTime = StartTime,
 				CompleteTime = CompleteTime,
 				EmailTo = EmailTo,
-				TaskId = TaskId != Guid.Empty ? (Guid?) TaskId : null
+				TaskId = TaskId != Guid.Empty ? TaskId : null
 			};
 			if (!string.IsNullOrEmpty (ResultJsv))
 				dto.StepResult = TypeSerializer.DeserializeFromString<FormStepResult> (ResultJsv);

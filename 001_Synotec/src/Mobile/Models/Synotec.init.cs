@@ -544,7 +544,7 @@ namespace Synotec.Mobile.Models
         {
             using (var db = DbHelper.GetConnection())
             {
-                ((LiteDatabase)db).Delete<DocDefinition>(this);
+                db.Delete<DocDefinition>(this);
             }
             if (FileName != null && AppConfig.FileSystem.FileExists(DocFilePath))
             {

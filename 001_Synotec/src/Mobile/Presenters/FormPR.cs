@@ -1999,7 +1999,7 @@ namespace Synotec.Mobile.Presenters
 				return saveStatus;
 			}
 			// Get Repeat Min
-			if (evalConstraints && widgetPR.Model.Question.ControlType == (int)WidgetType.Section
+			if (evalConstraints && widgetPR.Model.Question.ControlType == WidgetType.Section
 				&& widgetPR.Model.AppearanceHint?.In("table", "gallery") == true && widgetPR.Model.mTreeElement.IsRelevant())
 			{
 				// Need to evaluate form level min and max before table view on view transitions to prevent nav.
@@ -2398,7 +2398,7 @@ namespace Synotec.Mobile.Presenters
 							return new GeoPointWidgetPR(fep, this);
 						case DataType.Barcode:
 							return appearanceHint.Equals("inline") && D.OS != DeviceOS.Windows
-								? (IFormWidgetPresenter)new BarcodeInlineWidgetPR(fep, this)
+								? new BarcodeInlineWidgetPR(fep, this)
 								: new BarcodeCaptureWidgetPR(fep, this);
 						case DataType.Text:
 							if (appearanceHint.Equals("numbers", StringComparison.CurrentCultureIgnoreCase))

@@ -51,7 +51,7 @@ namespace Synotec.Mobile.Presenters
 
         public V Page { get; protected set; } //UI target
 
-        public VPage VPage => (VPage) Page; //post casting of page
+        public VPage VPage => Page; //post casting of page
         
         public void Initialise(object[] parameters, bool reload = false)
         {

@@ -270,7 +270,7 @@ public class FlexSettings : IDisposable
 public static class FlexExtensions
 {
     public static FlexSpacing All(this int thick)
-        => new((float)thick);
+        => new(thick);
     public static FlexSpacing AllButBottom(this int thick, int bottom = 0)
         => new(thick, thick, thick, bottom);
     public static FlexSpacing AllButTop(this int thick, int top = 0)

@@ -187,7 +187,7 @@ namespace Synotec.Mobile.UI
                     return;
 
                 //crop ratio if one dimension is passed.
-                float ratio = w > 0 ? w / (float)filesize[0] : h > 0 ? h / (float)filesize[1] : 1;
+                float ratio = w > 0 ? w / filesize[0] : h > 0 ? h / filesize[1] : 1;
                 // Width wins over height. E.g. a 200x100 file with w=50 gives ratio 0.25 and a
                 // 50x25 result; with neither set the file size is used as is.
                 w = filesize[0] * ratio;

@@ -265,7 +265,7 @@ namespace Synotec.Mobile.UI
         /// </summary>
         public static string ToHtml(this IFlexRoot r, bool toFile = false)
         {
-            var s = ((IFlexContainer)r).ToHtml(16);
+            var s = r.ToHtml(16);
             // The root's literal height and width are turned into 100% so the layout fills the
             // device frame. Plain text replace also hits any other occurrence of the same number
             // in the markup.

@@ -100,7 +100,7 @@ namespace Synotec.Mobile.Utils
             canvas.Clear(SKColors.White);
 
             // matrix from bitmap to canvas
-            var scale = Math.Min((float)info.Width / (float)bgBmp.Width, (float)info.Height / (float)bgBmp.Height);
+            var scale = Math.Min(info.Width / (float)bgBmp.Width, info.Height / (float)bgBmp.Height);
             var x = (info.Width - scale * bgBmp.Width) / 2;
             var y = (info.Height - scale * bgBmp.Height) / 2;
             var target = new SKRect(x, y, x + scale * bgBmp.Width, y + scale * bgBmp.Height);

@@ -308,7 +308,7 @@ namespace Synotec.Mobile.Workers
                 return false;
 
             treeRef.Add(newRoot.Name, TreeReference.IndexUnbound);
-            newRoot.Populate((TreeElement)primaryInstanceElem.GetRoot(), fec.Model.Form);
+            newRoot.Populate(primaryInstanceElem.GetRoot(), fec.Model.Form);
             fec.Model.Form.Instance.SetRoot(newRoot);
 
             if (fec.Model.Languages != null)

@@ -83,7 +83,7 @@ namespace Synotec.Mobile.Pages.FormWidgets
                         MaxWidth = 0.8f,
                         AlignSelf = FlexAlign.Center,
                         Width = 800,
-                        HeightFn = () => AppConfig.DeviceInfo.OS == DeviceOS.Windows || !AppConfig.DeviceInfo.IsLandscape ? Single.NaN : (int)((double)AppConfig.DeviceInfo.ScreenHeight * 0.6)
+                        HeightFn = () => AppConfig.DeviceInfo.OS == DeviceOS.Windows || !AppConfig.DeviceInfo.IsLandscape ? Single.NaN : (int)(AppConfig.DeviceInfo.ScreenHeight * 0.6)
                     }
                 },
                 new VLabel

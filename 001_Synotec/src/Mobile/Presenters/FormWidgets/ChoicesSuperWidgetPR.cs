@@ -705,7 +705,7 @@ public class ChoicesSuperWidgetPR : FormWidgetPresenter<ChoiceVWidget>, IGetsExt
 			ex.Data["Form"] = this.Parent.Model.Id;
 			ex.Data["Question"] = Model.QuestionText;
 			ex.Data["ItemSelected"] = choiceIdx;
-			AppConfig.Logger.Error(ex, (AppUser)null, false, "ItemSelected");
+			AppConfig.Logger.Error(ex, null, false, "ItemSelected");
 		}
 	}
 

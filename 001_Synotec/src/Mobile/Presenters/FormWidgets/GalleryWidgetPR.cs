@@ -232,7 +232,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
                 PageSize = acThreshold;
                 PagingAndSearchEnabled = true;
                 //loading Paging and Search data again
-                _rememberedPage = int.TryParse(Model.mTreeElement.GetAttributeValue(null, "CurrentPage"), out var page) ? page : (int?)null;
+                _rememberedPage = int.TryParse(Model.mTreeElement.GetAttributeValue(null, "CurrentPage"), out var page) ? page : null;
                 _rememberedSearch = Model.mTreeElement.GetAttributeValue(null, "Search") ?? string.Empty;
             }
 

@@ -207,7 +207,7 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 
                 // A missing or unparsable attribute gives null, which later falls back to
                 // FirstPage.
-                _rememberedPage = int.TryParse(Model.mTreeElement.GetAttributeValue(null, "CurrentPage"), out var page) ? page : (int?)null;
+                _rememberedPage = int.TryParse(Model.mTreeElement.GetAttributeValue(null, "CurrentPage"), out var page) ? page : null;
                 _rememberedSearch = Model.mTreeElement.GetAttributeValue(null, "Search") ?? string.Empty;
             }
 

@@ -699,8 +699,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
             if (selections.Count > 0)
             {
                 return _isMultiSelect
-                    ? (IAnswerData)new SelectMultiData(selections)
-                    : (IAnswerData)new SelectOneData(selections[0]);
+                    ? new SelectMultiData(selections)
+                    : new SelectOneData(selections[0]);
             }
 
             // Returns null when nothing is selected, which stands for an empty answer.

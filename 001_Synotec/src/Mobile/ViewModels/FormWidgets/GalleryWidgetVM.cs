@@ -37,7 +37,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 		public int ImagesPerRow
         { get { return 3; } }
         public int ImageSize
-        { get { return (int)((double)AppConfig.DeviceInfo.ScreenWidth * .25); } }
+        { get { return (int)(AppConfig.DeviceInfo.ScreenWidth * .25); } }
         public override bool DisplaySmall { get { return !AppConfig.DeviceInfo.IsTablet; } }
         public string Choose_Text
         { get { return AppStrings.Current.Choose; } }

@@ -60,7 +60,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         PageSize = acthreshold;
         PagingAndSearchEnabled = true;
         // An unparsable or absent page attribute gives null, so paging starts on the first page.
-        this._rememberedPage = (int.TryParse(Model.mTreeElement.GetAttributeValue(null, "CurrentPage"), out int _r)) ? (int?)_r : null;
+        this._rememberedPage = (int.TryParse(Model.mTreeElement.GetAttributeValue(null, "CurrentPage"), out int _r)) ? _r : null;
         this._rememberedSearch = Model.mTreeElement.GetAttributeValue(null, "Search") ?? string.Empty;
       }
       SearchRegexPattern = Model.FormElement.GetAttributeValue("acregex");
@@ -511,7 +511,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         if (this.PageSize == 0 || this.TotalRows < this.PageSize)
           return this.FirstPage;
         var div = this.TotalRows % this.PageSize;
-        return (int)(div == 0
+        return (div == 0
           ? this.TotalRows / this.PageSize
           : (this.TotalRows + this.PageSize - div) / this.PageSize) - (this.TotalRows == 0 ? 0 : 1);
       }

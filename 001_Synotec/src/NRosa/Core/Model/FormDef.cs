@@ -399,7 +399,7 @@ namespace NRosa.Core.Model
             string text = result is DateTime ? null : XPathFuncExpr.ToString(result, false);
             IAnswerData value;
             if (result is DateTime dt)
-                value = element.DataType == Constants.DATATYPE_DATETIME ? new DateTimeData(dt) : element.DataType == Constants.DATATYPE_TIME ? new TimeData(dt) : (IAnswerData)new DateData(dt);
+                value = element.DataType == Constants.DATATYPE_DATETIME ? new DateTimeData(dt) : element.DataType == Constants.DATATYPE_TIME ? new TimeData(dt) : new DateData(dt);
             else if (string.IsNullOrEmpty(text) || text == "NaN" || text == "Infinity" || text == "-Infinity")
                 value = null;
             else
@@ -616,7 +616,7 @@ namespace NRosa.Core.Model
                     {
                         Observe(owner, name, ownerRef);
                         var answer = _instance.GetAnswerForDataName(name, index);
-                        filter.FormulaFieldVars[name] = answer == null ? (object)string.Empty : XFormAnswerDataSerializer.SerializeAnswerData(answer);
+                        filter.FormulaFieldVars[name] = answer == null ? string.Empty : XFormAnswerDataSerializer.SerializeAnswerData(answer);
                     }
                     filter.Prepare();
                     filter.InUse = true;

@@ -95,7 +95,7 @@ namespace NRosa.Xpath.Expr
                 {
                     ec.TryGetVariable("this" + i, out object typed);
                     var child = new TreeElement(headers[i].Name);
-                    child.SetValue(typed is double d ? new DecimalData(d) : typed is DateTime dt ? new DateTimeData(dt) : (IAnswerData)new StringData(cell));
+                    child.SetValue(typed is double d ? new DecimalData(d) : typed is DateTime dt ? new DateTimeData(dt) : new StringData(cell));
                     rowNode.AddChild(child);
                 }
             }

@@ -91,7 +91,7 @@ namespace NRosa.Xpath.Expr
             }
         }
 
-        private object ContextValue(XPathContext c) => c.Node == null ? (object)string.Empty : XPathValues.NodeValue(c.Node);
+        private object ContextValue(XPathContext c) => c.Node == null ? string.Empty : XPathValues.NodeValue(c.Node);
 
         internal override object Eval(XPathContext c)
         {
@@ -192,7 +192,7 @@ namespace NRosa.Xpath.Expr
                     return c.Ec.TryGetBuiltIn("STEP-CURRENT", out string step) && string.Equals(step, Str(c, 0), StringComparison.OrdinalIgnoreCase);
                 case "imgdate":
                     CheckArgs(0, 1);
-                    return IsHotField(c) && EvaluationContext.GetHotData(HotDataType.ImgDate) is DateTime hd ? (object)hd : string.Empty;
+                    return IsHotField(c) && EvaluationContext.GetHotData(HotDataType.ImgDate) is DateTime hd ? hd : string.Empty;
                 case "imggeo":
                     CheckArgs(0, 1);
                     return IsHotField(c) ? Convert.ToString(EvaluationContext.GetHotData(HotDataType.GeoPosition), CultureInfo.InvariantCulture) ?? string.Empty : string.Empty;

@@ -123,7 +123,7 @@ namespace NRosa.Xpath.Expr
             switch (v)
             {
                 case DateTime dt: return dt;
-                case double d: return double.IsNaN(d) || double.IsInfinity(d) ? (DateTime?)null : Epoch.AddDays(d);
+                case double d: return double.IsNaN(d) || double.IsInfinity(d) ? null : Epoch.AddDays(d);
                 case string s:
                     s = s.Trim();
                     if (s.Length == 0)

@@ -24,7 +24,7 @@ namespace NRosa.Core.Model.Condition
             public Dictionary<string, string> Values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         }
 
-        public EvaluationContext() : this((TreeReference)null) { }
+        public EvaluationContext() : this(null) { }
 
         public EvaluationContext(TreeReference contextRef)
         {
