@@ -56,7 +56,7 @@ namespace Synotec.Droid.Widgets
 				_search.SetPadding(DroidUtils.Dps(10), _search.PaddingTop, DroidUtils.Dps(10), _search.PaddingBottom);
                 // The listener is handed to the view, which keeps it for as long as the view lives.
                 var touchListener = new AdjustResizeTouchListener(context);
-                    _search.SetOnTouchListener(touchListener);
+                _search.SetOnTouchListener(touchListener);
                 using (var answerLayoutParams = GetAnswerLayout())
 				    _search.LayoutParameters = answerLayoutParams;
 				_search.SetHorizontallyScrolling(false);
