@@ -71,27 +71,9 @@ namespace Synotec.Mobile.Presenters.FormWidgets
 			get { return (Model.FormElement.Attributes.ContainsKey("hideAddress") && Model.FormElement.Attributes["hideAddress"].HasValue()); }
 		}
 
-		private GeoMapType MapType
-		{
-			get
-			{
-				if (Model.FormElement.Attributes.ContainsKey("kind"))
-				{
-					string kindStr = Model.FormElement.Attributes["kind"];
-					if (kindStr.HasValue())
-					{
-						// Matching ignores case; a "kind" value that names no GeoMapType member
-						// falls back to the standard map.
-						GeoMapType mapType;
-						if (Enum.TryParse(kindStr, true, out mapType))
-						{
-							return mapType;
-						}
-					}
-				}
-				return GeoMapType.Standard;
-			}
-		}
+		// Matching ignores case; a missing "kind", or one that names no GeoMapType member, gives
+		// the standard map.
+		private GeoMapType MapType => Model.FormElement.GetAttributeValueEnum("kind", GeoMapType.Standard);
 
 		private string MapTileSourceUrl
 		{

@@ -139,13 +139,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         {
             get
             {
-                GeoMapType result = GeoMapType.Standard;
-                if (Model.FormElement.Attributes.ContainsKey("displayKind"))
-                {
-                    // A displayKind that matches no GeoMapType name falls back to Standard.
-                    result = Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
-                }
-                return result;
+                // A missing displayKind, or one that matches no GeoMapType name, gives Standard.
+                return Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
             }
         }
             

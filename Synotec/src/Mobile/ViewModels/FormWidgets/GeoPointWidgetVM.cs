@@ -85,19 +85,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
 			get { return Model.FormElement.Attributes.ContainsKey("hideAddress") && string.IsNullOrEmpty(Model.FormElement.Attributes["hideAddress"]) == false; }
 		}
 
-		public GeoMapType MapType
-		{
-			get
-			{
-				if(Model.FormElement.Attributes.ContainsKey("kind"))
-				{
-					var kind = Model.FormElement.Attributes["kind"];
-					if (string.IsNullOrEmpty(kind) == false && Enum.TryParse(kind, true, out GeoMapType mapType))
-						return mapType;
-				}
-				return GeoMapType.Standard;
-			}
-		}
+		public GeoMapType MapType => Model.FormElement.GetAttributeValueEnum("kind", GeoMapType.Standard);
 
 		public bool LocationDisplay_Visible { get { return string.IsNullOrEmpty(LocationDisplay_Text) == false; } }
 

@@ -87,16 +87,8 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         {
             get
             {
-                var result = GeoMapType.Standard;
-
-                if (Model.FormElement.Attributes.ContainsKey("displayKind"))
-                {
-                    // An unrecognized displayKind value, like a missing key, falls back to
-                    // Standard.
-                    result = Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
-                }
-
-                return result;
+                // An unrecognized displayKind value, like a missing key, falls back to Standard.
+                return Model.FormElement.GetAttributeValueEnum("displayKind", GeoMapType.Standard);
             }
         }
 
