@@ -93,10 +93,10 @@ namespace Synotec.Mobile.Presenters
             p.ReassignApply.Set(null, visibleFn: new Func<VVisualElement, bool>(e => _reassignUsers.HasValues()), tapped: new Action(ReassignApply));
 
             p.AccepRejectHeader.Set(visibleFn: new Func<VVisualElement, bool>(e => Model.UserCanReject && !(Model.Status == TaskStatus.Accepted || Model.Status == TaskStatus.InProgress)));
-            // Accept and Reject are hidden once a reason is typed, then Reject reappears only
-            // after the text is cleared; see Reject for the two-step flow.
+            // Accept is hidden once a reason is typed; Reject stays while the reason box shows, for
+            // the second tap of the two-step flow (see Reject).
             p.Accept.Set(null, visibleFn: new Func<VVisualElement, bool>(e => Model.StatusReason.IsNullOrEmpty()), tapped: new Action(Accept));
-            p.Reject.Set(null, visibleFn: new Func<VVisualElement, bool>(e => Model.StatusReason.IsNullOrEmpty()), tapped: new Action(Reject));
+            p.Reject.Set(null, visibleFn: new Func<VVisualElement, bool>(e => Model.StatusReason.IsNullOrEmpty() || showRejectReason), tapped: new Action(Reject));
             p.RejectReason.Set(textChanged: text => Model.StatusReason = text, visibleFn: new Func<VVisualElement, bool>(e => showRejectReason));
 
             p.CompleteAt.Set(Model.CompleteAtText, visibleFn: new Func<VVisualElement, bool>(e => Model.CompleteAtText.HasValue()));
