@@ -76,5 +76,20 @@ namespace Synotec.Droid.UI
             badge.ApplyFontStyle(owner.BadgeFontStyle);
             badge.SetBackgroundColor((owner.BadgeBgColor ?? "#FF0000").ToColor());
         }
+
+        /// <summary>
+        /// Takes the badge container away and puts this button back in its place and layout.
+        /// </summary>
+        public void RemoveBadge()
+        {
+            if (Parent is not FrameLayout container || container.Id != FendavexBadgeView.CONTAINERID)
+                return;
+            var parent = container.Parent as ViewGroup;
+            var index = parent?.IndexOfChild(container) ?? -1;
+            parent?.RemoveView(container);
+            container.RemoveView(this);
+            LayoutParameters = container.LayoutParameters;
+            parent?.AddView(this, index);
+        }
     }
 }

@@ -58,9 +58,11 @@ namespace Synotec.Mobile.UI
 
             if (nativeButton != null && propertyName == nameof(BadgeText))
             {
-                // An empty badge text leaves any existing badge as it is.
+                // An empty badge text takes any existing badge away.
                 if (BadgeText.HasValue())
                     nativeButton.SetBadge(this);
+                else
+                    nativeButton.RemoveBadge();
             }
 
             // Always reports handled, including unknown property names.
