@@ -53,10 +53,9 @@ namespace Synotec.Mobile.UI
             // attaching again after a detach does not double it.
             canvas.Touch += OnTouch;
             canvas.StrokeColorChanged += HandleStrokeColorChanged; 
-            // DrawUpdate is subscribed only if DrawingUpdated was set before attach, so a handler
-            // assigned later through Set never receives draw updates on this view.
-            if (DrawingUpdated != null)
-                canvas.DrawUpdate += HandleDrawUpdate;
+            // DrawUpdate is subscribed whether or not DrawingUpdated is set yet, so a handler
+            // assigned later through Set still receives draw updates on this view.
+            canvas.DrawUpdate += HandleDrawUpdate;
         }
 
         private string _DrawBgPath;
