@@ -19,11 +19,11 @@ namespace Synotec.Mobile.Utils
         /// <returns></returns>
         public static SKPoint ConvertToPixel(float x, float y, SKSize canvasSize, int width, int height)
         {
-            // Scales a touch by canvas size divided by image size. For example, x=50 on a 100-wide
-            // image with a 400-wide canvas gives 200.
+            // Scales a touch by image size divided by canvas size. For example, x=200 on a 400-wide
+            // canvas over a 100-wide image gives 50.
             var converted = new SKPoint(
-                             (float)(canvasSize.Width * x / width),
-                             (float)(canvasSize.Height * y / height));
+                             (float)(width * x / canvasSize.Width),
+                             (float)(height * y / canvasSize.Height));
             return converted;
         }
 
