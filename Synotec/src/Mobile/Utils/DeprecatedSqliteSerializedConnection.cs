@@ -26,7 +26,7 @@ namespace Synotec.Mobile.Utils
             // This waits with no timeout. Every WaitOne must be matched by one Dispose on the same
             // thread.
             if (_mut.WaitOne())
-                _mutexAcquired++;
+                Interlocked.Increment(ref _mutexAcquired);
         }
 
         public new void Dispose()
@@ -34,7 +34,7 @@ namespace Synotec.Mobile.Utils
             if (_mutexAcquired > 0)
             {
                 _mut.ReleaseMutex();
-                _mutexAcquired--;
+                Interlocked.Decrement(ref _mutexAcquired);
             }
         }
 

@@ -29,7 +29,7 @@ namespace Synotec.Mobile.Utils
         {
             // WaitOne with no timeout waits forever. DBTIMEOUT is not used for this wait.
             if (_mut.WaitOne())
-                _mutexAcquired++;
+                Interlocked.Increment(ref _mutexAcquired);
         }
 
         public new void Dispose()
@@ -39,7 +39,7 @@ namespace Synotec.Mobile.Utils
                 // ReleaseMutex throws if this thread does not own the mutex, so the dispose must
                 // happen on the thread that acquired it.
                 _mut.ReleaseMutex();
-                _mutexAcquired--;
+                Interlocked.Decrement(ref _mutexAcquired);
             }
         }
 
