@@ -22,10 +22,7 @@ namespace Synotec.Common
 
         [Alias("S")] public bool? Sound { get; set; }
 
-        /// <summary>
-        /// Shares the alias "R" with RelatedId.
-        /// </summary>
-        [Alias("R")] public DateTime? Received { get; set; }
+        [Alias("D")] public DateTime? Received { get; set; }
 
         [Alias("U")] public string Url { get; set; }
 
