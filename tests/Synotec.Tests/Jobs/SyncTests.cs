@@ -1,9 +1,11 @@
 extern alias server;
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Android.Headless;
 using Microsoft.Extensions.DependencyInjection;
+using Synotec.Common;
 using Synotec.Mobile.Models;
 using Synotec.Mobile.Workers;
 using Xunit;
@@ -234,6 +236,31 @@ namespace Synotec.Tests.Jobs
 			Assert.DoesNotContain("Unblock York inlet screen", screen);
 			Assert.Equal("Rejected", york.Status.ToString());
 			Assert.Equal("Blocked road", york.StatusReason);
+		}
+
+		[Fact]
+		public void TaskRules_OnADeviceBehindUtc_ATaskIsOverdueOnlyAfterItsTime()
+		{
+			var zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "Etc/GMT+12");
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				using var run = new AppRun();
+				var seed = Seed(run);
+				var due = seed.Loaded.Date.AddDays(seed.Providers[1001].Tasks.Single(t => t.Name == "Check Harrogate alarm panel").DueInDays);
+				var shift = due.AddHours(-6) - DateTime.UtcNow;
+				CoreTime.UtcDateTimeResolver = () => DateTime.UtcNow + shift;
+				run.Run(SignIn);
+				var screen = run.Run("tap 3 tasks outstanding");
+				Assert.Contains("[TitleLeft] label \"Check Harrogate alarm panel\" | [TitleRight] label \"Assigned\"", screen);
+			}
+			finally
+			{
+				CoreTime.ClearResolvers();
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
 		}
 
 		[Fact]

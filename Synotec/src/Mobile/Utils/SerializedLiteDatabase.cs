@@ -11,11 +11,12 @@ namespace Synotec.Mobile.Utils
     public class SerializedLiteDatabase : LiteDatabase, IDisposable
     {
         /// <summary>
-        /// Upgrade=true lets LiteDB open files written in an older format. Utc=true returns dates
-        /// as UTC.
+        /// Upgrade=true lets LiteDB open files written in an older format. Dates come back as UTC
+        /// through UtcDate: LiteDB 5 reads no Utc key from the connection string.
         /// </summary>
         public SerializedLiteDatabase(string dbPath) : base($"Filename={dbPath};Upgrade=true;Utc=true")
         {
+            UtcDate = true;
         }
 
         /// <summary>
