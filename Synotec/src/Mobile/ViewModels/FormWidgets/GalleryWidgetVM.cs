@@ -599,7 +599,7 @@ namespace Synotec.Mobile.ViewModels.FormWidgets
         private void FetchInternalRows(bool resetSearch = false)
         {
             // get the data
-            SourceRows = ParentVM.GetRowsForTable(Model.TableIndex, COLUMNS_TABLET, true).Select((r, i) => new GalleryRow() { RepeatIndex = i, DisplayRow = new RowData() { Data = r } }).ToList();
+            SourceRows = ParentVM.GetRowsForTable(Model.TableIndex, COLUMNS_TABLET + 1, true).Select((r, i) => new GalleryRow() { RepeatIndex = i, DisplayRow = new RowData() { Data = r } }).ToList();
             RaisePropertyChanged(nameof(Search_Visible));
             ApplySearch(resetSearch);
         }
