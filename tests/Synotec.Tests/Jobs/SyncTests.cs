@@ -239,6 +239,15 @@ namespace Synotec.Tests.Jobs
 		}
 
 		[Fact]
+		public void TaskRules_NotesTypedBeforeOpeningTheFiles_AreKept()
+		{
+			using var run = new AppRun();
+			run.Run(SignIn);
+			run.Run("tap 3 tasks outstanding", "tap Inspect Leeds pump station 1", "type Notes Gate was locked", "tap Files", "back", "tap Done");
+			Assert.Equal("Gate was locked", Task.Get(ServerTask(run, "Inspect Leeds pump station 1").Id).UserNotes);
+		}
+
+		[Fact]
 		public void TaskRules_OnADeviceBehindUtc_ATaskIsOverdueOnlyAfterItsTime()
 		{
 			var zone = Environment.GetEnvironmentVariable("TZ");

@@ -593,8 +593,10 @@ namespace Synotec.Mobile.Presenters
         {
             base.OnResume();
 
-            // refresh model
+            // refresh model, keeping the notes typed on this page
+            var notes = Model.UserNotes;
             Model = Models.Task.Get(Model.Id);
+            Model.UserNotes = notes;
 
             // An auto-complete task may have been completed by the form screen just left; the page
             // then closes instead of showing a finished task.
